@@ -85,8 +85,8 @@ public class AcoScript : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
     public void OnBeginDrag(PointerEventData e)
     {
-        // Check if the current mode is ObjectMode
-        if (app.selectionManager.currentMode != SelectionManager.LowerToolMode.ObjectMode) { return; } // Exit if not in ObjectMode
+        // Check if the current mode is Select
+        if (app.selectionManager.currentMode != SelectionManager.Mode.Select) { return; } // Exit if not in Select mode
         // No drag while the shape tool is drawing or the edit prompt is open, so a click meant for
         // those cannot move the drain.
         if (app.shapeTool.DrawMode || app.tb.EditPrompt.activeSelf) { return; } // ← block if editing

@@ -151,7 +151,7 @@ public class ChamberProperties : MonoBehaviour
             app = (GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>());
 
         // Set text selected color on or off of global setting
-        if (!app.textEditor.globalSettings.globalIsHighlight)
+        if (!app.textEditor.globalSettings.GlobalIsHighlight)
             TextSelected.SetActive(false);
 
         if (line != null && !LineControllers.Contains(line)) {
@@ -231,7 +231,7 @@ public class ChamberProperties : MonoBehaviour
     {
         // Nested dots follow every frame using their offsets stored at drag start.
         MoveChambersWithin();
-        if (app.selectionManager.currentMode == SelectionManager.Mode.select)
+        if (app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             // In select mode, dragging clears isSelected so the Delete and Return handling in
             // HandleSelectionInput stays off until the drop.
@@ -378,7 +378,7 @@ public class ChamberProperties : MonoBehaviour
             return;
         }
 
-        if (app.selectionManager.currentMode == SelectionManager.Mode.select)
+        if (app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             // This line ensures when right clicking and showing the menu, left click context
             // menu options, they DONT all also deselect
@@ -471,7 +471,7 @@ public class ChamberProperties : MonoBehaviour
 
         HideRefs();
         SetDrainHighlight(false);
-        app.helpText?.ClearHelpTexts(keepConstants: true);
+        app.helpText?.ClearHelpTexts(saveState: true);
     }
 
     /// <summary>
@@ -533,7 +533,7 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // Handle chamber hover when in select mode
-        if (app.selectionManager.currentMode != SelectionManager.Mode.select) return;
+        if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if (isdragging) return;
 
         if (gameObject == t.currentNode && isSelected)
@@ -602,9 +602,9 @@ public class ChamberProperties : MonoBehaviour
             app.cursor.SetGridCursor(
                 CursorManager.Mode.None,
                 100,
-                forceSnap: true,
-                keepSubsnapVisible: true,
-                followMode: CursorManager.FollowMode.Snapped
+                true,
+                true,
+                CursorManager.FollowMode.Snapped
             );
             app.drainagePreviewHandler.ToggleChamberPreview(true);
             // If last dot was first pipe dot, show first dot help texts
@@ -630,7 +630,7 @@ public class ChamberProperties : MonoBehaviour
                 AttachPointB.GetComponent<Image>().enabled = false;
             }
         }
-        if (app.selectionManager.currentMode != SelectionManager.Mode.select || isdragging) return;
+        if (app.selectionManager.currentMode != SelectionManager.Mode.Select || isdragging) return;
 
         // If not selected and the panel ISN'T open, clear help text
         if (!isSelected && !app.dimTool.isDimensionTool)
@@ -681,15 +681,15 @@ public class ChamberProperties : MonoBehaviour
 
             return; //we dont want the select edits
         }
-        if (app.selectionManager.currentMode != SelectionManager.Mode.select) return;
+        if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
 
 
         app.cursor.SetGridCursor(
             CursorManager.Mode.None,
             100,
-            forceSnap: true,
-            keepSubsnapVisible: true,
-            followMode: CursorManager.FollowMode.Snapped
+            true,
+            true,
+            CursorManager.FollowMode.Snapped
         );
 
         isdragging = true; // Set dragging state

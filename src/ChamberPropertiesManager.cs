@@ -2267,7 +2267,7 @@ public class ChamberPropertiesManager : MonoBehaviour
     private void UpdateSewerTypeLabelAndOutline()
     {
         var type = CurrentChamber.sewerType;
-        sewerTypeLabel.text = app.drainToolbar.GetFeatureSewerTypeText(type);
+        sewerTypeLabel.text = app.drainToolbar.GetFeatureSewerTypeText(type, false);
 
         if (sewerTypeDDOutline != null)
         {

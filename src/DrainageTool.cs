@@ -1023,7 +1023,7 @@ public class DrainageTool : MonoBehaviour
         else
             return cp;
 
-        app.saveManager._hasUnsavedChanges = true;
+        app.saveManager.hasUnsavedChanges = true;
 
         if (ActionManager.Instance != null && recordAction)
         {
@@ -1063,7 +1063,7 @@ public class DrainageTool : MonoBehaviour
             lineThickness = currentLineThickness,
             numberOfPipes = currentLineCount,
             direction = currentDirection,
-            arrowType = activePreset != null ? activePreset.lineConfig.arrowType : ArrowType.Flow,
+            arrowType = activePreset != null ? activePreset.lineConfig.arrowType : ArrowType.Default,
             arrowCount = activePreset != null ? activePreset.lineConfig.arrowCount : 1,
             arrowSize = activePreset != null ? activePreset.lineConfig.arrowSize : 7.5f
         });
@@ -1142,7 +1142,7 @@ public class DrainageTool : MonoBehaviour
 
     public void MoveDot(ChamberProperties dot)
     {
-        if (app.selectionManager.currentMode != SelectionManager.SelectionMode.None) return;
+        if (app.selectionManager.currentMode != SelectionManager.Mode.None) return;
 
         if (!dot.ChamberBlind)
         {

@@ -1138,7 +1138,7 @@ public class DrainsToolbar : MonoBehaviour
         foreach (var option in options)
         {
             // Custom parent ONLY
-            if (option.mode != RunPresetButtonMode.Custom)
+            if (option.mode != RunPresetOption.PresetOptionMode.Preset)
                 continue;
 
             // Matching is by reference, so only the button built from this exact preset object

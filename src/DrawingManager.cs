@@ -233,9 +233,9 @@ public class DrawingManager : MonoBehaviour
             float rounded = Mathf.Round(scale / 0.05f) * 0.05f;
 
             // Step 2: Round to 2 decimal places
-            float truncated = Mathf.Round(rounded * 100f) / 100f;
+            float truncatedScale = Mathf.Round(rounded * 100f) / 100f;
 
-            return truncated;
+            return truncatedScale;
         }
 
         // Case 2: UV-based zoom (crop mode, scale >= 1)

@@ -163,7 +163,7 @@ public class InterfaceManager : MonoBehaviour
 
         // The drainage bar and its length are shown only while a placement type is active; reset
         // here so a previous run's length is not carried over.
-        if (app.drainageTool.placementType != DrainageTool.PlacementType.None)
+        if (app.drainageTool.placementType != DrainPlan.PlacementType.None)
         {
             SetActiveAll(show_drainageUI_editmode, true);
             UpdateEditModeDrainageBar(resetMeteres: true);
@@ -185,7 +185,7 @@ public class InterfaceManager : MonoBehaviour
         CurrentReason = string.Empty;
 
         // if we were drawing, finish out the current run
-        if (app.drainageTool.placementType != DrainageTool.PlacementType.None)
+        if (app.drainageTool.placementType != DrainPlan.PlacementType.None)
         {
             // Ending the run before the edit UI is hidden means a partly drawn run is completed
             // rather than left open.
@@ -561,7 +561,7 @@ public class InterfaceManager : MonoBehaviour
         HighlightHotkey(key);
     }
 
-    public void UpdateHotkeyVariant(KeyCode key, int variant, int total, bool active)
+    public void UpdateHotkeyVariant(KeyCode key, int variant, int total, bool active = true)
     {
         string k = key.ToString().ToUpper();
 

@@ -710,7 +710,7 @@ public class LinePropertiesManager : MonoBehaviour
 
         Vector3 panelPos = CalculateColorPickerPosition();
         panelPos.z = 0;
-        colorSelector.OpenColorPicker(panelPos, currentLC.lineRenderer.startColor, overrideMode: false);
+        colorSelector.OpenColorPicker(panelPos, currentLC.lineRenderer.startColor, overridePos: false);
         Color btnCol = currentLC.lineRenderer.startColor;
         ApplyButtonColors(LineColorButton, btnCol);
         var selectedCol = colorSelector.selectedCol;

@@ -211,7 +211,7 @@ public class OverlayLine : MonoBehaviour
 
         // Normal select flow
         if (tool.placementType == DrainPlan.PlacementType.None &&
-            app.selectionManager.currentMode == SelectionManager.Mode.SelectLine)
+            app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             app.linePropertiesManager.InitLineProperties(this);
             PlayClickFlash();

@@ -541,7 +541,7 @@ public class PropertiesScript : MonoBehaviour
         panScript.InteractingObj = cmproperties.gameObject;
         panScript.isObjectDragging = true;
         panScript.isPanning = false;
-        InterfaceManager.ExitMenu(z: false);
+        InterfaceManager.ExitMenu(false);
         
         cursorManager.Default();
         if (textscript != null)

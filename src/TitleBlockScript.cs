@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static Enums;
 
 public class TitleBlockScript : MonoBehaviour
 {
@@ -163,7 +162,7 @@ public class TitleBlockScript : MonoBehaviour
         UpdateTitleBlockHeight();
         // The legend relayout is needed only when it is docked to the title block, because its
         // position depends on the height set above.
-        if (legend != null && legend.CurrentDockState == Enums.DockState.Titleblock) legend.ScheduleLegendLayout();
+        if (legend != null && legend.CurrentDockState == LegendScript.LegendDockState.AboveTitleBlock) legend.ScheduleLegendLayout();
     }
 
 

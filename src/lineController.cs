@@ -472,7 +472,7 @@ public float lineThickness = 1;
             return Mathf.Infinity;
 
         // Ellipse: use the true parametric edge clearance regardless of normal
-        bool isEllipse = shape.OutlineShape == ShapeOutline.Shape.Circle ||
+        bool isEllipse = shape.OutlineShape == ShapeOutline.Shape.Circle_Open ||
                          shape.OutlineShape == ShapeOutline.Shape.Circle_Closed ||
                          shape.OutlineShape == ShapeOutline.Shape.HydroBrake;
 

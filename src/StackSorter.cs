@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// On an expandable style field (a CustomToggle): ContentParent holds the rows shown under the field
+/// while the toggle is on. The style editor adds the heights of the active rows when it stacks the
+/// fields.
+/// </summary>
+public class StackSorter : MonoBehaviour
+{
+    public GameObject ContentParent;
+
+    private Toggle toggle;
+
+    private void Awake()
+    {
+        toggle = GetComponent<Toggle>();
+    }
+
+    private void OnEnable()
+    {
+        if (toggle == null) return;
+        toggle.onValueChanged.AddListener(OnToggleChanged);
+        OnToggleChanged(toggle.isOn);
+    }
+
+    private void OnDisable()
+    {
+        if (toggle != null) toggle.onValueChanged.RemoveListener(OnToggleChanged);
+    }
+
+    private void OnToggleChanged(bool isOn)
+    {
+        if (ContentParent != null) ContentParent.SetActive(isOn);
+    }
+}

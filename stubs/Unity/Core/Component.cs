@@ -1,0 +1,118 @@
+// Stand-in for the Unity engine (Component, Behaviour, MonoBehaviour, ScriptableObject): written for this
+// project, not Unity's code. The lifecycle messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable,
+// OnDestroy) are called by Engine.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject go;
+        // lifecycle state kept by Engine
+        internal bool awoken, enabledCalled, started;
+
+        public GameObject gameObject => go;
+        public Transform transform => go?.tr;
+        public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
+        public string tag { get => go.tag; set => go.tag = value; }
+        public bool CompareTag(string tag) => go.CompareTag(tag);
+
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public Component GetComponent(Type type) => go.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => go.GetComponents(results);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => go.GetComponentsInChildren(includeInactive, result);
+        public void GetComponentsInChildren<T>(List<T> result) => go.GetComponentsInChildren(false, result);
+        public Component GetComponentInParent(Type type) => go.GetComponentInParent(type, false);
+        public Component GetComponentInChildren(Type type) => go.GetComponentInChildren(type, false);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
+        public T[] GetComponentsInParent<T>() => go.GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => go.GetComponentsInParent<T>(includeInactive);
+        public void SendMessage(string methodName) => go.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
+
+        /// <summary>A line of what the scene dump shows for this component, or null.</summary>
+        internal virtual string DumpInfo() => null;
+    }
+
+    public class Behaviour : Component
+    {
+        [SerializeField] bool m_Enabled = true;
+
+        public bool enabled
+        {
+            get => m_Enabled;
+            set
+            {
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                if (go != null) Engine.RefreshBehaviour(this);
+            }
+        }
+        public bool isActiveAndEnabled => m_Enabled && go != null && go.activeInHierarchy && !destroyed;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public bool useGUILayout { get; set; } = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (!go.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                return null;
+            }
+            return Coroutines.Start(this, routine);
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Call(this, methodName));
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+
+        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time, -1));
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => StartCoroutine(InvokeLater(methodName, time, repeatRate));
+        public void CancelInvoke() => Coroutines.StopInvokes(this, null);
+        public void CancelInvoke(string methodName) => Coroutines.StopInvokes(this, methodName);
+        public bool IsInvoking(string methodName) => Coroutines.IsInvoking(this, methodName);
+
+        IEnumerator InvokeLater(string methodName, float time, float repeat)
+        {
+            var mark = new Coroutines.InvokeMark(methodName);
+            yield return mark;
+            if (time > 0) yield return new WaitForSeconds(time); else yield return null;
+            do
+            {
+                Engine.Call(this, methodName);
+                if (repeat < 0) yield break;
+                yield return new WaitForSeconds(repeat);
+            } while (true);
+        }
+
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            so.name = "";
+            Engine.AddScriptableObject(so);
+            Engine.Call(so, "Awake");
+            Engine.Call(so, "OnEnable");
+            return so;
+        }
+    }
+}

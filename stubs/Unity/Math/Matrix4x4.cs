@@ -1,0 +1,407 @@
+// Stand-in for the Unity engine (UnityEngine maths types): written for this project, not Unity's code.
+namespace UnityEngine
+{
+    [System.Serializable]
+    public struct Matrix4x4 : System.IEquatable<Matrix4x4>, System.IFormattable
+    {
+        // Column-major storage, as in Unity: mRC is row R, column C.
+        public float m00, m10, m20, m30;
+        public float m01, m11, m21, m31;
+        public float m02, m12, m22, m32;
+        public float m03, m13, m23, m33;
+
+        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+        {
+            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
+            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
+            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
+            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
+        }
+
+        public float this[int row, int column]
+        {
+            get { return this[row + column * 4]; }
+            set { this[row + column * 4] = value; }
+        }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return m00;
+                    case 1: return m10;
+                    case 2: return m20;
+                    case 3: return m30;
+                    case 4: return m01;
+                    case 5: return m11;
+                    case 6: return m21;
+                    case 7: return m31;
+                    case 8: return m02;
+                    case 9: return m12;
+                    case 10: return m22;
+                    case 11: return m32;
+                    case 12: return m03;
+                    case 13: return m13;
+                    case 14: return m23;
+                    case 15: return m33;
+                    default: throw new System.IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: m00 = value; break;
+                    case 1: m10 = value; break;
+                    case 2: m20 = value; break;
+                    case 3: m30 = value; break;
+                    case 4: m01 = value; break;
+                    case 5: m11 = value; break;
+                    case 6: m21 = value; break;
+                    case 7: m31 = value; break;
+                    case 8: m02 = value; break;
+                    case 9: m12 = value; break;
+                    case 10: m22 = value; break;
+                    case 11: m32 = value; break;
+                    case 12: m03 = value; break;
+                    case 13: m13 = value; break;
+                    case 14: m23 = value; break;
+                    case 15: m33 = value; break;
+                    default: throw new System.IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+        }
+
+        public static Matrix4x4 zero
+        {
+            get { return new Matrix4x4(new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0)); }
+        }
+        public static Matrix4x4 identity
+        {
+            get { return new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1)); }
+        }
+
+        public bool isIdentity { get { return this == identity; } }
+
+        public Vector4 GetColumn(int index)
+        {
+            switch (index)
+            {
+                case 0: return new Vector4(m00, m10, m20, m30);
+                case 1: return new Vector4(m01, m11, m21, m31);
+                case 2: return new Vector4(m02, m12, m22, m32);
+                case 3: return new Vector4(m03, m13, m23, m33);
+                default: throw new System.IndexOutOfRangeException("Invalid column index!");
+            }
+        }
+        public Vector4 GetRow(int index)
+        {
+            switch (index)
+            {
+                case 0: return new Vector4(m00, m01, m02, m03);
+                case 1: return new Vector4(m10, m11, m12, m13);
+                case 2: return new Vector4(m20, m21, m22, m23);
+                case 3: return new Vector4(m30, m31, m32, m33);
+                default: throw new System.IndexOutOfRangeException("Invalid row index!");
+            }
+        }
+        public void SetColumn(int index, Vector4 column)
+        {
+            this[0, index] = column.x;
+            this[1, index] = column.y;
+            this[2, index] = column.z;
+            this[3, index] = column.w;
+        }
+        public void SetRow(int index, Vector4 row)
+        {
+            this[index, 0] = row.x;
+            this[index, 1] = row.y;
+            this[index, 2] = row.z;
+            this[index, 3] = row.w;
+        }
+        public Vector3 GetPosition() { return new Vector3(m03, m13, m23); }
+
+        public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
+        {
+            Matrix4x4 res;
+            res.m00 = lhs.m00 * rhs.m00 + lhs.m01 * rhs.m10 + lhs.m02 * rhs.m20 + lhs.m03 * rhs.m30;
+            res.m01 = lhs.m00 * rhs.m01 + lhs.m01 * rhs.m11 + lhs.m02 * rhs.m21 + lhs.m03 * rhs.m31;
+            res.m02 = lhs.m00 * rhs.m02 + lhs.m01 * rhs.m12 + lhs.m02 * rhs.m22 + lhs.m03 * rhs.m32;
+            res.m03 = lhs.m00 * rhs.m03 + lhs.m01 * rhs.m13 + lhs.m02 * rhs.m23 + lhs.m03 * rhs.m33;
+
+            res.m10 = lhs.m10 * rhs.m00 + lhs.m11 * rhs.m10 + lhs.m12 * rhs.m20 + lhs.m13 * rhs.m30;
+            res.m11 = lhs.m10 * rhs.m01 + lhs.m11 * rhs.m11 + lhs.m12 * rhs.m21 + lhs.m13 * rhs.m31;
+            res.m12 = lhs.m10 * rhs.m02 + lhs.m11 * rhs.m12 + lhs.m12 * rhs.m22 + lhs.m13 * rhs.m32;
+            res.m13 = lhs.m10 * rhs.m03 + lhs.m11 * rhs.m13 + lhs.m12 * rhs.m23 + lhs.m13 * rhs.m33;
+
+            res.m20 = lhs.m20 * rhs.m00 + lhs.m21 * rhs.m10 + lhs.m22 * rhs.m20 + lhs.m23 * rhs.m30;
+            res.m21 = lhs.m20 * rhs.m01 + lhs.m21 * rhs.m11 + lhs.m22 * rhs.m21 + lhs.m23 * rhs.m31;
+            res.m22 = lhs.m20 * rhs.m02 + lhs.m21 * rhs.m12 + lhs.m22 * rhs.m22 + lhs.m23 * rhs.m32;
+            res.m23 = lhs.m20 * rhs.m03 + lhs.m21 * rhs.m13 + lhs.m22 * rhs.m23 + lhs.m23 * rhs.m33;
+
+            res.m30 = lhs.m30 * rhs.m00 + lhs.m31 * rhs.m10 + lhs.m32 * rhs.m20 + lhs.m33 * rhs.m30;
+            res.m31 = lhs.m30 * rhs.m01 + lhs.m31 * rhs.m11 + lhs.m32 * rhs.m21 + lhs.m33 * rhs.m31;
+            res.m32 = lhs.m30 * rhs.m02 + lhs.m31 * rhs.m12 + lhs.m32 * rhs.m22 + lhs.m33 * rhs.m32;
+            res.m33 = lhs.m30 * rhs.m03 + lhs.m31 * rhs.m13 + lhs.m32 * rhs.m23 + lhs.m33 * rhs.m33;
+            return res;
+        }
+
+        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
+        {
+            Vector4 res;
+            res.x = lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w;
+            res.y = lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w;
+            res.z = lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w;
+            res.w = lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w;
+            return res;
+        }
+
+        public Vector3 MultiplyPoint(Vector3 point)
+        {
+            Vector3 res;
+            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
+            w = 1F / w;
+            res.x *= w;
+            res.y *= w;
+            res.z *= w;
+            return res;
+        }
+        public Vector3 MultiplyPoint3x4(Vector3 point)
+        {
+            Vector3 res;
+            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+            return res;
+        }
+        public Vector3 MultiplyVector(Vector3 vector)
+        {
+            Vector3 res;
+            res.x = m00 * vector.x + m01 * vector.y + m02 * vector.z;
+            res.y = m10 * vector.x + m11 * vector.y + m12 * vector.z;
+            res.z = m20 * vector.x + m21 * vector.y + m22 * vector.z;
+            return res;
+        }
+
+        public static Matrix4x4 Scale(Vector3 vector)
+        {
+            Matrix4x4 m = zero;
+            m.m00 = vector.x;
+            m.m11 = vector.y;
+            m.m22 = vector.z;
+            m.m33 = 1F;
+            return m;
+        }
+        public static Matrix4x4 Translate(Vector3 vector)
+        {
+            Matrix4x4 m = identity;
+            m.m03 = vector.x;
+            m.m13 = vector.y;
+            m.m23 = vector.z;
+            return m;
+        }
+        public static Matrix4x4 Rotate(Quaternion q)
+        {
+            float x = q.x * 2.0F, y = q.y * 2.0F, z = q.z * 2.0F;
+            float xx = q.x * x, yy = q.y * y, zz = q.z * z;
+            float xy = q.x * y, xz = q.x * z, yz = q.y * z;
+            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
+
+            Matrix4x4 m;
+            m.m00 = 1.0f - (yy + zz); m.m10 = xy + wz; m.m20 = xz - wy; m.m30 = 0.0F;
+            m.m01 = xy - wz; m.m11 = 1.0f - (xx + zz); m.m21 = yz + wx; m.m31 = 0.0F;
+            m.m02 = xz + wy; m.m12 = yz - wx; m.m22 = 1.0f - (xx + yy); m.m32 = 0.0F;
+            m.m03 = 0.0F; m.m13 = 0.0F; m.m23 = 0.0F; m.m33 = 1.0F;
+            return m;
+        }
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            Matrix4x4 m = Rotate(q);
+            m.m00 *= s.x; m.m10 *= s.x; m.m20 *= s.x;
+            m.m01 *= s.y; m.m11 *= s.y; m.m21 *= s.y;
+            m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
+            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
+            return m;
+        }
+        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
+
+        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
+        {
+            Matrix4x4 m = identity;
+            float deltax = right - left, deltay = top - bottom, deltaz = zFar - zNear;
+            m.m00 = 2.0F / deltax;
+            m.m03 = -(right + left) / deltax;
+            m.m11 = 2.0F / deltay;
+            m.m13 = -(top + bottom) / deltay;
+            m.m22 = -2.0F / deltaz;
+            m.m23 = -(zFar + zNear) / deltaz;
+            return m;
+        }
+        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+        {
+            Matrix4x4 m = zero;
+            float cotangent = 1.0F / Mathf.Tan(fov * Mathf.Deg2Rad * 0.5F);
+            float deltaZ = zNear - zFar;
+            m.m00 = cotangent / aspect;
+            m.m11 = cotangent;
+            m.m22 = (zFar + zNear) / deltaZ;
+            m.m23 = 2.0F * zNear * zFar / deltaZ;
+            m.m32 = -1.0F;
+            return m;
+        }
+        public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
+        {
+            return TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
+        }
+
+        public float determinant { get { return Determinant(this); } }
+        public static float Determinant(Matrix4x4 m)
+        {
+            double a0 = (double)m.m00 * m.m11 - (double)m.m01 * m.m10;
+            double a1 = (double)m.m00 * m.m12 - (double)m.m02 * m.m10;
+            double a2 = (double)m.m00 * m.m13 - (double)m.m03 * m.m10;
+            double a3 = (double)m.m01 * m.m12 - (double)m.m02 * m.m11;
+            double a4 = (double)m.m01 * m.m13 - (double)m.m03 * m.m11;
+            double a5 = (double)m.m02 * m.m13 - (double)m.m03 * m.m12;
+            double b0 = (double)m.m20 * m.m31 - (double)m.m21 * m.m30;
+            double b1 = (double)m.m20 * m.m32 - (double)m.m22 * m.m30;
+            double b2 = (double)m.m20 * m.m33 - (double)m.m23 * m.m30;
+            double b3 = (double)m.m21 * m.m32 - (double)m.m22 * m.m31;
+            double b4 = (double)m.m21 * m.m33 - (double)m.m23 * m.m31;
+            double b5 = (double)m.m22 * m.m33 - (double)m.m23 * m.m32;
+            return (float)(a0 * b5 - a1 * b4 + a2 * b3 + a3 * b2 - a4 * b1 + a5 * b0);
+        }
+
+        public Matrix4x4 inverse { get { return Inverse(this); } }
+        public static Matrix4x4 Inverse(Matrix4x4 m)
+        {
+            Matrix4x4 r;
+            Inverse3DAffineOrFull(m, out r);
+            return r;
+        }
+        public static bool Inverse3DAffine(Matrix4x4 input, ref Matrix4x4 result)
+        {
+            Matrix4x4 r;
+            bool ok = Inverse3DAffineOrFull(input, out r);
+            result = r;
+            return ok;
+        }
+        private static bool Inverse3DAffineOrFull(Matrix4x4 m, out Matrix4x4 r)
+        {
+            double a0 = (double)m.m00 * m.m11 - (double)m.m01 * m.m10;
+            double a1 = (double)m.m00 * m.m12 - (double)m.m02 * m.m10;
+            double a2 = (double)m.m00 * m.m13 - (double)m.m03 * m.m10;
+            double a3 = (double)m.m01 * m.m12 - (double)m.m02 * m.m11;
+            double a4 = (double)m.m01 * m.m13 - (double)m.m03 * m.m11;
+            double a5 = (double)m.m02 * m.m13 - (double)m.m03 * m.m12;
+            double b0 = (double)m.m20 * m.m31 - (double)m.m21 * m.m30;
+            double b1 = (double)m.m20 * m.m32 - (double)m.m22 * m.m30;
+            double b2 = (double)m.m20 * m.m33 - (double)m.m23 * m.m30;
+            double b3 = (double)m.m21 * m.m32 - (double)m.m22 * m.m31;
+            double b4 = (double)m.m21 * m.m33 - (double)m.m23 * m.m31;
+            double b5 = (double)m.m22 * m.m33 - (double)m.m23 * m.m32;
+            double det = a0 * b5 - a1 * b4 + a2 * b3 + a3 * b2 - a4 * b1 + a5 * b0;
+            if (det == 0.0 || double.IsNaN(det) || double.IsInfinity(det))
+            {
+                r = zero;
+                return false;
+            }
+            double inv = 1.0 / det;
+            r.m00 = (float)((m.m11 * b5 - m.m12 * b4 + m.m13 * b3) * inv);
+            r.m01 = (float)((-m.m01 * b5 + m.m02 * b4 - m.m03 * b3) * inv);
+            r.m02 = (float)((m.m31 * a5 - m.m32 * a4 + m.m33 * a3) * inv);
+            r.m03 = (float)((-m.m21 * a5 + m.m22 * a4 - m.m23 * a3) * inv);
+            r.m10 = (float)((-m.m10 * b5 + m.m12 * b2 - m.m13 * b1) * inv);
+            r.m11 = (float)((m.m00 * b5 - m.m02 * b2 + m.m03 * b1) * inv);
+            r.m12 = (float)((-m.m30 * a5 + m.m32 * a2 - m.m33 * a1) * inv);
+            r.m13 = (float)((m.m20 * a5 - m.m22 * a2 + m.m23 * a1) * inv);
+            r.m20 = (float)((m.m10 * b4 - m.m11 * b2 + m.m13 * b0) * inv);
+            r.m21 = (float)((-m.m00 * b4 + m.m01 * b2 - m.m03 * b0) * inv);
+            r.m22 = (float)((m.m30 * a4 - m.m31 * a2 + m.m33 * a0) * inv);
+            r.m23 = (float)((-m.m20 * a4 + m.m21 * a2 - m.m23 * a0) * inv);
+            r.m30 = (float)((-m.m10 * b3 + m.m11 * b1 - m.m12 * b0) * inv);
+            r.m31 = (float)((m.m00 * b3 - m.m01 * b1 + m.m02 * b0) * inv);
+            r.m32 = (float)((-m.m30 * a3 + m.m31 * a1 - m.m32 * a0) * inv);
+            r.m33 = (float)((m.m20 * a3 - m.m21 * a1 + m.m22 * a0) * inv);
+            return true;
+        }
+
+        public Matrix4x4 transpose { get { return Transpose(this); } }
+        public static Matrix4x4 Transpose(Matrix4x4 m)
+        {
+            return new Matrix4x4(m.GetRow(0), m.GetRow(1), m.GetRow(2), m.GetRow(3));
+        }
+
+        public Vector3 lossyScale
+        {
+            get
+            {
+                Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
+                Vector3 s = new Vector3(c0.magnitude, c1.magnitude, c2.magnitude);
+                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0) s.x = -s.x;
+                return s;
+            }
+        }
+
+        public Quaternion rotation
+        {
+            get
+            {
+                Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
+                float sx = c0.magnitude, sy = c1.magnitude, sz = c2.magnitude;
+                if (sx < Vector3.kEpsilon || sy < Vector3.kEpsilon || sz < Vector3.kEpsilon) return Quaternion.identity;
+                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0) sx = -sx;
+                c0 /= sx; c1 /= sy; c2 /= sz;
+                return Quaternion.FromRotationMatrix(c0.x, c1.x, c2.x, c0.y, c1.y, c2.y, c0.z, c1.z, c2.z);
+            }
+        }
+
+        public bool ValidTRS()
+        {
+            if (m30 != 0 || m31 != 0 || m32 != 0 || m33 != 1) return false;
+            return Mathf.Abs(determinant) > 1e-20f;
+        }
+
+        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
+        {
+            return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1)
+                && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
+        }
+        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
+
+        public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
+        public bool Equals(Matrix4x4 other)
+        {
+            return GetColumn(0).Equals(other.GetColumn(0)) && GetColumn(1).Equals(other.GetColumn(1))
+                && GetColumn(2).Equals(other.GetColumn(2)) && GetColumn(3).Equals(other.GetColumn(3));
+        }
+        public override int GetHashCode()
+        {
+            return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+        }
+
+        public override string ToString() { return ToString(null, null); }
+        public string ToString(string format) { return ToString(format, null); }
+        public string ToString(string format, System.IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format)) format = "F5";
+            if (formatProvider == null) formatProvider = Mathf.InvariantFormat;
+            var sb = new System.Text.StringBuilder();
+            for (int row = 0; row < 4; row++)
+            {
+                for (int col = 0; col < 4; col++)
+                {
+                    if (col > 0) sb.Append('\t');
+                    sb.Append(Mathf.FormatComponent(this[row, col], format, formatProvider));
+                }
+                sb.Append('\n');
+            }
+            return sb.ToString();
+        }
+    }
+}
