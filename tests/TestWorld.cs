@@ -1,0 +1,34 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A bare scene for the leaf scripts: camera, EventSystem and an overlay canvas.</summary>
+public static class TestWorld
+{
+    public static Canvas Minimal()
+    {
+        Engine.Reset();
+        Kit.Reset();
+        Screen.SetResolution(1920, 1080, false);
+        var cam = new GameObject("Main Camera").AddComponent<Camera>();
+        cam.tag = "MainCamera";
+        cam.orthographic = true;
+        cam.transform.position = new Vector3(0, 0, -10);
+        new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
+        var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        Engine.RunFrame();
+        return canvas;
+    }
+
+    public static string TempDir()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "drainage-tests", Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+}
