@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using TMPro;
 using UnityEngine;
 
@@ -20,22 +21,75 @@ public class MenuManager : MonoBehaviour
     /// <summary>File name of the last exported PDF.</summary>
     public string ExportName;
 
+    /// <summary>The per-drawing tools and managers, a WorkspaceContext on its root; copied for each drawing.</summary>
+    [Header("Workspace")]
+    public GameObject workspaceTemplate;
+    public Transform workspaceParent;
+    public WorkspaceContext currentWorkspace;
+
     private void Awake()
     {
         if (app == null)
             app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>Creates a new drawing workspace and binds it to the hub.</summary>
-    public void CreateDrawing()
+    private IEnumerator Start()
     {
-        throw new NotImplementedException("MenuManager.CreateDrawing: creating and binding a drawing workspace (issue 3).");
+        // UpdateManager.Start stores a file passed on the command line; it is opened once every
+        // Start has run.
+        yield return null;
+        if (!PlayerPrefs.HasKey("PendingFilePath"))
+            yield break;
+        string path = PlayerPrefs.GetString("PendingFilePath");
+        PlayerPrefs.DeleteKey("PendingFilePath");
+        PlayerPrefs.Save();
+        LoadRecentDrawing(new string[] { path });
     }
 
-    /// <summary>Opens the drawing saved at paths[0].</summary>
+    /// <summary>Creates a new "Untitled" drawing workspace and binds it to the hub.</summary>
+    public void CreateDrawing()
+    {
+        OpenWorkspace("Untitled");
+    }
+
+    /// <summary>Opens the drawing saved at paths[0] into a new workspace.</summary>
     public void LoadRecentDrawing(string[] paths)
     {
-        throw new NotImplementedException("MenuManager.LoadRecentDrawing: opening a saved drawing into a workspace (issues 3 and 8).");
+        if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
+            return;
+
+        string path = paths[0];
+        if (!File.Exists(path))
+        {
+            app.prompt.SendPrompt($"Drawing not found: {path}");
+            return;
+        }
+
+        var ctx = OpenWorkspace(Path.GetFileNameWithoutExtension(path));
+        ctx.save.LoadDrawing(path);
+    }
+
+    /// <summary>Replaces the current workspace with a copy of the template named drawingName and binds it.</summary>
+    private WorkspaceContext OpenWorkspace(string drawingName)
+    {
+        if (currentWorkspace != null)
+        {
+            app.ClearCanvasScripts();
+            // Inactive at once, so scene lookups this frame no longer find the old tools.
+            currentWorkspace.gameObject.SetActive(false);
+            Destroy(currentWorkspace.gameObject);
+        }
+
+        GameObject drawing = Instantiate(workspaceTemplate, workspaceParent);
+        drawing.name = drawingName;
+        currentWorkspace = drawing.GetComponent<WorkspaceContext>();
+        app.BindCanvasScripts(currentWorkspace);
+
+        currentWorkspace.drawingManager.Drawing = drawing;
+        currentWorkspace.drawingManager.GetDrawingInfo();
+        if (Drawingnametext != null)
+            Drawingnametext.SetTextWithoutNotify(drawingName);
+        return currentWorkspace;
     }
 
     /// <summary>Leaves export mode and restores the drawing's overlay and UI.</summary>

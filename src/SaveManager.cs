@@ -168,4 +168,10 @@ public class SaveManager : MonoBehaviour
     {
         throw new NotImplementedException("SaveManager.SaveDrawingAlgorithm is issue 8.");
     }
+
+    /// <summary>Rebuilds the drawing saved at path into this (empty) workspace.</summary>
+    public void LoadDrawing(string path)
+    {
+        throw new NotImplementedException("SaveManager.LoadDrawing is issue 8.");
+    }
 }
