@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -68,13 +69,29 @@ public static class Device
         Engine.RunFrame();
     }
 
-    /// <summary>Clicks the middle of the object at that path (its rect through its canvas's camera).</summary>
+    /// <summary>
+    /// Clicks the middle of the object at that path (its rect through its canvas's camera). When
+    /// something else is on top there, the press, release and click go to the object itself.
+    /// </summary>
     public static void Press(string path)
     {
         var go = GameObject.Find(path);
         if (go == null) { Output.WriteLine("press: no active object " + path); return; }
         Vector2 p = ScreenPoint(go);
-        Click(p.x, p.y);
+        Move(p.x, p.y);
+        var hits = new System.Collections.Generic.List<RaycastResult>();
+        var data = new PointerEventData(EventSystem.current) { position = p, button = PointerEventData.InputButton.Left };
+        EventSystem.current.RaycastAll(data, hits);
+        if (hits.Count > 0 && hits[0].gameObject.transform.IsChildOf(go.transform))
+        {
+            Click(p.x, p.y);
+            return;
+        }
+        data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+        Engine.RunFrame();
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+        Engine.RunFrame();
     }
 
     public static Vector2 ScreenPoint(GameObject go)

@@ -63,6 +63,11 @@ public static class SceneBuilder
         Kit.Reset();
         Screen.SetResolution(1920, 1080, false);
         Kit.WorkspaceTypes = new HashSet<Type>(WorkspaceScripts) { typeof(PenCanvas), typeof(WorkspaceContext) };
+        Kit.Runtime = new HashSet<string>
+        {
+            "DrainageTool.currentRun", "DrainagePreviewHandler.ghostInstance", "DrainagePreviewHandler.arrowInstance",
+            "DrainageFeature.Obj", "PanScript.InteractingObj", "ObjectSelectManager.selected",
+        };
 
         var roots = new List<GameObject>();
         GameObject Root(string name, params Type[] types)
@@ -97,11 +102,17 @@ public static class SceneBuilder
 
         Hub = Kit.Obj("UIServiceHub", canvasGo.transform).AddComponent<UIServiceHub>();
         var scripts = new List<Component> { Hub };
+        var scene = new SceneContext { UI = canvasGo.transform, Hub = Hub, Library = Library, Camera = MainCamera, Scripts = scripts };
+        ShellScene.Build(scene);
+        DrainsScene.Build(scene);
+        PanelsScene.Build(scene);
+        ExportScene.Build(scene);
+
+        // Whatever no group above placed sits on its own object, docked along the screen's top edge.
         int slot = 0;
-        foreach (var t in SceneScripts)
+        foreach (var t in SceneScripts.Where(t => !scripts.Any(c => c.GetType() == t)))
         {
             var go = Kit.Obj(t.Name, canvasGo.transform);
-            // Panels dock along the screen's top edge, clear of the drawing.
             Kit.Place(go, 0f, 1f, 20 + (slot % 40) * 47, -10 - (slot / 40) * 47, 40, 40);
             slot++;
             scripts.Add(go.AddComponent(t));
@@ -130,14 +141,37 @@ public static class SceneBuilder
         }
     }
 
+    /// <summary>What each group of the scene is built with.</summary>
+    public sealed class SceneContext
+    {
+        /// <summary>The screen-space overlay canvas holding the program's UI.</summary>
+        public Transform UI;
+        public UIServiceHub Hub;
+        public StyleLibrary Library;
+        public Camera Camera;
+        /// <summary>Every program script placed in the scene or a prefab: Fill runs over them once all exist.</summary>
+        public List<Component> Scripts;
+
+        /// <summary>Adds a program script to an object and registers it.</summary>
+        public T Add<T>(GameObject go) where T : Component
+        {
+            var c = go.AddComponent<T>();
+            Scripts.Add(c);
+            return c;
+        }
+    }
+
     static GameObject BuildWorkspaceTemplate(List<Component> scripts)
     {
+        // One drawing: a world-space canvas (DrainageTool needs the Canvas on its own object) holding
+        // the per-drawing tools and managers. PanScript moves this root to pan; GridManager snaps
+        // relative to it.
         var root = Kit.Prefab("Workspace");
         var canvas = root.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.WorldSpace;
         canvas.worldCamera = MainCamera;
         root.AddComponent<GraphicRaycaster>();
-        Kit.Place(root, 0.5f, 0.5f, 0, 0, 10000, 10000);
+        Kit.Place(root, 0.5f, 0.5f, 0, 0, 5000, 5000);
         var ctx = root.AddComponent<WorkspaceContext>();
         foreach (var t in WorkspaceScripts) scripts.Add(root.AddComponent(t));
 
@@ -145,6 +179,39 @@ public static class SceneBuilder
         Kit.Stretch(pen.gameObject);
         pen.color = Color.white;
         scripts.Add(pen.gameObject.AddComponent<PenCanvas>());
+
+        var grid = root.GetComponent<GridManager>();
+        var sheet = Kit.Obj("DrawingArea", root.transform);
+        Kit.Place(sheet, 0.5f, 0.5f, 0, 0, grid.SquareSize * grid.SquaresX, grid.SquareSize * grid.SquaresY);
+        grid.gridVisual = Kit.Image("Grid", sheet.transform).gameObject;
+        Kit.Stretch(grid.gridVisual);
+        var background = Kit.Image("Background", sheet.transform);
+        background.gameObject.SetActive(false);
+        grid.overlayImage = background;
+        var overlay = Kit.Add<RawImage>("OverlayImage", sheet.transform);
+        overlay.raycastTarget = false;
+        overlay.gameObject.SetActive(false);
+        root.GetComponent<DrawingManager>().overlayImage = overlay;
+        root.GetComponent<DrawingManager>().Drawing = root;
+
+        var pan = root.GetComponent<PanScript>();
+        pan.canvasArea = pen.rectTransform;
+        pan.drawingArea = (RectTransform)sheet.transform;
+        pan.zoomSelect = Kit.Image("ZoomSelect", root.transform).gameObject;
+        pan.zoomSelect.SetActive(false);
+
+        var tool = root.GetComponent<DrainageTool>();
+        tool.dotparent = Kit.Obj("Dots", root.transform).transform;
+        tool.lineparent = Kit.Obj("Lines", root.transform).transform;
+        tool.DefectParent = Kit.Obj("Labels", root.transform).transform;
+        var save = root.GetComponent<SaveManager>();
+        save.DotParent = tool.dotparent;
+        save.LineParent = tool.lineparent;
+
+        var cursor = root.GetComponent<CursorManager>();
+        cursor.cursorImage = Kit.Image("WorldCursor", root.transform);
+        cursor.worldCursor = cursor.cursorImage.rectTransform;
+        scripts.Add(cursor.cursorImage.gameObject.AddComponent<MouseScaler>());
 
         foreach (var f in typeof(WorkspaceContext).GetFields())
             f.SetValue(ctx, root.GetComponentInChildren(f.FieldType, true));

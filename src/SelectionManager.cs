@@ -158,7 +158,7 @@ public class SelectionManager : MonoBehaviour
         }
 
         // Any pan swaps the select icon to the move sprite. SelectTool puts it back.
-        if (app.panScript.isPanning)
+        if (app.panScript != null && app.panScript.isPanning)
         {
             SetMoving();
         }

@@ -1,0 +1,63 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void Start_ReturnMakesAnUntitledDrawingBoundToTheHub()
+    {
+        var hub = TestScene.Start(newDrawing: false);
+        Assert.False(hub.HasContext);
+        Assert.Null(GameObject.Find("Drawings/Untitled"));
+
+        Device.Key(KeyCode.Return);
+        Engine.RunFrames(3);
+
+        var drawing = GameObject.Find("Drawings/Untitled");
+        Assert.NotNull(drawing);
+        Assert.True(hub.HasContext);
+        Assert.True(GlobalRefs.IsReady);
+        Assert.Same(hub.drainageTool, GlobalRefs.DrainageTool);
+        foreach (Component tool in new Component[] { hub.drainageTool, hub.panScript, hub.gridManager, hub.penCanvas, hub.cursor, hub.saveManager, hub.actionManager, hub.chambersManager })
+            Assert.True(tool.transform.IsChildOf(drawing.transform), tool.GetType().Name);
+        Assert.Equal("Untitled", hub.drawingManager.FileName);
+        Assert.True(hub.drawingManager.isDefault);
+        Assert.Equal("Untitled", hub.menuManager.Drawingnametext.text);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Start_EnterMakesOneDrawingAndANewDrawingReplacesTheBoundOne()
+    {
+        var hub = TestScene.Start();
+        var first = hub.drainageTool;
+        Device.Key(KeyCode.Return);   // NewDrawingManager listens once per enable
+        Assert.Same(first, hub.drainageTool);
+
+        hub.menuManager.CreateDrawing();
+        Engine.RunFrames(2);
+        Assert.True(first == null);  // the old workspace is gone
+        Assert.NotSame(first, hub.drainageTool);
+        Assert.Single(GameObject.Find("Drawings").GetComponentsInChildren<WorkspaceContext>());
+        Assert.Same(hub.drainageTool, GlobalRefs.DrainageTool);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Start_ANarrowWindowSwitchesToTheCompactLayout()
+    {
+        var hub = TestScene.Start();
+        var im = hub.interfaceManager;
+        Assert.True(im.defaultTabs.activeSelf);
+
+        Device.Execute("size 1000 1000");
+        Engine.RunFrames(2);
+        Assert.True(im.compactTabs.activeSelf);
+        Assert.False(im.defaultTabs.activeSelf);
+
+        Device.Execute("size 1920 1080");
+        Engine.RunFrames(2);
+        Assert.True(im.defaultTabs.activeSelf);
+        TestScene.NoErrors();
+    }
+}
