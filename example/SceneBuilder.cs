@@ -127,6 +127,7 @@ public static class SceneBuilder
         Kit.Fill(Hub, HubWorkspaceFields);
         foreach (var c in scripts.Where(c => c != Hub)) Kit.Fill(c);
 
+        Hub.gameObject.AddComponent<PromptEcho>().prompt = scripts.OfType<MessagePromptScript>().First();
         foreach (var r in roots) r.SetActive(true);
     }
 
@@ -212,6 +213,11 @@ public static class SceneBuilder
         cursor.cursorImage = Kit.Image("WorldCursor", root.transform);
         cursor.worldCursor = cursor.cursorImage.rectTransform;
         scripts.Add(cursor.cursorImage.gameObject.AddComponent<MouseScaler>());
+
+        var scene = new SceneContext { UI = UICanvas.transform, Hub = Hub, Library = Library, Camera = MainCamera, Scripts = scripts };
+        DrawingScene.Build(scene, root);
+        ShapesScene.Build(scene, root);
+        PlotsScene.Build(scene, root);
 
         foreach (var f in typeof(WorkspaceContext).GetFields())
             f.SetValue(ctx, root.GetComponentInChildren(f.FieldType, true));
