@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Runs device lines, one command a line:
 ///   move X Y | down B | up B | click X Y | key NAME | hold NAME | release NAME | type TEXT
-///   press PATH | size W H | frames N | wait SECONDS | dump | quit
+///   scroll STEPS | press PATH | size W H | frames N | wait SECONDS | dump | quit
 /// Coordinates are screen pixels from the bottom-left; B is left, right or middle (or 0, 1, 2);
 /// NAME is a KeyCode name. Each command runs the frames it needs (a click: down and up in two frames).
 /// </summary>
@@ -35,6 +35,7 @@ public static class Device
             case "hold": Input.SetKey(Parse(rest), true); Engine.RunFrame(); break;
             case "release": Input.SetKey(Parse(rest), false); Engine.RunFrame(); break;
             case "type": Input.AddText(rest); Engine.RunFrame(); break;
+            case "scroll": Input.SetScroll(F(args[0])); Engine.RunFrame(); break;
             case "press": Press(rest); break;
             case "size": Screen.SetResolution((int)F(args[0]), (int)F(args[1]), false); Engine.RunFrames(2); break;
             case "frames": Engine.RunFrames(int.Parse(args[0])); break;

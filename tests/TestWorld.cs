@@ -25,6 +25,10 @@ public static class TestWorld
         return canvas;
     }
 
+    /// <summary>Vectors equal within a hundredth (Unity's == is approximate; Equals is exact).</summary>
+    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
+        Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected} but got {actual}");
+
     public static string TempDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "drainage-tests", Path.GetRandomFileName());

@@ -323,7 +323,7 @@ namespace UnityEngine
             line.Append(go.tr.GetPath());
             if (!go.activeSelf) { w.WriteLine(line.Append(" [inactive]").ToString()); return; }
             var p = go.tr.position;
-            line.Append(FormattableString.Invariant($" pos=({p.x:0.##},{p.y:0.##})"));
+            line.Append(FormattableString.Invariant($" pos=({Math.Round(p.x, 2) + 0.0},{Math.Round(p.y, 2) + 0.0})"));
             if (go.tr is RectTransform rt)
             {
                 var s = rt.rect.size;
