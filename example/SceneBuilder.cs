@@ -186,7 +186,9 @@ public static class SceneBuilder
         Kit.Place(sheet, 0.5f, 0.5f, 0, 0, grid.SquareSize * grid.SquaresX, grid.SquareSize * grid.SquaresY);
         grid.gridVisual = Kit.Image("Grid", sheet.transform).gameObject;
         Kit.Stretch(grid.gridVisual);
+        // The background only holds the sprite; the adjustable picture (fitted to the sheet) shows it.
         var background = Kit.Image("Background", sheet.transform);
+        background.color = Color.clear;
         background.gameObject.SetActive(false);
         grid.overlayImage = background;
         var overlay = Kit.Add<RawImage>("OverlayImage", sheet.transform);

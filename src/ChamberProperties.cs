@@ -369,14 +369,14 @@ public class ChamberProperties : MonoBehaviour
         if (isSetHighlight) return;
 
         app.panScript.InteractingObj = gameObject;
-        app.objectSelectManager.Selected = gameObject;
 
-        // Dimension tool handling
+        // Dimension tool handling: the chamber is an end of the dimension, not a selection.
         if (app.dimTool.isDimensionTool)
         {
             app.dimTool.AddDimension(gameObject, tag);
             return;
         }
+        app.objectSelectManager.Selected = gameObject;
 
         if (app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
@@ -704,13 +704,11 @@ public class ChamberProperties : MonoBehaviour
         foreach (var ch in affectedChambers)
             initialPositions[ch.code] = ch.transform.localPosition;
 
-        app.panScript.InteractingObj = gameObject;
-
         HideRefs();
         app.drainageTool.ChamberMoving = true;
-        // Deselect runs after InteractingObj is set, so it clears it again when the current mode
-        // is select.
         Deselect();
+        // Set after Deselect, which releases InteractingObj, so the drag is not taken for a pan.
+        app.panScript.InteractingObj = gameObject;
         ClearOverlays();
 
         // set cursor grid snapping

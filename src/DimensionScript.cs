@@ -1,16 +1,28 @@
 using System;
+using System.Globalization;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// A dimension group: the measured line between two ends with its text label (Text), and undo
-/// snapshots of its save data.
+/// snapshots of its save data. The ends are shown while the dimension tool is on; a click on one
+/// starts a new dimension there.
 /// </summary>
-public class DimensionScript : MonoBehaviour
+public class DimensionScript : MonoBehaviour, IPointerClickHandler
 {
     /// <summary>The label object; its Image is the label's highlight background.</summary>
     public GameObject Text;
     /// <summary>"Before" snapshot (SaveDimension) for the next RecordEditAction.</summary>
     public string prevData;
+
+    [Header("Parts")]
+    public RectTransform StartPoint;
+    public RectTransform EndPoint;
+    /// <summary>The measured line, in the group's local space.</summary>
+    public LineRenderer Line;
+    /// <summary>Distance of the label from the line.</summary>
+    public float labelOffset = 8f;
 
     private UIServiceHub app;
 
@@ -19,10 +31,80 @@ public class DimensionScript : MonoBehaviour
         app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
+    /// <summary>
+    /// Puts the ends at two world positions: the ends turn across the line, the label sits beside
+    /// its middle reading along it, and shows the length in metres (one grid square a metre).
+    /// </summary>
+    public void SetEnds(Vector3 start, Vector3 end)
+    {
+        StartPoint.position = start;
+        EndPoint.position = end;
+        Vector3 a = StartPoint.localPosition, b = EndPoint.localPosition;
+        Line.useWorldSpace = false;
+        Line.positionCount = 2;
+        Line.SetPositions(new[] { a, b });
+
+        float angle = b == a ? 0f : Mathf.Atan2(b.y - a.y, b.x - a.x) * Mathf.Rad2Deg;
+        StartPoint.localRotation = EndPoint.localRotation = Quaternion.Euler(0f, 0f, angle);
+        // The label is turned by half a turn when the line points left, so it never reads upside down.
+        float labelAngle = angle > 90f || angle <= -90f ? angle + 180f : angle;
+        Text.transform.localRotation = Quaternion.Euler(0f, 0f, labelAngle);
+        Text.transform.localPosition = (a + b) * 0.5f + Quaternion.Euler(0f, 0f, labelAngle) * Vector3.up * labelOffset;
+
+        Text.GetComponent<TMP_InputField>().text = FormatMetres(Vector3.Distance(start, end));
+        Text.GetComponent<TextInputScript>().UpdateSize();
+    }
+
+    /// <summary>A world distance as metres with two decimals, e.g. "3.50m".</summary>
+    public string FormatMetres(float distance)
+    {
+        return (distance / app.gridManager.SquareSize).ToString("F2", CultureInfo.InvariantCulture) + "m";
+    }
+
+    public void SetPointsVisible(bool visible)
+    {
+        StartPoint.gameObject.SetActive(visible);
+        EndPoint.gameObject.SetActive(visible);
+    }
+
+    /// <summary>A click on an end while the dimension tool is on starts or finishes a dimension there.</summary>
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        GameObject end = eventData.pointerPressRaycast.gameObject;
+        if (!app.dimTool.isDimensionTool || (end != StartPoint.gameObject && end != EndPoint.gameObject)) return;
+        app.dimTool.AddDimension(end, end.tag);
+    }
+
     /// <summary>The dimension as JSON (used for undo snapshots and the drawing file).</summary>
     public string SaveDimension()
     {
-        throw new NotImplementedException("DimensionScript.SaveDimension is issue 11.");
+        TMP_InputField input = Text.GetComponent<TMP_InputField>();
+        var data = new DimensionData
+        {
+            start = transform.localPosition + StartPoint.localPosition,
+            end = transform.localPosition + EndPoint.localPosition,
+            text = input.text,
+            labelPosition = Text.transform.localPosition,
+            fontSize = input.textComponent.fontSize,
+            fontStyle = input.textComponent.fontStyle,
+            textColour = input.textComponent.color,
+            highlightColour = Text.GetComponent<UnityEngine.UI.Image>().color
+        };
+        return JsonUtility.ToJson(data);
+    }
+
+    /// <summary>The save data of a dimension; the ends are in the dimension parent's space.</summary>
+    [Serializable]
+    public class DimensionData
+    {
+        public Vector3 start;
+        public Vector3 end;
+        public string text;
+        public Vector3 labelPosition;
+        public float fontSize;
+        public FontStyles fontStyle;
+        public Color textColour;
+        public Color highlightColour;
     }
 
     /// <summary>

@@ -1142,7 +1142,7 @@ public class DrainageTool : MonoBehaviour
 
     public void MoveDot(ChamberProperties dot)
     {
-        if (app.selectionManager.currentMode != SelectionManager.Mode.None) return;
+        if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
 
         if (!dot.ChamberBlind)
         {

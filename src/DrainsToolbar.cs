@@ -623,8 +623,8 @@ public class DrainsToolbar : MonoBehaviour
 
     public void SetChamberPrompts(ChamberProperties chamber, bool showChamberPropertiesPrompt)
     {
-        // Only show prompts when hovering a real chamber AND in PlacementType.Chamber
-        if (!chamber || app.drainageTool.placementType != DrainPlan.PlacementType.Chamber)
+        // Only show prompts when hovering a real chamber while nothing is being placed
+        if (!chamber || app.drainageTool.placementType != DrainPlan.PlacementType.None)
             return;
 
         app.quickPromptScript?.HideAllPrompts();
@@ -669,6 +669,9 @@ public class DrainsToolbar : MonoBehaviour
 
     void SyncUIToggles()
     {
+        if (!app.drainageTool)
+            return;
+
         bool continueOn = app.drainageTool.continuePlaceMode;
         bool lineOn = app.drainageTool.createLine;
         bool squareOn = app.drainageTool.snapToSquare;

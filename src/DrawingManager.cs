@@ -77,8 +77,8 @@ public class DrawingManager : MonoBehaviour
             RectTransform rt = overlayImage.GetComponent<RectTransform>();
 
             // A rect under one unit or a scale at or below 0.01 counts as unusable and resets the
-            // image. A mirrored image has a negative scale, so it also falls into this reset.
-            if (rt.rect.width < 1f || rt.rect.height < 1f || rt.localScale.x <= 0.01f || rt.localScale.y <= 0.01f)
+            // image; a mirrored image (negative scale) is judged by its size.
+            if (rt.rect.width < 1f || rt.rect.height < 1f || Mathf.Abs(rt.localScale.x) <= 0.01f || Mathf.Abs(rt.localScale.y) <= 0.01f)
             {
                 Debug.Log("[Overlay] Detected broken image rect or scale after layout — forcing reset.");
                 overlayManager.ResetImage();

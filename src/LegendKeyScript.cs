@@ -185,7 +185,7 @@ public class LegendKeyScript : MonoBehaviour
             GameObject listChild = legendscript.LegendList[i];
             if (UIChild.gameObject != listChild)
             {
-                UIChild.SetSiblingIndex(listChild.transform.GetSiblingIndex());
+                listChild.transform.SetSiblingIndex(i);
             }
         }
     }

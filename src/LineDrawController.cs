@@ -1,15 +1,39 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// A free line drawn with the shape tool ("LineShape"): its point objects (each with a
 /// LinePointScript), the LineRenderer through them, colour, width, line type, loop, draw order and
-/// undo snapshots of its save data.
+/// undo snapshots of its save data. The renderer works in the line's local space, so the line
+/// follows a pan. A segment button lies along each segment: a click selects the line (points and
+/// highlighted segments shown, style editor opened), a drag moves it. In add mode each click on the
+/// pen canvas appends a point until Enter, Escape or a right click.
 /// </summary>
 public class LineDrawController : MonoBehaviour
 {
+    /// <summary>The line as saved in the drawing file and in undo snapshots; positions are local.</summary>
+    [Serializable]
+    public class LineShapeData
+    {
+        public string code;
+        public string objTag;
+        public Vector3 position;
+        public List<Vector3> points = new List<Vector3>();
+        public List<bool> curvePoints = new List<bool>();
+        public bool islooped;
+        public bool splineMode;
+        public Color colour;
+        public float width;
+        public string lineType;
+        public bool lineVisible;
+        public int sortingOrder;
+    }
+
     private static readonly System.Random codeRandom = new System.Random();
 
     [Header("Identity")]
@@ -21,10 +45,18 @@ public class LineDrawController : MonoBehaviour
     public List<GameObject> Points = new List<GameObject>();
     public LineRenderer lr;
     public bool islooped;
+    /// <summary>Curve points bend as Catmull-Rom splines instead of Bezier curves.</summary>
+    public bool splineMode;
+    public int curveSmoothness = 10;
     /// <summary>The next click on the pen canvas adds a point to this line.</summary>
     public bool addMode;
+    public GameObject PointPrefab;
     /// <summary>The per-segment edit buttons, made by RebuildLineButtons.</summary>
     [SerializeField] private List<GameObject> lineButtons = new List<GameObject>();
+
+    [Header("Segment buttons")]
+    public Color buttonHighlight = new Color(0.16f, 0.46f, 0.84f, 0.35f);
+    public float minButtonWidth = 6f;
 
     [Header("Style")]
     public Color currentColor = Color.black;
@@ -38,11 +70,71 @@ public class LineDrawController : MonoBehaviour
     public string prevLineShapeData;
 
     private UIServiceHub app;
+    private bool selected;
+    private bool adding;
+    private bool moving;
+    private Vector3 grabOffset;
 
     private void Awake()
     {
         app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
         if (lr == null) lr = GetComponent<LineRenderer>();
+    }
+
+    private void Update()
+    {
+        if (!addMode)
+        {
+            if (adding) EndAddMode();
+            return;
+        }
+        if (!adding)
+        {
+            adding = true;
+            app.cursor.SetGridCursor(CursorManager.Mode.Add, 100, true, true, CursorManager.FollowMode.Snapped);
+        }
+
+        LineCurveManager.GeneratePreviewLine(Points, true, app.cursor, app.shapeTool.previewLine, splineMode,
+            curveSmoothness, true, IsCurve);
+        if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButtonDown(1))
+        {
+            addMode = false;
+            EndAddMode();
+            return;
+        }
+        if (!app.shapeTool.CanvasClicked) return;
+
+        AddPoint(app.gridManager.GetMouseWorldPos(false, true), splineMode);
+        UpdateLRButtons(0f);
+        SetAllPoints(true);
+        RecordEditAction("[Line] Add Point");
+    }
+
+    private void EndAddMode()
+    {
+        adding = false;
+        app.shapeTool.previewLine.positionCount = 0;
+        app.cursor.Default();
+    }
+
+    /// <summary>Whether a point object is a curve point (the test LineCurveManager takes).</summary>
+    public static bool IsCurve(GameObject point)
+    {
+        LinePointScript script = point.GetComponent<LinePointScript>();
+        return script != null && script.IsCurvePoint;
+    }
+
+    /// <summary>Appends a point at a world position and returns it; the renderer is not redrawn.</summary>
+    public LinePointScript AddPoint(Vector3 worldPosition, bool curve)
+    {
+        GameObject go = Instantiate(PointPrefab, transform);
+        go.name = "Point_" + Points.Count;
+        go.transform.position = worldPosition;
+        LinePointScript point = go.GetComponent<LinePointScript>();
+        point.linedrawscript = this;
+        point.IsCurvePoint = curve;
+        Points.Add(go);
+        return point;
     }
 
     /// <summary>prefix, a dash and length random letters or digits, e.g. "LineShape-aB3...".</summary>
@@ -148,30 +240,149 @@ public class LineDrawController : MonoBehaviour
         }
     }
 
-    /// <summary>Shows or hides the per-segment edit buttons.</summary>
+    /// <summary>
+    /// Shows or hides the highlight of the per-segment buttons. Hidden buttons stay clickable, so
+    /// a deselected line can be selected again.
+    /// </summary>
     public void SetAllButtons(bool visible)
     {
         foreach (GameObject button in lineButtons)
         {
-            if (button != null) button.SetActive(visible);
+            if (button != null) button.GetComponent<Image>().color = visible ? buttonHighlight : Color.clear;
         }
     }
 
-    /// <summary>Recreates the per-point and per-segment buttons (after cloning or loading).</summary>
+    /// <summary>
+    /// Recreates the per-segment buttons (after cloning or loading, and when the points change):
+    /// one along each segment, the closing one included when looped, below the points.
+    /// </summary>
     public void RebuildLineButtons()
     {
-        throw new NotImplementedException("LineDrawController.RebuildLineButtons is issue 10.");
+        foreach (GameObject button in lineButtons)
+        {
+            if (button != null) Destroy(button);
+        }
+        lineButtons.Clear();
+
+        int segments = islooped && Points.Count >= 3 ? Points.Count : Points.Count - 1;
+        float width = Mathf.Max(lr != null ? lr.startWidth : 0f, minButtonWidth);
+        for (int i = 0; i < segments; i++)
+        {
+            Vector3 a = transform.InverseTransformPoint(Points[i].transform.position);
+            Vector3 b = transform.InverseTransformPoint(Points[(i + 1) % Points.Count].transform.position);
+            var go = new GameObject("Segment_" + i, typeof(RectTransform), typeof(Image), typeof(EventTrigger));
+            var rect = (RectTransform)go.transform;
+            rect.SetParent(transform, false);
+            rect.SetAsFirstSibling();
+            rect.localPosition = (a + b) * 0.5f;
+            rect.sizeDelta = new Vector2((b - a).magnitude, width);
+            rect.localRotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(b.y - a.y, b.x - a.x) * Mathf.Rad2Deg);
+            go.GetComponent<Image>().color = selected ? buttonHighlight : Color.clear;
+
+            var trigger = go.GetComponent<EventTrigger>();
+            AddTrigger(trigger, EventTriggerType.PointerClick, OnButtonClick);
+            AddTrigger(trigger, EventTriggerType.BeginDrag, OnButtonBeginDrag);
+            AddTrigger(trigger, EventTriggerType.Drag, d => { if (moving) transform.position = app.shapeTool.MovePosition(grabOffset); });
+            AddTrigger(trigger, EventTriggerType.EndDrag, OnButtonEndDrag);
+            lineButtons.Add(go);
+        }
     }
 
+    private static void AddTrigger(EventTrigger trigger, EventTriggerType type, UnityEngine.Events.UnityAction<BaseEventData> call)
+    {
+        var entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(call);
+        trigger.triggers.Add(entry);
+    }
+
+    /// <summary>Selects the line as a click on its first segment button does (used for a fresh duplicate).</summary>
     public void setFirstButtonSelected()
     {
-        throw new NotImplementedException("LineDrawController.setFirstButtonSelected is issue 10.");
+        Select(true);
     }
 
     /// <summary>Redraws the renderer through the points (curves and loop included) and the buttons after delay seconds.</summary>
     public void UpdateLRButtons(float delay)
     {
-        throw new NotImplementedException("LineDrawController.UpdateLRButtons is issue 10.");
+        if (delay > 0f && isActiveAndEnabled)
+        {
+            StartCoroutine(RedrawAfter(delay));
+            return;
+        }
+        RedrawLine();
+        RebuildLineButtons();
+    }
+
+    private IEnumerator RedrawAfter(float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        RedrawLine();
+        RebuildLineButtons();
+    }
+
+    /// <summary>Puts the renderer through the points now (the buttons are left as they are).</summary>
+    public void RedrawLine()
+    {
+        List<Vector3> positions = LineCurveManager.ProcessCurveLogic(Points, islooped, splineMode, curveSmoothness, IsCurve);
+        lr.positionCount = positions.Count;
+        for (int i = 0; i < positions.Count; i++)
+            lr.SetPosition(i, transform.InverseTransformPoint(positions[i]));
+    }
+
+    // ====================== Selection and moving ======================
+
+    /// <summary>Makes this the selected line: its points and segment highlights show; openEditor opens the style editor on it.</summary>
+    public void Select(bool openEditor)
+    {
+        app.shapeTool.SelectObject(gameObject);
+        selected = true;
+        SetAllPoints(true);
+        SetAllButtons(true);
+        if (openEditor && app.ShapeEditor != null) app.ShapeEditor.SendShape(gameObject);
+    }
+
+    /// <summary>
+    /// Hides the points and highlights, and the style editor when it shows this line or one of its
+    /// points; clears the selection if it is this.
+    /// </summary>
+    public void Deselect()
+    {
+        if (this == null) return;
+        selected = false;
+        if (app.objectSelectManager != null && app.objectSelectManager.Selected == gameObject) app.objectSelectManager.Selected = null;
+        foreach (GameObject point in Points)
+        {
+            if (point != null) point.GetComponent<LinePointScript>().SetHighlight(false);
+        }
+        SetAllPoints(false);
+        SetAllButtons(false);
+        GameObject shown = app.ShapeEditor != null ? app.ShapeEditor.CurrentShape : null;
+        if (shown != null && (shown == gameObject || shown.transform.parent == transform)) app.ShapeEditor.HideShapeEditor();
+    }
+
+    private void OnButtonClick(BaseEventData data)
+    {
+        var pointer = (PointerEventData)data;
+        if (pointer.button != PointerEventData.InputButton.Left || pointer.dragging || app.shapeTool.DrawMode) return;
+        Select(true);
+    }
+
+    private void OnButtonBeginDrag(BaseEventData data)
+    {
+        var pointer = (PointerEventData)data;
+        moving = pointer.button == PointerEventData.InputButton.Left && !app.shapeTool.DrawMode;
+        if (!moving) return;
+        prevLineShapeData = SaveLineShapeData();
+        grabOffset = app.shapeTool.BeginMove(gameObject, pointer.pressPosition);
+        if (app.ShapeEditor != null) app.ShapeEditor.HideShapeEditor();
+    }
+
+    private void OnButtonEndDrag(BaseEventData data)
+    {
+        if (!moving) return;
+        moving = false;
+        app.shapeTool.EndMove(gameObject);
+        RecordEditAction("[Line] Move");
     }
 
     // ====================== Save data and undo ======================
@@ -179,7 +390,25 @@ public class LineDrawController : MonoBehaviour
     /// <summary>The line as JSON (used for undo snapshots and the drawing file).</summary>
     public string SaveLineShapeData()
     {
-        throw new NotImplementedException("LineDrawController.SaveLineShapeData is issue 10.");
+        var data = new LineShapeData
+        {
+            code = code,
+            objTag = gameObject.tag,
+            position = transform.localPosition,
+            islooped = islooped,
+            splineMode = splineMode,
+            colour = currentColor,
+            width = lr.startWidth,
+            lineType = currentLineType,
+            lineVisible = lr.enabled,
+            sortingOrder = sortingOrder
+        };
+        foreach (GameObject point in Points)
+        {
+            data.points.Add(point.transform.localPosition);
+            data.curvePoints.Add(IsCurve(point));
+        }
+        return JsonUtility.ToJson(data);
     }
 
     /// <summary>Records a Create action with the line's current data.</summary>

@@ -1,18 +1,28 @@
-using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
-/// A point of a free line (tag "LineShapePoint"): selection, curve flag and deletion. Its owner
-/// line is linedrawscript.
+/// A point of a free line (tag "LineShapePoint"): selection, curve flag, moving and deletion. Its
+/// owner line is linedrawscript. A click selects it (and its line) and opens the style editor on
+/// it; a drag moves it on the grid.
 /// </summary>
-public class LinePointScript : MonoBehaviour
+public class LinePointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public LineDrawController linedrawscript;
     /// <summary>The line bends through this point as a Bezier curve instead of a corner.</summary>
     public bool IsCurvePoint;
 
+    [Header("Colours")]
+    public Color normalColour = Color.white;
+    public Color selectedColour = new Color(0.16f, 0.46f, 0.84f, 1f);
+
+    private UIServiceHub app;
+    private bool moving;
+
     private void Awake()
     {
+        app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
         if (linedrawscript == null) linedrawscript = GetComponentInParent<LineDrawController>();
     }
 
@@ -22,7 +32,55 @@ public class LinePointScript : MonoBehaviour
     /// </summary>
     public void Select(bool openEditor, bool exclusive)
     {
-        throw new NotImplementedException("LinePointScript.Select is issue 10.");
+        if (exclusive && linedrawscript != null)
+        {
+            foreach (GameObject point in linedrawscript.Points)
+            {
+                if (point != null && point != gameObject) point.GetComponent<LinePointScript>().SetHighlight(false);
+            }
+        }
+        gameObject.SetActive(true);
+        SetHighlight(true);
+        app.tb.currentLinePoint = gameObject;
+        if (openEditor && app.ShapeEditor != null) app.ShapeEditor.SendShape(gameObject);
+    }
+
+    /// <summary>Colours the point as selected or not.</summary>
+    public void SetHighlight(bool on)
+    {
+        GetComponent<Image>().color = on ? selectedColour : normalColour;
+    }
+
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        if (eventData.button != PointerEventData.InputButton.Left || eventData.dragging || app.shapeTool.DrawMode) return;
+        if (linedrawscript != null) linedrawscript.Select(false);
+        Select(true, true);
+    }
+
+    public void OnBeginDrag(PointerEventData eventData)
+    {
+        moving = linedrawscript != null && eventData.button == PointerEventData.InputButton.Left && !app.shapeTool.DrawMode;
+        if (!moving) return;
+        linedrawscript.prevLineShapeData = linedrawscript.SaveLineShapeData();
+        app.shapeTool.BeginMove(gameObject, eventData.pressPosition);
+        if (app.ShapeEditor != null) app.ShapeEditor.HideShapeEditor();
+    }
+
+    public void OnDrag(PointerEventData eventData)
+    {
+        if (!moving) return;
+        transform.position = app.shapeTool.MovePosition(Vector3.zero);
+        linedrawscript.RedrawLine();
+    }
+
+    public void OnEndDrag(PointerEventData eventData)
+    {
+        if (!moving) return;
+        moving = false;
+        app.shapeTool.EndMove(gameObject);
+        linedrawscript.UpdateLRButtons(0f);
+        linedrawscript.RecordEditAction("[Line] Move Point");
     }
 
     /// <summary>Makes the point a curve point and redraws the line.</summary>
@@ -39,15 +97,46 @@ public class LinePointScript : MonoBehaviour
         if (linedrawscript != null) linedrawscript.UpdateLRButtons(0f);
     }
 
-    /// <summary>False when the curve could not be kept on this point, so the editor closes.</summary>
+    /// <summary>
+    /// A curve needs a point on each side: the line must have three points and, unless it is
+    /// looped, this must not be an end. Otherwise the point goes back to a corner, a prompt says
+    /// why and the result is false, so the editor closes.
+    /// </summary>
     public bool setBezierCheck()
     {
-        throw new NotImplementedException("LinePointScript.setBezierCheck is issue 10.");
+        if (linedrawscript == null) return false;
+        var points = linedrawscript.Points;
+        int index = points.IndexOf(gameObject);
+        if (points.Count >= 3 && (linedrawscript.islooped || (index > 0 && index < points.Count - 1))) return true;
+
+        RemoveBezierCurve();
+        app.prompt.SendPrompt("A curve needs a point on each side", true);
+        return false;
     }
 
-    /// <summary>Removes the point from its line (with undo) and redraws the line.</summary>
+    /// <summary>
+    /// Removes the point from its line (with undo) and redraws the line. A line left with one
+    /// point is deleted as a whole; one left with two points is no longer looped.
+    /// </summary>
     public void DeletePoint()
     {
-        throw new NotImplementedException("LinePointScript.DeletePoint is issue 10.");
+        LineDrawController line = linedrawscript;
+        if (line == null)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        if (line.Points.Count <= 2)
+        {
+            line.handleDelete();
+            return;
+        }
+
+        line.prevLineShapeData = line.SaveLineShapeData();
+        line.Points.Remove(gameObject);
+        Destroy(gameObject);
+        if (line.Points.Count < 3) line.islooped = false;
+        line.UpdateLRButtons(0f);
+        line.RecordEditAction("[Line] Delete Point");
     }
 }

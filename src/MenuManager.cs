@@ -92,10 +92,40 @@ public class MenuManager : MonoBehaviour
         return currentWorkspace;
     }
 
+    /// <summary>The top bar's Export button: enters export mode, or leaves it (the button reads "Exit" then).</summary>
+    public void ToggleExportMode()
+    {
+        if (app.exportManager.gameObject.activeSelf)
+            ExitExportMode();
+        else
+            EnterExportMode();
+    }
+
+    /// <summary>
+    /// Shows the export sheet over the drawing with the legend (built from the drawing unless the
+    /// user already edited it) and the title block, and the context view in the top bar.
+    /// </summary>
+    public void EnterExportMode()
+    {
+        if (currentWorkspace == null)
+            return;
+
+        app.interfaceManager.ExitEditMode();
+        app.interfaceManager.ExitMenu();
+        app.exportManager.gameObject.SetActive(true);
+        // The legend's OnEnable lays the overlay out on the sheet (ExportModeManager.RefreshOverlayLayout).
+        DrawingOverlay.SetActive(true);
+        app.legendScript.ConfigureLegend();
+        app.interfaceManager.setContextView(true, "Export | Frame the drawing in the sheet");
+    }
+
     /// <summary>Leaves export mode and restores the drawing's overlay and UI.</summary>
     public void ExitExportMode()
     {
-        throw new NotImplementedException("MenuManager.ExitExportMode: leaving export mode (issue 13).");
+        app.exportManager.RestoreOverlay();
+        app.exportManager.gameObject.SetActive(false);
+        DrawingOverlay.SetActive(false);
+        app.interfaceManager.setContextView(false);
     }
 
     /// <summary>Ends the program after the delay (used once an update relaunch has started).</summary>

@@ -424,6 +424,7 @@ public class PDFExporter : MonoBehaviour
         }
         catch (Exception e)
         {
+            app.exportManager.legendGLG.enabled = true;
             app.menuManager.ExitExportMode();
             Debug.LogWarning($"PDF generation failed: {e.Message}");
             if (app.prompt != null)

@@ -1,5 +1,9 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Threading.Tasks;
+using PDFtoImage;
+using SkiaSharp;
 using UnityEngine;
 
 /// <summary>
@@ -9,10 +13,43 @@ public static class PDFImporter
 {
     /// <summary>
     /// Renders the first page of the PDF at path at dpi and hands the texture to onDone, or null on
-    /// failure. showProgress shows the progress prompt while it works.
+    /// failure. showProgress shows the progress prompt while it works; after a failure it stays up
+    /// with the failure for the caller to hide.
     /// </summary>
     public static IEnumerator ConvertPDFToTextureCoroutine(string path, int dpi, bool showProgress, Action<Texture2D> onDone)
     {
-        throw new NotImplementedException("PDFImporter.ConvertPDFToTextureCoroutine is issue 12.");
+        if (showProgress) ProgressPrompt.SafeShow("Importing PDF", 0.1f, "Rendering the first page...");
+
+        // The page is rendered and encoded off the main thread; frames go on meanwhile.
+        Task<byte[]> render = Task.Run(() =>
+        {
+#pragma warning disable CA1416 // the package renders on the desktop platforms this program runs on
+            using (SKBitmap page = Conversion.ToImage(File.ReadAllBytes(path), 0, null, new RenderOptions(Dpi: dpi)))
+#pragma warning restore CA1416
+            using (SKData png = page.Encode(SKEncodedImageFormat.Png, 100))
+                return png.ToArray();
+        });
+        while (!render.IsCompleted)
+            yield return null;
+
+        Texture2D texture = null;
+        if (render.IsFaulted)
+        {
+            Debug.LogWarning($"[PDFImporter] Could not render {path}: {render.Exception.GetBaseException().Message}");
+        }
+        else
+        {
+            if (showProgress) ProgressPrompt.SafeUpdate(0.9f, "Loading the page...");
+            yield return null;
+            texture = new Texture2D(2, 2) { name = Path.GetFileName(path) };
+            texture.LoadImage(render.Result);
+        }
+
+        if (showProgress)
+        {
+            if (texture != null) ProgressPrompt.SafeHide();
+            else ProgressPrompt.SafeUpdate(0f, "Failed to convert the PDF.");
+        }
+        onDone(texture);
     }
 }

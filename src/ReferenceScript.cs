@@ -26,6 +26,9 @@ public class ReferenceScript : MonoBehaviour
     [HideInInspector] public string prevReferenceText;
     [HideInInspector] public bool hasPrevSnapshot;
 
+    [Header("Layout")]
+    public float padding = 4f;
+
     /// <summary>Gives the label the global text style: size, colour, bold/italic/underline and highlight.</summary>
     public void ApplyGlobalTextStyle(GlobalTextSettings settings)
     {
@@ -67,34 +70,86 @@ public class ReferenceScript : MonoBehaviour
         hasPrevSnapshot = true;
     }
 
-    /// <summary>Rebuilds the label text from size, material and length.</summary>
+    /// <summary>
+    /// Rebuilds the label text from size (shown with Ø), material and length, leaving out the
+    /// empty parts, and shows the label only when it has text. forceHardEdge fits the label to its
+    /// text at once; otherwise the fit waits for the end of the frame, once the text is laid out.
+    /// </summary>
     public void UpdateReferences(bool forceHardEdge)
     {
-        throw new NotImplementedException("ReferenceScript.UpdateReferences: pipe reference text (issue 6).");
+        var parts = new System.Collections.Generic.List<string>();
+        if (!string.IsNullOrEmpty(Size)) parts.Add(Size + "\u00d8");
+        if (!string.IsNullOrEmpty(Material)) parts.Add(Material);
+        if (!string.IsNullOrEmpty(Length)) parts.Add(Length);
+
+        PipeReference.SetTextWithoutNotify(string.Join(" ", parts));
+        PipeReference.gameObject.SetActive(parts.Count > 0);
+
+        if (forceHardEdge || !gameObject.activeInHierarchy)
+            UpdateOverlay();
+        else
+            StartCoroutine(UpdateOverlayAtEndOfFrame());
     }
 
-    /// <summary>Commits an edit of the label text (and records it for undo).</summary>
+    System.Collections.IEnumerator UpdateOverlayAtEndOfFrame()
+    {
+        yield return new WaitForEndOfFrame();
+        UpdateOverlay();
+    }
+
+    /// <summary>
+    /// Commits an edit of the label: the text is rebuilt and every part that changed since the
+    /// snapshot is recorded for undo as an "Edit Pipe Reference" action (the pipe's code, the part's
+    /// name as fieldType, its text before and after). The snapshot is then cleared.
+    /// </summary>
     public void OnInputFieldEndEdit(bool forceHardEdge)
     {
-        throw new NotImplementedException("ReferenceScript.OnInputFieldEndEdit: committing a reference edit (issues 6 and 7).");
+        UpdateReferences(forceHardEdge);
+        if (!hasPrevSnapshot)
+            return;
+
+        hasPrevSnapshot = false;
+        var line = GetComponentInParent<lineController>();
+        RecordPart(line, "Size", prevSize, Size);
+        RecordPart(line, "Material", prevMaterial, Material);
+        RecordPart(line, "Length", prevLength, Length);
+        if (line != null && (prevSize != Size || prevMaterial != Material || prevLength != Length))
+            FindFirstObjectByType<UIServiceHub>().saveManager.hasUnsavedChanges = true;
+    }
+
+    static void RecordPart(lineController line, string part, string before, string after)
+    {
+        if ((before ?? "") == (after ?? "") || line == null)
+            return;
+
+        var payload = new ActionManager.TextPayload { objectCode = line.code, prevText = before, newText = after, fieldType = part };
+        ActionManager.Instance.AddAction("Edit Pipe Reference", ActionManager.ActionType.Reference, JsonUtility.ToJson(payload), "LineReference");
     }
 
     /// <summary>Commits a pending edit before the pipe is deleted, so it can be undone.</summary>
     public void CommitReferenceBeforeDelete()
     {
-        throw new NotImplementedException("ReferenceScript.CommitReferenceBeforeDelete: committing a reference edit (issues 6 and 7).");
+        if (hasPrevSnapshot)
+            OnInputFieldEndEdit(true);
     }
 
-    /// <summary>Switches the label's editing state when its pipe is deselected.</summary>
+    /// <summary>
+    /// Ends the label's editing when its pipe is deselected: the text can no longer be typed in,
+    /// and the label stays on the plan only if it has text.
+    /// </summary>
     public void ToggleReference()
     {
-        throw new NotImplementedException("ReferenceScript.ToggleReference: reference label state (issue 6).");
+        if (PipeReference.isFocused)
+            PipeReference.DeactivateInputField();
+        PipeReference.interactable = false;
+        PipeReference.gameObject.SetActive(!string.IsNullOrEmpty(PipeReference.text));
     }
 
-    /// <summary>Fits the label's overlay to its text after a style change.</summary>
+    /// <summary>Fits the label's box to its text, with the padding of the other labels around it.</summary>
     public void UpdateOverlay()
     {
-        throw new NotImplementedException("ReferenceScript.UpdateOverlay: reference label layout (issue 7).");
+        Vector2 preferred = PipeReference.textComponent.GetPreferredValues(PipeReference.text);
+        ((RectTransform)PipeReference.transform).sizeDelta = preferred + new Vector2(padding, padding * 0.5f);
     }
 
     /// <summary>Records a text style change of the label for undo.</summary>

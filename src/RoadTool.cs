@@ -19,6 +19,24 @@ public class RoadTool : MonoBehaviour
     [SerializeField] private RoadShape currentShape;
     [SerializeField] private Toolbar.RoadStyle currentStyle;
 
+    /// <summary>The road tile copied for each piece; its sprite is set per shape and style.</summary>
+    [Header("Prefabs")]
+    public GameObject RoadPrefab;
+    /// <summary>One sprite per style and shape, at index style * 5 + shape.</summary>
+    public Sprite[] RoadSprites;
+    /// <summary>Parent of the placed road pieces.</summary>
+    public Transform RoadParent;
+    /// <summary>Degrees a Q (left) or E (right) press turns the piece being placed.</summary>
+    public float rotationStep = 45f;
+
+    private RoadScript road;
+    private UIServiceHub app;
+
+    private void Awake()
+    {
+        app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
+    }
+
     public void StraightRoad(int style)
     {
         StartRoad(RoadShape.Straight, style);
@@ -55,12 +73,52 @@ public class RoadTool : MonoBehaviour
 
         currentShape = shape;
         currentStyle = (Toolbar.RoadStyle)style;
-        BeginPlacement();
+        BeginPlacement(0f);
     }
 
     /// <summary>Puts a piece of currentShape in currentStyle on the cursor, to be rotated and placed by click.</summary>
-    private void BeginPlacement()
+    private void BeginPlacement(float angle)
     {
-        throw new NotImplementedException("RoadTool placement (" + currentShape + ", " + currentStyle + ") is issue 11.");
+        if (road != null) Destroy(road.gameObject);
+        road = Instantiate(RoadPrefab, RoadParent).GetComponent<RoadScript>();
+        road.SetPiece(currentShape, currentStyle, RoadSprites[(int)currentStyle * 5 + (int)currentShape]);
+        road.transform.SetPositionAndRotation(app.cursor.worldCursor.position, Quaternion.Euler(0f, 0f, angle));
+        // The piece takes no pointer while it follows the cursor, so the click reaches the canvas.
+        road.GetComponent<CanvasGroup>().blocksRaycasts = false;
+    }
+
+    /// <summary>
+    /// While a piece is on the cursor: it follows the grid cursor, Q and E turn it, a click places
+    /// it (recorded) and puts the next piece of the same shape on the cursor, Enter or Escape ends.
+    /// </summary>
+    private void Update()
+    {
+        if (road == null) return;
+
+        if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Escape))
+        {
+            Destroy(road.gameObject);
+            road = null;
+            app.interfaceManager.ExitEditMode();
+            return;
+        }
+
+        road.transform.position = app.cursor.worldCursor.position;
+        if (Input.GetKeyDown(KeyCode.Q)) road.transform.Rotate(0f, 0f, rotationStep);
+        if (Input.GetKeyDown(KeyCode.E)) road.transform.Rotate(0f, 0f, -rotationStep);
+
+        if (Input.GetMouseButtonDown(0) && app.penCanvas.ishovering)
+        {
+            RoadScript placed = road;
+            road = null;
+            placed.GetComponent<CanvasGroup>().blocksRaycasts = true;
+            placed.code = "Road-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            placed.prevRoadState = placed.saveRoadData();
+            if (ActionManager.Instance != null)
+                ActionManager.Instance.AddAction("[Road] Create", ActionManager.ActionType.Create, placed.prevRoadState, placed.gameObject.tag);
+            app.saveManager.hasUnsavedChanges = true;
+            app.helpText.HighlightPrompt(app.helpText.LeftMouseButton, true);
+            BeginPlacement(placed.transform.eulerAngles.z);
+        }
     }
 }

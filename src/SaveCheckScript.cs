@@ -29,9 +29,9 @@ public class SaveCheckScript : MonoBehaviour
         if (app.saveCheckScript == null)
             return;
 
-        // No unsaved changes or an empty drawing answers false at once, without showing the
-        // prompt.
-        if (!app.saveManager.hasUnsavedChanges)
+        // No open drawing, no unsaved changes or an empty drawing answers false at once, without
+        // showing the prompt.
+        if (app.saveManager == null || !app.saveManager.hasUnsavedChanges)
         {
             onUserChoice?.Invoke(false);
             return;

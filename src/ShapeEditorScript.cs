@@ -1605,6 +1605,7 @@ public class ShapeEditorScript : MonoBehaviour
                     ActionManager.Instance.AddAction("[Shape] Delete Shape", ActionManager.ActionType.Delete,
                         shapeScript.SaveShapeData(), "Shape");
                 Destroy(CurrentShape.gameObject);
+                HideShapeEditor();
             }
         }
 

@@ -1,15 +1,35 @@
 using System;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
 /// A square, circle or placed asset ("Shape" / "Asset" objects): its fill (Infil) and outline
 /// colours, outline on or off, position lock, draw order, and undo snapshots of its save data.
 /// The outline is the optional outline object, or else the UI Outline effect on the fill.
+/// A click selects it (transform box and style editor); a drag moves it unless it is locked.
 /// </summary>
-public class ShapeScript : MonoBehaviour
+public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
+    /// <summary>The shape as saved in the drawing file and in undo snapshots; position is local.</summary>
+    [Serializable]
+    public class ShapeData
+    {
+        public string code;
+        public string objTag;
+        public string shapeName;
+        public Vector3 position;
+        public Vector2 size;
+        public float rotation;
+        public Color infilColour;
+        public Color outlineColour;
+        public bool outlineVisible;
+        public float outlineThickness;
+        public bool isLocked;
+        public int sortingOrder;
+    }
+
     private static readonly System.Random codeRandom = new System.Random();
 
     [Header("Identity")]
@@ -32,6 +52,8 @@ public class ShapeScript : MonoBehaviour
     public string prevShapeData;
 
     private UIServiceHub app;
+    private bool moving;
+    private Vector3 grabOffset;
 
     private void Awake()
     {
@@ -125,14 +147,31 @@ public class ShapeScript : MonoBehaviour
         if (outline != null) outline.SetActive(visible);
     }
 
+    /// <summary>
+    /// The stroke width: how far the outline object reaches past the fill on each side, or the
+    /// distance of the Outline effect.
+    /// </summary>
     public float GetOutlineThickness()
     {
-        throw new NotImplementedException("ShapeScript.GetOutlineThickness is issue 10.");
+        if (outline != null) return ((RectTransform)outline.transform).offsetMax.x;
+        Outline effect = GetInfilOutline();
+        return effect != null ? effect.effectDistance.x : 0f;
     }
 
     public void SetOutlineThickness(float thickness)
     {
-        throw new NotImplementedException("ShapeScript.SetOutlineThickness is issue 10.");
+        if (outline != null)
+        {
+            var rect = (RectTransform)outline.transform;
+            rect.offsetMin = new Vector2(-thickness, -thickness);
+            rect.offsetMax = new Vector2(thickness, thickness);
+        }
+        else
+        {
+            Outline effect = GetInfilOutline();
+            if (effect != null) effect.effectDistance = new Vector2(thickness, -thickness);
+        }
+        MarkUnsaved();
     }
 
     private Outline GetInfilOutline()
@@ -152,21 +191,73 @@ public class ShapeScript : MonoBehaviour
         isLocked = false;
     }
 
-    // ====================== Custom shape points (transform box pads) ======================
+    // ====================== Selection and moving ======================
 
-    public void SelectPoint(GameObject point)
+    /// <summary>Makes this the selected object: its transform box shows and the style editor opens on it.</summary>
+    public void Select()
     {
-        throw new NotImplementedException("ShapeScript.SelectPoint is issue 10.");
+        app.shapeTool.SelectObject(gameObject);
+        if (TransformBox != null) TransformBox.gameObject.SetActive(true);
+        if (app.ShapeEditor != null) app.ShapeEditor.SendShape(gameObject);
     }
 
+    /// <summary>Hides the transform box, and the style editor when it shows this shape; clears the selection if it is this.</summary>
+    public void Deselect()
+    {
+        if (this == null) return;
+        if (TransformBox != null) TransformBox.gameObject.SetActive(false);
+        if (app.objectSelectManager != null && app.objectSelectManager.Selected == gameObject) app.objectSelectManager.Selected = null;
+        if (app.ShapeEditor != null && app.ShapeEditor.CurrentShape == gameObject) app.ShapeEditor.HideShapeEditor();
+    }
+
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        if (eventData.button != PointerEventData.InputButton.Left || eventData.dragging) return;
+        if (app.shapeTool != null && app.shapeTool.DrawMode) return;
+        Select();
+    }
+
+    public void OnBeginDrag(PointerEventData eventData)
+    {
+        moving = eventData.button == PointerEventData.InputButton.Left && !isLocked && !app.shapeTool.DrawMode;
+        if (!moving) return;
+        prevShapeData = SaveShapeData();
+        grabOffset = app.shapeTool.BeginMove(gameObject, eventData.pressPosition);
+        if (app.ShapeEditor != null) app.ShapeEditor.HideShapeEditor();
+    }
+
+    public void OnDrag(PointerEventData eventData)
+    {
+        if (moving) transform.position = app.shapeTool.MovePosition(grabOffset);
+    }
+
+    public void OnEndDrag(PointerEventData eventData)
+    {
+        if (!moving) return;
+        moving = false;
+        app.shapeTool.EndMove(gameObject);
+        RecordShapeEditAction("[Shape] Move");
+    }
+
+    // ====================== Transform box pads ======================
+
+    /// <summary>A click on a scale pad keeps the shape selected.</summary>
+    public void SelectPoint(GameObject point)
+    {
+        Select();
+    }
+
+    /// <summary>Shows the shape's size in metres while the pointer is on a scale pad.</summary>
     public void pointHover(GameObject point)
     {
-        throw new NotImplementedException("ShapeScript.pointHover is issue 10.");
+        Vector2 size = ((RectTransform)transform).sizeDelta;
+        float square = app.gridManager != null ? app.gridManager.SquareSize : 14.4f;
+        app.prompt.SendPrompt($"{size.x / square:0.##}m x {size.y / square:0.##}m", true);
     }
 
     public void pointHoverExit()
     {
-        throw new NotImplementedException("ShapeScript.pointHoverExit is issue 10.");
+        app.prompt.ClearPrompt();
     }
 
     // ====================== Save data and undo ======================
@@ -174,7 +265,22 @@ public class ShapeScript : MonoBehaviour
     /// <summary>The shape as JSON (used for undo snapshots and the drawing file).</summary>
     public string SaveShapeData()
     {
-        throw new NotImplementedException("ShapeScript.SaveShapeData is issue 10.");
+        var rect = (RectTransform)transform;
+        return JsonUtility.ToJson(new ShapeData
+        {
+            code = code,
+            objTag = gameObject.tag,
+            shapeName = gameObject.name,
+            position = rect.localPosition,
+            size = rect.sizeDelta,
+            rotation = rect.localEulerAngles.z,
+            infilColour = GetInfilColour(),
+            outlineColour = GetOutLineColor(),
+            outlineVisible = IsOutLine(),
+            outlineThickness = GetOutlineThickness(),
+            isLocked = isLocked,
+            sortingOrder = sortingOrder
+        });
     }
 
     /// <summary>

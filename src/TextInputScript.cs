@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 
@@ -17,6 +16,10 @@ public class TextInputScript : MonoBehaviour
     /// <summary>Resizes the label's rect (and its background) to the text's preferred size.</summary>
     public void UpdateSize()
     {
-        throw new NotImplementedException("TextInputScript.UpdateSize is issue 11.");
+        TMP_Text text = input.textComponent;
+        ((RectTransform)transform).sizeDelta = new Vector2(text.preferredWidth + padding.x, text.preferredHeight + padding.y);
     }
+
+    /// <summary>Room around the text inside the label.</summary>
+    public Vector2 padding = new Vector2(4f, 2f);
 }

@@ -292,6 +292,18 @@ public class Toolbar : MonoBehaviour
         }
     }
 
+    /// <summary>Button entry points: a button passes one int or string, not a RoadStyle, so the
+    /// style is chosen first (0 Default, 1 Brick, 2 Tarmac) and the shape then starts in it.</summary>
+    public void SelectRoadStyle(int style)
+    {
+        currentStyle = (RoadStyle)style;
+    }
+
+    public void SetRoadType(string roadType)
+    {
+        SetRoadStyle(currentStyle, roadType);
+    }
+
     /// <summary>
     /// Road tools do not toggle: each call re-enters edit mode and starts a new placement.
     /// </summary>
@@ -408,7 +420,7 @@ public class Toolbar : MonoBehaviour
     public void DimensionTool()
     {
         // Turning off restores the default cursor, selection tool and default snapping that were
-        // changed when it was turned on.
+        // changed when it was turned on, and leaves edit mode.
         if (app.dimTool.isDimensionTool == true)
         {
             app.dimTool.isDimensionTool = false;
@@ -417,6 +429,7 @@ public class Toolbar : MonoBehaviour
             app.cursor.Default();
             app.selectionManager.SelectTool();
             app.gridManager.DefaultSnapMode();
+            app.interfaceManager.ExitEditMode();
         }
         else
         {
@@ -571,11 +584,6 @@ public class Toolbar : MonoBehaviour
             app.overlayManager.SetCurrentPdfPath(string.Empty);
             ApplyReferenceTexture(texture);
         }
-
-        if (app.saveManager != null)
-        {
-            app.saveManager.hasUnsavedChanges = true;
-        }
     }
 
     private IEnumerator handleFailedPDFLoad()
@@ -607,6 +615,10 @@ public class Toolbar : MonoBehaviour
         app.overlayManager.InitialiseOverlay();
         app.panScript.SetZoom(1000);
 
+        if (app.saveManager != null)
+        {
+            app.saveManager.hasUnsavedChanges = true;
+        }
     }
 
     public void CenterCam()

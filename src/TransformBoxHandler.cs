@@ -447,6 +447,7 @@ public class TransformBoxHandler : MonoBehaviour
             textBox.prevStateData = textBox.saveTextBoxData();
             app.textEditor.CloseEditor();
         }
+        if (road) road.prevRoadState = road.saveRoadData();
         // --- hide scale handles while rotating ---
         scalePointsParent?.gameObject.SetActive(false);
 
@@ -574,6 +575,7 @@ public class TransformBoxHandler : MonoBehaviour
         {
             textBox.RecordEditAction("[TextBox] Rotate");
         }
+        if (road) road.recordRoadEditAction("[Road] Rotate");
 
         // --- show handles again ---
         CheckScalingAbility();

@@ -386,6 +386,8 @@ public class UpdateManager : MonoBehaviour
 
     public void SaveDrawing(bool save)
     {
+        savemanager = FindFirstObjectByType<SaveManager>();
+        promptmessage = FindFirstObjectByType<MessagePromptScript>();
 
         //Save if true
         if (save)
@@ -508,12 +510,15 @@ public class UpdateManager : MonoBehaviour
         StringBuilder notesBuilder = new StringBuilder();
 
         // --- HEADER SECTION ---
-        notesBuilder.AppendLine($"<b>New Update Available</b>");
-        notesBuilder.AppendLine($"<size=90%>You are currently on <color=#FEFF60>v{LocalVersion}</color>. A new version <color=#2976D6>v{latestversionstore}</color> is available.</size>\n");
-        notesBuilder.AppendLine($"<b>Update Now</b>");
-        notesBuilder.AppendLine($"<size=90%>The update will be applied automatically, and DrainPlan will restart to complete the process.</size>\n");
-        notesBuilder.AppendLine($"<b>Release Notes Preview</b>");
-        notesBuilder.AppendLine($"<size=90%>This is a summary. The full notes will be available after the update.</size>\n");
+        if (CompareVersions(latestversionstore, LocalVersion) > 0)
+        {
+            notesBuilder.AppendLine($"<b>New Update Available</b>");
+            notesBuilder.AppendLine($"<size=90%>You are currently on <color=#FEFF60>v{LocalVersion}</color>. A new version <color=#2976D6>v{latestversionstore}</color> is available.</size>\n");
+            notesBuilder.AppendLine($"<b>Update Now</b>");
+            notesBuilder.AppendLine($"<size=90%>The update will be applied automatically, and DrainPlan will restart to complete the process.</size>\n");
+            notesBuilder.AppendLine($"<b>Release Notes Preview</b>");
+            notesBuilder.AppendLine($"<size=90%>This is a summary. The full notes will be available after the update.</size>\n");
+        }
 
         // --- NEW FEATURES ---
         if (releaseNotes.new_features != null && releaseNotes.new_features.Length > 0)
@@ -766,7 +771,7 @@ public class UpdateManager : MonoBehaviour
             FileName = Process.GetCurrentProcess().MainModule.FileName,
             Arguments = "--update-updater",  // marker so the admin instance knows it's updating
             UseShellExecute = true,
-            Verb = "runas" // triggers UAC prompt
+            Verb = OperatingSystem.IsWindows() ? "runas" : "" // triggers UAC prompt on Windows
         };
 
         bool elevationFailed = false; // 🧩 store failure instead of yielding inside catch
@@ -852,7 +857,7 @@ public class UpdateManager : MonoBehaviour
             FileName = exePath,
             WorkingDirectory = installDir,
             UseShellExecute = true,
-            Verb = "runas", // triggers admin credentials
+            Verb = OperatingSystem.IsWindows() ? "runas" : "", // triggers admin credentials on Windows
             Arguments = ""
         };
 

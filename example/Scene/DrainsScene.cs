@@ -79,11 +79,53 @@ public static class DrainsScene
         TopLeft(name.gameObject, 10, 50, 320, 30);
         var save = Btn("SaveButton", go.transform, "Save");
         TopLeft(save.gameObject, 10, 845, 155, 35);
+        save.onClick.AddPersistentListener(panel, "SavePreset");
         var cancel = Btn("CancelButton", go.transform, "Cancel");
         TopLeft(cancel.gameObject, 175, 845, 155, 35);
+        cancel.onClick.AddPersistentListener(panel, "CancelEdit");
+
+        panel.titleText = title;
+        panel.nameField = name;
+        panel.chamberStyleText = StepRow(go.transform, "ChamberStyle", "Chamber Style", 95, panel, "CycleChamberStyle");
+        panel.chamberStyleIcon = Kit.Image("Icon", panel.chamberStyleText.transform.parent);
+        TopLeft(panel.chamberStyleIcon.gameObject, 150, 2, 24, 24);
+        TopLeft(panel.chamberStyleText.gameObject, 178, 0, 112, 28);
+        panel.sewerTypeText = StepRow(go.transform, "SewerType", "Sewer Type", 130, panel, "CycleSewerType");
+        panel.sewerTypeButtons = panel.sewerTypeText.transform.parent.GetComponentsInChildren<Button>(true);
+        TopLeft(Label("LineLabel", go.transform, "Line", 12).gameObject, 10, 170, 320, 16);
+        var colour = Kit.Obj("LineColor", go.transform);
+        TopLeft(colour, 10, 190, 320, 28);
+        TopLeft(Label("Label", colour.transform, "Colour", 12).gameObject, 0, 0, 110, 28);
+        var swatch = Btn("LineColorButton", colour.transform, null);
+        TopLeft(swatch.gameObject, 150, 2, 140, 24);
+        swatch.onClick.AddPersistentListener(panel, "ChangeLineColor");
+        panel.lineColorSwatch = swatch.GetComponent<Image>();
+        panel.lineTypeText = StepRow(go.transform, "LineType", "Type", 225, panel, "CycleLineType");
+        panel.thicknessText = StepRow(go.transform, "Thickness", "Thickness", 260, panel, "ChangeThickness");
+        panel.pipeCountText = StepRow(go.transform, "Pipes", "Pipes", 295, panel, "ChangePipeCount");
+        panel.arrowTypeText = StepRow(go.transform, "ArrowType", "Arrow Type", 330, panel, "CycleArrowType");
+        panel.arrowCountText = StepRow(go.transform, "Arrows", "Arrows", 365, panel, "ChangeArrowCount");
 
         go.SetActive(false);
         return panel;
+    }
+
+    /// <summary>An editor row: a label, and the value between a previous and a next button calling method(-1) and method(1).</summary>
+    static TextMeshProUGUI StepRow(Transform parent, string name, string text, float y, RunPresetEditorPanel panel, string method)
+    {
+        var row = Kit.Obj(name, parent);
+        TopLeft(row, 10, y, 320, 28);
+        TopLeft(Label("Label", row.transform, text, 12).gameObject, 0, 0, 110, 28);
+        var prev = Btn("Previous", row.transform, "<");
+        TopLeft(prev.gameObject, 120, 2, 24, 24);
+        prev.onClick.AddPersistentListener(panel, method, -1);
+        var value = Label("Value", row.transform, "", 12);
+        TopLeft(value.gameObject, 150, 0, 140, 28);
+        value.alignment = TextAlignmentOptions.Center;
+        var next = Btn("Next", row.transform, ">");
+        TopLeft(next.gameObject, 296, 2, 24, 24);
+        next.onClick.AddPersistentListener(panel, method, 1);
+        return value;
     }
 
     // ------------------------------------------------------------------ run preset option (prefab and scene)

@@ -109,23 +109,25 @@ public static class ExportScene
         sheet.SetActive(false); // export mode is entered on demand
         var export = s.Add<ExportModeManager>(sheet);
         export.legendGLG = overlay.Legend.grid;
+        export.aspectRatio = ExportOverlay.Sheet;
+        export.exportContainer = overlay.Container;
 
-        // The paper frame on screen: the same rect as the overlay's export container.
+        // The paper frame on screen: the same rect as the overlay's export container
+        // (InitExportModeNavigation keeps it there). The context view is InterfaceManager's, in the top bar.
         var frame = Kit.Image("SheetFrame", sheet.transform);
         frame.color = new Color(0, 0, 0, 0.15f);
-        Kit.Place(frame.gameObject, 0.5f, 0.5f, 0, 0, ExportOverlay.SheetPixels.x, ExportOverlay.SheetPixels.y);
+        export.sheetFrame = Kit.Place(frame.gameObject, 0.5f, 0.5f, 0, 0, ExportOverlay.SheetPixels.x, ExportOverlay.SheetPixels.y);
 
-        // The context view: what the export mode is doing, shown above the sheet.
-        // The context view: what the export mode is doing, just under the top bar.
-        var context = Kit.Obj("ContextView", sheet.transform);
-        Kit.Place(context, 0.5f, 1f, 0, -72, 900, 44);
-        Label("ContextTitle", context.transform, "Export", 0.5f, 1f, 0, 0, 900, 24, 18).alignment = TextAlignmentOptions.Center;
-        Label("ContextText", context.transform, "", 0.5f, 0f, 0, 0, 900, 20, 14).alignment = TextAlignmentOptions.Center;
-
-        // The export navigation (issue 13 fills it) under the sheet (which ends at y 94).
+        // The export navigation between the sheet (which ends at y 94) and the action bar (y 0..60).
         var nav = Kit.Obj("ExportNavigation", sheet.transform);
-        Kit.Place(nav, 0.5f, 0f, 0, 50, 600, 36);
+        export.navigation = Kit.Place(nav, 0.5f, 0f, 0, 62, 600, 30);
         nav.AddComponent<HorizontalLayoutGroup>();
+        var pdf = Btn("ExportPDFButton", nav.transform, "Export PDF", 0.5f, 0.5f, 0, 0, 160, 30, 16);
+        pdf.onClick.AddPersistentListener(export, "ExportPDF");
+
+        // Shell's Export button in the top bar enters and leaves export mode ("Exit" while in it).
+        var menu = s.Scripts.OfType<MenuManager>().First();
+        s.Scripts.OfType<Toolbar>().First().ExportModeBttn.onClick.AddPersistentListener(menu, "ToggleExportMode");
     }
 
     // ==================================================================== progress prompt
@@ -236,14 +238,22 @@ public static class ExportScene
         Kit.Set(slider, "interval", 0.01f);
         overlayManager.ImageScaleSlider = slider;
 
-        // The reference-image controls (issue 12 gives OverlayManager the flip behaviour).
-        Btn("FlipHorizontalButton", viewer.transform, "Flip H", 0f, 0f, 20, 12, 110, 36, 16);
-        Btn("FlipVerticalButton", viewer.transform, "Flip V", 0f, 0f, 140, 12, 110, 36, 16);
+        // The reference-image controls.
+        var flipH = Btn("FlipHorizontalButton", viewer.transform, "Flip H", 0f, 0f, 20, 12, 110, 36, 16);
+        flipH.onClick.AddPersistentListener(overlayManager, "Flip", true);
+        var flipV = Btn("FlipVerticalButton", viewer.transform, "Flip V", 0f, 0f, 140, 12, 110, 36, 16);
+        flipV.onClick.AddPersistentListener(overlayManager, "Flip", false);
         var reset = Btn("ResetButton", viewer.transform, "Reset", 0f, 0f, 260, 12, 110, 36, 16);
         reset.onClick.AddPersistentListener(overlayManager, "ResetImage");
         var remove = Btn("RemoveButton", viewer.transform, "Remove", 0f, 0f, 380, 12, 110, 36, 16);
         remove.onClick.AddPersistentListener(overlayManager, "RemoveReferenceImage");
         CloseButton(viewer.transform, viewer.gameObject);
+        Kit.Set(overlayManager, "overlayViewer", viewer.gameObject);
+
+        // Shell's Reference tab opens the viewer again once closed.
+        foreach (var tab in s.Scripts.OfType<TabsHandler>().First().tabs.Where(t => t.type == TabsHandler.TabType.ReferenceMap))
+            foreach (var button in new[] { tab.defaultTab, tab.compactTab })
+                button.GetComponent<Button>().onClick.AddPersistentListener(viewer.gameObject, "SetActive", true);
     }
 
     // ==================================================================== undo / redo

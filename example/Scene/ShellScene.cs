@@ -339,6 +339,20 @@ public static class ShellScene
         Tool("ReferenceImage", "Ref Img", "AddReferenceImage");
         Tool("ClosePrompts", "Close", "HidePrompts");
 
+        // Road pieces, in the free rows above the samples: a style (0 Default, 1 Brick, 2 Tarmac), then a shape.
+        var roads = Kit.Obj("RoadTools", env.transform);
+        Kit.Stretch(roads);
+        void Road(string name, string label, float x, float top, float w, string method, object arg)
+        {
+            var b = Kit.Button(name, roads.transform);
+            TopLeft(b.gameObject, x, top, w, 32);
+            Dark(Stretched(Kit.Text("Text", b.transform, label), 10));
+            b.onClick.AddPersistentListener(tb, method, arg);
+        }
+        string[] styles = { "Def", "Brick", "Tar" }, shapes = { "Straight", "T_Junction", "Bend_90", "Bend_45", "Cross_Road" };
+        for (int i = 0; i < styles.Length; i++) Road("RoadStyle" + styles[i], styles[i], 4 + i * 22, 600, 20, "SelectRoadStyle", i);
+        for (int i = 0; i < shapes.Length; i++) Road("Road" + shapes[i], shapes[i].Replace('_', ' '), 4 + i % 2 * 32, 636 + i / 2 * 36, 30, "SetRoadType", shapes[i]);
+
         // Add-on quick drain tools, dimmed to half alpha by DeToggleAddons (View menu toggles them):
         // parent -> item -> Image/Text grandchildren.
         var quick = Kit.Obj("QuickDrainTools", tools.transform);
@@ -648,7 +662,7 @@ public static class ShellScene
         menu.color = Color.white;
         um.UpdateMenu = menu.gameObject;
 
-        um.LatestVersionText = Kit.Text("LatestVersionText", menu.transform, "New update available!");
+        um.LatestVersionText = Kit.Text("LatestVersionText", menu.transform);
         Kit.Place(um.LatestVersionText.gameObject, 0.5f, 1f, 0, -10, 560, 30);
         um.LatestVersionText.fontSize = 20;
         Dark(um.LatestVersionText);
@@ -690,8 +704,10 @@ public static class ShellScene
         notes.onClick.AddPersistentListener(um, "RetreiveReleaseNotes");
         menu.gameObject.SetActive(false);
 
-        // The top bar's update button reopens the menu; the notes button shows the notes in it.
+        // The top bar's update button reopens the menu (its update button ready again after a
+        // cancelled save check); the notes button shows the notes in it.
         top.updateButton.onClick.AddPersistentListener(menu.gameObject, "SetActive", true);
+        top.updateButton.onClick.AddPersistentListener(busy, "SetBusy", false);
         top.releaseNoteButton.onClick.AddPersistentListener(menu.gameObject, "SetActive", true);
         return menu.gameObject;
 

@@ -1,15 +1,43 @@
 using System;
+using UnityEngine;
 
 namespace DataModels
 {
     /// <summary>
-    /// A chamber (dot) as written to JSON by SaveBuildManager.SaveDotToJson for saving and undo.
-    /// Only the fields read back so far are declared; JsonUtility ignores the others.
+    /// A chamber (dot) as written to JSON by SaveBuildManager.SaveDotToJson for saving and undo:
+    /// its identity, place, style and labels, read through the chamber's own accessors.
     /// </summary>
     [Serializable]
     public class DotInfo
     {
         /// <summary>The chamber object's tag, e.g. "Chamber" or "Aco".</summary>
         public string objTag;
+        public string code;
+        public string name;
+        /// <summary>Local position under the dots parent (for an Aco, of its root) and rotation about Z.</summary>
+        public Vector3 position;
+        public float rotation;
+        public DrainPlan.DrainStyle drainStyle;
+        public DrainPlan.SewerType sewerType;
+        public Vector2 sizeMM;
+        public string colourHex;
+        public float colourAlpha;
+        public bool isBlind;
+        public bool isCombineNode;
+        public string lineCode;
+        public string blindLineCode;
+        public Vector3 attachPointA;
+        public Vector3 attachPointB;
+
+        // Reference and invert level labels
+        public string reference;
+        public string invertLevel;
+        public string refColourHex;
+        public string ilColourHex;
+        public bool refBold, refItalic, refUnderline;
+        public bool ilBold, ilItalic, ilUnderline;
+        public bool highlight;
+        public string highlightColourHex;
+        public float highlightOpacity;
     }
 }

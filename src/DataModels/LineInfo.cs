@@ -1,15 +1,38 @@
 using System;
+using System.Collections.Generic;
 
 namespace DataModels
 {
     /// <summary>
-    /// A pipe segment as written to JSON by SaveBuildManager.SaveLineToJson for saving and undo.
-    /// Only the fields read back so far are declared; JsonUtility ignores the others.
+    /// A pipe segment as written to JSON by SaveBuildManager.SaveLineToJson for saving and undo:
+    /// its identity, run, the codes of its dots in order, its style, arrows and reference parts.
     /// </summary>
     [Serializable]
     public class LineInfo
     {
         /// <summary>The line's unique code (lineController.code).</summary>
         public string code;
+        public string name;
+        public string runName;
+        public DrainPlan.SewerType sewerType;
+        public List<string> dotCodes = new List<string>();
+        public bool isBranched;
+        public bool blindLine;
+
+        public DrainPlan.LineType lineType;
+        public string colourHex;
+        public float opacity;
+        public float thickness;
+        public int lineCount;
+
+        public DrainPlan.Direction direction;
+        public bool arrowsShown;
+        public DrainPlan.ArrowType arrowType;
+        public int arrowCount;
+        public float arrowSize;
+
+        public string referenceSize;
+        public string referenceMaterial;
+        public string referenceLength;
     }
 }

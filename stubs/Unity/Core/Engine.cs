@@ -329,6 +329,8 @@ namespace UnityEngine
                 var s = rt.rect.size;
                 line.Append(FormattableString.Invariant($" size=({s.x:0.##},{s.y:0.##})"));
             }
+            var sc = go.tr.localScale;
+            if (sc != Vector3.one) line.Append(FormattableString.Invariant($" scale=({Math.Round(sc.x, 2) + 0.0},{Math.Round(sc.y, 2) + 0.0})"));
             var rot = go.tr.eulerAngles.z;
             if (Mathf.Abs(rot) > 0.01f && Mathf.Abs(rot - 360) > 0.01f) line.Append(FormattableString.Invariant($" rot={rot:0.#}"));
             if (go.tag != "Untagged") line.Append(" tag=").Append(go.tag);
