@@ -16,7 +16,6 @@ public class DimensionTool : MonoBehaviour
     public GameObject DimensionPrefab;
 
     private GameObject firstTarget;
-    private string firstTargetTag;
     private bool secondBracketSnapped;
     private Vector3 secondBracketSnapPosition;
     private DimensionScript current;
@@ -49,7 +48,7 @@ public class DimensionTool : MonoBehaviour
 
         // A chamber under the pointer (on the canvas) takes the click itself (AddDimension).
         if (Input.GetMouseButtonDown(0) && app.penCanvas.ishovering && !app.drainageTool.NodeHovering)
-            AddEnd(null, "Untagged", mouse);
+            AddEnd(null, mouse);
     }
 
     /// <summary>Forgets a started, unfinished dimension and any snap of its second end.</summary>
@@ -58,7 +57,6 @@ public class DimensionTool : MonoBehaviour
         if (current != null) Destroy(current.gameObject);
         current = null;
         firstTarget = null;
-        firstTargetTag = null;
         ClearSecondBracketSnap();
     }
 
@@ -77,16 +75,16 @@ public class DimensionTool : MonoBehaviour
     }
 
     /// <summary>
-    /// A click on target (a chamber, tagged tag): the first click starts a dimension there, the
-    /// second finishes it.
+    /// A click on target (a chamber, or an end of a dimension; tagged tag): the first click starts a
+    /// dimension there, the second finishes it.
     /// </summary>
     public void AddDimension(GameObject target, string tag)
     {
-        AddEnd(target, tag, target.transform.position);
+        AddEnd(target, target.transform.position);
     }
 
     /// <summary>Starts a dimension at pos, or finishes the started one there (not on its own start).</summary>
-    private void AddEnd(GameObject target, string tag, Vector3 pos)
+    private void AddEnd(GameObject target, Vector3 pos)
     {
         if (current == null)
         {
@@ -96,7 +94,6 @@ public class DimensionTool : MonoBehaviour
             current.GetComponent<CanvasGroup>().blocksRaycasts = false;
             currentStart = pos;
             firstTarget = target;
-            firstTargetTag = tag;
             current.SetEnds(pos, pos);
             return;
         }

@@ -38,21 +38,12 @@ public class ExportModeManager : MonoBehaviour
             app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    private void OnEnable()
-    {
-        isHovering = true;
-        InitExportModeNavigation();
-    }
-
     /// <summary>
     /// Rebuilds the export navigation after a layout change: the frame is laid over the sheet
     /// where the overlay canvas shows it, the buttons under it.
     /// </summary>
     public void InitExportModeNavigation()
     {
-        if (exportContainer == null || sheetFrame == null)
-            return;
-
         // The overlay canvas is screen space, so the sheet's world corners are screen pixels.
         var corners = new Vector3[4];
         exportContainer.GetWorldCorners(corners);
@@ -64,37 +55,30 @@ public class ExportModeManager : MonoBehaviour
         sheetFrame.anchoredPosition = (min + max) / 2f - parent.rect.center;
         sheetFrame.sizeDelta = max - min;
 
-        if (navigation != null)
-        {
-            navigation.anchorMin = navigation.anchorMax = new Vector2(0.5f, 0.5f);
-            navigation.pivot = new Vector2(0.5f, 1f);
-            navigation.anchoredPosition = new Vector2(sheetFrame.anchoredPosition.x, min.y - parent.rect.center.y - navigationGap);
-        }
+        navigation.anchorMin = navigation.anchorMax = new Vector2(0.5f, 0.5f);
+        navigation.pivot = new Vector2(0.5f, 1f);
+        navigation.anchoredPosition = new Vector2(sheetFrame.anchoredPosition.x, min.y - parent.rect.center.y - navigationGap);
     }
 
     /// <summary>Lays the export overlay (legend, title block) out again on the sheet.</summary>
     public void RefreshOverlayLayout()
     {
         InitExportModeNavigation();
-        if (app.titleBlockScript != null)
-            app.titleBlockScript.Repositionblocks();
-        if (app.legendScript != null)
-            app.legendScript.ScheduleLegendLayout();
+        app.titleBlockScript.Repositionblocks();
+        app.legendScript.ScheduleLegendLayout();
     }
 
     /// <summary>Export navigation's button: captures the sheet into a PDF at the sheet's aspect.</summary>
     public void ExportPDF()
     {
         // Keys keep their places while the capture canvas is reshaped; PDFExporter turns it back on.
-        if (legendGLG != null)
-            legendGLG.enabled = false;
+        legendGLG.enabled = false;
         app.PDFExporterScript.BeginPDFExport(aspectRatio);
     }
 
     /// <summary>Reparents the export overlay's children into MenuManager.DrawingOverlay so they fill the capture camera.</summary>
     public void TransferOverlay()
     {
-        RestoreOverlay();
         Transform canvas = app.menuManager.DrawingOverlay.transform;
         foreach (Transform child in exportContainer)
             transferred.Add(child);
@@ -106,10 +90,7 @@ public class ExportModeManager : MonoBehaviour
     public void RestoreOverlay()
     {
         foreach (Transform child in transferred)
-        {
-            if (child != null)
-                child.SetParent(exportContainer, false);
-        }
+            child.SetParent(exportContainer, false);
         transferred.Clear();
     }
 }

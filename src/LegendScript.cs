@@ -1352,7 +1352,13 @@ public class LegendScript : MonoBehaviour
         }
 
         // Placed assets can only be resolved while an asset using that sprite still exists under
-        // foliageParent; otherwise the entry is dropped with a warning.
+        // foliageParent; otherwise the entry is dropped with a warning. The tool is looked up again
+        // when the drawing it belonged to is gone (an import before any ConfigureLegend).
+        if (AssetTool == null)
+        {
+            AssetTool = FindFirstObjectByType<AssetTool>();
+        }
+
         if (AssetTool != null &&
             AssetTool.foliageParent != null)
         {

@@ -87,6 +87,7 @@ public class MenuManager : MonoBehaviour
 
         currentWorkspace.drawingManager.Drawing = drawing;
         currentWorkspace.drawingManager.GetDrawingInfo();
+        app.selectionManager.StartUpSequence();
         if (Drawingnametext != null)
             Drawingnametext.SetTextWithoutNotify(drawingName);
         return currentWorkspace;

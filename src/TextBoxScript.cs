@@ -55,7 +55,6 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
     {
         var rect = (RectTransform)transform;
         TMP_Text text = TextBoxField.textComponent;
-        Image highlight = TextBoxField.GetComponent<Image>();
         return JsonUtility.ToJson(new TextBoxData
         {
             code = code,
@@ -67,7 +66,7 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
             fontSize = text.fontSize,
             fontStyle = text.fontStyle,
             textColour = text.color,
-            highlightColour = highlight != null ? highlight.color : Color.clear
+            highlightColour = TextBoxField.GetComponent<Image>().color
         });
     }
 

@@ -6,6 +6,9 @@ using UnityEngine;
 /// </summary>
 public class TextInputScript : MonoBehaviour
 {
+    /// <summary>Room around the text inside the label.</summary>
+    public Vector2 padding = new Vector2(4f, 2f);
+
     private TMP_InputField input;
 
     private void Awake()
@@ -19,7 +22,4 @@ public class TextInputScript : MonoBehaviour
         TMP_Text text = input.textComponent;
         ((RectTransform)transform).sizeDelta = new Vector2(text.preferredWidth + padding.x, text.preferredHeight + padding.y);
     }
-
-    /// <summary>Room around the text inside the label.</summary>
-    public Vector2 padding = new Vector2(4f, 2f);
 }

@@ -29,12 +29,12 @@ public class TileCaptureSystem : MonoBehaviour
     public IEnumerator CaptureUltra(Action<float> onProgress, Action<Texture2D, int, int> onComplete)
     {
         Camera main = Camera.main;
-        ExportModeManager sheet = app.exportManager;
-        if (main == null || sheet == null || sheet.sheetFrame == null)
+        if (main == null)
         {
-            Debug.LogError("[TileCapture] No camera or export sheet to capture.");
+            Debug.LogError("[TileCapture] No main camera to capture.");
             yield break;
         }
+        ExportModeManager sheet = app.exportManager;
 
         // The sheet's frame on screen (an overlay canvas: world corners are screen pixels) gives the
         // drawing's world area; its height follows the sheet's aspect.
@@ -57,7 +57,6 @@ public class TileCaptureSystem : MonoBehaviour
         Camera cam = camObj.AddComponent<Camera>();
         cam.CopyFrom(main);
         cam.enabled = false;
-        cam.cullingMask = main.cullingMask & ~LayerMask.GetMask("UI");
 
         var result = new Texture2D(width, height, TextureFormat.RGB24, false);
         for (int ty = 0; ty < rows; ty++)

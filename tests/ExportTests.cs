@@ -261,10 +261,12 @@ public class ExportTests
         title.blocks[3].GetComponent<BlockScript>().ContentText.text = "Site A";
         string[] keys = Keys(legend);
         string json = JsonUtility.ToJson(legend.ExportLegendData());
-        var rows = title.blocks.Select(b => b.GetComponent<BlockScript>()).Select(b => (b.HeaderText.text, b.ContentText.text)).ToArray();
+        // The rows as a save keeps them; the "Legend" row stays with the sheet (DestroyBlocks keeps it).
+        var legendRow = title.blocks.Single(b => b.CompareTag("Legend"));
+        var rows = title.blocks.Where(b => b != legendRow).Select(b => b.GetComponent<BlockScript>()).Select(b => (b.HeaderText.text, b.ContentText.text)).ToArray();
         ToggleExportMode();
 
-        // A new drawing with the same assets, opened the way a saved drawing is: the legend and rows come from the data.
+        // A new drawing with the same assets, opened the way a saved drawing is: legend and rows come from the data.
         hub.menuManager.CreateDrawing();
         Engine.RunFrames(2);
         foreach (var line in new[] { "press Canvas/UserInterface/LeftStrip/ToolsUI/EnvironmentTools/Bush", "frames 2", "click 600 700", "frames 2", "press Canvas/UserInterface/LeftStrip/ToolsUI/EnvironmentTools/Tree", "frames 2", "click 650 750", "frames 2" })
@@ -273,13 +275,18 @@ public class ExportTests
         title.DestroyBlocks();
         foreach (var (header, content) in rows)
             title.ImportBlock(header, content, false);
+        title.ImportBlock("Checked", "Enter checker...", true);
         title.Repositionblocks();
         Engine.RunFrames(2);
 
         ToggleExportMode();
         Assert.Equal(keys, Keys(legend));
-        Assert.Equal(rows, title.blocks.Select(b => b.GetComponent<BlockScript>()).Select(b => (b.HeaderText.text, b.ContentText.text)));
-        Assert.Equal(5, title.TitleblockParent.childCount);
+        var blocks = title.blocks.Select(b => b.GetComponent<BlockScript>()).ToArray();
+        Assert.Equal(rows.Append(("", "")), blocks.Select(b => (b.HeaderText.text, b.ContentText.text)));
+        Assert.Equal("Enter checker...", blocks[4].ContentText.placeholder.GetComponent<TMP_Text>().text);
+        Assert.Equal(120f, blocks[4].transform.localPosition.y, 2);
+        Assert.True(legendRow != null);
+        Assert.Equal(6, title.TitleblockParent.childCount);
         TestScene.NoErrors();
     }
 }

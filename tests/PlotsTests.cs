@@ -172,7 +172,7 @@ public class PlotsTests
     }
 
     [Fact]
-    public void Dimension_CanvasClicksMeasureSnappedPointsAndEnterDropsAStartedOne()
+    public void Dimension_CanvasClicksAndEndPointsMeasureSnappedPointsAndEnterDropsAStartedOne()
     {
         var hub = TestScene.Start();
         hub.tb.DimensionTool();
@@ -180,16 +180,23 @@ public class PlotsTests
         Click(0.3f * Sq, 0.2f * Sq);
         Click(0.2f * Sq, 0.2f * Sq);     // the same snapped point again finishes nothing
         Click(5.4f * Sq, 0.3f * Sq);
-        Click(0, 5.5f * Sq);
+        var first = hub.dimTool.DimensionParent.GetComponentInChildren<DimensionScript>();
+        Assert.Equal("5.00m", first.Text.GetComponent<TMPro.TMP_InputField>().text);
+        Assert.Equal(0f, first.Text.transform.eulerAngles.z, 2);
 
+        Vector2 end = Device.ScreenPoint(first.EndPoint.gameObject);
+        Device.Click(end.x, end.y);      // an end of a dimension starts the next one
+        Click(5.3f * Sq, 3.3f * Sq);     // snapped to the middle of its half square, like the first end
         var dims = hub.dimTool.DimensionParent.GetComponentsInChildren<DimensionScript>();
         Assert.Equal(2, dims.Length);
-        Assert.Equal("5.00m", dims[0].Text.GetComponent<TMPro.TMP_InputField>().text);
-        Assert.Equal(0f, dims[0].Text.transform.eulerAngles.z, 2);
+        Assert.Equal(first.EndPoint.position, dims[1].StartPoint.position);
+        Assert.Equal("3.00m", dims[1].Text.GetComponent<TMPro.TMP_InputField>().text);
+        Assert.Equal(90f, dims[1].Text.transform.eulerAngles.z, 2);
 
+        Click(0, 5.5f * Sq);
         Device.Key(KeyCode.Return);
         Engine.RunFrame();
-        Assert.Single(hub.dimTool.DimensionParent.GetComponentsInChildren<DimensionScript>());
+        Assert.Equal(2, hub.dimTool.DimensionParent.GetComponentsInChildren<DimensionScript>().Length);
         Assert.False(hub.interfaceManager.IsEditing);
         TestScene.NoErrors();
     }

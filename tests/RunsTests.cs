@@ -12,7 +12,6 @@ using Xunit;
 public class RunsTests
 {
     const string Tab = "Canvas/DrainsToolbar/DefaultDrainTab/";
-    const float PxToWorld = 1000f / 1080f;
 
     static UIServiceHub StartDrawing()
     {
@@ -45,9 +44,6 @@ public class RunsTests
     static ChamberProperties Chamber(string name) => GameObject.Find(name).GetComponent<ChamberProperties>();
 
     static lineController[] Pipes(UIServiceHub hub) => hub.drainageTool.lineparent.GetComponentsInChildren<lineController>();
-
-    static Vector2 Screen(ChamberProperties c) =>
-        new Vector2(960 + c.transform.position.x / PxToWorld, 540 + c.transform.position.y / PxToWorld);
 
     /// <summary>A Foul run MH1 - MH2, ended; the chambers sit at screen (800, 500) and (1000, 500).</summary>
     static void FoulPipe()

@@ -19,6 +19,9 @@ public static class TestScene
         PlayerPrefs.Reload();
         Application.ResetQuit();
         Errors.Clear();
+        // A fresh process: the previous test's hub must not be handed out by GlobalRefs.
+        foreach (var f in typeof(GlobalRefs).GetFields()) f.SetValue(null, null);
+        typeof(GlobalRefs).GetProperty("IsReady").SetValue(null, false);
         SceneBuilder.Build();
         Engine.RunFrames(3);
         if (newDrawing)

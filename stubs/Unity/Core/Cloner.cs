@@ -122,6 +122,8 @@ namespace UnityEngine
         {
             if (value == null)
             {
+                // Unity's serializer never leaves a string field null either.
+                if (declared == typeof(string)) return "";
                 // Unity's serializer never leaves a plain serializable class field null.
                 if (declared != null && depth < 7 && declared.IsClass && declared != typeof(string) && !declared.IsArray
                     && !typeof(Object).IsAssignableFrom(declared) && Serializable(declared) && declared.GetConstructor(Type.EmptyTypes) != null)
