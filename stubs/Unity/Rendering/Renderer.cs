@@ -181,6 +181,7 @@ namespace UnityEngine
                 sb.Append('(').Append(Num(p.x)).Append(',').Append(Num(p.y)).Append(')');
             }
             if (m_Loop) sb.Append(" loop");
+            sb.Append(" width=").Append(Num(m_StartWidth));
             sb.Append(" color=").Append(Hex(m_StartColor));
             if (m_EndColor != m_StartColor) sb.Append("->").Append(Hex(m_EndColor));
             return sb.ToString();

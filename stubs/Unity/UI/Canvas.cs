@@ -39,6 +39,8 @@ namespace UnityEngine
 
         static Canvas() { Engine.beforeScripts += OnFrame; }
 
+        internal override string DumpInfo() => m_OverrideSorting && !isRootCanvas ? "Canvas sortingOrder=" + m_SortingOrder : null;
+
         public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; Refresh(); } }
         public Camera worldCamera { get => m_Camera; set { m_Camera = value; Refresh(); } }
         public float planeDistance { get => m_PlaneDistance; set { m_PlaneDistance = value; Refresh(); } }
