@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using SFB;
 using TMPro;
 using UnityEngine;
 
@@ -52,7 +53,10 @@ public class MenuManager : MonoBehaviour
         OpenWorkspace("Untitled");
     }
 
-    /// <summary>Opens the drawing saved at paths[0] into a new workspace.</summary>
+    /// <summary>
+    /// Opens the drawing saved at paths[0] into a new workspace. A file that cannot be read as a
+    /// drawing (damaged) is reported and the current drawing is kept.
+    /// </summary>
     public void LoadRecentDrawing(string[] paths)
     {
         if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
@@ -65,8 +69,28 @@ public class MenuManager : MonoBehaviour
             return;
         }
 
-        var ctx = OpenWorkspace(Path.GetFileNameWithoutExtension(path));
-        ctx.save.LoadDrawing(path);
+        if (!SaveManager.TryReadDrawing(path, out DataModels.DrawingInfo drawing))
+        {
+            app.prompt.SendPrompt($"'{Path.GetFileName(path)}' could not be opened: the file is damaged.", true, true);
+            return;
+        }
+
+        var ctx = OpenWorkspace(string.IsNullOrEmpty(drawing.drawingName) ? Path.GetFileNameWithoutExtension(path) : drawing.drawingName);
+        ctx.save.LoadDrawing(drawing, path);
+    }
+
+    /// <summary>
+    /// The File menu's Open: asks for a drawing file and opens it, once the current drawing is
+    /// backed up like before opening a recent drawing. A cancelled dialog opens nothing.
+    /// </summary>
+    public void OpenDrawing()
+    {
+        string[] paths = StandaloneFileBrowser.OpenFilePanel("Open Drawing", "", "drainage", false);
+        if (paths.Length == 0)
+            return;
+        if (currentWorkspace != null)
+            app.autoSaveManager.CreateAutoSaveFile(false);
+        LoadRecentDrawing(paths);
     }
 
     /// <summary>Replaces the current workspace with a copy of the template named drawingName and binds it.</summary>

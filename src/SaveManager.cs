@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using DataModels;
+using SaveBuildManagerNamespace;
+using SFB;
+using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -153,25 +158,196 @@ public class SaveManager : MonoBehaviour
 
     /// <summary>
     /// Saves the drawing to its file (DrawingManager.FilePath), asking for a path when it has none
-    /// or when saveAs is set.
+    /// or when saveAs is set; a cancelled dialog saves nothing. The drawing then takes the file's
+    /// name and path. closeAfterSave ends the program once the file is written.
     /// </summary>
     public void SaveDrawing(bool saveAs, bool closeAfterSave)
     {
-        throw new NotImplementedException("SaveManager.SaveDrawing is issue 8.");
+        DrawingManager drawing = app.drawingManager;
+        string path = drawing.FilePath;
+        if (saveAs || string.IsNullOrEmpty(path))
+        {
+            path = StandaloneFileBrowser.SaveFilePanel("Save Drawing", "", drawing.FileName, "drainage");
+            if (string.IsNullOrEmpty(path))
+                return;
+        }
+
+        string drawingName = Path.GetFileNameWithoutExtension(path);
+        if (!SaveDrawingAlgorithm(drawingName, path, true, false))
+            return;
+
+        drawing.FilePath = path;
+        drawing.Drawing.name = drawingName;
+        drawing.GetDrawingInfo();
+        if (app.menuManager.Drawingnametext != null)
+            app.menuManager.Drawingnametext.SetTextWithoutNotify(drawingName);
+        app.chambersManager.RebuildChamberCounts();
+        FindFirstObjectByType<DrawingSavedPrompt>().InitPrompt(drawingName);
+
+        if (closeAfterSave)
+            Application.Quit();
     }
 
     /// <summary>
     /// Writes the whole drawing as drawingName to filePath. addToRecent puts the file on the recent
-    /// drawings list; isAutoSave leaves the unsaved flag and the last save time untouched.
+    /// drawings list; isAutoSave leaves the unsaved flag and the last save time untouched. False
+    /// (with an error prompt) when the file cannot be written.
     /// </summary>
     public bool SaveDrawingAlgorithm(string drawingName, string filePath, bool addToRecent, bool isAutoSave)
     {
-        throw new NotImplementedException("SaveManager.SaveDrawingAlgorithm is issue 8.");
+        CleanUpLines();
+        SaveBuildManager builder = SaveBuildManager.Instance;
+        var data = new DrawingInfo { drawingName = drawingName, gridSize = app.drawingManager.GridSize };
+
+        foreach (ChamberProperties cp in DotParent.GetComponentsInChildren<ChamberProperties>(true))
+            data.dots.Add(JsonUtility.FromJson<DotInfo>(builder.SaveDotToJson(cp.gameObject, false)));
+        // Lines CleanUpLines removed are only destroyed at the end of the frame.
+        foreach (lineController line in LineParent.GetComponentsInChildren<lineController>(true))
+            if (line.dots.Count >= 2)
+                data.lines.Add(JsonUtility.FromJson<LineInfo>(builder.SaveLineToJson(line)));
+        foreach (DefectScript label in app.drainageTool.DefectParent.GetComponentsInChildren<DefectScript>(true))
+            data.labels.Add(JsonUtility.FromJson<LabelInfo>(builder.SaveDefectToJson(label)));
+
+        ShapeTool shapes = app.shapeTool;
+        foreach (Transform parent in new[] { shapes.SquareParent, shapes.CircleParent, app.assetTool.foliageParent })
+            foreach (ShapeScript shape in parent.GetComponentsInChildren<ShapeScript>(true))
+                data.shapes.Add(JsonUtility.FromJson<ShapeScript.ShapeData>(shape.SaveShapeData()));
+        foreach (LineDrawController line in shapes.LineParent.GetComponentsInChildren<LineDrawController>(true))
+            data.freeLines.Add(JsonUtility.FromJson<LineDrawController.LineShapeData>(line.SaveLineShapeData()));
+        foreach (TextBoxScript box in shapes.TextParent.GetComponentsInChildren<TextBoxScript>(true))
+            data.textBoxes.Add(JsonUtility.FromJson<TextBoxScript.TextBoxData>(box.saveTextBoxData()));
+        foreach (LineGenerator plot in app.plotTool.PlotParent.GetComponentsInChildren<LineGenerator>(true))
+            data.plots.Add(JsonUtility.FromJson<LineGenerator.PlotData>(plot.SavePlotData()));
+        foreach (DimensionScript dimension in app.dimTool.DimensionParent.GetComponentsInChildren<DimensionScript>(true))
+            data.dimensions.Add(JsonUtility.FromJson<DimensionScript.DimensionData>(dimension.SaveDimension()));
+        foreach (RoadScript road in app.roadTool.RoadParent.GetComponentsInChildren<RoadScript>(true))
+            data.roads.Add(JsonUtility.FromJson<RoadScript.RoadData>(road.saveRoadData()));
+
+        data.legend = app.legendScript.ExportLegendData();
+        foreach (GameObject block in app.titleBlockScript.blocks)
+        {
+            BlockScript row = block.GetComponent<BlockScript>();
+            bool empty = row.HeaderText.text == "" && row.ContentText.text == "";
+            data.titleBlock.Add(new TitleBlockInfo
+            {
+                header = empty ? ((TMP_Text)row.HeaderText.placeholder).text : row.HeaderText.text,
+                content = empty ? ((TMP_Text)row.ContentText.placeholder).text : row.ContentText.text,
+                isPlaceholder = empty,
+            });
+        }
+        data.overlay = SaveOverlay();
+
+        try
+        {
+            File.WriteAllText(filePath, JsonUtility.ToJson(data));
+        }
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+        {
+            Debug.LogError("[SaveManager] Could not write " + filePath + ": " + e.Message);
+            app.prompt.SendPrompt("'" + drawingName + "' could not be saved: " + e.Message, true, true);
+            return false;
+        }
+
+        if (!isAutoSave)
+        {
+            hasUnsavedChanges = false;
+            lastSaveTimeUtc = DateTime.UtcNow;
+        }
+        if (addToRecent)
+            app.recentDrawingManager.AddRecentDrawing(drawingName, filePath);
+        return true;
     }
 
-    /// <summary>Rebuilds the drawing saved at path into this (empty) workspace.</summary>
-    public void LoadDrawing(string path)
+    /// <summary>The custom reference image with its scale, turn, crop and rect; null without one.</summary>
+    private OverlayInfo SaveOverlay()
     {
-        throw new NotImplementedException("SaveManager.LoadDrawing is issue 8.");
+        DrawingManager drawing = app.drawingManager;
+        if (!app.overlayManager.isCustomMap || !(drawing.overlayImage.texture is Texture2D image))
+            return null;
+        return new OverlayInfo
+        {
+            imagePng = Convert.ToBase64String(image.EncodeToPNG()),
+            scale = drawing.GetImageScale(),
+            rotation = drawing.GetImageRotation(),
+            uvXY = drawing.GetUV_XY(),
+            uvWH = drawing.GetUV_WH(),
+            bgRect = drawing.GetBgRectSize(),
+        };
+    }
+
+    /// <summary>
+    /// Reads a .drainage file; false (the error logged) when it cannot be read or is no drawing,
+    /// e.g. a damaged file.
+    /// </summary>
+    public static bool TryReadDrawing(string path, out DrawingInfo drawing)
+    {
+        try
+        {
+            drawing = JsonUtility.FromJson<DrawingInfo>(File.ReadAllText(path));
+        }
+        catch (Exception e) when (e is ArgumentException || e is IOException || e is UnauthorizedAccessException)
+        {
+            Debug.LogError("[SaveManager] Could not read drawing " + path + ": " + e.Message);
+            drawing = null;
+        }
+        return drawing != null;
+    }
+
+    /// <summary>
+    /// Rebuilds the drawing read from path into this (empty) workspace: its objects, legend, title
+    /// block and reference image. The drawing takes the file's path, goes on the recent list and
+    /// starts with no unsaved changes.
+    /// </summary>
+    public void LoadDrawing(DrawingInfo drawing, string path)
+    {
+        SaveBuildManager builder = SaveBuildManager.Instance;
+        foreach (DotInfo dot in drawing.dots) builder.BuildDot(JsonUtility.ToJson(dot));
+        foreach (LineInfo line in drawing.lines) builder.BuildLine(JsonUtility.ToJson(line));
+        foreach (LabelInfo label in drawing.labels) builder.BuildDefect(JsonUtility.ToJson(label));
+        foreach (var shape in drawing.shapes) builder.BuildShape(JsonUtility.ToJson(shape));
+        foreach (var line in drawing.freeLines) builder.BuildFreeLine(JsonUtility.ToJson(line));
+        foreach (var box in drawing.textBoxes) builder.BuildTextBox(JsonUtility.ToJson(box));
+        foreach (var plot in drawing.plots) builder.BuildPlot(JsonUtility.ToJson(plot));
+        foreach (var dimension in drawing.dimensions) builder.BuildDimension(JsonUtility.ToJson(dimension));
+        foreach (var road in drawing.roads) builder.BuildRoad(JsonUtility.ToJson(road));
+
+        app.legendScript.ImportLegendData(drawing.legend);
+        TitleBlockScript titleBlock = app.titleBlockScript;
+        titleBlock.DestroyBlocks();
+        foreach (TitleBlockInfo row in drawing.titleBlock)
+            titleBlock.ImportBlock(row.header, row.content, row.isPlaceholder);
+        titleBlock.Repositionblocks();
+        if (drawing.overlay != null && !string.IsNullOrEmpty(drawing.overlay.imagePng))
+            LoadOverlay(drawing.overlay);
+
+        DrawingManager drawingManager = app.drawingManager;
+        if (drawing.gridSize > 0)
+            app.gridManager.SquaresY = Mathf.RoundToInt(drawing.gridSize);
+        drawingManager.FilePath = path;
+        drawingManager.GetDrawingInfo();
+        app.chambersManager.RebuildChamberCounts();
+        app.recentDrawingManager.AddRecentDrawing(drawingManager.FileName, path);
+        hasUnsavedChanges = false;
+        ClearAutoSaveFlag();
+    }
+
+    /// <summary>Puts the saved image back as the backdrop (as a reference image is added), then its state.</summary>
+    private void LoadOverlay(OverlayInfo overlay)
+    {
+        var texture = new Texture2D(2, 2);
+        texture.LoadImage(Convert.FromBase64String(overlay.imagePng));
+        OverlayManager overlayManager = app.overlayManager;
+        overlayManager.ResetPdfRegrabState();
+        app.gridManager.AddOverlayToBG(Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero));
+        overlayManager.isOverlay = true;
+        overlayManager.isCustomMap = true;
+        overlayManager.IsGeoMap = false;
+
+        DrawingManager drawing = app.drawingManager;
+        drawing.overlayImage.texture = texture;
+        drawing.SetBgRectSize(overlay.bgRect);
+        drawing.SetImageProperties(overlay.scale);
+        drawing.SetImageRotation(overlay.rotation);
+        drawing.SetUV(overlay.uvXY, overlay.uvWH);
     }
 }

@@ -801,8 +801,8 @@ public class SelectionManager : MonoBehaviour
     }
 
     /// <summary>
-    /// This appends to the selection and never clears it. Null, a repeat of a lone selected object,
-    /// and calls during deletion are ignored.
+    /// Makes obj the only selected object. Null, a repeat of a lone selected object, and calls
+    /// during deletion are ignored.
     /// </summary>
     public void SetSingleSelection(GameObject obj)
     {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -191,7 +190,14 @@ public class ExportTests
         UnityEngine.Object.FindFirstObjectByType<TileCaptureSystem>().ultraWidth = 3000;  // tiles of 2048 do not divide it
         ToggleExportMode();
         string path = Path.Combine(TestWorld.TempDir(), "plan.pdf");
-        ExportPdf(path);
+        StandaloneFileBrowser.Input = new StringReader(path + "\n");
+        Device.Press("Canvas/ExportSheet/ExportNavigation/ExportPDFButton");
+        // For the capture the overlay goes onto the capture canvas, which is the sheet (420 x 297) again.
+        var canvas = (RectTransform)hub.menuManager.DrawingOverlay.transform;
+        for (int i = 0; i < 60 && hub.legendScript.transform.parent != canvas; i++) Engine.RunFrame();
+        TestWorld.Near(ExportOverlay.Sheet, canvas.rect.size, 0.1f);
+        Assert.Equal(RenderMode.ScreenSpaceCamera, canvas.GetComponent<Canvas>().renderMode);
+        Engine.RunFrames(90);
 
         byte[] pdf = File.ReadAllBytes(path);
         string text = Encoding.ASCII.GetString(pdf);
