@@ -115,8 +115,8 @@ public class AutoSaveManager : MonoBehaviour
     /// </summary>
     public void CreateAutoSaveFile(bool checkOnlyRecentAutoSaveChanges = false)
     {
-        if (app.saveManager.IsDrawingEmpty())
-            return; // Skip if drawing is empty
+        if (app.saveManager == null || app.saveManager.IsDrawingEmpty())
+            return; // Skip if no drawing is open or it is empty
 
         if (checkOnlyRecentAutoSaveChanges)
         {

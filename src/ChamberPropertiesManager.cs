@@ -958,7 +958,7 @@ public class ChamberPropertiesManager : MonoBehaviour
     
     /// <summary>
     /// Refreshes the variant toggles and style-button sprites, then, outside initialisation,
-    /// applies the variant to the chamber with its size kept.
+    /// applies a flipped variant to the chamber with its size kept.
     /// </summary>
     void UpdateVariantVisuals()
     {
@@ -986,9 +986,10 @@ public class ChamberPropertiesManager : MonoBehaviour
         string key = baseName + (isOutlineMode ? "_Outline" : "_Filled");
 
         // ✅ Single safe trigger: only runs when user actually flips variant
-        if (Enum.TryParse(key, out DrainStyle newStyle))
+        if (Enum.TryParse(key, out DrainStyle newStyle) && newStyle != CurrentChamber.drainStyle)
         {
             SetChamberStyle(newStyle, true);
+            UpdateStylePreview(newStyle);
         }
     }
 
@@ -1535,12 +1536,12 @@ public class ChamberPropertiesManager : MonoBehaviour
         if (!DrainPlan.DrainStyleRules.AllowsScaling(CurrentChamber.drainStyle))
             return;
 
-        // Parse input (mm only)
+        // Parse input (mm only); an empty or zero entry keeps that side's size
         string lengthRaw = Regex.Replace(lengthInput.text, @"[^\d.,]", "");
         string widthRaw = Regex.Replace(widthInput.text, @"[^\d.,]", "");
 
-        float lengthMM = float.TryParse(lengthRaw, out float l) ? l : 0;
-        float widthMM = float.TryParse(widthRaw, out float w) ? w : 0;
+        float lengthMM = float.TryParse(lengthRaw, out float l) && l > 0 ? l : currentChamberSize.x;
+        float widthMM = float.TryParse(widthRaw, out float w) && w > 0 ? w : currentChamberSize.y;
 
         Vector2 newSize = new Vector2(lengthMM, widthMM);
 

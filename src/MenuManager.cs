@@ -93,6 +93,14 @@ public class MenuManager : MonoBehaviour
         LoadRecentDrawing(paths);
     }
 
+    /// <summary>The File menu's Save (false) and Save As (true): saves the open drawing through its SaveManager.</summary>
+    public void SaveDrawing(bool saveAs)
+    {
+        if (currentWorkspace == null)
+            return;
+        currentWorkspace.save.SaveDrawing(saveAs, false);
+    }
+
     /// <summary>Replaces the current workspace with a copy of the template named drawingName and binds it.</summary>
     private WorkspaceContext OpenWorkspace(string drawingName)
     {

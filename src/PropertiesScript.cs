@@ -703,13 +703,11 @@ public class PropertiesScript : MonoBehaviour
 
     /// <summary>
     /// Records one undo step per finished edit, holding the text from when the field was selected
-    /// and the text at end of edit. Nothing is recorded while a Tab switch is in progress or when
-    /// the text ends as it started.
+    /// and the text at end of edit (a Tab switch ends the edit of the field it leaves). Nothing is
+    /// recorded when the text ends as it started.
     /// </summary>
     public void recordReferenceValueAction(TMP_InputField input)
     {
-        if (switchingInputField) return;
-
         if(input == RefInputField)
         {
             if (input.text == editStartRef)
@@ -1141,8 +1139,8 @@ public class PropertiesScript : MonoBehaviour
 
     /// <summary>
     /// Moves focus from one field to the other across one frame. switchingInputField is raised for
-    /// the whole hand-over so the deselect handlers and the undo recorder ignore the focus loss
-    /// this causes; every exit path lowers it again.
+    /// the whole hand-over so the deselect handlers ignore the focus loss this causes; every exit
+    /// path lowers it again.
     /// </summary>
     private IEnumerator SwitchToField(TMP_InputField from, TMP_InputField to, bool resizeAfter = true)
     {

@@ -125,6 +125,15 @@ namespace SaveBuildManagerNamespace
                 info.referenceSize = reference.Size;
                 info.referenceMaterial = reference.Material;
                 info.referenceLength = reference.Length;
+                TMP_Text text = reference.PipeReference.textComponent;
+                info.referenceFontSize = text.fontSize;
+                info.referenceFontStyle = text.fontStyle;
+                info.referenceTextColour = text.color;
+                if (reference.highlightBox != null)
+                {
+                    info.referenceHighlight = reference.highlightBox.enabled;
+                    info.referenceHighlightColour = reference.highlightBox.color;
+                }
             }
             return JsonUtility.ToJson(info);
         }
@@ -215,6 +224,7 @@ namespace SaveBuildManagerNamespace
             {
                 run = new GameObject(info.runName).transform;
                 run.SetParent(app.saveManager.LineParent, false);
+                run.position = dots[0].transform.position;
             }
 
             GameObject go = Instantiate(LinePrefab, dots[0].transform.position, Quaternion.identity, run);
@@ -254,6 +264,15 @@ namespace SaveBuildManagerNamespace
             reference.Size = info.referenceSize;
             reference.Material = info.referenceMaterial;
             reference.Length = info.referenceLength;
+            TMP_Text text = reference.PipeReference.textComponent;
+            text.fontSize = info.referenceFontSize;
+            text.fontStyle = info.referenceFontStyle;
+            text.color = info.referenceTextColour;
+            if (reference.highlightBox != null)
+            {
+                reference.highlightBox.enabled = info.referenceHighlight;
+                reference.highlightBox.color = info.referenceHighlightColour;
+            }
             reference.UpdateReferences(true);
             reference.ToggleReference();
             lc.RebuildOverlays();

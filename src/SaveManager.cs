@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DataModels;
 using SaveBuildManagerNamespace;
 using SFB;
@@ -224,7 +225,8 @@ public class SaveManager : MonoBehaviour
             data.roads.Add(JsonUtility.FromJson<RoadScript.RoadData>(road.saveRoadData()));
 
         data.legend = app.legendScript.ExportLegendData();
-        foreach (GameObject block in app.titleBlockScript.blocks)
+        // The legend's heading row is no title row: DestroyBlocks keeps it.
+        foreach (GameObject block in app.titleBlockScript.blocks.Where(b => !b.CompareTag("Legend")))
         {
             BlockScript row = block.GetComponent<BlockScript>();
             bool empty = row.HeaderText.text == "" && row.ContentText.text == "";
@@ -313,9 +315,11 @@ public class SaveManager : MonoBehaviour
 
         app.legendScript.ImportLegendData(drawing.legend);
         TitleBlockScript titleBlock = app.titleBlockScript;
+        List<GameObject> kept = titleBlock.blocks.Where(b => b.CompareTag("Legend")).ToList();
         titleBlock.DestroyBlocks();
         foreach (TitleBlockInfo row in drawing.titleBlock)
             titleBlock.ImportBlock(row.header, row.content, row.isPlaceholder);
+        titleBlock.blocks.AddRange(kept);
         titleBlock.Repositionblocks();
         if (drawing.overlay != null && !string.IsNullOrEmpty(drawing.overlay.imagePng))
             LoadOverlay(drawing.overlay);

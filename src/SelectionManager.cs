@@ -822,6 +822,7 @@ public class SelectionManager : MonoBehaviour
         }
 
         // Otherwise select obj
+        Selected.Clear();
         Selected.Add(obj);
     }
 

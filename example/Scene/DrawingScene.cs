@@ -1,3 +1,5 @@
+using System.Linq;
+using SaveBuildManagerNamespace;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -44,7 +46,10 @@ public static class DrawingScene
 
         Kit.Set(tool, "ChamberPrefab", chamber);
         Kit.Set(tool, "AcoPrefab", aco);
-        Kit.Set(tool, "lineprefab", BuildLine(s, BuildOverlay(s, blindPoint)));
+        var line = BuildLine(s, BuildOverlay(s, blindPoint));
+        Kit.Set(tool, "lineprefab", line);
+        // Opening a drawing and undo rebuild pipes from the same prefab.
+        s.Scripts.OfType<SaveBuildManager>().First().LinePrefab = line;
 
         var feature = workspace.GetComponent<DrainageFeature>();
         feature.AcoPrefab = aco;
@@ -149,10 +154,18 @@ public static class DrawingScene
         var fields = Kit.Obj("Fields", label.transform);
         Kit.Stretch(fields);
         var refField = Kit.Input("RefInputField", fields.transform);
-        Kit.Place(refField.gameObject, 0.5f, 1f, 0, 0, 120, 30).pivot = new Vector2(0.5f, 1f);
         var ilField = Kit.Input("ILInputField", fields.transform);
-        Kit.Place(ilField.gameObject, 0.5f, 1f, 0, -30, 120, 30).pivot = new Vector2(0.5f, 1f);
-        foreach (var f in new[] { refField, ilField }) f.tag = "ChamberText";
+        foreach (var f in new[] { refField, ilField })
+        {
+            // A row as wide as the label (PropertiesScript sizes the label, the rows their heights);
+            // text at the global 12px, kept at ten times the shown size.
+            var rt = Kit.Place(f.gameObject, 0.5f, 1f, 0, 0, 0, 144);
+            rt.anchorMin = new Vector2(0f, 1f);
+            rt.anchorMax = Vector2.one;
+            f.textComponent.fontSize = ((TMP_Text)f.placeholder).fontSize = 120;
+            f.textComponent.color = Color.black;
+            f.tag = "ChamberText";
+        }
         ps.RefInputField = refField;
         ps.ILInputField = ilField;
         ps.Selected = selected.gameObject;

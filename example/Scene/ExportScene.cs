@@ -271,8 +271,9 @@ public static class ExportScene
     /// <summary>
     /// The file menu's entries (Shell's File drop-down): undo/redo (UndoRedoButtonScript's "FileMenu
     /// buttons"), the recent drawings list and the autosave list. The lists are centred dialogs,
-    /// hidden until opened; their scripts sit on an always-active holder, so the recent list loads
-    /// and the autosave timer runs from the start (LogParent is a descendant of RecentDrawingScript).
+    /// hidden until opened (the recent one by its CanvasGroup, as it stays active); their scripts sit
+    /// on an always-active holder, so the recent list loads and the autosave timer runs from the start
+    /// (LogParent is a descendant of RecentDrawingScript).
     /// </summary>
     static void BuildFileMenu(SceneBuilder.SceneContext s, Transform ui, UndoRedoButtonScript undoRedo)
     {
@@ -280,9 +281,16 @@ public static class ExportScene
         var recent = s.Add<RecentDrawingScript>(holder);
         var autosave = s.Add<AutoSaveManager>(holder);
 
-        var recentPanel = ListPanel("RecentDrawingsPanel", holder.transform, "Recent Drawings", out var logParent);
+        // The recent list is refreshed (entry texts found by GetComponentInChildren, active objects
+        // only) whenever a drawing is saved or opened, so the panel stays active.
+        var recentPanel = ListPanel("RecentDrawingsPanel", holder.transform, "Recent Drawings", out var logParent, false);
+        recentPanel.gameObject.SetActive(true);
+        var recentGroup = recentPanel.gameObject.AddComponent<CanvasGroup>();
+        recentGroup.alpha = 0f;
+        recentGroup.interactable = recentGroup.blocksRaycasts = false;
         var clear = Btn("ClearRecentButton", recentPanel.transform, "Clear", 1f, 0f, -12, 12, 120, 36, 16);
         clear.onClick.AddPersistentListener(recent, "ClearRecentDrawings");
+        ShowGroup(Btn("CloseButton", recentPanel.transform, "X", 1f, 1f, -6, -6, 36, 36).onClick, recentGroup, false);
 
         var autosavePanel = ListPanel("AutosaveMenu", holder.transform, "Autosaves", out var viewTable);
         var display = Label("DisplayText", autosavePanel.transform, "", 0.5f, 0.5f, 0, 0, 460, 40, 18);
@@ -298,9 +306,9 @@ public static class ExportScene
         undoRedo.redoButton_1 = ShellScene.AddMenuItem(s, "File", "Redo", "Redo");
         var recentItem = ShellScene.AddMenuItem(s, "File", "RecentDrawings", "Recent drawings...");
         recentItem.onClick.AddPersistentListener(autosavePanel.gameObject, "SetActive", false);
-        recentItem.onClick.AddPersistentListener(recentPanel.gameObject, "SetActive", true);
+        ShowGroup(recentItem.onClick, recentGroup, true);
         var autosaveItem = ShellScene.AddMenuItem(s, "File", "AutoSaves", "Autosaves...");
-        autosaveItem.onClick.AddPersistentListener(recentPanel.gameObject, "SetActive", false);
+        ShowGroup(autosaveItem.onClick, recentGroup, false);
         autosaveItem.onClick.AddPersistentListener(autosave, "OpenAutoSaves");
 
         recent.LogParent = logParent;
@@ -311,18 +319,26 @@ public static class ExportScene
         autosave.item_template = AutoSaveItemPrefab();
     }
 
-    /// <summary>A centred list dialog (hidden) with its title, close button and list parent.</summary>
-    static Image ListPanel(string name, Transform parent, string title, out Transform list)
+    /// <summary>A centred list dialog (hidden) with its title, close button (unless told not to) and list parent.</summary>
+    static Image ListPanel(string name, Transform parent, string title, out Transform list, bool closeButton = true)
     {
         var panel = Panel(name, parent, 520, 480);
         Label("Title", panel.transform, title, 0f, 1f, 12, -8, 400, 30, 20);
-        CloseButton(panel.transform, panel.gameObject);
+        if (closeButton) CloseButton(panel.transform, panel.gameObject);
         var content = Kit.Obj("Content", panel.transform);
         Kit.Place(content, 0.5f, 1f, 0, -46, 480, 370);
         var layout = content.AddComponent<VerticalLayoutGroup>();
         layout.spacing = 4;
         list = content.transform;
         return panel;
+    }
+
+    /// <summary>Shows (visible, taking the pointer) or hides a CanvasGroup from an event, through the Inspector's property setters.</summary>
+    static void ShowGroup(UnityEngine.Events.UnityEvent e, CanvasGroup group, bool show)
+    {
+        e.AddPersistentListener(group, "set_alpha", show ? 1f : 0f);
+        e.AddPersistentListener(group, "set_interactable", show);
+        e.AddPersistentListener(group, "set_blocksRaycasts", show);
     }
 
     /// <summary>One entry of the recent drawings list: its Button opens the drawing (RDFieldBttn.LoadDrawing).</summary>

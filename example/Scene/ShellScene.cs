@@ -734,6 +734,9 @@ public static class ShellScene
     static void BuildNavMenuItems(SceneBuilder.SceneContext s, MenuManager menu, Toolbar tb, UpdateManager um, GameObject updateMenu, GameObject gridPanel)
     {
         AddMenuItem(s, "File", "NewDrawing", "New drawing").onClick.AddPersistentListener(menu, "CreateDrawing");
+        AddMenuItem(s, "File", "OpenDrawing", "Open...").onClick.AddPersistentListener(menu, "OpenDrawing");
+        AddMenuItem(s, "File", "SaveDrawing", "Save").onClick.AddPersistentListener(menu, "SaveDrawing", false);
+        AddMenuItem(s, "File", "SaveDrawingAs", "Save As...").onClick.AddPersistentListener(menu, "SaveDrawing", true);
 
         AddMenuItem(s, "Edit", "SelectTool", "Select tool").onClick.AddPersistentListener(tb, "SelectTool");
         AddMenuItem(s, "Edit", "ClosePrompts", "Close prompts").onClick.AddPersistentListener(tb, "HidePrompts");

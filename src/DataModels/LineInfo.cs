@@ -34,5 +34,11 @@ namespace DataModels
         public string referenceSize;
         public string referenceMaterial;
         public string referenceLength;
+        /// <summary>The reference label's text style and highlight.</summary>
+        public float referenceFontSize;
+        public TMPro.FontStyles referenceFontStyle;
+        public UnityEngine.Color referenceTextColour;
+        public bool referenceHighlight;
+        public UnityEngine.Color referenceHighlightColour;
     }
 }
