@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using SaveBuildManagerNamespace;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Undo/redo history of one workspace. Every undoable edit is pushed with AddAction as a label, an
@@ -109,7 +112,7 @@ public class ActionManager : MonoBehaviour
         public string newData;
     }
 
-    /// <summary>A text style change of a chamber reference field; fieldType is "Reference" or "IL".</summary>
+    /// <summary>A text style change of a chamber label field ("Reference" or "IL") or of a pipe reference (by pipe code).</summary>
     [Serializable]
     public class TextStylePayload
     {
@@ -139,6 +142,15 @@ public class ActionManager : MonoBehaviour
         public ActionType type;
         public string json;
         public string category;
+        /// <summary>A created chamber as it was when undone (RunAwareDotPayload): redo brings back its pipes too.</summary>
+        public string removedJson;
+    }
+
+    /// <summary>The code every saved object's JSON carries.</summary>
+    [Serializable]
+    private class Coded
+    {
+        public string code;
     }
 
     // ====================== State ======================
@@ -219,6 +231,36 @@ public class ActionManager : MonoBehaviour
     }
 
     /// <summary>
+    /// Records an Edit of an object from the snapshot prev to current, unless there is no snapshot
+    /// or nothing changed, and marks the drawing unsaved. Returns the snapshot for the next edit.
+    /// </summary>
+    public static string RecordEdit(string prev, string current, string label, string category)
+    {
+        if (string.IsNullOrEmpty(prev))
+        {
+            Debug.Log("[ActionManager] Skipped '" + label + "' - no previous data.");
+            return prev;
+        }
+        if (current == prev) return prev;
+
+        if (Instance != null)
+        {
+            var payload = new EditPayload { oldData = prev, newData = current };
+            Instance.AddAction(label, ActionType.Edit, JsonUtility.ToJson(payload), category);
+        }
+        MarkUnsaved();
+        return current;
+    }
+
+    /// <summary>Flags the bound drawing as changed since its last save.</summary>
+    public static void MarkUnsaved()
+    {
+        UIServiceHub hub = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
+        if (hub != null && hub.saveManager != null)
+            hub.saveManager.hasUnsavedChanges = true;
+    }
+
+    /// <summary>
     /// Reverts the newest action and moves it onto the redo stack. The entry only moves once it was
     /// applied, so a failed replay leaves the history as it was.
     /// </summary>
@@ -227,7 +269,7 @@ public class ActionManager : MonoBehaviour
         if (!CanUndo) return;
 
         HistoryEntry entry = history[history.Count - 1];
-        ApplyUndo(entry);
+        Apply(entry, true);
 
         history.RemoveAt(history.Count - 1);
         redoStack.Push(entry);
@@ -243,7 +285,7 @@ public class ActionManager : MonoBehaviour
         if (!CanRedo) return;
 
         HistoryEntry entry = redoStack.Peek();
-        ApplyRedo(entry);
+        Apply(entry, false);
 
         redoStack.Pop();
         history.Add(entry);
@@ -251,14 +293,364 @@ public class ActionManager : MonoBehaviour
         OnHistoryChanged?.Invoke();
     }
 
-    private void ApplyUndo(HistoryEntry entry)
+    // ====================== Replay ======================
+
+    /// <summary>
+    /// Turns the drawing back (undo) or forward over one entry. A create and a delete are each
+    /// other's reverse; the deletes a replay makes record nothing.
+    /// </summary>
+    private void Apply(HistoryEntry entry, bool undo)
     {
-        throw new NotImplementedException("Undo replay of '" + entry.label + "' (" + entry.type + ") is issue 9.");
+        suppressDeleteRecording = true;
+        try
+        {
+            switch (entry.type)
+            {
+                case ActionType.Create:
+                    if (undo) Remove(entry); else Restore(entry);
+                    break;
+                case ActionType.Delete:
+                    if (undo) Restore(entry); else Remove(entry);
+                    break;
+                case ActionType.Edit:
+                    ApplyEdit(entry, undo);
+                    break;
+                case ActionType.Move:
+                    ApplyMove(entry, undo);
+                    break;
+                case ActionType.Rotate:
+                    var rotate = JsonUtility.FromJson<RotatePayload>(entry.json);
+                    ChamberProperties turned = Chamber(rotate.objectCode);
+                    turned.SetRotationPreserveReference(undo ? rotate.prevRotation : rotate.newRotation);
+                    RebuildPipes(turned);
+                    break;
+                case ActionType.Reference:
+                    ApplyText(entry, undo);
+                    break;
+            }
+        }
+        finally
+        {
+            suppressDeleteRecording = false;
+        }
     }
 
-    private void ApplyRedo(HistoryEntry entry)
+    /// <summary>Brings back what a create made or a delete removed.</summary>
+    private void Restore(HistoryEntry entry)
     {
-        throw new NotImplementedException("Redo replay of '" + entry.label + "' (" + entry.type + ") is issue 9.");
+        switch (entry.category)
+        {
+            case "Chamber":
+            case "Aco":
+                var dot = JsonUtility.FromJson<RunAwareDotPayload>(entry.removedJson ?? entry.json);
+                RestoreChamber(dot.dotJson, dot.lineJsons, dot.runContainerLocalPosition);
+                break;
+            case "Line":
+                var pipe = JsonUtility.FromJson<LineDeletePayload>(entry.json);
+                lineController line = SaveBuildManager.Instance.BuildLine(pipe.lineJson);
+                for (int i = 0; i < pipe.dotCodes.Count; i++)
+                {
+                    if (!pipe.dotWasMain[i]) continue;
+                    ChamberProperties end = Chamber(pipe.dotCodes[i]);
+                    end.line = line;
+                    end.linecode = line.code;
+                }
+                break;
+            default:
+                BuildSaved(entry.category, entry.json);
+                break;
+        }
+    }
+
+    /// <summary>Takes away what a create made or a delete had removed.</summary>
+    private void Remove(HistoryEntry entry)
+    {
+        switch (entry.category)
+        {
+            case "Chamber":
+            case "Aco":
+                var dot = JsonUtility.FromJson<DataModels.DotInfo>(JsonUtility.FromJson<RunAwareDotPayload>(entry.json).dotJson);
+                entry.removedJson = JsonUtility.ToJson(RemoveChamber(Chamber(dot.code)));
+                break;
+            case "Line":
+                var pipe = JsonUtility.FromJson<DataModels.LineInfo>(JsonUtility.FromJson<LineDeletePayload>(entry.json).lineJson);
+                lineController line = Pipe(pipe.code);
+                Transform run = line.transform.parent;
+                line.RemoveLineSegment(null);
+                DestroyImmediate(line.gameObject);
+                DropEmptyRun(run);
+                break;
+            default:
+                Destroy(FindSaved(entry.category, entry.json).gameObject);
+                break;
+        }
+    }
+
+    private void ApplyEdit(HistoryEntry entry, bool undo)
+    {
+        switch (entry.category)
+        {
+            case "Chamber":
+            case "Aco":
+                // A style, colour or size edit may swap the chamber's prefab: it is rebuilt with its pipes.
+                var edit = JsonUtility.FromJson<RunAwareEditPayload>(entry.json);
+                string target = undo ? edit.oldDotJson : edit.newDotJson;
+                ChamberProperties current = Chamber(JsonUtility.FromJson<DataModels.DotInfo>(target).code);
+                int index = Placed(current).GetSiblingIndex();
+                RemoveChamber(current);
+                Placed(RestoreChamber(target, edit.lineJsons, edit.runContainerLocalPosition)).SetSiblingIndex(index);
+                break;
+            case "ChamberRef":
+                ApplyTextStyle(JsonUtility.FromJson<TextStylePayload>(entry.json), undo);
+                break;
+            case "LineReference":
+                var look = JsonUtility.FromJson<TextStylePayload>(entry.json);
+                ReferenceScript reference = Pipe(look.objectCode).AddOverlaysScript.reference;
+                ApplyFont(reference.PipeReference.textComponent, look, undo);
+                // Its highlight stays on, cleared to alpha 0 when off.
+                if (reference.highlightBox != null)
+                    reference.highlightBox.color = undo ? look.prevHighlightColor : look.newHighlightColor;
+                reference.KeepStyle();
+                break;
+            default:
+                var data = JsonUtility.FromJson<EditPayload>(entry.json);
+                Component old = FindSaved(entry.category, undo ? data.newData : data.oldData);
+                int at = old.transform.GetSiblingIndex();
+                Destroy(old.gameObject);
+                BuildSaved(entry.category, undo ? data.oldData : data.newData).transform.SetSiblingIndex(at);
+                break;
+        }
+    }
+
+    private void ApplyMove(HistoryEntry entry, bool undo)
+    {
+        if (entry.category == "Chamber")
+        {
+            var moves = JsonUtility.FromJson<MultiMovePayload>(entry.json);
+            var moved = new List<ChamberProperties>();
+            for (int i = 0; i < moves.objectCodes.Count; i++)
+            {
+                ChamberProperties chamber = Chamber(moves.objectCodes[i]);
+                chamber.transform.localPosition = undo ? moves.prevPositions[i] : moves.newPositions[i];
+                moved.Add(chamber);
+            }
+            moved.ForEach(RebuildPipes);
+            return;
+        }
+
+        var move = JsonUtility.FromJson<MovePayload>(entry.json);
+        ChamberProperties cp = Chamber(move.objectCode);
+        Vector3 position = undo ? move.prevPosition : move.newPosition;
+        if (entry.category == "ChamberRef")
+        {
+            cp.textProperties.transform.localPosition = position;
+            return;
+        }
+        Placed(cp).localPosition = position;
+        RebuildPipes(cp);
+    }
+
+    /// <summary>A chamber's Ref or IL text, or one part (Size, Material, Length) of a pipe's reference.</summary>
+    private void ApplyText(HistoryEntry entry, bool undo)
+    {
+        var text = JsonUtility.FromJson<TextPayload>(entry.json);
+        string value = undo ? text.prevText : text.newText;
+        if (entry.category == "LineReference")
+        {
+            ReferenceScript reference = Pipe(text.objectCode).AddOverlaysScript.reference;
+            if (text.fieldType == "Size") reference.Size = value;
+            else if (text.fieldType == "Material") reference.Material = value;
+            else reference.Length = value;
+            reference.UpdateReferences(true);
+            return;
+        }
+
+        ChamberProperties cp = Chamber(text.objectCode);
+        PropertiesScript label = cp.textProperties;
+        bool isRef = text.fieldType == "Reference";
+        label.CommitExternalRefChange(isRef ? value : label.RefInputField.text, isRef ? label.ILInputField.text : value);
+        // As when the chamber starts: the label stays on the plan while either field has text.
+        if (!cp.isSelected)
+            cp.ReferenceText.SetActive(label.RefInputField.text != "" || label.ILInputField.text != "");
+    }
+
+    private void ApplyTextStyle(TextStylePayload style, bool undo)
+    {
+        PropertiesScript label = Chamber(style.objectCode).textProperties;
+        bool isRef = style.fieldType == "Reference";
+        TMP_Text text = (isRef ? label.RefInputField : label.ILInputField).textComponent;
+        ApplyFont(text, style, undo);
+        Image highlight = label.Selected.GetComponent<Image>();
+        highlight.color = undo ? style.prevHighlightColor : style.newHighlightColor;
+        highlight.enabled = undo ? style.prevHighlightEnabled : style.newHighlightEnabled;
+
+        // The label's baselines follow, so its next change is told apart from what is shown now.
+        if (isRef)
+        {
+            label.prevRefFontStyles = text.fontStyle;
+            label.prevRefFontSize = text.fontSize;
+            label.prevRefFontColor = text.color;
+        }
+        else
+        {
+            label.prevILFontStyles = text.fontStyle;
+            label.prevILFontSize = text.fontSize;
+            label.prevILFontColor = text.color;
+        }
+        label.prevHighlightColor = highlight.color;
+    }
+
+    private static void ApplyFont(TMP_Text text, TextStylePayload style, bool undo)
+    {
+        text.fontStyle = undo ? style.prevFontStyles : style.newFontStyles;
+        text.fontSize = undo ? style.prevFontSize : style.newFontSize;
+        text.color = undo ? style.prevFontColor : style.newFontColor;
+    }
+
+    // ====================== Chambers and pipes ======================
+
+    /// <summary>Builds a chamber and those of its pipes that are missing, in their runs (a new run at runPosition).</summary>
+    private ChamberProperties RestoreChamber(string dotJson, List<string> lineJsons, Vector3 runPosition)
+    {
+        ChamberProperties cp = SaveBuildManager.Instance.BuildDot(dotJson);
+        Transform lines = app.saveManager.LineParent;
+        foreach (string lineJson in lineJsons)
+        {
+            var info = JsonUtility.FromJson<DataModels.LineInfo>(lineJson);
+            lineController kept = lines.GetComponentsInChildren<lineController>(true)
+                .FirstOrDefault(l => l.code == info.code);
+            if (kept != null)
+            {
+                // A blind point's pipe outlives it: the point goes back to its place along it.
+                if (!kept.dots.Contains(cp)) Rejoin(kept, cp, info.dotCodes.IndexOf(cp.code));
+                continue;
+            }
+            if (lines.Find(info.runName) == null)
+            {
+                Transform run = new GameObject(info.runName).transform;
+                run.SetParent(lines, false);
+                run.localPosition = runPosition;
+            }
+            SaveBuildManager.Instance.BuildLine(lineJson);
+        }
+        return cp;
+    }
+
+    /// <summary>Puts a dot back into a pipe's dots at index, as a blind connection inserts it.</summary>
+    private static void Rejoin(lineController pipe, ChamberProperties dot, int index)
+    {
+        pipe.dots.Insert(Mathf.Clamp(index, 0, pipe.dots.Count), dot);
+        pipe.lineRenderer.positionCount = pipe.dots.Count;
+        for (int i = 0; i < pipe.dots.Count; i++)
+            pipe.lineRenderer.SetPosition(i, pipe.dots[i].transform.position);
+        if (!dot.LineControllers.Contains(pipe)) dot.LineControllers.Add(pipe);
+        if (dot.linecode == pipe.code) dot.line = pipe;
+        pipe.RebuildOverlays();
+    }
+
+    /// <summary>
+    /// Deletes a chamber (an Aco with its channel) and the pipes it is on, at once so that it can be
+    /// rebuilt under the same code in the same replay; returns it as it was, with those pipes.
+    /// </summary>
+    private RunAwareDotPayload RemoveChamber(ChamberProperties cp)
+    {
+        RunAwareEditPayload state = cp.CaptureRunAwareEditState();
+        List<lineController> pipes = cp.LineControllers.Where(l => l != null).ToList();
+        List<Transform> runs = pipes.Select(l => l.transform.parent).Distinct().ToList();
+        Transform placed = Placed(cp);
+
+        cp.DeleteChamber();
+        DestroyImmediate(placed.gameObject);
+        foreach (lineController pipe in pipes)
+            if (pipe != null && pipe.transform.parent == null) DestroyImmediate(pipe.gameObject);
+        runs.ForEach(DropEmptyRun);
+
+        return new RunAwareDotPayload
+        {
+            dotJson = state.oldDotJson,
+            lineJsons = state.lineJsons,
+            lineRunNames = state.lineRunNames,
+            lineRunTypes = state.lineRunTypes,
+            runContainerLocalPosition = state.runContainerLocalPosition
+        };
+    }
+
+    private static void DropEmptyRun(Transform run)
+    {
+        if (run != null && run.GetComponentsInChildren<lineController>(true).Length == 0)
+            DestroyImmediate(run.gameObject);
+    }
+
+    /// <summary>What is placed for a chamber: its Aco channel, or itself.</summary>
+    private static Transform Placed(ChamberProperties cp)
+    {
+        var aco = cp.GetComponentInParent<AcoScript>();
+        return aco != null ? aco.transform : cp.transform;
+    }
+
+    /// <summary>Redraws the arrows and overlays of a chamber's pipes once they have followed it.</summary>
+    private static void RebuildPipes(ChamberProperties cp)
+    {
+        foreach (lineController pipe in cp.LineControllers)
+            if (pipe != null) pipe.RebuildOverlays();
+    }
+
+    private ChamberProperties Chamber(string code)
+    {
+        ChamberProperties cp = FindChamberByCode(code);
+        if (cp == null)
+            throw new InvalidOperationException("[ActionManager] No chamber with code '" + code + "' to replay on.");
+        return cp;
+    }
+
+    private static lineController Pipe(string code)
+    {
+        return Saved<lineController>(l => l.code == code);
+    }
+
+    // ====================== Labels, shapes, text boxes, lines, plots, dimensions, roads ======================
+
+    private static Component BuildSaved(string category, string json)
+    {
+        SaveBuildManager builder = SaveBuildManager.Instance;
+        switch (category)
+        {
+            case "LineLabel": return builder.BuildDefect(json);
+            case "Shape":
+            case "Asset": return builder.BuildShape(json);
+            case "TextBox": return builder.BuildTextBox(json);
+            case "LineShape": return builder.BuildFreeLine(json);
+            case "Plot": return builder.BuildPlot(json);
+            case "Dimension": return builder.BuildDimension(json);
+            case "Road": return builder.BuildRoad(json);
+            default: throw new NotSupportedException("[ActionManager] No replay for '" + category + "' objects.");
+        }
+    }
+
+    /// <summary>The object a saved JSON stands for: by its code, a dimension (which has none) by its data.</summary>
+    private static Component FindSaved(string category, string json)
+    {
+        string code = JsonUtility.FromJson<Coded>(json).code;
+        switch (category)
+        {
+            case "LineLabel": return Saved<DefectScript>(d => d.code == code);
+            case "Shape":
+            case "Asset": return Saved<ShapeScript>(s => s.code == code);
+            case "TextBox": return Saved<TextBoxScript>(t => t.code == code);
+            case "LineShape": return Saved<LineDrawController>(l => l.code == code);
+            case "Plot": return Saved<LineGenerator>(p => p.code == code);
+            case "Dimension": return Saved<DimensionScript>(d => d.SaveDimension() == json);
+            case "Road": return Saved<RoadScript>(r => r.code == code);
+            default: throw new NotSupportedException("[ActionManager] No replay for '" + category + "' objects.");
+        }
+    }
+
+    private static T Saved<T>(Func<T, bool> match) where T : Component
+    {
+        T found = FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(match);
+        if (found == null)
+            throw new InvalidOperationException("[ActionManager] No " + typeof(T).Name + " to replay on.");
+        return found;
     }
 
     // ====================== Lookups ======================

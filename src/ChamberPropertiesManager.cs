@@ -1121,7 +1121,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             var newNode = app.drainageTool.CreateNode(
                 CurrentChamber.transform.position,
                 realConfig,
-                false
+                false, false
             );
 
             // The ACO graphic lives on the parent of the new node, so rotation and position are
@@ -1201,7 +1201,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             var newNode = app.drainageTool.CreateNode(
                 CurrentChamber.transform.position,
                 realConfig,
-                false
+                false, false
             );
             // Rotation is copied to the node itself here, since a non-ACO node has no parent
             // graphic to rotate.

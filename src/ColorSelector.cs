@@ -232,6 +232,8 @@ public class ColorSelector : MonoBehaviour
 
     public void ApplyDrainageColors()
     {
+        // The first opening comes before Start, which looks the toolbar up.
+        if (drainToolbar == null) drainToolbar = FindFirstObjectByType<DrainsToolbar>();
         if (drainToolbar == null) return;
 
         Color foul = drainToolbar.foulPreset.lineConfig.lineColor;
@@ -406,8 +408,7 @@ public class ColorSelector : MonoBehaviour
     private void OnDisable()
     {
         // Closing the picker is what records the undo entry. The owner is found by the tag on the
-        // edited input field or on the target object. DefectLabel and Dimension are listed but
-        // record nothing.
+        // edited input field or on the target object. Dimension is listed but records nothing.
         if (currentInputField == null && currentTarget == null) return;
 
         if (currentInputField != null)
@@ -420,8 +421,8 @@ public class ColorSelector : MonoBehaviour
                 { "ChamberText", () =>
                     {
                         // These lookups depend on a fixed hierarchy: the script sits on the
-                        // input's grandparent for ChamberText and LineText, and on its parent for
-                        // TextBox.
+                        // input's grandparent for ChamberText, and on its parent for TextBox and
+                        // LineText.
                         var prop = _currentInput.transform.parent.parent.GetComponent<PropertiesScript>();
                         if (prop != null) prop.recordChamberRefStyleAction(_currentInput);
                     }
@@ -433,12 +434,14 @@ public class ColorSelector : MonoBehaviour
                 },
                 { "LineText", () =>
                     {
-                        var refScript = _currentInput.gameObject.transform.parent.transform.parent.GetComponent<ReferenceScript>();
+                        var refScript = _currentInput.gameObject.transform.parent.GetComponent<ReferenceScript>();
                         if (refScript != null) refScript.recordReferenceStyleAction();
                     }
                 },
                 { "DefectLabel", () => {
-                        }
+                        var label = _currentInput.transform.parent.GetComponent<DefectScript>();
+                        if (label != null) label.RecordLabelEditAction("[LineLabel] Colour Change");
+                    }
                 },
                 { "Dimension", () => {
                         }

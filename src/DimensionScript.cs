@@ -113,33 +113,7 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
     /// </summary>
     public void RecordEditAction(string label)
     {
-        if (string.IsNullOrEmpty(prevData))
-        {
-            Debug.Log("[DimensionScript] Skipped creating action - no previous data.");
-            return;
-        }
-
-        string current = SaveDimension();
-        if (current == prevData) return;
-
-        if (ActionManager.Instance != null)
-        {
-            var payload = new ActionManager.EditPayload
-            {
-                oldData = prevData,
-                newData = current
-            };
-            ActionManager.Instance.AddAction(
-                string.IsNullOrEmpty(label) ? "[Dimension] Edit" : label,
-                ActionManager.ActionType.Edit,
-                JsonUtility.ToJson(payload),
-                gameObject.tag);
-        }
-        prevData = current;
-
-        if (app == null)
-            app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
-        if (app != null && app.saveManager != null)
-            app.saveManager.hasUnsavedChanges = true;
+        prevData = ActionManager.RecordEdit(prevData, SaveDimension(),
+            string.IsNullOrEmpty(label) ? "[Dimension] Edit" : label, gameObject.tag);
     }
 }

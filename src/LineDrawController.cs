@@ -185,7 +185,7 @@ public class LineDrawController : MonoBehaviour
             lr.startColor = currentColor;
             lr.endColor = currentColor;
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     public void SetOutlineThickness(float thickness)
@@ -195,7 +195,7 @@ public class LineDrawController : MonoBehaviour
             lr.startWidth = thickness;
             lr.endWidth = thickness;
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     /// <summary>"Default", "Dashed" or "Dotted".</summary>
@@ -226,7 +226,7 @@ public class LineDrawController : MonoBehaviour
             lr.startColor = currentColor;
             lr.endColor = currentColor;
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     // ====================== Points and buttons ======================
@@ -417,7 +417,7 @@ public class LineDrawController : MonoBehaviour
         if (ActionManager.Instance == null) return;
         ActionManager.Instance.AddAction("[Line] Created", ActionManager.ActionType.Create,
             SaveLineShapeData(), gameObject.tag);
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     /// <summary>
@@ -426,30 +426,8 @@ public class LineDrawController : MonoBehaviour
     /// </summary>
     public void RecordEditAction(string label = null)
     {
-        if (string.IsNullOrEmpty(prevLineShapeData))
-        {
-            Debug.Log("[LineDrawController] Skipped creating action - no previous data.");
-            return;
-        }
-
-        string current = SaveLineShapeData();
-        if (current == prevLineShapeData) return;
-
-        if (ActionManager.Instance != null)
-        {
-            var payload = new ActionManager.EditPayload
-            {
-                oldData = prevLineShapeData,
-                newData = current
-            };
-            ActionManager.Instance.AddAction(
-                string.IsNullOrEmpty(label) ? "[Line] Edit" : label,
-                ActionManager.ActionType.Edit,
-                JsonUtility.ToJson(payload),
-                gameObject.tag);
-        }
-        prevLineShapeData = current;
-        MarkUnsaved();
+        prevLineShapeData = ActionManager.RecordEdit(prevLineShapeData, SaveLineShapeData(),
+            string.IsNullOrEmpty(label) ? "[Line] Edit" : label, gameObject.tag);
     }
 
     /// <summary>Deletes the line after recording a Delete action with its data.</summary>
@@ -460,15 +438,7 @@ public class LineDrawController : MonoBehaviour
             ActionManager.Instance.AddAction("[Line] Delete Line", ActionManager.ActionType.Delete,
                 SaveLineShapeData(), gameObject.tag);
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
         Destroy(gameObject);
-    }
-
-    private void MarkUnsaved()
-    {
-        if (app == null)
-            app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
-        if (app != null && app.saveManager != null)
-            app.saveManager.hasUnsavedChanges = true;
     }
 }

@@ -318,7 +318,7 @@ public class LineGenerator : MonoBehaviour
             LR.startColor = start;
             LR.endColor = end;
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     // ====================== Save data and undo ======================
@@ -375,34 +375,6 @@ public class LineGenerator : MonoBehaviour
     /// </summary>
     public void RecordEditAction()
     {
-        if (string.IsNullOrEmpty(prevPlotData))
-        {
-            Debug.Log("[LineGenerator] Skipped creating action - no previous data.");
-            return;
-        }
-
-        string current = SavePlotData();
-        if (current == prevPlotData) return;
-
-        if (ActionManager.Instance != null)
-        {
-            var payload = new ActionManager.EditPayload
-            {
-                oldData = prevPlotData,
-                newData = current
-            };
-            ActionManager.Instance.AddAction("[Plot] Edit", ActionManager.ActionType.Edit,
-                JsonUtility.ToJson(payload), gameObject.tag);
-        }
-        prevPlotData = current;
-        MarkUnsaved();
-    }
-
-    private void MarkUnsaved()
-    {
-        if (app == null)
-            app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
-        if (app != null && app.saveManager != null)
-            app.saveManager.hasUnsavedChanges = true;
+        prevPlotData = ActionManager.RecordEdit(prevPlotData, SavePlotData(), "[Plot] Edit", gameObject.tag);
     }
 }

@@ -555,11 +555,13 @@ public class PropertiesScript : MonoBehaviour
         if (ILInputField.isFocused)
             ILInputField.DeactivateInputField();
 
+        // The move is recorded from where the drag starts, which an undo may have changed.
+        prevRefPos = transform.localPosition;
         isDragging = true;
     }
     /// <summary>
-    /// Ends a drag and records one move action only if the local position changed since the last
-    /// drop; the new position then becomes the baseline.
+    /// Ends a drag and records one move action only if the local position changed since the drag
+    /// started; the new position then becomes the baseline.
     /// </summary>
     public void Drop()
     {

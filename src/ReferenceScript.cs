@@ -29,6 +29,31 @@ public class ReferenceScript : MonoBehaviour
     [Header("Layout")]
     public float padding = 4f;
 
+    // The text style as last recorded or given by the global defaults: a style edit is told apart from it.
+    FontStyles prevFontStyles;
+    float prevFontSize;
+    Color prevFontColor;
+    Color prevHighlightColor;
+    bool prevHighlightEnabled;
+
+    void Start()
+    {
+        KeepStyle();
+    }
+
+    /// <summary>The highlight shows while its image is on and not cleared to alpha 0 (the text editor's "off").</summary>
+    bool Highlighted => highlightBox != null && highlightBox.enabled && highlightBox.color.a > 0.01f;
+
+    public void KeepStyle()
+    {
+        TMP_Text text = PipeReference.textComponent;
+        prevFontStyles = text.fontStyle;
+        prevFontSize = text.fontSize;
+        prevFontColor = text.color;
+        prevHighlightColor = highlightBox != null ? highlightBox.color : Color.clear;
+        prevHighlightEnabled = Highlighted;
+    }
+
     /// <summary>Gives the label the global text style: size, colour, bold/italic/underline and highlight.</summary>
     public void ApplyGlobalTextStyle(GlobalTextSettings settings)
     {
@@ -49,14 +74,18 @@ public class ReferenceScript : MonoBehaviour
 
         if (highlightBox != null)
         {
-            highlightBox.enabled = settings.GlobalIsHighlight;
-            highlightBox.color = settings.GlobalHighlightColor;
+            // As the text editor shows it: on in its colour, off cleared to alpha 0.
+            Color highlight = settings.GlobalHighlightColor;
+            if (!settings.GlobalIsHighlight) highlight.a = 0f;
+            highlightBox.enabled = true;
+            highlightBox.color = highlight;
         }
+        KeepStyle();
     }
 
     /// <summary>
-    /// Keeps the values from before an edit. Only the first call of an edit counts; the commit of
-    /// the edit clears the snapshot.
+    /// Keeps the values from before an edit. Only the first call of an edit counts; each commit
+    /// moves the snapshot on to the committed values, and deselecting the pipe clears it.
     /// </summary>
     public void SnapshotPrevValuesOnce()
     {
@@ -100,7 +129,8 @@ public class ReferenceScript : MonoBehaviour
     /// <summary>
     /// Commits an edit of the label: the text is rebuilt and every part that changed since the
     /// snapshot is recorded for undo as an "Edit Pipe Reference" action (the pipe's code, the part's
-    /// name as fieldType, its text before and after). The snapshot is then cleared.
+    /// name as fieldType, its text before and after). The snapshot then moves on to the committed
+    /// values, so the next field edited in the panel is recorded apart.
     /// </summary>
     public void OnInputFieldEndEdit(bool forceHardEdge)
     {
@@ -115,6 +145,7 @@ public class ReferenceScript : MonoBehaviour
         RecordPart(line, "Length", prevLength, Length);
         if (line != null && (prevSize != Size || prevMaterial != Material || prevLength != Length))
             FindFirstObjectByType<UIServiceHub>().saveManager.hasUnsavedChanges = true;
+        SnapshotPrevValuesOnce();
     }
 
     static void RecordPart(lineController line, string part, string before, string after)
@@ -141,6 +172,7 @@ public class ReferenceScript : MonoBehaviour
     {
         if (PipeReference.isFocused)
             PipeReference.DeactivateInputField();
+        hasPrevSnapshot = false;
         PipeReference.interactable = false;
         PipeReference.gameObject.SetActive(!string.IsNullOrEmpty(PipeReference.text));
     }
@@ -152,9 +184,36 @@ public class ReferenceScript : MonoBehaviour
         ((RectTransform)PipeReference.transform).sizeDelta = preferred + new Vector2(padding, padding * 0.5f);
     }
 
-    /// <summary>Records a text style change of the label for undo.</summary>
+    /// <summary>
+    /// Records a text style change of the label for undo, as "[Pipe Reference] Text Style Change"
+    /// with the pipe's code and the style before and after (font style, size, colour, highlight);
+    /// nothing when the style is as last kept. The new style is kept for the next change.
+    /// </summary>
     public void recordReferenceStyleAction()
     {
-        throw new NotImplementedException("ReferenceScript.recordReferenceStyleAction: undo of label styles (issue 7).");
+        TMP_Text text = PipeReference.textComponent;
+        var payload = new ActionManager.TextStylePayload
+        {
+            objectCode = GetComponentInParent<lineController>().code,
+            fieldType = "Reference",
+            prevFontStyles = prevFontStyles,
+            newFontStyles = text.fontStyle,
+            prevFontSize = prevFontSize,
+            newFontSize = text.fontSize,
+            prevFontColor = prevFontColor,
+            newFontColor = text.color,
+            prevHighlightColor = prevHighlightColor,
+            newHighlightColor = highlightBox != null ? highlightBox.color : Color.clear,
+            prevHighlightEnabled = prevHighlightEnabled,
+            newHighlightEnabled = Highlighted,
+        };
+        if (payload.prevFontStyles == payload.newFontStyles && payload.prevFontSize == payload.newFontSize &&
+            payload.prevFontColor == payload.newFontColor && payload.prevHighlightEnabled == payload.newHighlightEnabled &&
+            (!payload.newHighlightEnabled || payload.prevHighlightColor == payload.newHighlightColor))
+            return;
+
+        ActionManager.Instance.AddAction("[Pipe Reference] Text Style Change", ActionManager.ActionType.Edit, JsonUtility.ToJson(payload), "LineReference");
+        KeepStyle();
+        FindFirstObjectByType<UIServiceHub>().saveManager.hasUnsavedChanges = true;
     }
 }

@@ -134,30 +134,8 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
     /// </summary>
     public void recordRoadEditAction(string label)
     {
-        if (string.IsNullOrEmpty(prevRoadState))
-        {
-            Debug.Log("[RoadScript] Skipped creating action - no previous data.");
-            return;
-        }
-
-        string current = saveRoadData();
-        if (current == prevRoadState) return;
-
-        if (ActionManager.Instance != null)
-        {
-            var payload = new ActionManager.EditPayload
-            {
-                oldData = prevRoadState,
-                newData = current
-            };
-            ActionManager.Instance.AddAction(
-                string.IsNullOrEmpty(label) ? "[Road] Edit" : label,
-                ActionManager.ActionType.Edit,
-                JsonUtility.ToJson(payload),
-                gameObject.tag);
-        }
-        prevRoadState = current;
-        MarkUnsaved();
+        prevRoadState = ActionManager.RecordEdit(prevRoadState, saveRoadData(),
+            string.IsNullOrEmpty(label) ? "[Road] Edit" : label, gameObject.tag);
     }
 
     /// <summary>Deletes the road piece after recording a Delete action with its data.</summary>
@@ -168,15 +146,7 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
             ActionManager.Instance.AddAction("[Road] Delete Road", ActionManager.ActionType.Delete,
                 saveRoadData(), gameObject.tag);
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
         Destroy(gameObject);
-    }
-
-    private void MarkUnsaved()
-    {
-        if (app == null)
-            app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
-        if (app != null && app.saveManager != null)
-            app.saveManager.hasUnsavedChanges = true;
     }
 }

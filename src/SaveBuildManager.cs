@@ -85,6 +85,7 @@ namespace SaveBuildManagerNamespace
                 highlight = cp.isHighlight(),
                 highlightColourHex = cp.GethighlightColAsHex(),
                 highlightOpacity = cp.GetHighlightColOpacity(),
+                referencePosition = cp.ReferenceText.transform.localPosition,
             };
             return JsonUtility.ToJson(info);
         }
@@ -97,6 +98,7 @@ namespace SaveBuildManagerNamespace
                 code = line.code,
                 name = line.name,
                 runName = line.transform.parent != null ? line.transform.parent.name : string.Empty,
+                position = line.transform.localPosition,
                 sewerType = line.sewerType,
                 isBranched = line.isbranched,
                 blindLine = line.blindline,
@@ -185,12 +187,13 @@ namespace SaveBuildManagerNamespace
             cp.code = info.code;
             cp.linecode = info.lineCode;
             cp.blindlinecode = info.blindLineCode;
-            cp.isCombineNode = info.isCombineNode;
+            if (info.isCombineNode) app.drainageTool.MakeNodeConnectionPoint(cp);
             if (cp.AttachPointA != null) cp.AttachPointA.transform.localPosition = info.attachPointA;
             if (cp.AttachPointB != null) cp.AttachPointB.transform.localPosition = info.attachPointB;
 
             cp.ReferenceInputField.text = info.reference;
             cp.ILInputField.text = info.invertLevel;
+            cp.ReferenceText.transform.localPosition = info.referencePosition;
             cp.SetRefColourFromHex(info.refColourHex);
             cp.SetILColourFromHex(info.ilColourHex);
             cp.ReferenceInputField.textComponent.fontStyle = Styles(info.refBold, info.refItalic, info.refUnderline);
@@ -228,6 +231,7 @@ namespace SaveBuildManagerNamespace
             }
 
             GameObject go = Instantiate(LinePrefab, dots[0].transform.position, Quaternion.identity, run);
+            go.transform.localPosition = info.position;
             lineController lc = go.GetComponent<lineController>();
             lc.name = info.name;
             lc.code = info.code;

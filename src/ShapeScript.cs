@@ -117,7 +117,7 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
             Outline effect = GetInfilOutline();
             if (effect != null) effect.effectColor = colour;
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     public Color GetInfilColour()
@@ -130,7 +130,7 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
     {
         Graphic graphic = Infil != null ? Infil.GetComponent<Graphic>() : null;
         if (graphic != null) graphic.color = colour;
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     /// <summary>True when the outline is shown.</summary>
@@ -171,7 +171,7 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
             Outline effect = GetInfilOutline();
             if (effect != null) effect.effectDistance = new Vector2(thickness, -thickness);
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
     }
 
     private Outline GetInfilOutline()
@@ -289,30 +289,8 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
     /// </summary>
     public void RecordShapeEditAction(string label = null)
     {
-        if (string.IsNullOrEmpty(prevShapeData))
-        {
-            Debug.Log("[ShapeScript] Skipped creating action - no previous data.");
-            return;
-        }
-
-        string current = SaveShapeData();
-        if (current == prevShapeData) return;
-
-        if (ActionManager.Instance != null)
-        {
-            var payload = new ActionManager.EditPayload
-            {
-                oldData = prevShapeData,
-                newData = current
-            };
-            ActionManager.Instance.AddAction(
-                string.IsNullOrEmpty(label) ? "[Shape] Edit" : label,
-                ActionManager.ActionType.Edit,
-                JsonUtility.ToJson(payload),
-                gameObject.tag);
-        }
-        prevShapeData = current;
-        MarkUnsaved();
+        prevShapeData = ActionManager.RecordEdit(prevShapeData, SaveShapeData(),
+            string.IsNullOrEmpty(label) ? "[Shape] Edit" : label, gameObject.tag);
     }
 
     /// <summary>Deletes the shape; recordAction pushes a Delete action with its data first.</summary>
@@ -323,15 +301,7 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
             ActionManager.Instance.AddAction("[Shape] Delete Shape", ActionManager.ActionType.Delete,
                 SaveShapeData(), gameObject.tag);
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
         Destroy(gameObject);
-    }
-
-    private void MarkUnsaved()
-    {
-        if (app == null)
-            app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
-        if (app != null && app.saveManager != null)
-            app.saveManager.hasUnsavedChanges = true;
     }
 }

@@ -127,30 +127,8 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
     /// </summary>
     public void RecordEditAction(string label = null)
     {
-        if (string.IsNullOrEmpty(prevStateData))
-        {
-            Debug.Log("[TextBoxScript] Skipped creating action - no previous data.");
-            return;
-        }
-
-        string current = saveTextBoxData();
-        if (current == prevStateData) return;
-
-        if (ActionManager.Instance != null)
-        {
-            var payload = new ActionManager.EditPayload
-            {
-                oldData = prevStateData,
-                newData = current
-            };
-            ActionManager.Instance.AddAction(
-                string.IsNullOrEmpty(label) ? "[TextBox] Edit" : label,
-                ActionManager.ActionType.Edit,
-                JsonUtility.ToJson(payload),
-                gameObject.tag);
-        }
-        prevStateData = current;
-        MarkUnsaved();
+        prevStateData = ActionManager.RecordEdit(prevStateData, saveTextBoxData(),
+            string.IsNullOrEmpty(label) ? "[TextBox] Edit" : label, gameObject.tag);
     }
 
     /// <summary>Deletes the text box after recording a Delete action with its data.</summary>
@@ -161,7 +139,7 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
             ActionManager.Instance.AddAction("[TextBox] Delete TextBox", ActionManager.ActionType.Delete,
                 saveTextBoxData(), gameObject.tag);
         }
-        MarkUnsaved();
+        ActionManager.MarkUnsaved();
         Destroy(gameObject);
     }
 
@@ -192,13 +170,5 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         if (app == null || app.textEditor == null || TextBoxField == null) return;
 
         app.textEditor.SendInputField(TextBoxField, transform as RectTransform);
-    }
-
-    private void MarkUnsaved()
-    {
-        if (app == null)
-            app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
-        if (app != null && app.saveManager != null)
-            app.saveManager.hasUnsavedChanges = true;
     }
 }

@@ -889,6 +889,8 @@ public class TextEditor : MonoBehaviour
             );
         }
 
+        // The picker records the label's style change when it closes.
+        colorPicker.currentInputField = currentInputField;
         colorPicker.OpenColorPicker(
             targetScreenPos,
             textColor,
@@ -932,6 +934,7 @@ public class TextEditor : MonoBehaviour
             targetScreenPos = highlightOption.transform.localPosition;
         }
 
+        colorPicker.currentInputField = currentInputField;
         colorPicker.OpenColorPicker(targetScreenPos, highlightColor, false);
     }
 

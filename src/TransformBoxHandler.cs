@@ -405,6 +405,8 @@ public class TransformBoxHandler : MonoBehaviour
         if (IsInteractionLocked()) return;
 
         rotating = true;
+        // The pointer is claimed as for scaling, so the drag does not pan the drawing.
+        if (pan != null) pan.InteractingObj = targetRect.gameObject;
         savedAngle = targetRect.eulerAngles.z;
         startObjAngle = savedAngle;
         // The starting angles of the object and the mouse are both recorded here, because
@@ -582,6 +584,8 @@ public class TransformBoxHandler : MonoBehaviour
 
         if (rotationPivot.GetComponent<Image>() is Image circ)
             circ.enabled = false;
+        if (pan != null && pan.InteractingObj == targetRect.gameObject)
+            pan.InteractingObj = null;
     }
 
     void StartScale(float anchorX, float anchorY, bool isCorner)

@@ -24,6 +24,8 @@ public class UndoRedoButtonScript : MonoBehaviour
     private void Start()
     {
         TryBind();
+        // A drawing's manager only exists once the hub binds its workspace.
+        if (app != null) app.OnReady += _ => TryBind();
     }
 
     /// <summary>

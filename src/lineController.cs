@@ -876,7 +876,7 @@ public float lineThickness = 1;
 
     public string GetLineColorAsHEX()
     {
-        return ColorUtility.ToHtmlStringRGB(lineRenderer.startColor);
+        return ColorUtility.ToHtmlStringRGB(LineColor);
     }
     public void RemoveLineSegment(GameObject overlay, bool recordAction = false)
     {

@@ -237,12 +237,12 @@ public class EditingTests
         var mh2 = Chamber("MH2");
         string code = mh2.code;
         var pipes = mh2.LineControllers.ToArray();
-        int recorded = 0;
-        hub.actionManager.OnHistoryChanged += () => recorded++;
         Click(1000, 500);
         cpm.ReferenceField.text = "A1";
 
         Device.Press(Chambers + "StyleRow/editStyleBttn");
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
         cpm.OnCategorySelected(2);
         Device.Press(Chambers + "stylePanel/FeaturesStyleOptions/Aco");
         Engine.RunFrames(2);
@@ -254,7 +254,12 @@ public class EditingTests
         Assert.Equal("A1", point.ReferenceInputField.text);
         Assert.All(pipes, p => Assert.Contains(point, p.dots));
         Assert.Equal(1, recorded);
+        Assert.False(cpm.ChamberPropertiesUI.activeSelf);   // closed with the old chamber
 
+        Vector2 at = Device.ScreenPoint(point.transform.parent.gameObject) + new Vector2(6, 0);
+        Click(at.x, at.y);   // the channel: its point's panel opens
+        Assert.Same(point, cpm.CurrentChamber);
+        Device.Press(Chambers + "StyleRow/editStyleBttn");
         Device.Press(Chambers + "stylePanel/CategoryDropdown");
         Device.Press(Chambers + "stylePanel/CategoryDropdown/DropDown/Category0");
         Device.Press(Chambers + "stylePanel/ManholeStyleOptions/MH_Circle");
@@ -303,6 +308,444 @@ public class EditingTests
         Device.Press(Chambers + "prevButton");
         Device.Press(Chambers + "prevButton");
         Assert.Equal(SewerType.Custom3, mh2.sewerType);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Chamber_TransformBoxResizesAndRotatesIt_TheLabelStaysUpright()
+    {
+        var hub = StartRun();
+        var mh2 = Chamber("MH2");
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+        Click(1000, 500);
+        var box = mh2.selectedBox.GetComponent<TransformBoxHandler>();
+        Assert.True(box.scalePointsParent.gameObject.activeSelf);
+
+        Vector2 r = Device.ScreenPoint(box.R.gameObject);
+        Drag(r.x, r.y, r.x + 40, r.y);
+        Assert.True(mh2.chamberSize.x > 1200 + 1000);   // grid steps of half a square
+        Assert.Equal(1200, mh2.chamberSize.y);
+        Assert.Equal(new Vector2(0.5f, 0.5f), ((RectTransform)mh2.transform).pivot);
+        Assert.Equal(1, recorded);
+
+        Vector2 corner = Device.ScreenPoint(box.rotTR.gameObject);
+        Vector2 centre = Device.ScreenPoint(mh2.gameObject);
+        Drag(corner.x, corner.y, centre.x - 30, centre.y + 40);
+        float angle = mh2.transform.eulerAngles.z;
+        Assert.True(angle > 20 && angle < 120 && angle % 5 < 0.01f, angle.ToString());
+        Assert.Equal(0f, mh2.ReferenceText.transform.eulerAngles.z, 2);
+        TestWorld.Near(centre, Device.ScreenPoint(mh2.gameObject), 0.5f);   // turned in place
+        Assert.Equal(2, recorded);
+
+        mh2.drainStyle = DrainStyle.SVP;   // a symbol keeps its size: no scale pads
+        Click(1400, 900);
+        Click(centre.x, centre.y);
+        Assert.False(box.scalePointsParent.gameObject.activeSelf);
+        TestScene.NoErrors();
+    }
+
+    // ------------------------------------------------------------------ pipe
+
+    static lineController Pipe(UIServiceHub hub) => hub.drainageTool.lineparent.GetComponentsInChildren<lineController>()[1];   // MH2 - MH3
+
+    static string[] HelpTexts(UIServiceHub hub) =>
+        hub.helpText.HelpTexts.Where(h => h != null).Select(h => h.GetComponentInChildren<TMP_Text>().text).ToArray();
+
+    [Fact]
+    public void Pipe_HoverThenClickOpensItsPanel_TabWalksSizeMaterialLength_EachPartRecorded()
+    {
+        var hub = StartRun();
+        var lpm = hub.linePropertiesManager;
+        var pipe = Pipe(hub);
+        var reference = pipe.AddOverlaysScript.reference;
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+
+        Device.Move(1000, 620);
+        Engine.RunFrames(2);
+        Assert.True(hub.drainageTool.isoverlayhover);
+        Assert.Contains("Select", HelpTexts(hub));
+        Device.Click(1000, 620);
+        Engine.RunFrames(2);
+        Assert.True(lpm.LineProperiesUI.activeSelf);
+        Assert.Same(pipe, lpm.currentLC);
+        Assert.Equal("13.00m", ((TMP_Text)lpm.LengthField.placeholder).text);   // MH2 - MH3 is 13 squares
+
+        Device.Execute("type 150");
+        Device.Key(KeyCode.Tab);
+        Device.Execute("type PVC");
+        Device.Key(KeyCode.Tab);
+        Assert.True(lpm.LengthField.isFocused);
+        Device.Execute("type 13m");
+        Device.Key(KeyCode.Return);
+        Engine.RunFrames(2);
+        Assert.Equal("150\u00d8 PVC 13m", reference.PipeReference.text);
+        Assert.Equal(3, recorded);   // size, material and length, each on leaving its field
+        Assert.True(((RectTransform)reference.PipeReference.transform).rect.width > reference.PipeReference.textComponent.GetPreferredValues(reference.PipeReference.text).x);
+
+        Click(1400, 900);
+        Assert.False(reference.PipeReference.interactable);
+        Assert.True(reference.PipeReference.gameObject.activeSelf);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Pipe_PanelReversesRecoloursRetypesHidesArrowsAndDeletes()
+    {
+        var hub = StartRun();
+        var lpm = hub.linePropertiesManager;
+        var pipe = Pipe(hub);
+        int Arrows() => pipe.arrowlinerenderer.GetComponentsInChildren<LineRenderer>().Length;
+        Click(1000, 620);
+
+        Device.Press(Pipes + "ReverseButton");
+        Engine.RunFrames(20);
+        Assert.Equal(Direction.Upstream, pipe.direction);
+        Assert.Equal(180f, lpm.arrowPreview.transform.eulerAngles.z, 1);
+
+        Device.Press(Pipes + "ArrowToggleButton");
+        Engine.RunFrames(2);
+        Assert.Equal(0, Arrows());
+        Device.Press(Pipes + "ArrowToggleButton");
+        Engine.RunFrames(2);
+        Assert.Equal(1, Arrows());
+
+        Device.Press(Pipes + "LineColorButton");
+        Device.Press(Picker + "presetModeUI/presetColorsParent/Preset9");   // blue
+        Engine.RunFrames(2);
+        Assert.Equal(Color.blue, pipe.LineColor);
+        Assert.Equal(Color.blue, lpm.LineColorButton.colors.normalColor);
+        Device.Press(Picker + "DoneButton");
+
+        Device.Press(Pipes + "LineTypeDropdown/LineTypeToggle");
+        Device.Press(Pipes + "LineTypeDropdown/LineTypeToggle/DropDown/LineTypeList/Viewport/Content/Dashed.Line");
+        Engine.RunFrames(2);
+        Assert.Equal(LineType.Dashed, pipe.lineType);
+        Assert.Equal(hub.lineTypeScript.DashedSprite, hub.lineTypeScript.CurrentLinePreviewGraphic.sprite);
+        Assert.False(GameObject.Find(Pipes + "LineTypeDropdown/LineTypeToggle/DropDown/LineTypeList/Viewport/Content/Dashed.Line"));
+
+        Device.Press(Pipes + "DeleteButton");
+        Engine.RunFrames(2);
+        Assert.True(pipe == null);
+        Assert.False(lpm.LineProperiesUI.activeSelf);
+        Assert.DoesNotContain(Chamber("MH3").LineControllers, l => l != null);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Pipe_AdvancedOptionsSetThicknessCountAndArrows_EntriesOutOfRangeAreClamped()
+    {
+        var hub = StartRun();
+        var lpm = hub.linePropertiesManager;
+        var pipe = Pipe(hub);
+        var arrows = pipe.arrowlinerenderer;
+        const string More = Pipes + "advancedOptionsContainer/";
+        Click(1000, 620);
+
+        Device.Press(Pipes + "moreAdvancedOptionsToggle");
+        Assert.True(lpm.advancedOptionsContainer.gameObject.activeSelf);
+        Assert.Equal(230, ((RectTransform)lpm.LineProperiesUI.transform).rect.height);
+
+        Device.Press(More + "thicknessUpButton");
+        Assert.Equal(pipe.lineThickness, pipe.lineRenderer.startWidth);
+        Assert.Equal(pipe.lineThickness.ToString("0.##"), lpm.thicknessInput.text);
+        lpm.thicknessInput.onEndEdit.Invoke("50");
+        Assert.Equal(10f, pipe.lineThickness);
+        Assert.Equal("10", lpm.thicknessInput.text);
+        lpm.thicknessInput.onEndEdit.Invoke("thick");
+        Assert.Equal(10f, pipe.lineThickness);
+
+        Device.Press(More + "lineCountUpButton");
+        Engine.RunFrames(2);
+        Assert.Equal(2, pipe.GetAllActiveLines().Count);
+        Assert.Equal(pipe.lineThickness + 1, arrows.arrowSize);
+        lpm.lineCountInput.onEndEdit.Invoke("9");
+        Assert.Equal(5, pipe.lineCount);
+        Engine.RunFrame();
+        Assert.Equal(5, hub.lineTypeScript.LinePreviewRoot.Cast<Transform>().Count(t => t.name.StartsWith("LinePreviewBar")));   // the preview's bars
+
+        Device.Press(More + "arrowCycle_L");
+        Assert.Equal(ArrowType.Double, arrows.currentArrowType);
+        Assert.Equal("doubleArrow", lpm.arrowStyleIcon.sprite.name);
+        Device.Press(More + "arrowCountUpButton");
+        Device.Press(More + "arrowCountUpButton");
+        Engine.RunFrames(2);
+        Assert.Equal(3, arrows.arrowCount);
+        lpm.arrowCountInput.onEndEdit.Invoke("0");
+        Assert.Equal(1, arrows.arrowCount);
+        lpm.arrowSizeInput.onEndEdit.Invoke("99");
+        Assert.Equal(25f, arrows.arrowSize);
+        Device.Press(More + "arrowSizeDownButton");
+        Assert.Equal(24.5f, arrows.arrowSize);
+        TestScene.NoErrors();
+    }
+
+    // ------------------------------------------------------------------ labels
+
+    static void DragBy(Vector2 from, float dx, float dy)
+    {
+        Device.Move(from.x, from.y);
+        Engine.RunFrames(2);
+        Device.Execute("down left");
+        for (int i = 1; i <= 3; i++) Device.Move(from.x + dx * i / 3, from.y + dy * i / 3);
+        Engine.RunFrames(2);
+        Device.Execute("up left");
+        Engine.RunFrames(5);
+    }
+
+    [Fact]
+    public void Label_AddedToAPipeSizesToItsTextKeepsItsLeaderSlidesAlongThePipeAndDeletes()
+    {
+        var hub = StartRun();
+        var lpm = hub.linePropertiesManager;
+        var pipe = Pipe(hub);
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+        Click(1000, 620);
+
+        Device.Press(Pipes + "AddLabelButton");
+        var label = lpm.CurrentDefect.GetComponent<DefectScript>();
+        Assert.False(lpm.LineProperiesUI.activeSelf);
+        Device.Move(1010, 650);   // beside the pipe: the label sits on it
+        Engine.RunFrames(2);
+        Assert.Equal(36f, label.transform.position.x, 2);
+        Device.Click(1010, 650);
+        Engine.RunFrames(2);
+        Assert.False(lpm.defectactive);
+        Assert.Contains(label, pipe.defects);
+        Assert.Equal(1, recorded);
+        var box = (RectTransform)label.Textbox.transform;
+        float emptyWidth = box.rect.width;
+
+        Vector2 at = Device.ScreenPoint(label.Textbox);
+        Click(at.x, at.y);
+        Assert.Same(label.InputField, hub.textEditor.currentInputField);
+        Device.Execute("type Crack at 3m");
+        Engine.RunFrames(2);
+        Assert.True(box.rect.width > emptyWidth);
+        Assert.True(box.rect.width > label.InputField.textComponent.GetPreferredValues("Crack at 3m").x);
+        Click(1400, 900);
+        Assert.Equal(2, recorded);
+        TestWorld.Near(label.transform.position, label.LR.GetPosition(0));
+        TestWorld.Near(label.Textbox.transform.position, label.LR.GetPosition(1));
+
+        DragBy(Device.ScreenPoint(label.gameObject), 40, 40);   // the anchor keeps to the pipe
+        Assert.Equal(36f, label.transform.position.x, 2);
+        Assert.True(label.transform.position.y > 130);
+        Assert.Equal(3, recorded);
+        Vector3 anchor = label.transform.position;
+        DragBy(Device.ScreenPoint(label.Textbox), 40, 0);   // the box moves about its anchor
+        Assert.Equal(anchor, label.transform.position);
+        Assert.True(label.Textbox.transform.position.x > anchor.x + 30);
+        TestWorld.Near(label.Textbox.transform.position, label.LR.GetPosition(1));
+
+        Device.Move(Device.ScreenPoint(label.gameObject).x, Device.ScreenPoint(label.gameObject).y);
+        Device.Key(KeyCode.Delete);
+        Assert.True(label == null);
+        Assert.Equal(5, recorded);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Label_OfAChamberDragsOnlyNearItAndRecordsTheMove()
+    {
+        var hub = StartRun();
+        var mh2 = Chamber("MH2");
+        var label = mh2.textProperties;
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+        Click(1000, 500);
+        hub.chamberPropertiesManager.ReferenceField.text = "A1";
+        Click(1400, 900);
+        Assert.True(label.gameObject.activeInHierarchy);
+        recorded = 0;
+
+        DragBy(Device.ScreenPoint(label.gameObject), 30, 20);
+        Vector3 moved = label.transform.position - mh2.transform.position;
+        Assert.True(moved.x > 10 && moved.magnitude <= 100.01f, moved.ToString());
+        Assert.Equal(1, recorded);
+
+        DragBy(Device.ScreenPoint(label.gameObject), 300, 0);   // held within reach of the chamber
+        Assert.Equal(100f, (label.transform.position - mh2.transform.position).magnitude, 1);
+        TestScene.NoErrors();
+    }
+
+    // ------------------------------------------------------------------ colour picker and text editor
+
+    /// <summary>A point inside go's rect, at fractions of its width and height from the bottom-left.</summary>
+    static Vector2 At(GameObject go, float fx, float fy)
+    {
+        var c = new Vector3[4];
+        ((RectTransform)go.transform).GetWorldCorners(c);
+        return new Vector2(c[0].x + (c[2].x - c[0].x) * fx, c[0].y + (c[2].y - c[0].y) * fy);
+    }
+
+    [Fact]
+    public void Picker_SquareHueOpacityHexAndCopyPasteSetTheColourLive_ABadHexChangesNothing()
+    {
+        var hub = StartRun();
+        var mh2 = Chamber("MH2");
+        var picker = hub.chamberPropertiesManager.colorSelector;
+        Click(1000, 500);
+        Device.Press(Chambers + "ChamberColorButton");
+        Engine.RunFrames(2);
+        Assert.Equal(hub.drainToolbar.foulPreset.lineConfig.lineColor, picker.FoulColor.color);   // already on the first opening
+
+        Vector2 corner = At(picker.MainSelector.gameObject, 0.99f, 0.99f);   // full saturation and value at hue 0
+        Device.Move(corner.x, corner.y);
+        Device.Click(corner.x, corner.y);
+        Engine.RunFrames(2);
+        Assert.True(picker.selectedCol.r > 0.95f && picker.selectedCol.g < 0.05f && picker.selectedCol.b < 0.05f, picker.selectedCol.ToString());
+        Assert.Equal(picker.selectedCol, mh2.chamberColor);
+        Assert.Equal("Light Red", picker.mainText.text);
+
+        picker.HueSlider.value = 1f / 3f;
+        picker.OpacitySlider.value = 0.5f;
+        Engine.RunFrames(2);
+        Assert.True(picker.selectedCol.g > 0.95f && picker.selectedCol.r < 0.05f, picker.selectedCol.ToString());
+        Assert.Equal(0.5f, mh2.chamberColor.a, 2);
+
+        Device.Press(Picker + "hexInputField");
+        Device.Execute("hold LeftControl");
+        Device.Key(KeyCode.A);
+        Device.Execute("release LeftControl");
+        Device.Execute("type #0000FF");
+        Vector2 title = At(picker.gameObject, 0.7f, 0.97f);
+        Device.Click(title.x, title.y);   // leaving the field applies the code
+        Device.Wait(0.2f);
+        Assert.Equal(new Color(0, 0, 1, 0.5f), mh2.chamberColor);
+        Device.Press(Picker + "CopyHexButton");
+        Assert.Equal("#0000FF", picker.storedHexCode);
+
+        picker.hexInputField.onEndEdit.Invoke("#nothex");
+        Device.Wait(0.2f);
+        Assert.Equal(new Color(0, 0, 1, 0.5f), picker.selectedCol);
+        Device.Press(Picker + "presetModeUI/presetColorsParent/Preset4");
+        Assert.Equal(Color.red, mh2.chamberColor);
+        Device.Press(Picker + "PasteHexButton");
+        Device.Wait(0.2f);
+        Assert.Equal(Color.blue, mh2.chamberColor);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Picker_UpToThreeCustomColoursAreKeptInPlayerPrefs_DeleteFreesASlot()
+    {
+        var hub = StartRun();
+        var picker = hub.chamberPropertiesManager.colorSelector;
+        const string Slots = Picker + "customModeUI/customColorsParent/";
+        Click(1000, 500);
+        Device.Press(Chambers + "ChamberColorButton");
+        Engine.RunFrames(2);
+        Device.Press(Picker + "customModeBttn");
+        Assert.True(picker.customModeUI.activeSelf);
+        Assert.NotNull(GameObject.Find(Slots + "FoulPreset"));
+
+        foreach (var preset in new[] { "Preset4", "Preset7", "Preset9" })
+        {
+            Device.Press(Picker + "presetModeBttn");
+            Device.Press(Picker + "presetModeUI/presetColorsParent/" + preset);
+            Device.Press(Picker + "customModeBttn");
+            Device.Press(Slots + "Blank_Color_Preset");
+            Engine.RunFrames(2);
+        }
+        Assert.Null(GameObject.Find(Slots + "Blank_Color_Preset"));
+        Assert.Equal(3, PlayerPrefs.GetInt("CustomColorCount"));
+        Assert.Equal(Color.green.g, PlayerPrefs.GetFloat("Custom2_g"));
+
+        Device.Press(Slots + "Custom1");
+        Assert.Equal(Color.red, picker.selectedCol);
+        Assert.True(picker.customOptions.activeSelf);
+        Device.Press(Picker + "customModeUI/customOptions/DeletePresetButton");
+        Engine.RunFrames(3);
+        Assert.Equal(2, PlayerPrefs.GetInt("CustomColorCount"));
+        Assert.Equal(Color.green.g, PlayerPrefs.GetFloat("Custom1_g"));   // renumbered
+        Assert.NotNull(GameObject.Find(Slots + "Blank_Color_Preset"));
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void TextEditor_SizeStyleHighlightAndColourOfAChamberLabel_EachRecorded_ABadSizeIsRefused()
+    {
+        var hub = StartRun();
+        var te = hub.textEditor;
+        const string Editor = "Canvas/TextEditor/editorPanel/";
+        var label = Chamber("MH2").textProperties;
+        var text = label.RefInputField.textComponent;
+        Click(1000, 500);
+        Device.Wait(0.2f);   // the panel's Ref field opens the editor above the panel
+        Assert.True(te.editorPanel.activeSelf);
+        var size = GameObject.Find(Editor + "textSizeInput").GetComponent<TMP_InputField>();
+        Assert.Same(label.RefInputField, te.currentInputField);
+        Assert.Equal("12px", size.text);
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+        float width = ((RectTransform)label.transform).rect.width;
+
+        Device.Press(Editor + "IncreaseSizeButton");
+        Assert.Equal("14px", size.text);
+        Assert.Equal(140f, text.fontSize);   // chamber labels keep ten times the shown size
+        Engine.RunFrames(2);
+        Assert.True(((RectTransform)label.transform).rect.width > width);
+        size.text = "900px";
+        te.OnSizeTextInputDone();
+        Assert.Equal("600px", size.text);
+        size.text = "big";
+        te.OnSizeTextInputDone();
+        Assert.Equal(6000f, text.fontSize);
+        Assert.Equal(2, recorded);
+
+        Device.Press(Editor + "BoldButton");
+        Device.Press(Editor + "ItalicButton");
+        Device.Press(Editor + "UnderlineButton");
+        Assert.Equal(FontStyles.Bold | FontStyles.Italic | FontStyles.Underline, text.fontStyle);
+        Device.Press(Editor + "HighlightButton");
+        Assert.True(label.Selected.activeSelf);
+        Assert.Equal(6, recorded);
+
+        Device.Press(Editor + "TextColorButton");
+        Device.Press(Picker + "presetModeUI/presetColorsParent/Preset4");
+        Engine.RunFrames(2);
+        Assert.Equal(Color.red, text.color);
+        Device.Press(Picker + "DoneButton");
+        Device.Press(Editor + "highlightColorPanel/HighlightColorButton");
+        Device.Press(Picker + "presetModeUI/presetColorsParent/Preset8");
+        Engine.RunFrames(2);
+        Assert.Equal(Color.cyan, label.Selected.GetComponent<Image>().color);
+        Device.Press(Picker + "DoneButton");
+        Assert.Equal(8, recorded);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void TextEditor_GlobalDefaultsStyleNewLabels()
+    {
+        var hub = StartRun();
+        var global = hub.textEditor.globalSettings;
+        global.GlobalFontSize = "16px";
+        global.GlobalIsBold = true;
+        global.GlobalTextColor = Color.blue;
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+
+        Click(1000, 500);
+        Device.Wait(0.2f);
+        var chamberText = Chamber("MH2").textProperties.RefInputField.textComponent;
+        Assert.Equal(160f, chamberText.fontSize);
+        Assert.Equal(FontStyles.Bold, chamberText.fontStyle);
+        Assert.Equal(Color.blue, chamberText.color);
+
+        Click(1000, 620);
+        var reference = Pipe(hub).AddOverlaysScript.reference.PipeReference.textComponent;
+        Assert.Equal(16f, reference.fontSize);
+        Assert.Equal(FontStyles.Bold, reference.fontStyle);
+        Device.Press(Pipes + "AddLabelButton");
+        Assert.Equal(16f, hub.linePropertiesManager.CurrentDefect.GetComponent<DefectScript>().InputField.textComponent.fontSize);
+        Assert.Equal(0, recorded);
+
+        global.GlobalFontSize = "big";
+        Assert.Throws<System.FormatException>(() => global.GetGlobalFontSize());
         TestScene.NoErrors();
     }
 }

@@ -35,7 +35,13 @@ public static class DrawingScene
             parent.SetParent(pen, false);
 
         var chamber = Kit.Prefab("Chamber");
-        ChamberEvents(BuildChamber(s, chamber, "Chamber", chamber.GetComponent<RectTransform>()));
+        var cp = BuildChamber(s, chamber, "Chamber", chamber.GetComponent<RectTransform>());
+        ChamberEvents(cp);
+        // The chamber's selection box is its transform box: the frame under the scale and rotate pads.
+        var box = PlotsScene.TransformBox(s, chamber, TransformBoxHandler.ObjectType.Chamber);
+        cp.selectedBox.SetParent(box.transform, false);
+        cp.selectedBox.SetAsFirstSibling();
+        cp.selectedBox = (RectTransform)box.transform;
         var aco = BuildAco(s);
         var blindPoint = Kit.Prefab("BlindPoint", typeof(Image));
         Kit.Place(blindPoint, 0.5f, 0.5f, 0, 0, 5, 5);
@@ -165,6 +171,11 @@ public static class DrawingScene
             f.textComponent.fontSize = ((TMP_Text)f.placeholder).fontSize = 120;
             f.textComponent.color = Color.black;
             f.tag = "ChamberText";
+            // The rows take the label's drag too (the field keeps its own text drag).
+            var drag = f.gameObject.AddComponent<EventTrigger>();
+            AddEntry(drag, EventTriggerType.PointerDown, ps, "PotentialDragEvent");
+            AddEntry(drag, EventTriggerType.BeginDrag, ps, "Drag");
+            AddEntry(drag, EventTriggerType.EndDrag, ps, "Drop");
         }
         ps.RefInputField = refField;
         ps.ILInputField = ilField;
@@ -270,10 +281,10 @@ public static class DrawingScene
         Kit.Place(field.gameObject, 0.5f, 0f, 0, 0, 40, 8).pivot = new Vector2(0.5f, 0f);
         field.tag = "LineText";
         field.textComponent.fontSize = 6;
-        var highlight = Kit.Image("Highlight", field.transform);
-        Kit.Stretch(highlight.gameObject);
-        highlight.transform.SetAsFirstSibling();
-        highlight.enabled = false;
+        field.textComponent.color = Color.black;
+        // The field's own image is the highlight behind the text, off (alpha 0) as the text editor sets it.
+        var highlight = (Image)field.targetGraphic;
+        highlight.color = Color.clear;
         rs.PipeReference = field;
         rs.highlightBox = highlight;
         field.interactable = false;

@@ -1,3 +1,4 @@
+using System.Linq;
 using Nobi.UiRoundedCorners;
 using TMPro;
 using UnityEngine;
@@ -28,6 +29,8 @@ public static class PanelsLine
 
         Label("Title", t, "Pipe Properties", 6, 3, 200, 14, 11f);
         Btn("CloseButton", t, "x", 300, 2, 16, 16, lpm, "CloseLineProperties");
+        // The text editor styles the pipe's reference (the panel makes it the editor's current field).
+        Btn("TextStyleButton", t, "Aa", 280, 2, 18, 16, s.Scripts.OfType<TextEditor>().First(), "ToggleTextEditor");
 
         // Pipe reference: size, material, length.
         lpm.SizeField = Field("SizeField", t, "Size", 6, 22, 100, 16);

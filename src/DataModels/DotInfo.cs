@@ -39,5 +39,7 @@ namespace DataModels
         public bool highlight;
         public string highlightColourHex;
         public float highlightOpacity;
+        /// <summary>The label's local position: it is placed above the chamber on selection and can be dragged.</summary>
+        public Vector3 referencePosition;
     }
 }

@@ -14,6 +14,8 @@ namespace DataModels
         public string code;
         public string name;
         public string runName;
+        /// <summary>Local position under the run: the first dot's place when the segment was drawn.</summary>
+        public UnityEngine.Vector3 position;
         public DrainPlan.SewerType sewerType;
         public List<string> dotCodes = new List<string>();
         public bool isBranched;
