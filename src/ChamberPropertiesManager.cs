@@ -674,7 +674,7 @@ public class ChamberPropertiesManager : MonoBehaviour
     {
         CloseChamberProperties();
         yield return new WaitForSeconds(0.1f);
-        app.drainToolbar.InitiateBranchFromNode();
+        app.drainToolbar.InitiateBranchFromNode(CurrentChamber);
     }
 
     /// <summary>

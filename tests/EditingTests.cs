@@ -345,6 +345,91 @@ public class EditingTests
         TestScene.NoErrors();
     }
 
+    /// <summary>A Storm run from (1000, 300) combined into MH2 with Shift: its joint is a hidden node inside MH2.</summary>
+    static ChamberProperties CombineIntoMH2(UIServiceHub hub)
+    {
+        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultRuns/StormRun/StartButton");
+        Engine.RunFrames(3);
+        Click(1000, 300);
+        Device.Execute("hold LeftShift");
+        Click(1004, 496);
+        Device.Execute("release LeftShift");
+        Device.Key(KeyCode.Return);
+        Engine.RunFrames(5);
+        return hub.drainageTool.dotparent.GetComponentsInChildren<ChamberProperties>().Last();
+    }
+
+    [Fact]
+    public void Chamber_HoverHintsAndDragCarryItsNestedNodes()
+    {
+        var hub = StartRun();
+        var mh2 = Chamber("MH2");
+        var joint = CombineIntoMH2(hub);
+        Assert.True(joint.isCombineNode);
+        Vector3 offset = joint.transform.position - mh2.transform.position;
+
+        Device.Move(700, 300);
+        Device.Move(1000, 500);
+        Engine.RunFrames(3);
+        Assert.Equal(new[] { "Select / Move", "Properties" }, HelpTexts(hub));
+        Assert.True(mh2.ChamberHovering);
+        Device.Move(700, 300);
+        Engine.RunFrames(2);
+        Assert.False(mh2.ChamberHovering);
+
+        Drag(1000, 500, 1000, 440);
+        Assert.True(mh2.transform.position.y < -36 - 40);
+        TestWorld.Near(mh2.transform.position + offset, joint.transform.position);
+
+        Click(800, 500);
+        Device.Move(1000, 700);   // passing over another chamber
+        Engine.RunFrames(3);
+        Device.Press(Chambers + "AddBranchButton");
+        Device.Wait(0.2f);
+        Assert.Same(Chamber("MH1"), hub.drainageTool.previousNode);   // the panel's chamber
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Chamber_ConnectionPointsAreListedDraggedInsideStartAPipeAndDelete()
+    {
+        var hub = StartRun();
+        var cpm = hub.chamberPropertiesManager;
+        var mh2 = Chamber("MH2");
+        var joint = CombineIntoMH2(hub);
+        Click(1000, 500);
+
+        Device.Press(Chambers + "editConnectionsButton");
+        Assert.Equal(SelectionManager.Mode.editConnections, hub.selectionManager.currentMode);
+        Assert.True(cpm.connectionsPanel.activeSelf);
+        Assert.True(hub.panScript.CurrentZoom < 100);   // zoomed onto the chamber
+        var labels = cpm.connectionsPanel.GetComponentsInChildren<ConnectionLabel>();
+        Assert.Equal(new[] { "Main", "Node1" }, labels.Select(l => l.nameText.text));
+
+        Vector2 at = Device.ScreenPoint(joint.gameObject);
+        Drag(at.x, at.y, at.x + 300, at.y);   // held inside the chamber
+        Vector3 local = mh2.transform.InverseTransformPoint(joint.transform.position);
+        Assert.Equal(((RectTransform)mh2.transform).rect.xMax, local.x, 1);
+
+        Device.Press(Chambers + "connectionsPanel/mainConnectionParent/ConnectionLabel(Clone)/newLineButton");
+        Assert.True(hub.drainageTool.Branch);
+        Assert.Same(mh2, hub.drainageTool.previousNode);
+        Device.Key(KeyCode.Escape);
+
+        labels[1].deleteConnection();
+        Assert.True(cpm.deleteConnectionCheckUI.activeSelf);
+        Assert.Equal("Node1", cpm.connectionNameLabel.text);
+        Device.Press(Chambers + "deleteConnectionCheckUI/DeleteConnectionButton");
+        Engine.RunFrames(2);
+        Assert.True(joint == null);
+        Assert.True(labels[1] == null);
+
+        Device.Press(Chambers + "connectionsPanel/DoneButton");
+        Assert.Equal(SelectionManager.Mode.Select, hub.selectionManager.currentMode);
+        Assert.Equal(1000f, hub.panScript.CurrentZoom);
+        TestScene.NoErrors();
+    }
+
     // ------------------------------------------------------------------ pipe
 
     static lineController Pipe(UIServiceHub hub) => hub.drainageTool.lineparent.GetComponentsInChildren<lineController>()[1];   // MH2 - MH3
@@ -481,18 +566,45 @@ public class EditingTests
         TestScene.NoErrors();
     }
 
-    // ------------------------------------------------------------------ labels
-
-    static void DragBy(Vector2 from, float dx, float dy)
+    [Fact]
+    public void Pipe_ReferenceStyledInTheTextEditor_EachChangeRecordedOnce()
     {
-        Device.Move(from.x, from.y);
+        var hub = StartRun();
+        var reference = Pipe(hub).AddOverlaysScript.reference;
+        var text = reference.PipeReference.textComponent;
+        const string Editor = "Canvas/TextEditor/editorPanel/";
+        Click(1000, 620);
+        Device.Execute("type 150");
+        Assert.Equal(12f, text.fontSize);   // an empty reference took the global style
+        int recorded = 0;
+        hub.actionManager.OnHistoryChanged += () => recorded++;
+
+        Device.Press(Pipes + "TextStyleButton");
+        Assert.True(hub.textEditor.editorPanel.activeSelf);
+        Assert.Equal(1, recorded);   // the size, on leaving its field
+        Device.Press(Editor + "BoldButton");
+        Assert.Equal(FontStyles.Bold, text.fontStyle);
+        Device.Press(Editor + "HighlightButton");
+        Assert.True(reference.highlightBox.enabled && reference.highlightBox.color.a > 0.5f);
+        Device.Press(Editor + "IncreaseSizeButton");
+        Assert.Equal(14f, text.fontSize);
         Engine.RunFrames(2);
-        Device.Execute("down left");
-        for (int i = 1; i <= 3; i++) Device.Move(from.x + dx * i / 3, from.y + dy * i / 3);
+        Assert.True(((RectTransform)reference.PipeReference.transform).rect.height > text.GetPreferredValues("150\u00d8").y);
+        Assert.Equal(4, recorded);
+
+        reference.recordReferenceStyleAction();   // nothing changed since
+        Device.Press(Editor + "HighlightButton");
+        Assert.Equal(0f, reference.highlightBox.color.a);
+        Device.Press(Editor + "TextColorButton");
+        Device.Press(Picker + "presetModeUI/presetColorsParent/Preset4");
         Engine.RunFrames(2);
-        Device.Execute("up left");
-        Engine.RunFrames(5);
+        Device.Press(Picker + "DoneButton");
+        Assert.Equal(Color.red, text.color);
+        Assert.Equal(6, recorded);
+        TestScene.NoErrors();
     }
+
+    // ------------------------------------------------------------------ labels
 
     [Fact]
     public void Label_AddedToAPipeSizesToItsTextKeepsItsLeaderSlidesAlongThePipeAndDeletes()
@@ -525,17 +637,24 @@ public class EditingTests
         Engine.RunFrames(2);
         Assert.True(box.rect.width > emptyWidth);
         Assert.True(box.rect.width > label.InputField.textComponent.GetPreferredValues("Crack at 3m").x);
+        Device.Press("Canvas/TextEditor/editorPanel/TextColorButton");   // the text editor opened with the label
+        Device.Press(Picker + "presetModeUI/presetColorsParent/Preset4");
+        Engine.RunFrames(2);
+        Device.Press(Picker + "DoneButton");
+        Assert.Equal(Color.red, label.InputField.textComponent.color);
         Click(1400, 900);
-        Assert.Equal(2, recorded);
+        Assert.Equal(3, recorded);   // the text, then the colour
         TestWorld.Near(label.transform.position, label.LR.GetPosition(0));
         TestWorld.Near(label.Textbox.transform.position, label.LR.GetPosition(1));
 
-        DragBy(Device.ScreenPoint(label.gameObject), 40, 40);   // the anchor keeps to the pipe
+        Vector2 anchorAt = Device.ScreenPoint(label.gameObject);
+        Drag(anchorAt.x, anchorAt.y, anchorAt.x + 40, anchorAt.y + 40);   // the anchor keeps to the pipe
         Assert.Equal(36f, label.transform.position.x, 2);
         Assert.True(label.transform.position.y > 130);
-        Assert.Equal(3, recorded);
+        Assert.Equal(4, recorded);
         Vector3 anchor = label.transform.position;
-        DragBy(Device.ScreenPoint(label.Textbox), 40, 0);   // the box moves about its anchor
+        Vector2 boxAt = Device.ScreenPoint(label.Textbox);
+        Drag(boxAt.x, boxAt.y, boxAt.x + 40, boxAt.y);   // the box moves about its anchor
         Assert.Equal(anchor, label.transform.position);
         Assert.True(label.Textbox.transform.position.x > anchor.x + 30);
         TestWorld.Near(label.Textbox.transform.position, label.LR.GetPosition(1));
@@ -543,7 +662,7 @@ public class EditingTests
         Device.Move(Device.ScreenPoint(label.gameObject).x, Device.ScreenPoint(label.gameObject).y);
         Device.Key(KeyCode.Delete);
         Assert.True(label == null);
-        Assert.Equal(5, recorded);
+        Assert.Equal(6, recorded);
         TestScene.NoErrors();
     }
 
@@ -561,12 +680,14 @@ public class EditingTests
         Assert.True(label.gameObject.activeInHierarchy);
         recorded = 0;
 
-        DragBy(Device.ScreenPoint(label.gameObject), 30, 20);
+        Vector2 at = Device.ScreenPoint(label.gameObject);
+        Drag(at.x, at.y, at.x + 30, at.y + 20);
         Vector3 moved = label.transform.position - mh2.transform.position;
         Assert.True(moved.x > 10 && moved.magnitude <= 100.01f, moved.ToString());
         Assert.Equal(1, recorded);
 
-        DragBy(Device.ScreenPoint(label.gameObject), 300, 0);   // held within reach of the chamber
+        at = Device.ScreenPoint(label.gameObject);
+        Drag(at.x, at.y, at.x + 300, at.y);   // held within reach of the chamber
         Assert.Equal(100f, (label.transform.position - mh2.transform.position).magnitude, 1);
         TestScene.NoErrors();
     }
@@ -679,6 +800,8 @@ public class EditingTests
         var size = GameObject.Find(Editor + "textSizeInput").GetComponent<TMP_InputField>();
         Assert.Same(label.RefInputField, te.currentInputField);
         Assert.Equal("12px", size.text);
+        Device.Execute("type A1");
+        Engine.RunFrames(2);
         int recorded = 0;
         hub.actionManager.OnHistoryChanged += () => recorded++;
         float width = ((RectTransform)label.transform).rect.width;
@@ -694,7 +817,7 @@ public class EditingTests
         size.text = "big";
         te.OnSizeTextInputDone();
         Assert.Equal(6000f, text.fontSize);
-        Assert.Equal(2, recorded);
+        Assert.Equal(3, recorded);   // the Ref text on leaving its field, then the two sizes
 
         Device.Press(Editor + "BoldButton");
         Device.Press(Editor + "ItalicButton");
@@ -702,7 +825,7 @@ public class EditingTests
         Assert.Equal(FontStyles.Bold | FontStyles.Italic | FontStyles.Underline, text.fontStyle);
         Device.Press(Editor + "HighlightButton");
         Assert.True(label.Selected.activeSelf);
-        Assert.Equal(6, recorded);
+        Assert.Equal(7, recorded);
 
         Device.Press(Editor + "TextColorButton");
         Device.Press(Picker + "presetModeUI/presetColorsParent/Preset4");
@@ -714,7 +837,7 @@ public class EditingTests
         Engine.RunFrames(2);
         Assert.Equal(Color.cyan, label.Selected.GetComponent<Image>().color);
         Device.Press(Picker + "DoneButton");
-        Assert.Equal(8, recorded);
+        Assert.Equal(9, recorded);
         TestScene.NoErrors();
     }
 
