@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// Pan and zoom of a workspace's drawing. It sits on the drawing's root, which it moves to pan;
@@ -178,7 +180,7 @@ public class PanScript : MonoBehaviour
         if (pressButton < 0)
         {
             int button = Input.GetMouseButtonDown(2) ? 2 : Input.GetMouseButtonDown(0) ? 0 : -1;
-            if (button >= 0 && PointerOverCanvas() && InteractingObj == null && !isObjectDragging)
+            if (button >= 0 && (button == 2 ? PointerOverCanvas() : PressOnEmptyCanvas()) && InteractingObj == null && !isObjectDragging)
             {
                 pressButton = button;
                 pressScreenPos = Input.mousePosition;
@@ -268,6 +270,18 @@ public class PanScript : MonoBehaviour
     {
         var pen = app != null && app.penCanvas != null ? app.penCanvas : GetComponentInChildren<PenCanvas>();
         return pen != null && pen.ishovering;
+    }
+
+    /// <summary>True when the pen canvas itself, not an object on it, is under the pointer.</summary>
+    private bool PressOnEmptyCanvas()
+    {
+        var pen = app != null && app.penCanvas != null ? app.penCanvas : GetComponentInChildren<PenCanvas>();
+        if (pen == null || EventSystem.current == null)
+            return false;
+
+        var hits = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, hits);
+        return hits.Count > 0 && hits[0].gameObject == pen.gameObject;
     }
 
     private Camera GetCamera()
