@@ -1678,7 +1678,7 @@ public class DrainageTool : MonoBehaviour
         return rt.TransformPoint(new Vector3(x, y, 0));
     }
 
-    private int runIndex = 0;
+    public int runIndex = 0;
 
     private bool IsHoveringTank()
     {

@@ -305,6 +305,10 @@ public class SaveManager : MonoBehaviour
         SaveBuildManager builder = SaveBuildManager.Instance;
         foreach (DotInfo dot in drawing.dots) builder.BuildDot(JsonUtility.ToJson(dot));
         foreach (LineInfo line in drawing.lines) builder.BuildLine(JsonUtility.ToJson(line));
+        // New runs are numbered after the loaded ones, so their containers keep names of their own.
+        foreach (Transform run in LineParent)
+            if (int.TryParse(run.name.Substring(run.name.LastIndexOf('_') + 1), out int n))
+                app.drainageTool.runIndex = Mathf.Max(app.drainageTool.runIndex, n);
         foreach (LabelInfo label in drawing.labels) builder.BuildDefect(JsonUtility.ToJson(label));
         foreach (var shape in drawing.shapes) builder.BuildShape(JsonUtility.ToJson(shape));
         foreach (var line in drawing.freeLines) builder.BuildFreeLine(JsonUtility.ToJson(line));

@@ -101,6 +101,15 @@ public class SaveTests
         Assert.Same(pipe, mh2.line);
         Assert.Equal(new[] { "MH1", "MH2" }, pipe.dots.Select(d => d.name));
         Assert.Equal("150\u00d8", pipe.AddOverlaysScript.reference.PipeReference.text);
+
+        // a run drawn after opening gets a container of its own
+        Device.Press(Recent + "/CloseButton");
+        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultRuns/FoulRun/StartButton");
+        Engine.RunFrames(3);
+        Click(800, 300);
+        Click(1000, 300);
+        Device.Key(KeyCode.Return);
+        Assert.Equal(new[] { "Run_Foul_001", "Run_Foul_002" }, hub.saveManager.LineParent.Cast<Transform>().Select(t => t.name));
         TestScene.NoErrors();
     }
 
