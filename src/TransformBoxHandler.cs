@@ -535,6 +535,7 @@ public class TransformBoxHandler : MonoBehaviour
         if (objectType == ObjectType.Chamber && chamber)
         {
             chamber.Drop();
+            chamber.PopulateOverlays();
         }
         if (objectType == ObjectType.Aco && aco)
         {

@@ -337,6 +337,8 @@ public class EditingTests
         Assert.Equal(0f, mh2.ReferenceText.transform.eulerAngles.z, 2);
         TestWorld.Near(centre, Device.ScreenPoint(mh2.gameObject), 0.5f);   // turned in place
         Assert.Equal(2, recorded);
+        Engine.RunFrames(10);
+        Assert.All(mh2.LineControllers, l => Assert.True(l.arrowlinerenderer.gameObject.activeSelf));   // its pipes' arrows come back
 
         mh2.drainStyle = DrainStyle.SVP;   // a symbol keeps its size: no scale pads
         Click(1400, 900);
