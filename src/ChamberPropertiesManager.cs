@@ -628,7 +628,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         ChamberProperties node = CurrentChamber.GetComponent<ChamberProperties>();
         node.isSelected = false;
         node.Deselect();
-        node.DeleteChamber();
+        node.DeleteChamber(true);
     }
 
     public void ChangeChamberColor()

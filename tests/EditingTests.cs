@@ -111,6 +111,8 @@ public class EditingTests
         Assert.Null(GameObject.Find("MH2"));
         Assert.Empty(hub.drainageTool.lineparent.GetComponentsInChildren<lineController>());
         Assert.False(hub.chamberPropertiesManager.ChamberPropertiesUI.activeSelf);
+        hub.actionManager.Undo();   // the panel's delete is undone like the key's
+        Assert.NotNull(GameObject.Find("MH2"));
         TestScene.NoErrors();
     }
 
