@@ -317,9 +317,7 @@ public class UndoTests
         Assert.False(actions.CanRedo);
         Assert.False(Interactable(RedoButton));
 
-        Click(1100, 500);
-        Device.Press("Canvas/ChamberPropertiesManager/ChamberPropertiesUI/DeleteButton");   // records nothing
-        Engine.RunFrames(2);
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("MH2"));   // gone without a record
         Assert.Throws<InvalidOperationException>(() => actions.Undo());
         Assert.True(actions.CanUndo);
         Assert.False(actions.CanRedo);
