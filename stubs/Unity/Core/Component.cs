@@ -3,7 +3,6 @@
 // OnDestroy) are called by Engine.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -20,25 +19,13 @@ namespace UnityEngine
         public bool CompareTag(string tag) => go.CompareTag(tag);
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => go.GetComponents(results);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => go.GetComponentsInChildren(includeInactive, result);
-        public void GetComponentsInChildren<T>(List<T> result) => go.GetComponentsInChildren(false, result);
         public Component GetComponentInParent(Type type) => go.GetComponentInParent(type, false);
-        public Component GetComponentInChildren(Type type) => go.GetComponentInChildren(type, false);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>() => go.GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => go.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
 
         /// <summary>A line of what the scene dump shows for this component, or null.</summary>
         internal virtual string DumpInfo() => null;
@@ -63,8 +50,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -75,31 +60,8 @@ namespace UnityEngine
             }
             return Coroutines.Start(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Call(this, methodName));
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
-
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => StartCoroutine(InvokeLater(methodName, time, repeatRate));
-        public void CancelInvoke() => Coroutines.StopInvokes(this, null);
-        public void CancelInvoke(string methodName) => Coroutines.StopInvokes(this, methodName);
-        public bool IsInvoking(string methodName) => Coroutines.IsInvoking(this, methodName);
-
-        IEnumerator InvokeLater(string methodName, float time, float repeat)
-        {
-            var mark = new Coroutines.InvokeMark(methodName);
-            yield return mark;
-            if (time > 0) yield return new WaitForSeconds(time); else yield return null;
-            do
-            {
-                Engine.Call(this, methodName);
-                if (repeat < 0) yield break;
-                yield return new WaitForSeconds(repeat);
-            } while (true);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

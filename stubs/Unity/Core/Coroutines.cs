@@ -12,12 +12,10 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal IEnumerator root;
         internal object waitingOn;
         internal int yieldFrame;
         internal float resumeTime;
         internal bool finished;
-        internal string invokeName;
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -27,7 +25,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -44,29 +41,10 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
-    /// <summary>Waits in the host's time, which advances 1/60 s a frame.</summary>
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool done;
         public bool isDone => done || Poll();
-        public virtual float progress => isDone ? 1f : 0f;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         /// <summary>True once the work has finished; subclasses look at their work here.</summary>
         protected virtual bool Poll() => false;
@@ -79,11 +57,9 @@ namespace UnityEngine
         static readonly object NextFrame = new object();
         static readonly object EndOfFrame = new object();
 
-        internal sealed class InvokeMark { public readonly string name; public InvokeMark(string name) { this.name = name; } }
-
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, root = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             running.Add(c);
             Step(c);
@@ -121,8 +97,6 @@ namespace UnityEngine
                     case AsyncOperation op:
                         if (op.isDone) continue;
                         c.waitingOn = op; return;
-                    case InvokeMark mark:
-                        c.invokeName = mark.name; continue;
                     case IEnumerator nested:
                         c.stack.Push(nested); continue;
                     default:
@@ -165,23 +139,10 @@ namespace UnityEngine
             if (routine != null && routine.owner == owner && !routine.finished) Finish(routine);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var c in running.Where(r => r.owner == owner && r.root == routine).ToList()) Finish(c);
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var c in running.Where(r => (object)r.owner == owner).ToList()) Finish(c);
         }
-
-        internal static void StopInvokes(MonoBehaviour owner, string name)
-        {
-            foreach (var c in running.Where(r => (object)r.owner == owner && r.invokeName != null && (name == null || r.invokeName == name)).ToList()) Finish(c);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name) =>
-            running.Any(r => (object)r.owner == owner && r.invokeName == name && !r.finished);
 
         internal static void Clear() => running.Clear();
     }

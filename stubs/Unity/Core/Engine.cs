@@ -216,24 +216,6 @@ namespace UnityEngine
             catch (TargetInvocationException ex) { Report(ex.InnerException ?? ex); return null; }
         }
 
-        /// <summary>Calls a method with one optional argument (SendMessage); true if the method exists.</summary>
-        internal static bool Invoke(Object target, string name, object value)
-        {
-            for (var t = target.GetType(); t != null && t != typeof(object); t = t.BaseType)
-            {
-                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (m.Name != name) continue;
-                    var ps = m.GetParameters();
-                    if (ps.Length > 1 || (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value))) continue;
-                    try { m.Invoke(target, ps.Length == 0 ? null : new[] { value }); }
-                    catch (TargetInvocationException ex) { Report(ex.InnerException ?? ex); }
-                    return true;
-                }
-            }
-            return false;
-        }
-
         internal static void Report(Exception ex)
         {
             Debug.LogException(ex);

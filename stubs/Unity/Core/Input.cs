@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), prevKeys = new HashSet<KeyCode>(), frameKeys = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> pressedSinceLastFrame = new HashSet<KeyCode>();
-        static Vector3 mouse, lastFrameMouse, frameMouse;
+        static Vector3 mouse, frameMouse;
         static string pendingText = "", frameText = "";
         static float pendingScroll, frameScroll;
 
@@ -39,7 +39,6 @@ namespace UnityEngine
             // a key pressed and released between two frames still counts as held for one frame
             frameKeys.UnionWith(pressedSinceLastFrame);
             pressedSinceLastFrame.Clear();
-            lastFrameMouse = frameMouse;
             frameMouse = mouse;
             frameText = pendingText; pendingText = "";
             frameScroll = pendingScroll; pendingScroll = 0;
@@ -48,19 +47,14 @@ namespace UnityEngine
         internal static void ResetDevice()
         {
             keys.Clear(); prevKeys.Clear(); frameKeys.Clear(); pressedSinceLastFrame.Clear();
-            mouse = lastFrameMouse = frameMouse = Vector3.zero;
+            mouse = frameMouse = Vector3.zero;
             pendingText = frameText = ""; pendingScroll = frameScroll = 0;
         }
 
         // ---- script side ----
         public static Vector3 mousePosition => frameMouse;
         public static Vector2 mouseScrollDelta => new Vector2(0, frameScroll);
-        public static bool mousePresent => true;
         public static string inputString => frameText;
-        public static bool anyKey => frameKeys.Count > 0;
-        public static bool anyKeyDown { get { foreach (var k in frameKeys) if (!prevKeys.Contains(k)) return true; return false; } }
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => "";
 
         public static bool GetKey(KeyCode key) => frameKeys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => frameKeys.Contains(key) && !prevKeys.Contains(key);
@@ -68,18 +62,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-
-        public static float GetAxis(string axisName) => axisName switch
-        {
-            "Mouse ScrollWheel" => frameScroll * 0.1f,
-            "Mouse X" => (frameMouse.x - lastFrameMouse.x) * 0.05f,
-            "Mouse Y" => (frameMouse.y - lastFrameMouse.y) * 0.05f,
-            _ => 0f,
-        };
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
     }
-
-    public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
 
     public enum KeyCode
     {

@@ -18,14 +18,9 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -35,18 +30,14 @@ namespace UnityEngine
     public static class Application
     {
         public static string productName { get; set; } = "DrawingProgram";
-        public static string companyName { get; set; } = "DefaultCompany";
-        public static string version { get; set; } = "1.0.0";
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         /// <summary>The player's data folder: "Data" beside the started program.</summary>
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string persistentDataPath
         {
             get
@@ -73,22 +64,15 @@ namespace UnityEngine
         }
         /// <summary>Host: clears a quit request (tests start again in one process).</summary>
         public static void ResetQuit() => quitRequested = false;
-        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
 
     public static class SystemInfo
     {
         public static OperatingSystemFamily operatingSystemFamily => OperatingSystemFamily.Windows;
-        public static string operatingSystem => "Windows 11 (stand-in)";
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string deviceName => Environment.MachineName;
-        public static int systemMemorySize => 16384;
-        public static int maxTextureSize => 16384;
     }
 
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
     }
 }

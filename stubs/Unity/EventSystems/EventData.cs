@@ -5,29 +5,17 @@ namespace UnityEngine.EventSystems
 {
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-        public virtual bool used => m_Used;
-        public virtual void Use() => m_Used = true;
-        public virtual void Reset() => m_Used = false;
+        public virtual void Reset() { }
     }
 
     public class BaseEventData : AbstractEventData
     {
-        readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.GetComponent<BaseInputModule>() : null;
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed = 0, Released = 1, PressedAndReleased = 2, NotChanged = 3 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
@@ -40,7 +28,6 @@ namespace UnityEngine.EventSystems
         public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
         public bool eligibleForClick { get; set; }
-        public int displayIndex { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
@@ -51,7 +38,6 @@ namespace UnityEngine.EventSystems
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public float pressure { get; set; } = 1f;
 
         public Camera enterEventCamera => pointerCurrentRaycast.eventCamera;
         public Camera pressEventCamera => pointerPressRaycast.eventCamera;
@@ -91,14 +77,11 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
-        public int displayIndex;
         // the camera the hit was seen through (null for a screen space overlay canvas)
         internal Camera eventCamera;
 
         /// <summary>True when something was hit (the stand-in does not require a raycaster module).</summary>
         public bool isValid => m_GameObject != null;
-
-        public void Clear() => this = default;
 
         public override string ToString() =>
             isValid ? $"Name: {m_GameObject}\nmodule: {module}\ndistance: {distance}\nindex: {index}\ndepth: {depth}\nworldPosition: {worldPosition}\nscreenPosition: {screenPosition}\nsortingOrder: {sortingOrder}" : "";

@@ -31,7 +31,6 @@ namespace UnityEngine.EventSystems
         }
 
         [SerializeField] GameObject m_FirstSelected;
-        [SerializeField] bool m_sendNavigationEvents = true;
         [SerializeField] int m_DragThreshold = 10;
 
         GameObject m_CurrentSelected;
@@ -39,15 +38,8 @@ namespace UnityEngine.EventSystems
         PointerEventData[] m_Pointers;
         const float DoubleClickTime = 0.3f;
 
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        [System.Obsolete("lastSelectedGameObject is no longer supported")]
-        public GameObject lastSelectedGameObject => null;
         public bool alreadySelecting => m_SelectionGuard;
-        public bool isFocused => true;
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
 
         protected EventSystem() { }
 
@@ -99,10 +91,6 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             UnityEngine.UI.GraphicRaycaster.RaycastAllGraphics(eventData.position, null, raycastResults);
         }
-
-        /// <summary>True when the mouse is over a raycast-target UI object (as of this frame's pointer processing).</summary>
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
-        public bool IsPointerOverGameObject(int pointerId) => m_Pointers != null && m_Pointers[0].pointerEnter != null;
 
         // ------------------------------------------------------------ the frame
         protected virtual void Update()

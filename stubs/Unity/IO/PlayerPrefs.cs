@@ -50,14 +50,6 @@ namespace UnityEngine
             Write();
         }
 
-        public static void DeleteAll()
-        {
-            Load();
-            keys.Clear();
-            order.Clear();
-            Write();
-        }
-
         public static void Save() { Load(); Write(); }
 
         /// <summary>Host entry point: forgets the keys in memory; the next call reads the file again.</summary>

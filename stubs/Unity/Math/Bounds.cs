@@ -26,44 +26,12 @@ namespace UnityEngine
         }
 
         public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
-        }
-        public void Expand(float amount)
-        {
-            amount *= .5f;
-            extents += new Vector3(amount, amount, amount);
-        }
-        public void Expand(Vector3 amount) { extents += amount * .5f; }
-
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 mn = min, mx = max, bmn = bounds.min, bmx = bounds.max;
-            return mn.x <= bmx.x && mx.x >= bmn.x && mn.y <= bmx.y && mx.y >= bmn.y && mn.z <= bmx.z && mx.z >= bmn.z;
-        }
-        public bool Contains(Vector3 point)
-        {
-            Vector3 mn = min, mx = max;
-            return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
-        }
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 mn = min, mx = max;
-            return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-        }
-        public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
-        public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other) { return other is Bounds && Equals((Bounds)other); }
         public bool Equals(Bounds other) { return center.Equals(other.center) && extents.Equals(other.extents); }
         public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }
 
         public override string ToString() { return ToString(null, null); }
-        public string ToString(string format) { return ToString(format, null); }
         public string ToString(string format, System.IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";

@@ -78,12 +78,6 @@ namespace UnityEngine
         {
             get { return new Matrix4x4(new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0)); }
         }
-        public static Matrix4x4 identity
-        {
-            get { return new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1)); }
-        }
-
-        public bool isIdentity { get { return this == identity; } }
 
         public Vector4 GetColumn(int index)
         {
@@ -96,32 +90,6 @@ namespace UnityEngine
                 default: throw new System.IndexOutOfRangeException("Invalid column index!");
             }
         }
-        public Vector4 GetRow(int index)
-        {
-            switch (index)
-            {
-                case 0: return new Vector4(m00, m01, m02, m03);
-                case 1: return new Vector4(m10, m11, m12, m13);
-                case 2: return new Vector4(m20, m21, m22, m23);
-                case 3: return new Vector4(m30, m31, m32, m33);
-                default: throw new System.IndexOutOfRangeException("Invalid row index!");
-            }
-        }
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
-        public Vector3 GetPosition() { return new Vector3(m03, m13, m23); }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -148,29 +116,6 @@ namespace UnityEngine
             return res;
         }
 
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-        {
-            Vector4 res;
-            res.x = lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w;
-            res.y = lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w;
-            res.z = lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w;
-            res.w = lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w;
-            return res;
-        }
-
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 res;
-            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1F / w;
-            res.x *= w;
-            res.y *= w;
-            res.z *= w;
-            return res;
-        }
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
             Vector3 res;
@@ -188,23 +133,6 @@ namespace UnityEngine
             return res;
         }
 
-        public static Matrix4x4 Scale(Vector3 vector)
-        {
-            Matrix4x4 m = zero;
-            m.m00 = vector.x;
-            m.m11 = vector.y;
-            m.m22 = vector.z;
-            m.m33 = 1F;
-            return m;
-        }
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x;
-            m.m13 = vector.y;
-            m.m23 = vector.z;
-            return m;
-        }
         public static Matrix4x4 Rotate(Quaternion q)
         {
             float x = q.x * 2.0F, y = q.y * 2.0F, z = q.z * 2.0F;
@@ -228,54 +156,6 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            float deltax = right - left, deltay = top - bottom, deltaz = zFar - zNear;
-            m.m00 = 2.0F / deltax;
-            m.m03 = -(right + left) / deltax;
-            m.m11 = 2.0F / deltay;
-            m.m13 = -(top + bottom) / deltay;
-            m.m22 = -2.0F / deltaz;
-            m.m23 = -(zFar + zNear) / deltaz;
-            return m;
-        }
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            Matrix4x4 m = zero;
-            float cotangent = 1.0F / Mathf.Tan(fov * Mathf.Deg2Rad * 0.5F);
-            float deltaZ = zNear - zFar;
-            m.m00 = cotangent / aspect;
-            m.m11 = cotangent;
-            m.m22 = (zFar + zNear) / deltaZ;
-            m.m23 = 2.0F * zNear * zFar / deltaZ;
-            m.m32 = -1.0F;
-            return m;
-        }
-        public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-        {
-            return TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
-        }
-
-        public float determinant { get { return Determinant(this); } }
-        public static float Determinant(Matrix4x4 m)
-        {
-            double a0 = (double)m.m00 * m.m11 - (double)m.m01 * m.m10;
-            double a1 = (double)m.m00 * m.m12 - (double)m.m02 * m.m10;
-            double a2 = (double)m.m00 * m.m13 - (double)m.m03 * m.m10;
-            double a3 = (double)m.m01 * m.m12 - (double)m.m02 * m.m11;
-            double a4 = (double)m.m01 * m.m13 - (double)m.m03 * m.m11;
-            double a5 = (double)m.m02 * m.m13 - (double)m.m03 * m.m12;
-            double b0 = (double)m.m20 * m.m31 - (double)m.m21 * m.m30;
-            double b1 = (double)m.m20 * m.m32 - (double)m.m22 * m.m30;
-            double b2 = (double)m.m20 * m.m33 - (double)m.m23 * m.m30;
-            double b3 = (double)m.m21 * m.m32 - (double)m.m22 * m.m31;
-            double b4 = (double)m.m21 * m.m33 - (double)m.m23 * m.m31;
-            double b5 = (double)m.m22 * m.m33 - (double)m.m23 * m.m32;
-            return (float)(a0 * b5 - a1 * b4 + a2 * b3 + a3 * b2 - a4 * b1 + a5 * b0);
-        }
 
         public Matrix4x4 inverse { get { return Inverse(this); } }
         public static Matrix4x4 Inverse(Matrix4x4 m)
@@ -283,13 +163,6 @@ namespace UnityEngine
             Matrix4x4 r;
             Inverse3DAffineOrFull(m, out r);
             return r;
-        }
-        public static bool Inverse3DAffine(Matrix4x4 input, ref Matrix4x4 result)
-        {
-            Matrix4x4 r;
-            bool ok = Inverse3DAffineOrFull(input, out r);
-            result = r;
-            return ok;
         }
         private static bool Inverse3DAffineOrFull(Matrix4x4 m, out Matrix4x4 r)
         {
@@ -331,49 +204,6 @@ namespace UnityEngine
             return true;
         }
 
-        public Matrix4x4 transpose { get { return Transpose(this); } }
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            return new Matrix4x4(m.GetRow(0), m.GetRow(1), m.GetRow(2), m.GetRow(3));
-        }
-
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
-                Vector3 s = new Vector3(c0.magnitude, c1.magnitude, c2.magnitude);
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0) s.x = -s.x;
-                return s;
-            }
-        }
-
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
-                float sx = c0.magnitude, sy = c1.magnitude, sz = c2.magnitude;
-                if (sx < Vector3.kEpsilon || sy < Vector3.kEpsilon || sz < Vector3.kEpsilon) return Quaternion.identity;
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0) sx = -sx;
-                c0 /= sx; c1 /= sy; c2 /= sz;
-                return Quaternion.FromRotationMatrix(c0.x, c1.x, c2.x, c0.y, c1.y, c2.y, c0.z, c1.z, c2.z);
-            }
-        }
-
-        public bool ValidTRS()
-        {
-            if (m30 != 0 || m31 != 0 || m32 != 0 || m33 != 1) return false;
-            return Mathf.Abs(determinant) > 1e-20f;
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1)
-                && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-        }
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
-
         public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
         public bool Equals(Matrix4x4 other)
         {
@@ -386,7 +216,6 @@ namespace UnityEngine
         }
 
         public override string ToString() { return ToString(null, null); }
-        public string ToString(string format) { return ToString(format, null); }
         public string ToString(string format, System.IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";

@@ -13,34 +13,6 @@ namespace UnityEngine
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new System.IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new System.IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
         public static Quaternion identity { get { return new Quaternion(0F, 0F, 0F, 1F); } }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -81,12 +53,6 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Mathf.Min(Mathf.Abs(Dot(a, b)), 1.0F);
-            return IsEqualUsingDot(dot) ? 0.0f : Mathf.Acos(dot) * 2.0F * Mathf.Rad2Deg;
-        }
-
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             double sqr = (double)axis.x * axis.x + (double)axis.y * axis.y + (double)axis.z * axis.z;
@@ -97,68 +63,7 @@ namespace UnityEngine
             return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)System.Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            double cw = System.Math.Max(-1.0, System.Math.Min(1.0, q.w));
-            angle = (float)(2.0 * System.Math.Acos(cw)) * Mathf.Rad2Deg;
-            double s = System.Math.Sqrt(System.Math.Max(0.0, 1.0 - cw * cw));
-            if (s > 0.00001)
-                axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
-            else
-                axis = new Vector3(1F, 0F, 0F);
-        }
-
         public static Quaternion Inverse(Quaternion rotation) { return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w); }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            float mag = Mathf.Sqrt(Dot(q, q));
-            if (mag < Mathf.Epsilon) return identity;
-            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
-        }
-        public void Normalize() { this = Normalize(this); }
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0F) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            var r = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-            return Normalize(r);
-        }
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            double dot = (double)a.x * b.x + (double)a.y * b.y + (double)a.z * b.z + (double)a.w * b.w;
-            double bx = b.x, by = b.y, bz = b.z, bw = b.w;
-            if (dot < 0)
-            {
-                dot = -dot; bx = -bx; by = -by; bz = -bz; bw = -bw;
-            }
-            double s0, s1;
-            if (dot > 0.9999)
-            {
-                s0 = 1.0 - t;
-                s1 = t;
-            }
-            else
-            {
-                double theta = System.Math.Acos(System.Math.Min(1.0, dot));
-                double sinTheta = System.Math.Sin(theta);
-                s0 = System.Math.Sin((1.0 - t) * theta) / sinTheta;
-                s1 = System.Math.Sin(t * theta) / sinTheta;
-            }
-            var r = new Quaternion((float)(s0 * a.x + s1 * bx), (float)(s0 * a.y + s1 * by), (float)(s0 * a.z + s1 * bz), (float)(s0 * a.w + s1 * bw));
-            return Normalize(r);
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0.0f) return to;
-            return SlerpUnclamped(from, to, Mathf.Min(1.0f, maxDegreesDelta / angle));
-        }
 
         // Euler angles in degrees, applied in Unity's order: Z first, then X, then Y (q = qy * qx * qz).
         public static Quaternion Euler(float x, float y, float z)
@@ -293,8 +198,6 @@ namespace UnityEngine
             double vx = fy * rz - fz * ry, vy = fz * rx - fx * rz, vz = fx * ry - fy * rx;
             return FromRotationMatrix(rx, vx, fx, ry, vy, fy, rz, vz, fz);
         }
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
@@ -318,7 +221,6 @@ namespace UnityEngine
             double len = System.Math.Sqrt(qx * qx + qy * qy + qz * qz + qw * qw);
             return new Quaternion((float)(qx / len), (float)(qy / len), (float)(qz / len), (float)(qw / len));
         }
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
 
         public override bool Equals(object other)
         {
@@ -332,7 +234,6 @@ namespace UnityEngine
         }
 
         public override string ToString() { return ToString(null, null); }
-        public string ToString(string format) { return ToString(format, null); }
         public string ToString(string format, System.IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";

@@ -11,9 +11,6 @@ namespace Nobi.UiRoundedCorners
         /// <summary>Corner radii: x top-left, y top-right, z bottom-right, w bottom-left.</summary>
         public Vector4 r = new Vector4(40f, 40f, 40f, 40f);
 
-        public void Validate() { }
-        public void Refresh() { }
-
         internal override string DumpInfo() =>
             string.Format(CultureInfo.InvariantCulture, "RoundedCorners r=({0:0.##},{1:0.##},{2:0.##},{3:0.##})", r.x, r.y, r.z, r.w);
     }

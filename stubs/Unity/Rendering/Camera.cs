@@ -47,20 +47,14 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current => rendering;
-        public static Camera[] allCameras => Live().FindAll(c => c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => Live().FindAll(c => c.isActiveAndEnabled).Count;
 
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = Mathf.Clamp(value, 0.00001f, 179f); }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
         public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
         public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
         public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
-        public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
 
         public float aspect
@@ -73,7 +67,6 @@ namespace UnityEngine
             }
             set => aspectOverride = value;
         }
-        public void ResetAspect() => aspectOverride = -1f;
 
         Vector2 TargetSize()
         {
@@ -82,7 +75,6 @@ namespace UnityEngine
             return new Vector2(Screen.width, Screen.height);
         }
 
-        public Rect rect { get => m_Rect; set => m_Rect = value; }
         public Rect pixelRect
         {
             get
@@ -101,8 +93,6 @@ namespace UnityEngine
         }
         public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
         public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
 
         // ---- conversions ----
         Vector2 HalfExtents(float distance)

@@ -14,11 +14,8 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        static readonly List<string> idNames = new List<string>();
 
         internal readonly List<string> properties = new List<string>();
-        [SerializeField] int m_RenderQueue = 2000;
 
         Shader() { }
 
@@ -26,9 +23,6 @@ namespace UnityEngine
         {
             var s = new Shader { name = name };
             s.properties.AddRange(properties);
-            string lower = name.ToLowerInvariant();
-            if (lower.Contains("sprite") || lower.Contains("ui/") || lower.Contains("transparent") || lower.Contains("particle") || lower.Contains("line"))
-                s.m_RenderQueue = 3000;
             shaders[name] = s;
             return s;
         }
@@ -53,23 +47,6 @@ namespace UnityEngine
             if (name == null) return null;
             return shaders.TryGetValue(name, out var s) ? s : Register(name, "_Color", "_MainTex");
         }
-
-        public static int PropertyToID(string name)
-        {
-            if (name == null) name = "";
-            if (ids.TryGetValue(name, out int id)) return id;
-            id = idNames.Count + 1;
-            ids[name] = id;
-            idNames.Add(name);
-            return id;
-        }
-        internal static string IDToName(int id) => id >= 1 && id <= idNames.Count ? idNames[id - 1] : "";
-
-        public int renderQueue => m_RenderQueue;
-        public bool isSupported => true;
-        public int GetPropertyCount() => properties.Count;
-        public string GetPropertyName(int propertyIndex) => properties[propertyIndex];
-        public int FindPropertyIndex(string propertyName) => properties.IndexOf(propertyName);
 
         internal static bool IsTexture(string p) => p.Contains("Tex") || p.Contains("Map");
         internal static bool IsColor(string p) => p.Contains("Color");
@@ -137,33 +114,12 @@ namespace UnityEngine
             else p.floats[prop] = 0f;
         }
 
-        public Shader shader
-        {
-            get => m_Shader;
-            set
-            {
-                if (value == null) return;
-                m_Shader = value;
-                var p = P;
-                foreach (var prop in value.properties)
-                    if (!p.vectors.ContainsKey(prop) && !p.floats.ContainsKey(prop) && !p.textures.ContainsKey(prop)) SetDefault(p, prop);
-            }
-        }
-
-        public int renderQueue
-        {
-            get => m_CustomRenderQueue >= 0 ? m_CustomRenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000);
-            set => m_CustomRenderQueue = value;
-        }
-        public bool enableInstancing { get => m_EnableInstancing; set => m_EnableInstancing = value; }
-
         string MainColorName => m_Shader != null && !m_Shader.properties.Contains("_Color") && m_Shader.properties.Contains("_BaseColor") ? "_BaseColor" : "_Color";
         string MainTextureName => m_Shader != null && !m_Shader.properties.Contains("_MainTex") && m_Shader.properties.Contains("_BaseMap") ? "_BaseMap" : "_MainTex";
 
         public Color color { get => GetColor(MainColorName); set => SetColor(MainColorName, value); }
         public Texture mainTexture { get => GetTexture(MainTextureName); set => SetTexture(MainTextureName, value); }
         public Vector2 mainTextureScale { get => GetTextureScale(MainTextureName); set => SetTextureScale(MainTextureName, value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset(MainTextureName); set => SetTextureOffset(MainTextureName, value); }
 
         public bool HasProperty(string name)
         {
@@ -172,29 +128,10 @@ namespace UnityEngine
             var p = P;
             return p.vectors.ContainsKey(name) || p.floats.ContainsKey(name) || p.textures.ContainsKey(name);
         }
-        public bool HasProperty(int nameID) => HasProperty(Shader.IDToName(nameID));
 
         // ---- colours and vectors ----
         public void SetColor(string name, Color value) => P.vectors[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.IDToName(nameID), value);
         public Color GetColor(string name) => P.vectors.TryGetValue(name, out var v) ? (Color)v : new Color(0, 0, 0, 0);
-        public Color GetColor(int nameID) => GetColor(Shader.IDToName(nameID));
-        public void SetVector(string name, Vector4 value) => P.vectors[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.IDToName(nameID), value);
-        public Vector4 GetVector(string name) => P.vectors.TryGetValue(name, out var v) ? v : Vector4.zero;
-        public Vector4 GetVector(int nameID) => GetVector(Shader.IDToName(nameID));
-
-        // ---- numbers (ints are stored as floats, as in Unity) ----
-        public void SetFloat(string name, float value) => P.floats[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.IDToName(nameID), value);
-        public float GetFloat(string name) => P.floats.TryGetValue(name, out var v) ? v : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.IDToName(nameID));
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public void SetInteger(string name, int value) => SetFloat(name, value);
-        public int GetInteger(string name) => (int)GetFloat(name);
 
         // ---- textures ----
         public void SetTexture(string name, Texture value)
@@ -203,29 +140,12 @@ namespace UnityEngine
             p.textures[name] = value;
             if (!p.vectors.ContainsKey(name + "_ST")) p.vectors[name + "_ST"] = new Vector4(1, 1, 0, 0);
         }
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.IDToName(nameID), value);
         public Texture GetTexture(string name) => P.textures.TryGetValue(name, out var t) ? t : null;
-        public Texture GetTexture(int nameID) => GetTexture(Shader.IDToName(nameID));
         Vector4 ST(string name) => P.vectors.TryGetValue(name + "_ST", out var v) ? v : new Vector4(1, 1, 0, 0);
         public Vector2 GetTextureScale(string name) { var st = ST(name); return new Vector2(st.x, st.y); }
-        public Vector2 GetTextureOffset(string name) { var st = ST(name); return new Vector2(st.z, st.w); }
         public void SetTextureScale(string name, Vector2 value) { var st = ST(name); P.vectors[name + "_ST"] = new Vector4(value.x, value.y, st.z, st.w); }
-        public void SetTextureOffset(string name, Vector2 value) { var st = ST(name); P.vectors[name + "_ST"] = new Vector4(st.x, st.y, value.x, value.y); }
 
         // ---- keywords ----
         public void EnableKeyword(string keyword) => P.keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => P.keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => P.keywords.Contains(keyword);
-        public string[] shaderKeywords
-        {
-            get { var list = new List<string>(P.keywords); list.Sort(System.StringComparer.Ordinal); return list.ToArray(); }
-            set { var p = P; p.keywords.Clear(); if (value != null) foreach (var k in value) p.keywords.Add(k); }
-        }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            if (mat == null) throw new System.ArgumentNullException(nameof(mat));
-            props = mat.P.Copy(this);
-        }
     }
 }

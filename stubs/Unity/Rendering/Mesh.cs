@@ -42,12 +42,6 @@ namespace UnityEngine
         }
 
         public int vertexCount => m_Vertices.Length;
-        public IndexFormat indexFormat { get => m_IndexFormat; set => m_IndexFormat = value; }
-        public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
-        public bool isReadable => true;
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
 
         int MaxIndex()
         {
@@ -96,7 +90,6 @@ namespace UnityEngine
         }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set { var v = value ?? new Vector3[0]; if (SameLength(v.Length, "normals")) m_Normals = (Vector3[])v.Clone(); } }
         public Vector4[] tangents { get => (Vector4[])m_Tangents.Clone(); set { var v = value ?? new Vector4[0]; if (SameLength(v.Length, "tangents")) m_Tangents = (Vector4[])v.Clone(); } }
-        public Color[] colors { get => (Color[])m_Colors.Clone(); set { var v = value ?? new Color[0]; if (SameLength(v.Length, "colors")) m_Colors = (Color[])v.Clone(); } }
         public Color32[] colors32
         {
             get { var r = new Color32[m_Colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i]; return r; }
@@ -120,43 +113,13 @@ namespace UnityEngine
             m_UVs = uvs;
         }
         public Vector2[] uv { get => GetUV(0); set => SetUV(0, value, "uv"); }
-        public Vector2[] uv2 { get => GetUV(1); set => SetUV(1, value, "uv2"); }
-        public Vector2[] uv3 { get => GetUV(2); set => SetUV(2, value, "uv3"); }
-        public Vector2[] uv4 { get => GetUV(3); set => SetUV(3, value, "uv4"); }
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals?.ToArray();
-        public void SetNormals(Vector3[] inNormals) => normals = inNormals;
-        public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(m_Normals); }
-        public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
-        public void SetColors(Color[] inColors) => colors = inColors;
         public void SetColors(List<Color32> inColors) => colors32 = inColors?.ToArray();
-        public void SetColors(Color32[] inColors) => colors32 = inColors;
-        public void GetColors(List<Color> colors) { colors.Clear(); colors.AddRange(m_Colors); }
         public void SetUVs(int channel, List<Vector2> uvs) => SetUV(channel, uvs?.ToArray(), "uv");
-        public void SetUVs(int channel, Vector2[] uvs) => SetUV(channel, uvs, "uv");
-        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); uvs.AddRange(GetUV(channel)); }
 
         // ---- sub-meshes and indices ----
-        public int subMeshCount
-        {
-            get => m_SubMeshes.Length;
-            set
-            {
-                int n = Mathf.Max(0, value);
-                var subs = new int[n][];
-                var tops = new MeshTopology[n];
-                for (int i = 0; i < n; i++)
-                {
-                    subs[i] = i < m_SubMeshes.Length ? m_SubMeshes[i] : new int[0];
-                    tops[i] = i < m_Topologies.Length ? m_Topologies[i] : MeshTopology.Triangles;
-                }
-                m_SubMeshes = subs; m_Topologies = tops;
-            }
-        }
-
         public int[] triangles
         {
             get
@@ -193,7 +156,6 @@ namespace UnityEngine
 
         static int Multiple(MeshTopology t) => t == MeshTopology.Triangles ? 3 : t == MeshTopology.Quads ? 4 : t == MeshTopology.Lines ? 2 : 1;
 
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
             var v = indices ?? new int[0];
@@ -206,15 +168,7 @@ namespace UnityEngine
             m_SubMeshes = subs; m_Topologies = tops;
             if (calculateBounds) RecalculateBounds();
         }
-        public void SetIndices(List<int> indices, MeshTopology topology, int submesh) => SetIndices(indices?.ToArray(), topology, submesh, true);
-        public void SetTriangles(int[] triangles, int submesh) => SetIndices(triangles, MeshTopology.Triangles, submesh, true);
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) => SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds);
         public void SetTriangles(List<int> triangles, int submesh) => SetIndices(triangles?.ToArray(), MeshTopology.Triangles, submesh, true);
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) => SetIndices(triangles?.ToArray(), MeshTopology.Triangles, submesh, calculateBounds);
-        public int[] GetTriangles(int submesh) => submesh >= 0 && submesh < m_SubMeshes.Length && m_Topologies[submesh] == MeshTopology.Triangles ? (int[])m_SubMeshes[submesh].Clone() : new int[0];
-        public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(GetTriangles(submesh)); }
-        public int[] GetIndices(int submesh) => submesh >= 0 && submesh < m_SubMeshes.Length ? (int[])m_SubMeshes[submesh].Clone() : new int[0];
-        public MeshTopology GetTopology(int submesh) => m_Topologies[submesh];
 
         // ---- derived data ----
         public void RecalculateBounds()
@@ -224,21 +178,6 @@ namespace UnityEngine
             for (int i = 1; i < m_Vertices.Length; i++) b.Encapsulate(m_Vertices[i]);
             m_Bounds = b;
         }
-
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            var tris = triangles;
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                Vector3 a = m_Vertices[tris[i]], b = m_Vertices[tris[i + 1]], c = m_Vertices[tris[i + 2]];
-                Vector3 face = Vector3.Cross(b - a, c - a);
-                n[tris[i]] += face; n[tris[i + 1]] += face; n[tris[i + 2]] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
-        public void RecalculateTangents() => m_Tangents = new Vector4[m_Vertices.Length];
 
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)

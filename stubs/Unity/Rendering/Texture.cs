@@ -17,7 +17,6 @@ namespace UnityEngine
         YUY2 = 21, RGB9e5Float = 22, BC6H = 24, BC7 = 25, BC4 = 26, BC5 = 27, DXT1Crunched = 28, DXT5Crunched = 29,
         ETC_RGB4 = 34, ETC2_RGB = 45, ETC2_RGBA8 = 47, RG16 = 62, R8 = 63, RG32 = 72, RGB48 = 73, RGBA64 = 74
     }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum RenderTextureFormat
     {
@@ -30,22 +29,13 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        [SerializeField] FilterMode m_FilterMode = FilterMode.Bilinear;
         [SerializeField] TextureWrapMode m_WrapU, m_WrapV;
-        [SerializeField] int m_AnisoLevel = 1;
-        [SerializeField] float m_MipMapBias;
 
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public virtual bool isReadable => false;
-        public virtual int mipmapCount => 1;
-        public FilterMode filterMode { get => m_FilterMode; set => m_FilterMode = value; }
-        public TextureWrapMode wrapMode { get => m_WrapU; set { m_WrapU = value; m_WrapV = value; } }
         public TextureWrapMode wrapModeU { get => m_WrapU; set => m_WrapU = value; }
         public TextureWrapMode wrapModeV { get => m_WrapV; set => m_WrapV = value; }
-        public int anisoLevel { get => m_AnisoLevel; set => m_AnisoLevel = value; }
-        public float mipMapBias { get => m_MipMapBias; set => m_MipMapBias = value; }
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
         public void IncrementUpdateCount() => updateCount++;
         public uint updateCount { get; private set; }
     }
@@ -54,7 +44,6 @@ namespace UnityEngine
     {
         [SerializeField] int m_Width, m_Height;
         [SerializeField] TextureFormat m_Format = TextureFormat.RGBA32;
-        [SerializeField] bool m_MipChain = true;
         [SerializeField] bool m_Readable = true;
         [SerializeField] Color32[] m_Pixels = new Color32[0];
         // Instantiate copies a texture member by member: the copy takes its own pixel array on first use.
@@ -65,7 +54,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             if (width < 0 || height < 0) throw new UnityException("Failed to create texture because of invalid parameters.");
-            m_MipChain = mipChain;
             Allocate(width, height, textureFormat);
         }
 
@@ -88,15 +76,10 @@ namespace UnityEngine
 
         public override int width { get => m_Width; set => throw new UnityException("not implemented"); }
         public override int height { get => m_Height; set => throw new UnityException("not implemented"); }
-        public TextureFormat format => m_Format;
         public override bool isReadable => m_Readable;
-        public override int mipmapCount => m_MipChain ? (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) + 1 : 1;
 
-        static Texture2D white, black, gray, red;
+        static Texture2D white;
         public static Texture2D whiteTexture => white ??= Filled("UnityWhite", new Color32(255, 255, 255, 255));
-        public static Texture2D blackTexture => black ??= Filled("UnityBlack", new Color32(0, 0, 0, 0));
-        public static Texture2D grayTexture => gray ??= Filled("UnityGrey", new Color32(128, 128, 128, 255));
-        public static Texture2D redTexture => red ??= Filled("UnityRed", new Color32(255, 0, 0, 255));
         static Texture2D Filled(string name, Color32 c)
         {
             var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name };
@@ -173,20 +156,6 @@ namespace UnityEngine
             return Color.LerpUnclamped(Color.LerpUnclamped(a, b, tx), Color.LerpUnclamped(c, d, tx), ty);
         }
 
-        public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height, 0);
-        public Color[] GetPixels(int miplevel) => GetPixels(0, 0, m_Width, m_Height, miplevel);
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) => GetPixels(x, y, blockWidth, blockHeight, 0);
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel)
-        {
-            CheckReadable();
-            CheckBlock(x, y, blockWidth, blockHeight);
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = m_Pixels[(y + j) * m_Width + x + i];
-            return result;
-        }
-
         public Color32[] GetPixels32() => GetPixels32(0);
         public Color32[] GetPixels32(int miplevel)
         {
@@ -202,24 +171,7 @@ namespace UnityEngine
             Pixels[Index(x, y)] = Store(color);
         }
 
-        public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors, 0);
-        public void SetPixels(Color[] colors, int miplevel) => SetPixels(0, 0, m_Width, m_Height, colors, miplevel);
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) => SetPixels(x, y, blockWidth, blockHeight, colors, 0);
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel)
-        {
-            CheckReadable();
-            if (colors == null) throw new ArgumentNullException(nameof(colors));
-            CheckBlock(x, y, blockWidth, blockHeight);
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data passed in");
-            var px = Pixels;
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    px[(y + j) * m_Width + x + i] = Store(colors[j * blockWidth + i]);
-        }
-
         public void SetPixels32(Color32[] colors) => SetPixels32(0, 0, m_Width, m_Height, colors, 0);
-        public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(0, 0, m_Width, m_Height, colors, miplevel);
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) => SetPixels32(x, y, blockWidth, blockHeight, colors, 0);
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel)
         {
             CheckReadable();
@@ -239,24 +191,12 @@ namespace UnityEngine
         }
 
         public void Apply() => Apply(true, false);
-        public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
             CheckReadable();
             IncrementUpdateCount();
             if (makeNoLongerReadable) m_Readable = false;
         }
-
-        public bool Reinitialize(int width, int height) => Reinitialize(width, height, m_Format, m_MipChain);
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            if (width < 0 || height < 0) return false;
-            m_MipChain = hasMipMap;
-            Allocate(width, height, format);
-            return true;
-        }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
         /// <summary>Reads from RenderTexture.active (or the screen): blank pixels, see the top of the file.</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -292,7 +232,6 @@ namespace UnityEngine
                     var bytes = new byte[info.BytesSize];
                     Marshal.Copy(bmp.GetPixels(), bytes, 0, bytes.Length);
                     int w = info.Width, h = info.Height, stride = info.RowBytes;
-                    m_MipChain = false;
                     Allocate(w, h, png ? TextureFormat.ARGB32 : TextureFormat.RGB24);
                     for (int y = 0; y < h; y++)
                     {
@@ -345,7 +284,6 @@ namespace UnityEngine
             return tex.DecodeImage(data, markNonReadable);
         }
         public static byte[] EncodeToPNG(this Texture2D tex) => tex.Encode(SKEncodedImageFormat.Png, 100);
-        public static byte[] EncodeToJPG(this Texture2D tex) => EncodeToJPG(tex, 75);
         public static byte[] EncodeToJPG(this Texture2D tex, int quality) => tex.Encode(SKEncodedImageFormat.Jpeg, Mathf.Clamp(quality, 1, 100));
     }
 
@@ -357,7 +295,6 @@ namespace UnityEngine
         [SerializeField] int m_Width, m_Height, m_Depth;
         [SerializeField] RenderTextureFormat m_Format = RenderTextureFormat.ARGB32;
         [SerializeField] int m_AntiAliasing = 1;
-        [SerializeField] bool m_UseMipMap, m_AutoGenerateMips = true, m_EnableRandomWrite;
         bool created;
         // what a read of this texture gives: see the top of the file
         internal Color32 contents = new Color32(0, 0, 0, 0);
@@ -374,24 +311,14 @@ namespace UnityEngine
 
         public override int width { get => m_Width; set => m_Width = value; }
         public override int height { get => m_Height; set => m_Height = value; }
-        public int depth { get => m_Depth; set => m_Depth = value; }
-        public RenderTextureFormat format { get => m_Format; set => m_Format = value; }
         public int antiAliasing { get => m_AntiAliasing; set => m_AntiAliasing = Mathf.Max(1, value); }
-        public bool useMipMap { get => m_UseMipMap; set => m_UseMipMap = value; }
-        public bool autoGenerateMips { get => m_AutoGenerateMips; set => m_AutoGenerateMips = value; }
-        public bool enableRandomWrite { get => m_EnableRandomWrite; set => m_EnableRandomWrite = value; }
 
         public bool Create() { created = true; return true; }
         public bool IsCreated() => created;
         public void Release() { created = false; contents = new Color32(0, 0, 0, 0); }
-        public void DiscardContents() => contents = new Color32(0, 0, 0, 0);
 
-        public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
             => GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default, 1);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-            => GetTemporary(width, height, depthBuffer, format, readWrite, 1);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
         {
             var f = format == RenderTextureFormat.Default ? RenderTextureFormat.ARGB32 : format;

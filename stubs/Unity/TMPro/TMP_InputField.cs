@@ -51,13 +51,9 @@ namespace TMPro
         [SerializeField] SelectionEvent m_OnSelect = new SelectionEvent();
         [SerializeField] SelectionEvent m_OnDeselect = new SelectionEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 1f, 192f / 255f);
         [SerializeField] string m_Text = "";
         [SerializeField] bool m_ReadOnly;
         [SerializeField] bool m_RichText = true;
-        [SerializeField] TMP_FontAsset m_GlobalFontAsset;
-        [SerializeField] float m_GlobalPointSize = 14f;
         [SerializeField] bool m_OnFocusSelectAll = true;
         [SerializeField] bool m_ResetOnDeActivation = true;
         [SerializeField] bool m_RestoreOriginalTextOnEscape = true;
@@ -75,22 +71,9 @@ namespace TMPro
         public RectTransform textViewport { get => m_TextViewport; set => m_TextViewport = value; }
 
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
         public SelectionEvent onDeselect { get => m_OnDeselect; set => m_OnDeselect = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        public ContentType contentType
-        {
-            get => m_ContentType;
-            set
-            {
-                m_ContentType = value;
-                if (value != ContentType.Standard && value != ContentType.Autocorrected && value != ContentType.Custom)
-                    m_LineType = LineType.SingleLine;
-                UpdateLabel();
-            }
-        }
 
         public LineType lineType
         {
@@ -104,43 +87,12 @@ namespace TMPro
         }
 
         public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Mathf.Max(0, value); }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool richText { get => m_RichText; set { m_RichText = value; SetRichTextMode(); } }
         public bool isFocused => m_AllowInput;
-        public Color caretColor { get => m_CaretColor; set => m_CaretColor = value; }
-        public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
         public bool onFocusSelectAll { get => m_OnFocusSelectAll; set => m_OnFocusSelectAll = value; }
-        public bool resetOnDeActivation { get => m_ResetOnDeActivation; set => m_ResetOnDeActivation = value; }
-        public bool restoreOriginalTextOnEscape { get => m_RestoreOriginalTextOnEscape; set => m_RestoreOriginalTextOnEscape = value; }
-
-        public TMP_FontAsset fontAsset
-        {
-            get => m_GlobalFontAsset;
-            set
-            {
-                m_GlobalFontAsset = value;
-                if (m_TextComponent != null) m_TextComponent.font = value;
-                if (m_Placeholder is TMP_Text p) p.font = value;
-            }
-        }
-
-        public float pointSize
-        {
-            get => m_GlobalPointSize;
-            set
-            {
-                m_GlobalPointSize = Mathf.Max(0, value);
-                if (m_TextComponent != null) m_TextComponent.fontSize = m_GlobalPointSize;
-                if (m_Placeholder is TMP_Text p) p.fontSize = m_GlobalPointSize;
-            }
-        }
 
         public int caretPosition { get => m_Focus; set { selectionAnchorPosition = value; selectionFocusPosition = value; } }
         public int selectionAnchorPosition { get => m_Anchor; set => m_Anchor = Clamp(value); }
         public int selectionFocusPosition { get => m_Focus; set => m_Focus = Clamp(value); }
-        public int stringPosition { get => caretPosition; set => caretPosition = value; }
-        public int selectionStringAnchorPosition { get => selectionAnchorPosition; set => selectionAnchorPosition = value; }
-        public int selectionStringFocusPosition { get => selectionFocusPosition; set => selectionFocusPosition = value; }
 
         int Clamp(int position) => Mathf.Clamp(position, 0, m_Text.Length);
         bool HasSelection => m_Anchor != m_Focus;

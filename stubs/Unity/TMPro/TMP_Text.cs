@@ -1,4 +1,4 @@
-// Stand-in for the TextMeshPro package (TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_TextInfo): written for this project, not Unity's code.
+// Stand-in for the TextMeshPro package (TMP_Text, TextMeshProUGUI, TMP_TextInfo): written for this project, not Unity's code.
 //
 // No font is loaded; every measure comes from these constants (size = the font size in points):
 //   advance of a character   0.5 × size (0.55 × size when bold), plus characterSpacing / 100 × size;
@@ -54,7 +54,6 @@ namespace TMPro
         internal const float CharWidth = 0.5f, BoldCharWidth = 0.55f, LineHeight = 1.2f, TabAdvances = 4f;
 
         [SerializeField] string m_text = "";
-        [SerializeField] TMP_FontAsset m_fontAsset;
         [SerializeField] float m_fontSize = 36f;
         [SerializeField] float m_fontSizeMin = 18f;
         [SerializeField] float m_fontSizeMax = 72f;
@@ -62,7 +61,6 @@ namespace TMPro
         [SerializeField] FontStyles m_fontStyle = FontStyles.Normal;
         [SerializeField] TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] TextWrappingModes m_TextWrappingMode = TextWrappingModes.Normal;
-        [SerializeField] TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] bool m_isRichText = true;
         [SerializeField] bool m_parseCtrlCharacters = true;
         [SerializeField] Vector4 m_margin;
@@ -80,7 +78,6 @@ namespace TMPro
             set { value ??= ""; if (m_text == value) return; m_text = value; Changed(); }
         }
 
-        public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; Changed(); } }
         public float fontSize { get => m_fontSize; set { if (m_fontSize == value) return; m_fontSize = value; Changed(); } }
         public float fontSizeMin { get => m_fontSizeMin; set { m_fontSizeMin = value; Changed(); } }
         public float fontSizeMax { get => m_fontSizeMax; set { m_fontSizeMax = value; Changed(); } }
@@ -105,28 +102,11 @@ namespace TMPro
             get => m_TextWrappingMode == TextWrappingModes.Normal || m_TextWrappingMode == TextWrappingModes.PreserveWhitespace;
             set => textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
         }
-        public TextOverflowModes overflowMode { get => m_overflowMode; set { m_overflowMode = value; Changed(); } }
         public bool richText { get => m_isRichText; set { m_isRichText = value; Changed(); } }
-        public bool parseCtrlCharacters { get => m_parseCtrlCharacters; set { m_parseCtrlCharacters = value; Changed(); } }
         public Vector4 margin { get => m_margin; set { m_margin = value; Changed(); } }
-        public float lineSpacing { get => m_lineSpacing; set { m_lineSpacing = value; Changed(); } }
-        public float characterSpacing { get => m_characterSpacing; set { m_characterSpacing = value; Changed(); } }
-        public bool havePropertiesChanged { get => m_havePropertiesChanged; set { m_havePropertiesChanged = value; if (value) SetVerticesDirty(); } }
-
-        public bool isTextOverflowing
-        {
-            get
-            {
-                Rect box = ContentBox();
-                var l = BuildLayout(m_text, m_fontSize, WrapWidth(box.width));
-                return l.height > box.height + 0.01f || (!enableWordWrapping && l.width > box.width + 0.01f);
-            }
-        }
 
         public float preferredWidth => GetPreferredValues().x;
         public float preferredHeight => GetPreferredValues().y;
-        public float renderedWidth => BuildLayout(m_text, m_fontSize, WrapWidth(ContentBox().width)).width;
-        public float renderedHeight => BuildLayout(m_text, m_fontSize, WrapWidth(ContentBox().width)).height;
 
         public TMP_TextInfo textInfo
         {
@@ -136,46 +116,10 @@ namespace TMPro
         void Changed() { m_havePropertiesChanged = true; SetVerticesDirty(); }
 
         // ------------------------------------------------------------ methods
-        public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
-        public void SetText(StringBuilder sourceText) => text = sourceText?.ToString();
-        public void SetText(char[] sourceText) => text = sourceText == null ? "" : new string(sourceText);
-        public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
-
-        // TMP's format: {0} or {0:2} (2 = number of decimals).
-        static string Format(string format, float a0, float a1, float a2)
-        {
-            if (format == null) return "";
-            var sb = new StringBuilder();
-            for (int i = 0; i < format.Length; i++)
-            {
-                int close = format[i] == '{' ? format.IndexOf('}', i) : -1;
-                if (close > i + 1 && format[i + 1] >= '0' && format[i + 1] <= '2')
-                {
-                    float v = format[i + 1] == '0' ? a0 : format[i + 1] == '1' ? a1 : a2;
-                    string spec = format.Substring(i + 2, close - i - 2);
-                    int decimals = spec.StartsWith(":") && int.TryParse(spec.Substring(1), out int d) ? d : 0;
-                    sb.Append(v.ToString("F" + decimals, CultureInfo.InvariantCulture));
-                    i = close;
-                }
-                else sb.Append(format[i]);
-            }
-            return sb.ToString();
-        }
-
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
         {
             if (m_enableAutoSizing) ApplyAutoSize();
             BuildTextInfo();
-        }
-
-        public string GetParsedText()
-        {
-            var sb = new StringBuilder();
-            foreach (var g in Parse(m_text, m_fontSize)) sb.Append(g.c);
-            return sb.ToString();
         }
 
         public Vector2 GetPreferredValues()
@@ -188,7 +132,6 @@ namespace TMPro
 
         public Vector2 GetPreferredValues(string text) => Measure(text, float.PositiveInfinity);
         public Vector2 GetPreferredValues(float width, float height) => Measure(m_text, width);
-        public Vector2 GetPreferredValues(string text, float width, float height) => Measure(text, width);
 
         Vector2 Measure(string s, float width)
         {
@@ -467,6 +410,4 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-
-    public class TextMeshPro : TMP_Text { }
 }

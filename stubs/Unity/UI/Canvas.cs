@@ -28,14 +28,11 @@ namespace UnityEngine
         [SerializeField] RenderMode m_RenderMode;
         [SerializeField] Camera m_Camera;
         [SerializeField] float m_PlaneDistance = 100f;
-        [SerializeField] bool m_PixelPerfect;
         [SerializeField] bool m_OverrideSorting;
         [SerializeField] int m_SortingOrder;
         [SerializeField] int m_SortingLayerID;
-        [SerializeField] int m_TargetDisplay;
         [SerializeField] float m_ScaleFactor = 1f;
         [SerializeField] float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField] bool m_VertexColorAlwaysGammaSpace;
 
         static Canvas() { Engine.beforeScripts += OnFrame; }
 
@@ -43,15 +40,10 @@ namespace UnityEngine
 
         public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; Refresh(); } }
         public Camera worldCamera { get => m_Camera; set { m_Camera = value; Refresh(); } }
-        public float planeDistance { get => m_PlaneDistance; set { m_PlaneDistance = value; Refresh(); } }
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
         public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
-        public string sortingLayerName { get => "Default"; set { } }
-        public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
         public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
-        public bool vertexColorAlwaysGammaSpace { get => m_VertexColorAlwaysGammaSpace; set => m_VertexColorAlwaysGammaSpace = value; }
         public float scaleFactor
         {
             get => isRootCanvas ? m_ScaleFactor : rootCanvas.scaleFactor;
@@ -67,21 +59,6 @@ namespace UnityEngine
                 return c;
             }
         }
-        public int renderOrder => s_Canvases.IndexOf(this);
-        public int cachedSortingLayerValue => 0;
-        public Rect pixelRect
-        {
-            get
-            {
-                var root = rootCanvas;
-                var cam = root.EventCamera();
-                return cam != null ? cam.pixelRect : new Rect(0, 0, Screen.width, Screen.height);
-            }
-        }
-        public Rect renderingDisplaySize => pixelRect;
-
-        public static Material GetDefaultCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
-        public static Material GetETC1SupportedCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
 
         /// <summary>Lays out the root canvases and rebuilds the dirty graphics now.</summary>
         public static void ForceUpdateCanvases() => OnFrame();
@@ -171,8 +148,6 @@ namespace UnityEngine
         }
         static void SetScale(RectTransform rt, Vector3 scale) { if (rt.localScale != scale) rt.localScale = scale; }
         static void SetPosition(RectTransform rt, Vector3 p) { if ((rt.position - p).sqrMagnitude > 1e-8f) rt.position = p; }
-
-        internal static IEnumerable<Canvas> All() { s_Canvases.RemoveAll(c => c.destroyed); return s_Canvases.ToArray(); }
     }
 
     public interface ICanvasRaycastFilter
@@ -207,42 +182,12 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
         bool m_Cull;
-        Mesh m_Mesh;
 
         public bool cull { get => m_Cull; set => m_Cull = value; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public bool hasPopInstruction { get; set; }
-        public bool hasRectClipping { get; private set; }
-        public int absoluteDepth
-        {
-            get { var g = GetComponent<UI.Graphic>(); return g != null ? g.depth : -1; }
-        }
-        public int materialCount { get; set; }
-        public int popMaterialCount { get; set; }
 
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
-        public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-        public float GetInheritedAlpha()
-        {
-            float a = m_Color.a;
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled) { a *= g.alpha; if (g.ignoreParentGroups) break; }
-            }
-            return a;
-        }
-        public void SetMesh(Mesh mesh) => m_Mesh = mesh;
-        public Mesh GetMesh() => m_Mesh;
-        public void SetMaterial(Material material, int index) { }
-        public void SetMaterial(Material material, Texture texture) { }
-        public void SetTexture(Texture texture) { }
-        public void EnableRectClipping(Rect rect) => hasRectClipping = true;
-        public void DisableRectClipping() => hasRectClipping = false;
-        public void Clear() => m_Mesh = null;
+        public void SetMesh(Mesh mesh) { }
     }
 
     public struct UIVertex

@@ -68,16 +68,6 @@ namespace UnityEngine.UI
             get => m_Material != null ? m_Material : defaultMaterial;
             set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); }
         }
-        public virtual Material materialForRendering
-        {
-            get
-            {
-                var m = material;
-                foreach (var c in GetComponents<IMaterialModifier>())
-                    if (!(c is Behaviour b) || b.isActiveAndEnabled) m = c.GetModifiedMaterial(m);
-                return m;
-            }
-        }
         public virtual Texture mainTexture => Texture2D.whiteTexture;
 
         public virtual Color color
@@ -119,19 +109,6 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Draw order within the root canvas (-1 when not drawn).</summary>
-        public int depth
-        {
-            get
-            {
-                var c = canvas;
-                if (!isActiveAndEnabled || c == null) return -1;
-                var all = c.rootCanvas.GetComponentsInChildren<Graphic>();
-                for (int i = 0; i < all.Length; i++) if (all[i] == this) return i;
-                return -1;
-            }
-        }
-
         protected Mesh workerMesh => m_Mesh ??= new Mesh { name = "Shared UI Mesh" };
 
         // ---------------------------------------------------------------- dirtiness
@@ -162,9 +139,6 @@ namespace UnityEngine.UI
         {
             if (gameObject.activeInHierarchy) SetVerticesDirty();
         }
-
-        protected override void OnTransformParentChanged() => SetAllDirty();
-        protected override void OnDidApplyAnimationProperties() => SetAllDirty();
 
         /// <summary>Rebuilds the meshes of the graphics marked dirty (Canvas.ForceUpdateCanvases and each frame).</summary>
         internal static void RebuildDirty()
@@ -252,7 +226,6 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : new Rect(0, 0, 0, 0);
 
         // ---------------------------------------------------------------- tint (immediate)
@@ -285,22 +258,8 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic, IMaterialModifier
     {
-        [System.Serializable] public class CullStateChangedEvent : Events.UnityEvent<bool> { }
-
-        [SerializeField] bool m_Maskable = true;
-        [SerializeField] CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-
         protected MaskableGraphic() { }
 
-        public bool maskable { get => m_Maskable; set { if (m_Maskable == value) return; m_Maskable = value; SetMaterialDirty(); } }
-        public CullStateChangedEvent onCullStateChanged { get => m_OnCullStateChanged; set => m_OnCullStateChanged = value; }
-        public bool isMaskingGraphic { get; set; }
-
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { }
-        public virtual void Cull(Rect clipRect, bool validRect) { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
     }
 }

@@ -2,7 +2,7 @@
 // The stand-in EventSystem raycasts every canvas, whether or not it has a GraphicRaycaster. A hit is an active,
 // enabled Graphic with raycastTarget, on an active, enabled Canvas, whose rect (plus raycastPadding) holds the
 // screen point and whose Graphic.Raycast accepts it (ICanvasRaycastFilter on it and its parents: CanvasGroup,
-// Mask, RectMask2D, Image alpha test, project filters). The screen point reaches the graphic's plane directly
+// Image alpha test, project filters). The screen point reaches the graphic's plane directly
 // (world = screen pixels) on a screen space overlay canvas, else through the canvas's worldCamera (Camera.main for
 // a world space canvas without one). Order, topmost first: overlay canvases above camera and world ones, then the
 // higher sortingOrder (of the nearest canvas with overrideSorting, else the root canvas), then the later in
@@ -16,30 +16,7 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-
-        [SerializeField] bool m_IgnoreReversedGraphics = true;
-        [SerializeField] BlockingObjects m_BlockingObjects = BlockingObjects.None;
-        [SerializeField] protected LayerMask m_BlockingMask = -1;
-
         protected GraphicRaycaster() { }
-
-        public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
-        public BlockingObjects blockingObjects { get => m_BlockingObjects; set => m_BlockingObjects = value; }
-        public LayerMask blockingMask { get => m_BlockingMask; set => m_BlockingMask = value; }
-
-        Canvas canvas => GetComponent<Canvas>();
-        public override Camera eventCamera => canvas != null ? canvas.EventCamera() : null;
-        public override int sortOrderPriority => canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay ? canvas.sortingOrder : base.sortOrderPriority;
-        public override int renderOrderPriority => canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay ? canvas.rootCanvas.renderOrder : base.renderOrderPriority;
-
-        /// <summary>The hits on this raycaster's canvas (and the canvases nested in it), topmost first.</summary>
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
-        {
-            var c = canvas;
-            if (c == null) return;
-            RaycastAllGraphics(eventData.position, c, resultAppendList);
-        }
 
         struct Hit
         {
@@ -55,7 +32,7 @@ namespace UnityEngine.UI
         // the canvas a graphic belongs to, with what the raycast needs from it and its root
         sealed class CanvasInfo
         {
-            public Canvas canvas, sorting;
+            public Canvas sorting;
             public Camera cam;
             public bool overlay, usable;
         }
@@ -107,7 +84,6 @@ namespace UnityEngine.UI
                     bool overlay = root.renderMode == RenderMode.ScreenSpaceOverlay || (root.renderMode == RenderMode.ScreenSpaceCamera && cam == null);
                     info = new CanvasInfo
                     {
-                        canvas = cv,
                         sorting = cv.overrideSorting || info == null ? cv : info.sorting,
                         cam = cam,
                         overlay = overlay,

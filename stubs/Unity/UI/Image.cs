@@ -1,46 +1,18 @@
 // Stand-in for the Unity UI package (Image, RawImage, the legacy Text): written for this project, not Unity's code.
-// Also UnityEngine's Font, TextAnchor, FontStyle for the Text. Plain data for the renderer; the mesh is the Graphic's quad. Image's alpha hit
+// Plain data for the renderer; the mesh is the Graphic's quad. Image's alpha hit
 // test reads the sprite's texture when it is readable (else every point is accepted, with Unity's error message).
 using System.Text;
-
-namespace UnityEngine
-{
-    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
-
-    public sealed class Font : Object
-    {
-        public Font() { name = ""; }
-        public Font(string name) { this.name = name; }
-        public bool dynamic => true;
-        public int fontSize => 16;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
-    }
-}
 
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic, ICanvasRaycastFilter, ILayoutElement
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
-        public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-        public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-        public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
 
         [SerializeField] Sprite m_Sprite;
         [SerializeField] Type m_Type = Type.Simple;
         [SerializeField] bool m_PreserveAspect;
-        [SerializeField] bool m_FillCenter = true;
-        [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] float m_FillAmount = 1f;
-        [SerializeField] bool m_FillClockwise = true;
-        [SerializeField] int m_FillOrigin;
-        [SerializeField] bool m_UseSpriteMesh;
         [SerializeField] float m_PixelsPerUnitMultiplier = 1f;
         Sprite m_OverrideSprite;
         float m_AlphaHitTestMinimumThreshold;
@@ -61,20 +33,13 @@ namespace UnityEngine.UI
 
         public Type type { get => m_Type; set { if (m_Type == value) return; m_Type = value; SetVerticesDirty(); } }
         public bool preserveAspect { get => m_PreserveAspect; set { if (m_PreserveAspect == value) return; m_PreserveAspect = value; SetVerticesDirty(); } }
-        public bool fillCenter { get => m_FillCenter; set { if (m_FillCenter == value) return; m_FillCenter = value; SetVerticesDirty(); } }
-        public FillMethod fillMethod { get => m_FillMethod; set { if (m_FillMethod == value) return; m_FillMethod = value; m_FillOrigin = 0; SetVerticesDirty(); } }
         public float fillAmount { get => m_FillAmount; set { value = Mathf.Clamp01(value); if (m_FillAmount == value) return; m_FillAmount = value; SetVerticesDirty(); } }
-        public bool fillClockwise { get => m_FillClockwise; set { if (m_FillClockwise == value) return; m_FillClockwise = value; SetVerticesDirty(); } }
-        public int fillOrigin { get => m_FillOrigin; set { if (m_FillOrigin == value) return; m_FillOrigin = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set { if (m_UseSpriteMesh == value) return; m_UseSpriteMesh = value; SetVerticesDirty(); } }
         public float pixelsPerUnitMultiplier
         {
             get => m_PixelsPerUnitMultiplier;
             set { m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); SetVerticesDirty(); }
         }
-        public float alphaHitTestMinimumThreshold { get => m_AlphaHitTestMinimumThreshold; set => m_AlphaHitTestMinimumThreshold = value; }
 
-        public bool hasBorder => activeSprite != null && activeSprite.border.sqrMagnitude > 0f;
         public float pixelsPerUnit
         {
             get
@@ -206,19 +171,9 @@ namespace UnityEngine.UI
     /// <summary>The legacy UI text: plain data; preferred size from a fixed per-character width (0.5 of the font size).</summary>
     public class Text : MaskableGraphic, ILayoutElement
     {
-        [SerializeField] Font m_Font;
         [SerializeField] protected string m_Text = "";
         [SerializeField] int m_FontSize = 14;
-        [SerializeField] FontStyle m_FontStyle = FontStyle.Normal;
-        [SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] bool m_RichText = true;
         [SerializeField] float m_LineSpacing = 1f;
-        [SerializeField] bool m_BestFit;
-        [SerializeField] int m_MinSize = 10;
-        [SerializeField] int m_MaxSize = 40;
-        [SerializeField] HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
-        [SerializeField] VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
-        [SerializeField] bool m_AlignByGeometry;
 
         protected Text() { useLegacyMeshGeneration = false; }
 
@@ -227,18 +182,7 @@ namespace UnityEngine.UI
             get => m_Text;
             set { value ??= ""; if (m_Text == value) return; m_Text = value; SetVerticesDirty(); SetLayoutDirty(); }
         }
-        public Font font { get => m_Font; set { m_Font = value; SetAllDirty(); } }
         public int fontSize { get => m_FontSize; set { m_FontSize = value; SetVerticesDirty(); } }
-        public FontStyle fontStyle { get => m_FontStyle; set { m_FontStyle = value; SetVerticesDirty(); } }
-        public TextAnchor alignment { get => m_Alignment; set { m_Alignment = value; SetVerticesDirty(); } }
-        public bool supportRichText { get => m_RichText; set { m_RichText = value; SetVerticesDirty(); } }
-        public float lineSpacing { get => m_LineSpacing; set { m_LineSpacing = value; SetVerticesDirty(); } }
-        public bool resizeTextForBestFit { get => m_BestFit; set { m_BestFit = value; SetVerticesDirty(); } }
-        public int resizeTextMinSize { get => m_MinSize; set => m_MinSize = value; }
-        public int resizeTextMaxSize { get => m_MaxSize; set => m_MaxSize = value; }
-        public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set => m_HorizontalOverflow = value; }
-        public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => m_VerticalOverflow = value; }
-        public bool alignByGeometry { get => m_AlignByGeometry; set => m_AlignByGeometry = value; }
         public override Texture mainTexture => Texture2D.whiteTexture;
 
         string[] Lines() => (m_Text ?? "").Replace("\r", "").Split('\n');

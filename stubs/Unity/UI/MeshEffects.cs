@@ -35,12 +35,6 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        protected override void OnDidApplyAnimationProperties()
-        {
-            if (graphic != null) graphic.SetVerticesDirty();
-            base.OnDidApplyAnimationProperties();
-        }
-
         public virtual void ModifyMesh(Mesh mesh)
         {
             using (var vh = new VertexHelper(mesh))
@@ -80,12 +74,6 @@ namespace UnityEngine.UI
                 m_EffectDistance = value;
                 if (graphic != null) graphic.SetVerticesDirty();
             }
-        }
-
-        public bool useGraphicAlpha
-        {
-            get => m_UseGraphicAlpha;
-            set { m_UseGraphicAlpha = value; if (graphic != null) graphic.SetVerticesDirty(); }
         }
 
         protected void ApplyShadowZeroAlloc(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
@@ -141,22 +129,6 @@ namespace UnityEngine.UI
             ApplyShadowZeroAlloc(verts, effectColor, start, verts.Count, -effectDistance.x, -effectDistance.y);
             vh.Clear();
             vh.AddUIVertexTriangleStream(verts);
-        }
-    }
-
-    public class PositionAsUV1 : BaseMeshEffect
-    {
-        protected PositionAsUV1() { }
-
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            var vert = new UIVertex();
-            for (int i = 0; i < vh.currentVertCount; i++)
-            {
-                vh.PopulateUIVertex(ref vert, i);
-                vert.uv1 = new Vector2(vert.position.x, vert.position.y);
-                vh.SetUIVertex(vert, i);
-            }
         }
     }
 }

@@ -16,24 +16,16 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-        public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] RectTransform m_Content;
         [SerializeField] bool m_Horizontal = true;
         [SerializeField] bool m_Vertical = true;
         [SerializeField] MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] float m_Elasticity = 0.1f;
-        [SerializeField] bool m_Inertia = true;
-        [SerializeField] float m_DecelerationRate = 0.135f;
         [SerializeField] float m_ScrollSensitivity = 1f;
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] Scrollbar m_HorizontalScrollbar;
         [SerializeField] Scrollbar m_VerticalScrollbar;
-        [SerializeField] ScrollbarVisibility m_HorizontalScrollbarVisibility;
-        [SerializeField] ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] float m_HorizontalScrollbarSpacing;
-        [SerializeField] float m_VerticalScrollbarSpacing;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         Vector2 m_PointerStartLocalCursor;
@@ -47,21 +39,7 @@ namespace UnityEngine.UI
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set { m_HorizontalScrollbar = value; Listen(); } }
-        public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set { m_VerticalScrollbar = value; Listen(); } }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set => m_HorizontalScrollbarVisibility = value; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set => m_VerticalScrollbarVisibility = value; }
-        public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
-        public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public Vector2 velocity { get => Vector2.zero; set { } }
 
         RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -96,8 +74,6 @@ namespace UnityEngine.UI
         }
 
         public override bool IsActive() => base.IsActive() && m_Content != null;
-        public virtual void StopMovement() { }
-        public virtual void Rebuild(CanvasUpdate executing) { }
 
         // ---------------------------------------------------------------- bounds
         protected void UpdateBounds()
@@ -272,8 +248,6 @@ namespace UnityEngine.UI
 
         protected Scrollbar() { }
 
-        public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get => m_Direction; set { m_Direction = value; UpdateVisuals(); } }
         public float value
         {
             get
@@ -285,7 +259,6 @@ namespace UnityEngine.UI
             set => Set(value);
         }
         public float size { get => m_Size; set { m_Size = Mathf.Clamp01(value); UpdateVisuals(); } }
-        public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value); UpdateVisuals(); } }
         public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);

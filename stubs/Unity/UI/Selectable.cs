@@ -46,8 +46,6 @@ namespace UnityEngine.UI
             colorMultiplier == other.colorMultiplier && fadeDuration == other.fadeDuration;
         public override bool Equals(object obj) => obj is ColorBlock other && Equals(other);
         public override int GetHashCode() => normalColor.GetHashCode() ^ pressedColor.GetHashCode();
-        public static bool operator ==(ColorBlock a, ColorBlock b) => a.Equals(b);
-        public static bool operator !=(ColorBlock a, ColorBlock b) => !a.Equals(b);
     }
 
     [Serializable]
@@ -77,42 +75,24 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         [SerializeField] Mode m_Mode;
-        [SerializeField] bool m_WrapAround;
         [SerializeField] Selectable m_SelectOnUp;
         [SerializeField] Selectable m_SelectOnDown;
         [SerializeField] Selectable m_SelectOnLeft;
         [SerializeField] Selectable m_SelectOnRight;
 
         public Mode mode { get => m_Mode; set => m_Mode = value; }
-        public bool wrapAround { get => m_WrapAround; set => m_WrapAround = value; }
         public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
         public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
         public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
         public Selectable selectOnRight { get => m_SelectOnRight; set => m_SelectOnRight = value; }
 
-        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic, m_WrapAround = false };
+        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic };
 
         public bool Equals(Navigation other) =>
             mode == other.mode && selectOnUp == other.selectOnUp && selectOnDown == other.selectOnDown &&
             selectOnLeft == other.selectOnLeft && selectOnRight == other.selectOnRight;
         public override bool Equals(object obj) => obj is Navigation other && Equals(other);
         public override int GetHashCode() => (int)m_Mode;
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        [SerializeField] string m_NormalTrigger = "Normal";
-        [SerializeField] string m_HighlightedTrigger = "Highlighted";
-        [SerializeField] string m_PressedTrigger = "Pressed";
-        [SerializeField] string m_SelectedTrigger = "Selected";
-        [SerializeField] string m_DisabledTrigger = "Disabled";
-
-        public string normalTrigger { get => m_NormalTrigger; set => m_NormalTrigger = value; }
-        public string highlightedTrigger { get => m_HighlightedTrigger; set => m_HighlightedTrigger = value; }
-        public string pressedTrigger { get => m_PressedTrigger; set => m_PressedTrigger = value; }
-        public string selectedTrigger { get => m_SelectedTrigger; set => m_SelectedTrigger = value; }
-        public string disabledTrigger { get => m_DisabledTrigger; set => m_DisabledTrigger = value; }
     }
 
     [DisallowMultipleComponent]
@@ -127,7 +107,6 @@ namespace UnityEngine.UI
         [SerializeField] Transition m_Transition = Transition.ColorTint;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] SpriteState m_SpriteState;
-        [SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
 
@@ -135,21 +114,10 @@ namespace UnityEngine.UI
 
         protected Selectable() { }
 
-        public static Selectable[] allSelectablesArray { get { s_Selectables.RemoveAll(s => s == null); return s_Selectables.ToArray(); } }
-        public static int allSelectableCount => allSelectablesArray.Length;
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            var all = allSelectablesArray;
-            int n = Mathf.Min(all.Length, selectables.Length);
-            Array.Copy(all, selectables, n);
-            return n;
-        }
-
         public Navigation navigation { get => m_Navigation; set { m_Navigation = value; OnSetProperty(); } }
         public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
         public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
-        public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set { m_AnimationTriggers = value; OnSetProperty(); } }
         public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
         public bool interactable
         {
@@ -165,7 +133,6 @@ namespace UnityEngine.UI
             }
         }
         public Image image { get => m_TargetGraphic as Image; set => targetGraphic = value; }
-        public Animator animator => GetComponent<Animator>();
 
         protected override void Awake()
         {
@@ -188,10 +155,6 @@ namespace UnityEngine.UI
             InstantClearState();
             base.OnDisable();
         }
-
-        protected override void OnCanvasGroupChanged() => OnSetProperty();
-        protected override void OnDidApplyAnimationProperties() => OnSetProperty();
-        protected override void OnTransformParentChanged() { base.OnTransformParentChanged(); OnSetProperty(); }
 
         void OnSetProperty()
         {
@@ -277,9 +240,6 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable()) return;
             DoStateTransition(currentSelectionState, false);
         }
-
-        protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
 
         public virtual void Select()
         {

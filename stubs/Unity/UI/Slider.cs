@@ -53,8 +53,6 @@ namespace UnityEngine.UI
         Axis axis => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? Axis.Horizontal : Axis.Vertical;
         bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
 
-        public void SetDirection(Direction direction, bool includeRectLayouts) => this.direction = direction;
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -66,12 +64,6 @@ namespace UnityEngine.UI
         {
             base.OnRectTransformDimensionsChange();
             if (IsActive()) UpdateVisuals();
-        }
-
-        protected override void OnDidApplyAnimationProperties()
-        {
-            base.OnDidApplyAnimationProperties();
-            UpdateVisuals();
         }
 
         float ClampValue(float input)

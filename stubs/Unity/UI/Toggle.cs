@@ -52,16 +52,6 @@ namespace UnityEngine.UI
             PlayEffect(true);
         }
 
-        protected override void OnDidApplyAnimationProperties()
-        {
-            if (graphic != null)
-            {
-                bool oldValue = !Mathf.Approximately(graphic.canvasRenderer.GetColor().a, 0f);
-                if (m_IsOn != oldValue) { m_IsOn = oldValue; Set(!oldValue); }
-            }
-            base.OnDidApplyAnimationProperties();
-        }
-
         void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
         {
             if (m_Group != null) m_Group.UnregisterToggle(this);
@@ -175,17 +165,5 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() => m_Toggles.Exists(t => t != null && t.isOn);
         public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t != null && t.isOn);
         public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
-        }
     }
 }

@@ -44,7 +44,6 @@ namespace UnityEngine.UI
         }
 
         public int currentVertCount => m_Positions.Count;
-        public int currentIndexCount => m_Indices.Count;
 
         public void PopulateUIVertex(ref UIVertex vertex, int i)
         {
@@ -56,18 +55,6 @@ namespace UnityEngine.UI
             vertex.uv3 = m_Uv3S[i];
             vertex.normal = m_Normals[i];
             vertex.tangent = m_Tangents[i];
-        }
-
-        public void SetUIVertex(UIVertex vertex, int i)
-        {
-            m_Positions[i] = vertex.position;
-            m_Colors[i] = vertex.color;
-            m_Uv0S[i] = vertex.uv0;
-            m_Uv1S[i] = vertex.uv1;
-            m_Uv2S[i] = vertex.uv2;
-            m_Uv3S[i] = vertex.uv3;
-            m_Normals[i] = vertex.normal;
-            m_Tangents[i] = vertex.tangent;
         }
 
         public void FillMesh(Mesh mesh)
@@ -110,20 +97,6 @@ namespace UnityEngine.UI
             m_Indices.Add(idx0);
             m_Indices.Add(idx1);
             m_Indices.Add(idx2);
-        }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null) foreach (var v in verts) AddVert(v);
-            if (indices != null) m_Indices.AddRange(indices);
         }
 
         /// <summary>Adds a list of triangles: every three vertices make one.</summary>
