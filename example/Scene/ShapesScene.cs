@@ -31,13 +31,13 @@ public static class ShapesScene
         preview.startColor = preview.endColor = Color.gray;
         tool.previewLine = preview;
 
-        tool.SquarePrefab = Shape("Square", null);
-        tool.CirclePrefab = Shape("Circle", Kit.Sprite("Circle"));
+        tool.SquarePrefab = Shape(s, "Square", null);
+        tool.CirclePrefab = Shape(s, "Circle", Kit.Sprite("Circle"));
         tool.LinePrefab = Line();
-        tool.TextBoxPrefab = TextBox();
+        tool.TextBoxPrefab = TextBox(s);
     }
 
-    static GameObject Shape(string name, Sprite sprite)
+    static GameObject Shape(SceneBuilder.SceneContext s, string name, Sprite sprite)
     {
         var root = Kit.Prefab(name);
         root.tag = "Shape";
@@ -65,7 +65,7 @@ public static class ShapesScene
             stroke.effectDistance = new Vector2(1f, -1f);
         }
         shape.Infil = fill.gameObject;
-        shape.TransformBox = TransformBox(root, TransformBoxHandler.ObjectType.Shape);
+        shape.TransformBox = PlotsScene.TransformBox(s, root, TransformBoxHandler.ObjectType.Shape);
         return root;
     }
 
@@ -95,7 +95,7 @@ public static class ShapesScene
         return root;
     }
 
-    static GameObject TextBox()
+    static GameObject TextBox(SceneBuilder.SceneContext s)
     {
         var root = Kit.Prefab("TextBox");
         root.tag = "TextBox";
@@ -118,65 +118,7 @@ public static class ShapesScene
         ((TMP_Text)field.placeholder).text = "Text";
         ((TMP_Text)field.placeholder).color = Color.gray;
         box.TextBoxField = field;
-        box.transfromScript = TransformBox(root, TransformBoxHandler.ObjectType.TextBox);
+        box.transfromScript = PlotsScene.TransformBox(s, root, TransformBoxHandler.ObjectType.TextBox);
         return root;
-    }
-
-    /// <summary>
-    /// The selection frame with its handles over owner (hidden until selected): 8 scale pads at the
-    /// corners and edge middles, 4 rotate pads reaching out from the corners (below the scale pads)
-    /// and the rotation pivot at the centre.
-    /// </summary>
-    static TransformBoxHandler TransformBox(GameObject owner, TransformBoxHandler.ObjectType type)
-    {
-        var go = Kit.Obj("TransformBox", owner.transform);
-        Kit.Stretch(go);
-        var frame = Kit.Image("Frame", go.transform);
-        frame.sprite = Kit.Sprite("SelectionFrame");
-        frame.type = Image.Type.Sliced;
-        frame.color = new Color(0.16f, 0.46f, 0.84f, 1f);
-        Kit.Stretch(frame.gameObject);
-
-        var box = go.AddComponent<TransformBoxHandler>();
-        box.objectType = type;
-        box.targetRect = (RectTransform)owner.transform;
-
-        RectTransform Pad(string name, Transform parent, Vector2 anchor, Vector2 pivot, Color colour)
-        {
-            var img = Kit.Image(name, parent, true);
-            img.color = colour;
-            var rt = img.rectTransform;
-            rt.anchorMin = rt.anchorMax = anchor;
-            rt.pivot = pivot;
-            rt.anchoredPosition = Vector2.zero;
-            rt.sizeDelta = new Vector2(7.5f, 7.5f);
-            return rt;
-        }
-        box.rotTL = Pad("Rotate_TL", go.transform, new Vector2(0, 1), new Vector2(1, 0), Color.clear);
-        box.rotTR = Pad("Rotate_TR", go.transform, new Vector2(1, 1), new Vector2(0, 0), Color.clear);
-        box.rotBR = Pad("Rotate_BR", go.transform, new Vector2(1, 0), new Vector2(0, 1), Color.clear);
-        box.rotBL = Pad("Rotate_BL", go.transform, new Vector2(0, 0), new Vector2(1, 1), Color.clear);
-
-        var pads = Kit.Obj("ScalePoints", go.transform);
-        Kit.Stretch(pads);
-        box.scalePointsParent = pads.transform;
-        Vector2 centre = new Vector2(0.5f, 0.5f);
-        box.TL = Pad("TL", pads.transform, new Vector2(0, 1), centre, Color.white);
-        box.T = Pad("T", pads.transform, new Vector2(0.5f, 1), centre, Color.white);
-        box.TR = Pad("TR", pads.transform, new Vector2(1, 1), centre, Color.white);
-        box.R = Pad("R", pads.transform, new Vector2(1, 0.5f), centre, Color.white);
-        box.BR = Pad("BR", pads.transform, new Vector2(1, 0), centre, Color.white);
-        box.B = Pad("B", pads.transform, new Vector2(0.5f, 0), centre, Color.white);
-        box.BL = Pad("BL", pads.transform, new Vector2(0, 0), centre, Color.white);
-        box.L = Pad("L", pads.transform, new Vector2(0, 0.5f), centre, Color.white);
-
-        var pivot = Kit.Image("RotationPivot", go.transform);
-        pivot.sprite = Kit.Sprite("RotationPivot");
-        Kit.Place(pivot.gameObject, 0.5f, 0.5f, 0, 0, 6, 6);
-        pivot.enabled = false;
-        box.rotationPivot = pivot.transform;
-
-        go.SetActive(false);
-        return box;
     }
 }
