@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -34,7 +33,6 @@ public class LineDrawController : MonoBehaviour
         public int sortingOrder;
     }
 
-    private static readonly System.Random codeRandom = new System.Random();
 
     [Header("Identity")]
     public string code;
@@ -138,17 +136,7 @@ public class LineDrawController : MonoBehaviour
     }
 
     /// <summary>prefix, a dash and length random letters or digits, e.g. "LineShape-aB3...".</summary>
-    public string GenerateRandomCode(string prefix, int length)
-    {
-        const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
-        var builder = new StringBuilder(length);
-        lock (codeRandom)
-        {
-            for (int i = 0; i < length; i++)
-                builder.Append(chars[codeRandom.Next(chars.Length)]);
-        }
-        return $"{prefix}-{builder}";
-    }
+    public string GenerateRandomCode(string prefix, int length) => ShapeScript.RandomCode(prefix, length);
 
     /// <summary>Stores the draw order and applies it to the renderer.</summary>
     public void ApplySorting(int order)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -11,7 +10,6 @@ using UnityEngine;
 /// </summary>
 public class LineGenerator : MonoBehaviour
 {
-    private static readonly System.Random codeRandom = new System.Random();
 
     [Header("Identity")]
     public string code;
@@ -74,17 +72,7 @@ public class LineGenerator : MonoBehaviour
     }
 
     /// <summary>prefix, a dash and length random letters or digits, e.g. "Plot-aB3...".</summary>
-    public string GenerateRandomCode(string prefix, int length)
-    {
-        const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
-        var builder = new StringBuilder(length);
-        lock (codeRandom)
-        {
-            for (int i = 0; i < length; i++)
-                builder.Append(chars[codeRandom.Next(chars.Length)]);
-        }
-        return $"{prefix}-{builder}";
-    }
+    public string GenerateRandomCode(string prefix, int length) => ShapeScript.RandomCode(prefix, length);
 
     // ====================== Mesh ======================
 

@@ -61,7 +61,10 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
     }
 
     /// <summary>prefix, a dash and length random letters or digits, e.g. "shape-aB3...".</summary>
-    public string GenerateRandomCode(string prefix, int length)
+    public string GenerateRandomCode(string prefix, int length) => RandomCode(prefix, length);
+
+    /// <summary>The code maker shared by shapes, free lines and plots.</summary>
+    public static string RandomCode(string prefix, int length)
     {
         const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
         var builder = new StringBuilder(length);

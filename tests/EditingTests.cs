@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 /// <summary>
 /// Editing what is drawn: chambers and pipes selected, dragged, deleted and edited in their
@@ -16,44 +17,9 @@ public class EditingTests
     const string Pipes = "Canvas/LinePropertiesManager/LineProperiesUI/";
     const string Picker = "Canvas/ColorSelector/";
 
-    static UIServiceHub StartRun()
-    {
-        Device.Move(1900, 1000);
-        var hub = TestScene.Start();
-        Device.Press("Canvas/UserInterface/LeftStrip/ToolsUI/Select");
-        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultRuns/FoulRun/StartButton");
-        Engine.RunFrames(3);
-        foreach (var (x, y) in new[] { (800, 500), (1000, 500), (1000, 700) })
-        {
-            Device.Move(x, y);
-            Device.Click(x, y);
-            Engine.RunFrames(20);
-        }
-        Device.Key(KeyCode.Return);
-        Engine.RunFrames(5);
-        return hub;
-    }
+    static UIServiceHub StartRun() => TestScene.StartRun((800, 500), (1000, 500), (1000, 700));
 
     static ChamberProperties Chamber(string name) => GameObject.Find(name).GetComponent<ChamberProperties>();
-
-    static void Click(float x, float y)
-    {
-        Device.Move(x, y);
-        Engine.RunFrames(2);
-        Device.Click(x, y);
-        Engine.RunFrames(10);
-    }
-
-    static void Drag(float x, float y, float toX, float toY)
-    {
-        Device.Move(x, y);
-        Engine.RunFrames(2);
-        Device.Execute("down left");
-        for (int i = 1; i <= 4; i++) Device.Move(x + (toX - x) * i / 4, y + (toY - y) * i / 4);
-        Engine.RunFrames(2);
-        Device.Execute("up left");
-        Engine.RunFrames(20);
-    }
 
     // ------------------------------------------------------------------ chamber
 

@@ -32,5 +32,57 @@ public static class TestScene
         return SceneBuilder.Hub;
     }
 
+    /// <summary>A new drawing, the select tool and the Foul preset started: ready to place chambers.</summary>
+    public static UIServiceHub StartDrawing()
+    {
+        Device.Move(1900, 1000);
+        var hub = Start();
+        Device.Press("Canvas/UserInterface/LeftStrip/ToolsUI/Select");
+        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultRuns/FoulRun/StartButton");
+        Engine.RunFrames(3);
+        return hub;
+    }
+
+    /// <summary>A new drawing with a Foul run through these screen points, ended with Return.</summary>
+    public static UIServiceHub StartRun(params (float x, float y)[] chambers)
+    {
+        var hub = StartDrawing();
+        foreach (var (x, y) in chambers) Place(x, y);
+        EndRun();
+        return hub;
+    }
+
+    public static void Place(float x, float y)
+    {
+        Device.Move(x, y);
+        Device.Click(x, y);
+        Engine.RunFrames(20);   // the arrows and overlays are rebuilt 0.2 s after a pipe is added
+    }
+
+    public static void EndRun()
+    {
+        Device.Key(KeyCode.Return);
+        Engine.RunFrames(5);
+    }
+
+    public static void Click(float x, float y)
+    {
+        Device.Move(x, y);
+        Engine.RunFrames(2);
+        Device.Click(x, y);
+        Engine.RunFrames(10);
+    }
+
+    public static void Drag(float x, float y, float toX, float toY)
+    {
+        Device.Move(x, y);
+        Engine.RunFrames(2);
+        Device.Execute("down left");
+        for (int i = 1; i <= 4; i++) Device.Move(x + (toX - x) * i / 4, y + (toY - y) * i / 4);
+        Engine.RunFrames(2);
+        Device.Execute("up left");
+        Engine.RunFrames(20);
+    }
+
     public static void NoErrors() => Xunit.Assert.True(Errors.Count == 0, string.Join("\n\n", Errors));
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 /// <summary>
 /// Undo and redo: the buttons follow the history, and each recorded action is replayed back and
@@ -13,56 +14,6 @@ public class UndoTests
 {
     const string UndoButton = "Canvas/UndoRedo/UndoButton";
     const string RedoButton = "Canvas/UndoRedo/RedoButton";
-
-    static UIServiceHub StartDrawing()
-    {
-        Device.Move(1900, 1000);
-        var hub = TestScene.Start();
-        Device.Press("Canvas/UserInterface/LeftStrip/ToolsUI/Select");
-        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultRuns/FoulRun/StartButton");
-        Engine.RunFrames(3);
-        return hub;
-    }
-
-    static UIServiceHub StartRun(params (float x, float y)[] chambers)
-    {
-        var hub = StartDrawing();
-        foreach (var (x, y) in chambers) Place(x, y);
-        EndRun();
-        return hub;
-    }
-
-    static void Place(float x, float y)
-    {
-        Device.Move(x, y);
-        Device.Click(x, y);
-        Engine.RunFrames(20);   // the arrows and overlays are rebuilt 0.2 s after a pipe is added
-    }
-
-    static void EndRun()
-    {
-        Device.Key(KeyCode.Return);
-        Engine.RunFrames(5);
-    }
-
-    static void Click(float x, float y)
-    {
-        Device.Move(x, y);
-        Engine.RunFrames(2);
-        Device.Click(x, y);
-        Engine.RunFrames(10);
-    }
-
-    static void Drag(float x, float y, float toX, float toY)
-    {
-        Device.Move(x, y);
-        Engine.RunFrames(2);
-        Device.Execute("down left");
-        for (int i = 1; i <= 4; i++) Device.Move(x + (toX - x) * i / 4, y + (toY - y) * i / 4);
-        Engine.RunFrames(2);
-        Device.Execute("up left");
-        Engine.RunFrames(20);
-    }
 
     static void Press(string path)
     {
