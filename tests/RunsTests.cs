@@ -3,6 +3,7 @@ using DrainPlan;
 using SaveBuildManagerNamespace;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 /// <summary>
 /// Drainage runs: chambers and pipes placed from the presets and features, bends, branches, blind
@@ -26,19 +27,6 @@ public class RunsTests
     {
         Device.Press(Tab + "DefaultRuns/" + preset + "/StartButton");
         Engine.RunFrames(3);
-    }
-
-    static void Place(float x, float y, int button = 0)
-    {
-        Device.Move(x, y);
-        Device.Click(x, y, button);
-        Engine.RunFrames(20);   // the arrows and overlays are rebuilt 0.2 s after a pipe is added
-    }
-
-    static void EndRun()
-    {
-        Device.Key(KeyCode.Return);
-        Engine.RunFrames(5);
     }
 
     static ChamberProperties Chamber(string name) => GameObject.Find(name).GetComponent<ChamberProperties>();

@@ -52,10 +52,10 @@ public static class TestScene
         return hub;
     }
 
-    public static void Place(float x, float y)
+    public static void Place(float x, float y, int button = 0)
     {
         Device.Move(x, y);
-        Device.Click(x, y);
+        Device.Click(x, y, button);
         Engine.RunFrames(20);   // the arrows and overlays are rebuilt 0.2 s after a pipe is added
     }
 
