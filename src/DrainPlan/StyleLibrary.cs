@@ -12,7 +12,6 @@ namespace DrainPlan
     /// when the library is created. GetStyle hands out the library's own instance, so callers that
     /// change a config copy it first. None has no entry.
     /// </summary>
-    [CreateAssetMenu(fileName = "StyleLibrary", menuName = "DrainPlan/Style Library")]
     public class StyleLibrary : ScriptableObject
     {
         /// <summary>The data file, relative to the program's folder.</summary>
