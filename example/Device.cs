@@ -71,28 +71,19 @@ public static class Device
     }
 
     /// <summary>
-    /// Clicks the middle of the object at that path (its rect through its canvas's camera). When
-    /// something else is on top there, the press, release and click go to the object itself.
+    /// Clicks the middle of the object at that path (its rect through its canvas's camera) as `click`
+    /// does, and prints what covers it there when that is not the object or one of its children.
     /// </summary>
     public static void Press(string path)
     {
         var go = GameObject.Find(path);
         if (go == null) { Output.WriteLine("press: no active object " + path); return; }
         Vector2 p = ScreenPoint(go);
-        Move(p.x, p.y);
         var hits = new System.Collections.Generic.List<RaycastResult>();
-        var data = new PointerEventData(EventSystem.current) { position = p, button = PointerEventData.InputButton.Left };
-        EventSystem.current.RaycastAll(data, hits);
-        if (hits.Count > 0 && hits[0].gameObject.transform.IsChildOf(go.transform))
-        {
-            Click(p.x, p.y);
-            return;
-        }
-        data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
-        Engine.RunFrame();
-        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
-        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
-        Engine.RunFrame();
+        EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = p }, hits);
+        if (hits.Count > 0 && !hits[0].gameObject.transform.IsChildOf(go.transform))
+            Output.WriteLine("press: " + path + " is covered by " + PathOf(hits[0].gameObject.transform));
+        Click(p.x, p.y);
     }
 
     public static Vector2 ScreenPoint(GameObject go)
@@ -118,6 +109,7 @@ public static class Device
         }
     }
 
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     static KeyCode Parse(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
     static int Button(string b) => b switch { "left" => 0, "right" => 1, "middle" => 2, _ => int.Parse(b) };
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);

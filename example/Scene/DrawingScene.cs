@@ -101,6 +101,7 @@ public static class DrawingScene
         var outline = Kit.Add<ShapeOutline>("Outline", go.transform);
         Kit.Stretch(outline.gameObject);
         outline.OutlineColor = Color.white;
+        outline.ClickInsideFill = true; // off only during Edit Connections (ChamberPropertiesManager)
         outline.OnClick.AddPersistentListener(cp, "ChamberSelect");
         outline.gameObject.SetActive(false);
 

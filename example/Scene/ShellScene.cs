@@ -101,6 +101,10 @@ public static class ShellScene
             var drop = t.transform.Find("DropDown").gameObject;
             Rect(drop, Vector2.zero, Vector2.zero, new Vector2(0, 1), Vector2.zero, new Vector2(200, 8));
             drop.AddComponent<Image>().raycastTarget = true;
+            // A nested canvas sorted above the toolbars, panels and export sheet (legend keys: 400).
+            var dropCanvas = drop.AddComponent<Canvas>();
+            dropCanvas.overrideSorting = true;
+            dropCanvas.sortingOrder = 500;
             drop.SetActive(false);
             t.onValueChanged.AddPersistentListener(drop, "SetActive");
 
