@@ -47,9 +47,11 @@ public class MenuManager : MonoBehaviour
         LoadRecentDrawing(new string[] { path });
     }
 
-    /// <summary>Creates a new "Untitled" drawing workspace and binds it to the hub.</summary>
+    /// <summary>Creates a new "Untitled" drawing workspace, once the current drawing is backed up, and binds it to the hub.</summary>
     public void CreateDrawing()
     {
+        if (currentWorkspace != null)
+            app.autoSaveManager.CreateAutoSaveFile(false);
         OpenWorkspace("Untitled");
     }
 
@@ -104,8 +106,15 @@ public class MenuManager : MonoBehaviour
     /// <summary>Replaces the current workspace with a copy of the template named drawingName and binds it.</summary>
     private WorkspaceContext OpenWorkspace(string drawingName)
     {
+        // The start screen listens for Return until a drawing is open.
+        var startScreen = FindFirstObjectByType<NewDrawingManager>();
+        if (startScreen != null)
+            startScreen.gameObject.SetActive(false);
         if (currentWorkspace != null)
         {
+            // The backdrop and the legend belong to the drawing being replaced.
+            app.overlayManager.RemoveReferenceImage();
+            app.legendScript.ClearLegend();
             app.ClearCanvasScripts();
             // Inactive at once, so scene lookups this frame no longer find the old tools.
             currentWorkspace.gameObject.SetActive(false);

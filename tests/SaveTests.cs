@@ -138,7 +138,7 @@ public class SaveTests
     }
 
     [Fact]
-    public void Open_AsksForAFileAndBacksUpTheUnsavedDrawingFirst_CancelOpensNothing()
+    public void OpenAndNewDrawing_BackUpTheUnsavedDrawingFirst_CancelOpensNothing()
     {
         var hub = TestScene.Start();
         DrawRunWithLabel();
@@ -160,6 +160,13 @@ public class SaveTests
         Assert.Single(Directory.GetFiles(backups, "AutoSave_Untitled_*.drainage"));
         Assert.Equal("first", hub.drawingManager.FileName);
         Assert.Equal(2, hub.saveManager.DotParent.childCount);
+
+        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultRuns/StormRun/StartButton");
+        Click(800, 300);
+        Device.Key(KeyCode.Return);
+        Menu("NewDrawing");
+        Assert.Single(Directory.GetFiles(backups, "AutoSave_first_*.drainage"));
+        Assert.Equal("Untitled", hub.drawingManager.FileName);
         TestScene.NoErrors();
     }
 

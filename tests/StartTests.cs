@@ -1,10 +1,11 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class StartTests
 {
     [Fact]
-    public void Start_ReturnMakesAnUntitledDrawingBoundToTheHub()
+    public void Start_ReturnMakesOneUntitledDrawingBoundToTheHubAndANewDrawingReplacesIt()
     {
         var hub = TestScene.Start(newDrawing: false);
         Assert.False(hub.HasContext);
@@ -23,23 +24,33 @@ public class StartTests
         Assert.Equal("Untitled", hub.drawingManager.FileName);
         Assert.True(hub.drawingManager.isDefault);
         Assert.Equal("Untitled", hub.menuManager.Drawingnametext.text);
-        TestScene.NoErrors();
-    }
 
-    [Fact]
-    public void Start_EnterMakesOneDrawingAndANewDrawingReplacesTheBoundOne()
-    {
-        var hub = TestScene.Start();
         var first = hub.drainageTool;
-        Device.Key(KeyCode.Return);   // NewDrawingManager listens once per enable
+        Device.Key(KeyCode.Return);   // the start screen is off once a drawing is open
         Assert.Same(first, hub.drainageTool);
-
         hub.menuManager.CreateDrawing();
         Engine.RunFrames(2);
         Assert.True(first == null);  // the old workspace is gone
         Assert.NotSame(first, hub.drainageTool);
         Assert.Single(GameObject.Find("Drawings").GetComponentsInChildren<WorkspaceContext>());
         Assert.Same(hub.drainageTool, GlobalRefs.DrainageTool);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
+    public void Start_ADrawingOpenedFromTheStartScreenStaysAtReturn()
+    {
+        var hub = TestScene.Start();
+        string path = Path.Combine(TestWorld.TempDir(), "plan.drainage");
+        hub.saveManager.SaveDrawingAlgorithm("plan", path, false, false);
+
+        hub = TestScene.Start(newDrawing: false);
+        hub.menuManager.LoadRecentDrawing(new[] { path });
+        Engine.RunFrames(3);
+        Device.Key(KeyCode.Return);
+        Engine.RunFrames(3);
+        Assert.NotNull(GameObject.Find("Drawings/plan"));
+        Assert.Null(GameObject.Find("Drawings/Untitled"));
         TestScene.NoErrors();
     }
 
