@@ -704,9 +704,9 @@ public class OverlayLine : MonoBehaviour
             Destroy(blindPoint_);
 
         app.cursor.Default();
-        // Cancelling hands the tool back to idle, with no focus and no placement mode.
+        // Cancelling hands the tool back to idle, with no focus and the run ended.
         app.drainageTool.FocusedOverlay = null;
-        app.drainageTool.placementType = DrainPlan.PlacementType.None;
+        app.drainageTool.EndCurrentRun();
 
         if (app.drainagePreviewHandler != null)
             app.drainagePreviewHandler.EndPreview();

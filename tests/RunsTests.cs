@@ -165,6 +165,7 @@ public class RunsTests
         Engine.RunFrames(2);
         Assert.Equal(PlacementType.None, tool.placementType);
         Assert.Null(tool.FocusedOverlay);
+        Assert.Null(tool.previousNode);   // the run ends: the next one starts afresh
         Assert.Equal(2, pipe.dots.Count);
 
         StartRun("StormRun");
