@@ -804,6 +804,8 @@ public float lineThickness = 1;
             line.material = mat;
         }
 
+        if (arrowlinerenderer != null)
+            arrowlinerenderer.UpdateArrows();   // the arrows take the pipe's colour
         app.saveManager.hasUnsavedChanges = true;
     }
 

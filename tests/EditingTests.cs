@@ -471,6 +471,7 @@ public class EditingTests
         Engine.RunFrames(2);
         Assert.Equal(Color.blue, pipe.LineColor);
         Assert.Equal(Color.blue, lpm.LineColorButton.colors.normalColor);
+        Assert.Equal(Color.blue, pipe.arrowlinerenderer.GetComponentInChildren<LineRenderer>().startColor);
         Device.Press(Picker + "DoneButton");
 
         Device.Press(Pipes + "LineTypeDropdown/LineTypeToggle");
