@@ -790,6 +790,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             else
             {
                 chamber.SetChamberStyle(prevConfig);
+                setupChamberStyleFields(chamber);
             }
 
             UpdateStylePreview(prevConfig.drainStyle);

@@ -187,10 +187,13 @@ public class EditingTests
         Device.Press(Chambers + "StyleRow/editStyleBttn");   // opening keeps the colour
         Assert.Equal(Color.red, mh2.chamberColor);
         Assert.Equal("Inspection Chambers", cpm.CategoryLabel.text);
+        string size = cpm.SizeField.text;
         Device.Press(Chambers + "stylePanel/InspectionChamberStyleOptions/IC_Rect");
         Assert.Equal(DrainStyle.IC_Rect_Outline, mh2.drainStyle);
+        Assert.NotEqual(size, cpm.SizeField.text);
         Device.Press(Chambers + "stylePanel/CancelStyleButton");
         Assert.Equal(DrainStyle.IC_Square_Outline, mh2.drainStyle);
+        Assert.Equal(size, cpm.SizeField.text);
         Assert.Equal("IC Square Outline", cpm.styleTextPreview.text);
         Assert.Equal(Color.red, mh2.chamberColor);
         Assert.Equal(1, recorded);
