@@ -59,8 +59,6 @@ public class MessagePromptScript : MonoBehaviour
                 currentCoroutine = null;
             }
 
-            isDisplayingMessage = true;
-
             MessagePrompt.SetActive(true);
             prompt.text = isBold ? $"<b>{message}</b>" : message;
             UpdateSize();
@@ -78,7 +76,7 @@ public class MessagePromptScript : MonoBehaviour
             // is started.
             if (!isDisplayingMessage)
             {
-                currentCoroutine = StartCoroutine(DisplayNextMessage());
+                StartCoroutine(DisplayNextMessage());
             }
         }
     }
@@ -141,7 +139,6 @@ public class MessagePromptScript : MonoBehaviour
 
         MessagePrompt.SetActive(false);
         prompt.text = "";
-        isDisplayingMessage = false;
         currentCoroutine = null;
     }
 

@@ -71,4 +71,23 @@ public class StartTests
         Assert.True(im.defaultTabs.activeSelf);
         TestScene.NoErrors();
     }
+
+    [Fact]
+    public void Prompt_EachMessageShowsItsFullTimeInOrder()
+    {
+        var prompt = TestScene.Start(newDrawing: false).prompt;
+        string Shown() => prompt.MessagePrompt.activeSelf ? prompt.prompt.text : null;
+        prompt.SendPrompt("first", true);
+        prompt.SendPrompt("second");     // queued behind the replacing one
+        Engine.RunFrames(120);
+        Assert.Equal("<b>first</b>", Shown());
+        Engine.RunFrames(30);
+        Assert.Equal("<b>second</b>", Shown());
+        prompt.SendPrompt("third", true);  // replaces it, for its own full time
+        Engine.RunFrames(120);
+        Assert.Equal("<b>third</b>", Shown());
+        Engine.RunFrames(30);
+        Assert.Null(Shown());
+        TestScene.NoErrors();
+    }
 }
