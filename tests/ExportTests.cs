@@ -96,20 +96,19 @@ public class ExportTests
         var hub = StartWithDrawing();
         var legend = hub.legendScript;
         ToggleExportMode();
-        // The stand-in's grid layout places nothing, so the keys overlap and the last one is on top:
-        // its handle is dragged up onto the upper half of the keys below it.
-        var top = legend.LegendList[5];
-        Vector2 handle = Device.ScreenPoint(top.GetComponent<LegendKeyScript>().ButtonImage.gameObject);
+        // The grid stacks the keys top-down: the last one's handle is dragged up onto the upper half of the first.
+        Vector2 handle = Device.ScreenPoint(legend.LegendList[5].GetComponent<LegendKeyScript>().ButtonImage.gameObject);
+        float up = Device.ScreenPoint(legend.LegendList[0].GetComponent<LegendKeyScript>().ButtonImage.gameObject).y - handle.y - 5;
         Device.Move(handle.x, handle.y);
         Device.Execute("down left");
-        Device.Move(handle.x, handle.y - 3);
-        Device.Move(handle.x, handle.y - 5);
+        Device.Move(handle.x, handle.y + up / 2);
+        Device.Move(handle.x, handle.y + up);
         Device.Execute("up left");
         Assert.Equal(new[] { "Tree", "DefaultLine", "DefaultLine", "MH_Square_Filled", "MH_Square_Outline", "Bush" }, Keys(legend).Select(k => k.Split(':')[0]));
         Assert.Equal(legend.LegendList, Enumerable.Range(0, 6).Select(i => legend.LegendParent.GetChild(i).gameObject));
         Assert.True(legend.grid.enabled);
 
-        // Hover shows the remove button of the key on top (now the bush).
+        // Hover shows the remove button of the last key (now the bush).
         var remove = legend.LegendList[5].GetComponent<LegendKeyScript>().RemoveButton;
         Vector2 at = Device.ScreenPoint(remove);
         Device.Move(at.x, at.y);

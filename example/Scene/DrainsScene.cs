@@ -262,8 +262,8 @@ public static class DrainsScene
         Kit.Place(tab, 0, 0, BandX, TabY, BandW, TabH);
         var bg = tab.AddComponent<Image>();
         bg.raycastTarget = true;
-        var stack = tab.AddComponent<DrainsLayout>();
-        stack.padX = 10; stack.padTop = 6; stack.spacing = 6;
+        var stack = tab.AddComponent<VerticalLayoutGroup>();
+        stack.padding = new RectOffset(10, 0, 6, 0); stack.spacing = 6;
         tb.defaultDrainTab = tab;
         var t = tab.transform;
 
@@ -308,8 +308,8 @@ public static class DrainsScene
         Kit.Place(tab, 0, 0, BandX, TabY, CompactW, TabH);
         var bg = tab.AddComponent<Image>();
         bg.raycastTarget = true;
-        var stack = tab.AddComponent<DrainsLayout>();
-        stack.padX = 10; stack.padTop = 6; stack.spacing = 6;
+        var stack = tab.AddComponent<VerticalLayoutGroup>();
+        stack.padding = new RectOffset(10, 0, 6, 0); stack.spacing = 6;
         tb.compactDrainTab = tab;
         var t = tab.transform;
 
@@ -587,9 +587,8 @@ public static class DrainsScene
     {
         var go = Kit.Obj(name, parent);
         TopLeft(go, 0, 0, w, 0);
-        var l = go.AddComponent<DrainsLayout>();
-        l.spacing = spacing;
-        l.fitHeight = true;
+        go.AddComponent<VerticalLayoutGroup>().spacing = spacing;
+        go.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
         return go.transform;
     }
 
@@ -597,11 +596,12 @@ public static class DrainsScene
     {
         var go = Kit.Obj(name, parent);
         TopLeft(go, 0, 0, w, 0);
-        var l = go.AddComponent<DrainsLayout>();
-        l.columns = columns;
-        l.cell = cell;
-        l.spacing = 4;
-        l.fitHeight = true;
+        var l = go.AddComponent<GridLayoutGroup>();
+        l.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        l.constraintCount = columns;
+        l.cellSize = cell;
+        l.spacing = new Vector2(4, 4);
+        go.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
         return go.transform;
     }
 

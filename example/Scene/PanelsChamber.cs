@@ -241,10 +241,7 @@ public static class PanelsChamber
         cpm.connectionsPanel = panel;
         Label("Title", panel.transform, "Connections", 6, 3, 200, 14, 11f);
         var list = Group("mainConnectionParent", panel.transform, 6, 20, 238, 108);
-        var grid = list.AddComponent<PanelsGrid>();
-        grid.Cell = new Vector2(238, 16);
-        grid.Spacing = new Vector2(0, 2);
-        grid.Columns = 1;
+        list.AddComponent<VerticalLayoutGroup>().spacing = 2;
         Kit.Set(cpm, "mainConnectionParent", list.transform);
         Btn("DoneButton", panel.transform, "Done", 6, 132, 238, 18, cpm, "exitEditConnectionMode");
         panel.SetActive(false);

@@ -113,10 +113,9 @@ public static class PanelsPicker
         var customUI = Group("customModeUI", t, 4, 151, 122, 28);
         cs.customModeUI = customUI;
         var slots = Group("customColorsParent", customUI.transform, 0, 0, 122, 11);
-        var grid = slots.AddComponent<PanelsGrid>();
-        grid.Cell = new Vector2(11, 11);
-        grid.Spacing = new Vector2(1.2f, 1.2f);
-        grid.Columns = 10;
+        var grid = slots.AddComponent<GridLayoutGroup>();
+        grid.cellSize = new Vector2(11, 11);
+        grid.spacing = new Vector2(1.2f, 1.2f);
         cs.customColorsParent = slots.transform;
         var options = Group("customOptions", customUI.transform, 0, 15, 60, 12);
         Btn("DeletePresetButton", options.transform, "Delete", 0, 0, 60, 12, cs, "DeleteCurrentPreset");

@@ -87,9 +87,7 @@ public static class PanelsShape
 
         // Transform tab: the rows that apply to the selection are shown; they stack from the top.
         var transformTab = Group("TransformTab", content.transform, 0, 80, 200, 140);
-        var stack = transformTab.AddComponent<PanelsGrid>();
-        stack.Cell = new Vector2(200, 0);
-        stack.Spacing = new Vector2(0, 2);
+        transformTab.AddComponent<VerticalLayoutGroup>().spacing = 2;
         se.TransformTab = transformTab;
         var tt = transformTab.transform;
         se.AddPointBttn = Btn("AddPointBttn", tt, "Add Point", 0, 0, 200, 18, se, "AddPoint").gameObject;
@@ -149,9 +147,7 @@ public static class PanelsShape
         Label("Label", toggle.transform, label, 6, 3, 100, 14, 9f);
         options = Group(name.Replace("Field", "_Options"), toggle.transform, 0, 20, 200, 64);
         options.GetComponent<RectTransform>().pivot = new Vector2(0f, 1f);
-        var grid = options.AddComponent<PanelsGrid>();
-        grid.Cell = new Vector2(200, 16);
-        grid.Spacing = Vector2.zero;
+        options.AddComponent<VerticalLayoutGroup>();
         options.SetActive(false);
         var sorter = s.Add<StackSorter>(toggle.gameObject);
         sorter.ContentParent = options;

@@ -2,7 +2,7 @@
 //
 // Host entry points:
 //   Engine.RunFrame()            one frame: Time advances 1/60 s; Input edges; pending Start; Update;
-//                                coroutines; LateUpdate; rect size changes; end-of-frame coroutines; destroys.
+//                                coroutines; LateUpdate; layout; rect size changes; end-of-frame coroutines; destroys.
 //   Engine.RunFrames(n)          n frames.
 //   Engine.Dump(writer)          the screen as text: every object of the scene, one line each
 //                                (path, world position, rect size, text, colour, sprite, line points).
@@ -244,6 +244,7 @@ namespace UnityEngine
             RunMessage(behaviours, "Update");
             Coroutines.Resume(false);
             RunMessage(behaviours, "LateUpdate");
+            UI.LayoutRebuilder.RebuildScene();
             CheckRectSizes();
             Coroutines.Resume(true);
             ProcessDestroys(false);

@@ -1,9 +1,13 @@
 // Stand-in for the Unity UI package (layout components, CanvasScaler): written for this project, not Unity's code.
-// Layout groups, LayoutRebuilder, and UnityEngine's RectOffset.
-// The layout components are plain data: no child is moved or resized and LayoutRebuilder does nothing visible.
+// Layout groups, ContentSizeFitter, LayoutRebuilder, and UnityEngine's RectOffset.
+// Vertical and grid groups lay out their active children from the top-left inside the padding, each frame after
+// LateUpdate and at once on LayoutRebuilder.ForceRebuildLayoutImmediate (inner groups first): a vertical group stacks
+// them at their own sizes; a grid gives them cellSize, constraintCount (FixedColumnCount) or as many as fit to a row.
+// ContentSizeFitter's verticalFit PreferredSize fits a group's height to them. HorizontalLayoutGroup is plain data.
 // CanvasScaler gives a root canvas its scaleFactor (ConstantPixelSize: scaleFactor; ScaleWithScreenSize: from
 // referenceResolution and screenMatchMode/matchWidthOrHeight; ConstantPhysicalSize: Screen.dpi per unit).
 using System;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -16,6 +20,8 @@ namespace UnityEngine
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { m_Left = left; m_Right = right; m_Top = top; m_Bottom = bottom; }
 
+        public int left { get => m_Left; set => m_Left = value; }
+        public int right { get => m_Right; set => m_Right = value; }
         public int top { get => m_Top; set => m_Top = value; }
         public int bottom { get => m_Bottom; set => m_Bottom = value; }
 
@@ -61,6 +67,24 @@ namespace UnityEngine.UI
         public virtual int layoutPriority => 0;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
+
+        /// <summary>Places the children; returns the content's height with the padding.</summary>
+        internal virtual float Arrange() => 0f;
+
+        protected IEnumerable<RectTransform> Children()
+        {
+            foreach (Transform child in transform)
+                if (child.gameObject.activeSelf && child is RectTransform rt) yield return rt;
+        }
+
+        /// <summary>Gives a child the size and puts its top-left corner x right of and y below this rect's.</summary>
+        protected static void Place(RectTransform rt, float x, float y, Vector2 size)
+        {
+            rt.anchorMin = rt.anchorMax = new Vector2(0f, 1f);
+            rt.sizeDelta = size;
+            var pos = new Vector2(x + size.x * rt.pivot.x, -y - size.y * (1f - rt.pivot.y));
+            if (rt.anchoredPosition != pos) rt.anchoredPosition = pos;
+        }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -71,7 +95,23 @@ namespace UnityEngine.UI
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected HorizontalLayoutGroup() { } }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected VerticalLayoutGroup() { } }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        protected VerticalLayoutGroup() { }
+
+        internal override float Arrange()
+        {
+            float y = m_Padding.top, gap = 0f;
+            foreach (var rt in Children())
+            {
+                var size = rt.rect.size;
+                Place(rt, m_Padding.left, y, size);
+                y += size.y + m_Spacing;
+                gap = m_Spacing;
+            }
+            return y - gap + m_Padding.bottom;
+        }
+    }
 
     public class GridLayoutGroup : LayoutGroup
     {
@@ -88,11 +128,58 @@ namespace UnityEngine.UI
         public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
         public Constraint constraint { get => m_Constraint; set => m_Constraint = value; }
         public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Mathf.Max(1, value); }
+
+        internal override float Arrange()
+        {
+            Vector2 step = m_CellSize + m_Spacing;
+            float width = ((RectTransform)transform).rect.width - m_Padding.left - m_Padding.right;
+            int columns = m_Constraint == Constraint.FixedColumnCount ? m_ConstraintCount : Mathf.Max(1, Mathf.FloorToInt((width + m_Spacing.x) / step.x + 0.001f));
+            int i = 0;
+            foreach (var rt in Children())
+            {
+                Place(rt, m_Padding.left + i % columns * step.x, m_Padding.top + i / columns * step.y, m_CellSize);
+                i++;
+            }
+            int rows = (i + columns - 1) / columns;
+            return m_Padding.top + m_Padding.bottom + rows * step.y - (rows > 0 ? m_Spacing.y : 0f);
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
+
+        [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
+
+        protected ContentSizeFitter() { }
+
+        public FitMode verticalFit { get => m_VerticalFit; set => m_VerticalFit = value; }
     }
 
     public class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) => Rebuild(layoutRoot);
+
+        /// <summary>The frame's layout pass: every active object of the scene.</summary>
+        internal static void RebuildScene()
+        {
+            foreach (var root in Engine.Roots())
+                if (root.activeSelf) Rebuild(root.transform);
+        }
+
+        /// <summary>Lays out the groups at and under t, inner ones first so that a fitted group has its height before it is placed.</summary>
+        static void Rebuild(Transform t)
+        {
+            foreach (Transform child in t)
+                if (child.gameObject.activeSelf) Rebuild(child);
+            var group = t.GetComponent<LayoutGroup>();
+            if (group == null || !group.isActiveAndEnabled) return;
+            float height = group.Arrange();
+            var fitter = t.GetComponent<ContentSizeFitter>();
+            if (fitter != null && fitter.isActiveAndEnabled && fitter.verticalFit == ContentSizeFitter.FitMode.PreferredSize)
+                ((RectTransform)t).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
+        }
     }
 
     [RequireComponent(typeof(Canvas))]
