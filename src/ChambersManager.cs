@@ -60,8 +60,8 @@ public class ChambersManager : MonoBehaviour
 
 
     /// <summary>
-    /// Recounts chambers from the saved dots so numbering resumes after a load; counts are cleared
-    /// first, so an early return leaves every type starting again at 1.
+    /// Recounts chambers from the saved dots so numbering and naming resume after a load; counts are
+    /// cleared first, so an early return leaves every type starting again at 1.
     /// </summary>
     public void RebuildChamberCounts()
     {
@@ -88,6 +88,11 @@ public class ChambersManager : MonoBehaviour
                 chamberCountsByType[type] = 0;
 
             chamberCountsByType[type]++;
+
+            // Names continue after the highest number loaded for each prefix, so none repeats.
+            string prefix = GetPrefixForStyle(chamber.drainStyle);
+            if (chamber.name.StartsWith(prefix) && int.TryParse(chamber.name.Substring(prefix.Length), out int number))
+                counters[prefix] = Mathf.Max(counters.TryGetValue(prefix, out int count) ? count : 0, number);
         }
     }
 

@@ -52,14 +52,14 @@ public class SaveTests
         Click(1400, 900);
     }
 
-    /// <summary>Everything the dump shows of the drawing's chambers, pipes and labels, without the drawing's own name.</summary>
+    /// <summary>Everything the dump shows of the drawing's chambers, pipes and labels, without the drawing's own name or whether a label's fields take clicks.</summary>
     static string[] Drawing(UIServiceHub hub)
     {
         var dump = new StringWriter();
         Engine.Dump(dump);
         string root = "Drawings/" + hub.drawingManager.Drawing.name + "/PenCanvas/";
         return dump.ToString().Split('\n').Where(l => l.StartsWith(root + "Dots") || l.StartsWith(root + "Lines") || l.StartsWith(root + "Labels"))
-            .Select(l => l.Substring(root.Length)).ToArray();
+            .Select(l => l.Substring(root.Length).Replace(" tint=#C8C8C880 | InputField interactable=false", "")).ToArray();   // a label's fields shut once it is left
     }
 
     static string Text(string path) => GameObject.Find(path).GetComponent<TMP_Text>().text;
@@ -70,7 +70,14 @@ public class SaveTests
     {
         var hub = TestScene.Start();
         DrawRunWithLabel();
+        Click(1000, 500);                      // MH2's panel: Ref and IL on its label
+        Device.Execute("type A1");
+        Device.Key(KeyCode.Tab);
+        Device.Execute("type 12.50");
+        Device.Key(KeyCode.Return);
+        Click(1400, 900);
         var drawn = Drawing(hub);
+        Assert.Contains(drawn, l => l.StartsWith("Dots/MH2/ReferenceText ") && l.Contains("size=(325,288)"));
         Assert.Contains(drawn, l => l.Contains("TMP text=\"Drain A\""));
         Assert.Contains(drawn, l => l.StartsWith("Dots/MH2 "));
 

@@ -66,7 +66,7 @@ namespace TMPro
         public string text { get => m_Text; set => SetText(value, true); }
         public void SetTextWithoutNotify(string input) => SetText(input, false);
 
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; SetRichTextMode(); UpdateLabel(); } }
+        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; SetRichTextMode(); SetWrapMode(); UpdateLabel(); } }
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
         public RectTransform textViewport { get => m_TextViewport; set => m_TextViewport = value; }
 
@@ -81,6 +81,7 @@ namespace TMPro
             set
             {
                 m_LineType = value;
+                SetWrapMode();
                 if (value != LineType.SingleLine && m_ContentType != ContentType.Standard && m_ContentType != ContentType.Autocorrected)
                     m_ContentType = ContentType.Custom;
             }
@@ -93,6 +94,13 @@ namespace TMPro
         public int caretPosition { get => m_Focus; set { selectionAnchorPosition = value; selectionFocusPosition = value; } }
         public int selectionAnchorPosition { get => m_Anchor; set => m_Anchor = Clamp(value); }
         public int selectionFocusPosition { get => m_Focus; set => m_Focus = Clamp(value); }
+
+        // A single-line field scrolls sideways: its text does not wrap.
+        void SetWrapMode()
+        {
+            if (m_TextComponent != null)
+                m_TextComponent.textWrappingMode = m_LineType == LineType.SingleLine ? TextWrappingModes.PreserveWhitespaceNoWrap : TextWrappingModes.Normal;
+        }
 
         int Clamp(int position) => Mathf.Clamp(position, 0, m_Text.Length);
         bool HasSelection => m_Anchor != m_Focus;
