@@ -2,8 +2,8 @@
 // Unity's rules: the object is a class or struct (nested ones must be [Serializable]) or a MonoBehaviour /
 // ScriptableObject. Its serialized fields are the public and [SerializeField] instance fields that are not
 // readonly or [NonSerialized], base class first, in declaration order. Field types: primitives, enums (as
-// integers), string, Unity's value structs (Rect as x/y/width/height, Bounds as m_Center/m_Extent, Matrix4x4 as
-// e00..e33), [Serializable] classes and structs (a null class is written with its default values; nesting stops
+// integers), string, Unity's value structs (Rect as x/y/width/height, Bounds as m_Center/m_Extent),
+// [Serializable] classes and structs (a null class is written with its default values; nesting stops
 // at depth 10 like Unity), List<T> and T[] of those (not nested), and UnityEngine.Object references written as
 // {"instanceID":n} (read back to the live object with that id, else null). Other fields (properties,
 // dictionaries, interfaces, System types) are skipped. FromJson: missing fields keep their defaults, unknown
@@ -117,18 +117,10 @@ namespace UnityEngine
 
         static Member[] BuildMembers(Type type)
         {
-            if (type == typeof(Rect) || type == typeof(RectInt))
+            if (type == typeof(Rect))
                 return new[] { "x", "y", "width", "height" }.Select(n => PropertyMember(type, n, n)).ToArray();
             if (type == typeof(Bounds))
                 return new[] { PropertyMember(type, "m_Center", "center"), PropertyMember(type, "m_Extent", "extents") };
-            if (type == typeof(Matrix4x4))
-            {
-                var list = new List<Member>();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        list.Add(FieldMember($"e{r}{c}", type.GetField($"m{r}{c}")));
-                return list.ToArray();
-            }
 
             var chain = new List<Type>();
             for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType) && t != typeof(MonoBehaviour)

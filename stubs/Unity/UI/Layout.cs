@@ -99,17 +99,14 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-        public enum Unit { Centimeters = 0, Millimeters = 1, Inches = 2, Points = 3, Picas = 4 }
+        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
+        public enum ScreenMatchMode { MatchWidthOrHeight = 0 }
 
         [SerializeField] protected ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
         [SerializeField] protected float m_ScaleFactor = 1;
         [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800, 600);
         [SerializeField] protected ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         [SerializeField] protected float m_MatchWidthOrHeight = 0;
-        [SerializeField] protected Unit m_PhysicalUnit = Unit.Points;
-        [SerializeField] protected float m_FallbackScreenDPI = 96;
 
         protected CanvasScaler() { }
 
@@ -150,26 +147,9 @@ namespace UnityEngine.UI
                     return m_ScaleFactor;
                 case ScaleMode.ScaleWithScreenSize:
                     if (w <= 0f || h <= 0f) return 0f;
-                    switch (m_ScreenMatchMode)
-                    {
-                        case ScreenMatchMode.Expand: return Mathf.Min(w / m_ReferenceResolution.x, h / m_ReferenceResolution.y);
-                        case ScreenMatchMode.Shrink: return Mathf.Max(w / m_ReferenceResolution.x, h / m_ReferenceResolution.y);
-                        default:
-                            float logW = Mathf.Log(w / m_ReferenceResolution.x, 2f);
-                            float logH = Mathf.Log(h / m_ReferenceResolution.y, 2f);
-                            return Mathf.Pow(2f, Mathf.Lerp(logW, logH, m_MatchWidthOrHeight));
-                    }
-                case ScaleMode.ConstantPhysicalSize:
-                    float dpi = Screen.dpi > 0 ? Screen.dpi : m_FallbackScreenDPI;
-                    float target = m_PhysicalUnit switch
-                    {
-                        Unit.Centimeters => 2.54f,
-                        Unit.Millimeters => 25.4f,
-                        Unit.Inches => 1f,
-                        Unit.Points => 72f,
-                        _ => 6f,
-                    };
-                    return dpi / target;
+                    float logW = Mathf.Log(w / m_ReferenceResolution.x, 2f);
+                    float logH = Mathf.Log(h / m_ReferenceResolution.y, 2f);
+                    return Mathf.Pow(2f, Mathf.Lerp(logW, logH, m_MatchWidthOrHeight));
             }
             return 0f;
         }
