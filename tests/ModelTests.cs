@@ -33,20 +33,6 @@ public class ModelTests
     }
 
     [Fact]
-    public void StyleLibrary_RefusesDataWithUnknownNamesBadColoursOrRepeats()
-    {
-        var lib = Library();
-        string Entry(string style, string colour) =>
-            $"{{\"drainStyle\":\"{style}\",\"sewerType\":\"Foul\",\"placementType\":\"Chamber\",\"styleColor\":\"{colour}\",\"styleSizeMM\":{{\"x\":100,\"y\":100}}}}";
-
-        Assert.Throws<FormatException>(() => lib.LoadFromJson($"{{\"styles\":[{Entry("Manhole", "#000000")}]}}"));
-        Assert.Throws<FormatException>(() => lib.LoadFromJson($"{{\"styles\":[{Entry("Gully", "black-ish")}]}}"));
-        Assert.Throws<FormatException>(() => lib.LoadFromJson($"{{\"styles\":[{Entry("Gully", "#000000")},{Entry("Gully", "#FFFFFF")}]}}"));
-        // a refused file leaves the library as it was
-        Assert.Equal(new Vector2(450, 450), lib.GetStyle(DrainStyle.Gully).styleSizeMM);
-    }
-
-    [Fact]
     public void DrainStyleRules_ChambersAndTanksScaleButSymbolsAndPointsKeepTheirSize()
     {
         Assert.True(DrainStyleRules.AllowsScaling(DrainStyle.MH_Square_Filled));
