@@ -6,11 +6,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Undo/redo history of one workspace. Every undoable edit is pushed with AddAction as a label, an
-/// ActionType and a JSON payload (one of the nested payload classes, or a save JSON string);
-/// Undo and Redo replay the newest entry of the history or of the redo stack.
-/// </summary>
+// Every undoable edit comes in through AddAction: a label, an ActionType and a JSON payload (one of
+// the nested payload classes, or a save JSON string).
 public class ActionManager : MonoBehaviour
 {
     public enum ActionType
@@ -25,14 +22,13 @@ public class ActionManager : MonoBehaviour
 
     // ====================== Payloads (serialised with JsonUtility) ======================
 
-    /// <summary>A created or duplicated node: its SaveDotToJson string.</summary>
+    // A created or duplicated node: its SaveDotToJson string.
     [Serializable]
     public class DotWithLinePayload
     {
         public string dotJson;
     }
 
-    /// <summary>A deleted pipe segment with its run container and the dots it joined.</summary>
     [Serializable]
     public class LineDeletePayload
     {
@@ -40,11 +36,11 @@ public class ActionManager : MonoBehaviour
         public string runContainerName;
         public DrainPlan.SewerType runType;
         public List<string> dotCodes = new List<string>();
-        /// <summary>Per entry of dotCodes: whether this line was that dot's primary line.</summary>
+        // Per entry of dotCodes: whether this line was that dot's primary line.
         public List<bool> dotWasMain = new List<bool>();
     }
 
-    /// <summary>One drag that moved several chambers; the lists run in parallel, positions are local.</summary>
+    // The lists run in parallel; positions are local.
     [Serializable]
     public class MultiMovePayload
     {
@@ -53,7 +49,7 @@ public class ActionManager : MonoBehaviour
         public List<Vector3> newPositions = new List<Vector3>();
     }
 
-    /// <summary>A deleted chamber together with the lines that were destroyed with it and their runs.</summary>
+    // A deleted chamber with the lines destroyed with it and their runs.
     [Serializable]
     public class RunAwareDotPayload
     {
@@ -64,7 +60,6 @@ public class ActionManager : MonoBehaviour
         public Vector3 runContainerLocalPosition;
     }
 
-    /// <summary>A chamber edit (style, colour, size) with the chamber before and after and its attached lines.</summary>
     [Serializable]
     public class RunAwareEditPayload
     {
@@ -76,7 +71,7 @@ public class ActionManager : MonoBehaviour
         public Vector3 runContainerLocalPosition;
     }
 
-    /// <summary>A text change of a chamber field; fieldType is "Reference" or "IL".</summary>
+    // fieldType is "Reference" or "IL".
     [Serializable]
     public class TextPayload
     {
@@ -86,7 +81,7 @@ public class ActionManager : MonoBehaviour
         public string fieldType;
     }
 
-    /// <summary>A move of one object (chamber, Aco, chamber reference) by code; positions are local.</summary>
+    // A chamber, Aco or chamber reference by code; positions are local.
     [Serializable]
     public class MovePayload
     {
@@ -95,7 +90,7 @@ public class ActionManager : MonoBehaviour
         public Vector3 newPosition;
     }
 
-    /// <summary>A rotation of a chamber or Aco by code, in degrees about Z.</summary>
+    // In degrees about Z.
     [Serializable]
     public class RotatePayload
     {
@@ -104,7 +99,6 @@ public class ActionManager : MonoBehaviour
         public float newRotation;
     }
 
-    /// <summary>Before and after snapshots of an object's save JSON.</summary>
     [Serializable]
     public class EditPayload
     {
@@ -112,7 +106,7 @@ public class ActionManager : MonoBehaviour
         public string newData;
     }
 
-    /// <summary>A text style change of a chamber label field ("Reference" or "IL") or of a pipe reference (by pipe code).</summary>
+    // A chamber label field ("Reference" or "IL"), or a pipe reference by the pipe's code.
     [Serializable]
     public class TextStylePayload
     {
@@ -135,18 +129,16 @@ public class ActionManager : MonoBehaviour
         public bool newHighlightEnabled;
     }
 
-    /// <summary>One history entry as AddAction received it.</summary>
     private class HistoryEntry
     {
         public string label;
         public ActionType type;
         public string json;
         public string category;
-        /// <summary>A created chamber as it was when undone (RunAwareDotPayload): redo brings back its pipes too.</summary>
+        // A created chamber as it was when undone (RunAwareDotPayload): redo brings back its pipes too.
         public string removedJson;
     }
 
-    /// <summary>The code every saved object's JSON carries.</summary>
     [Serializable]
     private class Coded
     {
@@ -157,10 +149,8 @@ public class ActionManager : MonoBehaviour
 
     private static ActionManager lastEnabled;
 
-    /// <summary>
-    /// The manager of the workspace the hub is bound to, so ActionManager.Instance and
-    /// app.actionManager are the same object; before any bind, the last manager enabled.
-    /// </summary>
+    // The manager of the bound workspace, so Instance and app.actionManager agree; before any bind,
+    // the last one enabled.
     public static ActionManager Instance
     {
         get
@@ -171,10 +161,7 @@ public class ActionManager : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// While true, ChamberProperties.DeleteChamber records no Delete action (set around undo/redo
-    /// replays that delete chambers themselves).
-    /// </summary>
+    // Set around replays that delete chambers themselves: ChamberProperties.DeleteChamber records nothing then.
     public static bool suppressDeleteRecording;
 
     [SerializeField] private int maxHistory = 200;
@@ -183,7 +170,6 @@ public class ActionManager : MonoBehaviour
     private readonly Stack<HistoryEntry> redoStack = new Stack<HistoryEntry>();
     private UIServiceHub app;
 
-    /// <summary>Raised after every change of the history or the redo stack.</summary>
     public event Action OnHistoryChanged;
 
     public bool CanUndo => history.Count > 0;
@@ -208,10 +194,7 @@ public class ActionManager : MonoBehaviour
 
     // ====================== History ======================
 
-    /// <summary>
-    /// Pushes a new action. A new action clears the redo stack; the oldest entry is dropped once the
-    /// history holds maxHistory entries.
-    /// </summary>
+    // A new action clears the redo stack; the oldest entry goes once the history holds maxHistory.
     public void AddAction(string label, ActionType type, string json, string category)
     {
         history.Add(new HistoryEntry
@@ -230,10 +213,7 @@ public class ActionManager : MonoBehaviour
         OnHistoryChanged?.Invoke();
     }
 
-    /// <summary>
-    /// Records an Edit of an object from the snapshot prev to current, unless there is no snapshot
-    /// or nothing changed, and marks the drawing unsaved. Returns the snapshot for the next edit.
-    /// </summary>
+    // Nothing without a snapshot or a change; also marks the drawing unsaved. Returns the next snapshot.
     public static string RecordEdit(string prev, string current, string label, string category)
     {
         if (string.IsNullOrEmpty(prev))
@@ -252,7 +232,6 @@ public class ActionManager : MonoBehaviour
         return current;
     }
 
-    /// <summary>Flags the bound drawing as changed since its last save.</summary>
     public static void MarkUnsaved()
     {
         UIServiceHub hub = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
@@ -260,10 +239,7 @@ public class ActionManager : MonoBehaviour
             hub.saveManager.hasUnsavedChanges = true;
     }
 
-    /// <summary>
-    /// Reverts the newest action and moves it onto the redo stack. The entry only moves once it was
-    /// applied, so a failed replay leaves the history as it was.
-    /// </summary>
+    // The entry moves only once applied, so a failed replay leaves the history as it was.
     public void Undo()
     {
         if (!CanUndo) return;
@@ -277,9 +253,6 @@ public class ActionManager : MonoBehaviour
         OnHistoryChanged?.Invoke();
     }
 
-    /// <summary>
-    /// Re-applies the newest undone action and moves it back onto the history.
-    /// </summary>
     public void Redo()
     {
         if (!CanRedo) return;
@@ -295,10 +268,7 @@ public class ActionManager : MonoBehaviour
 
     // ====================== Replay ======================
 
-    /// <summary>
-    /// Turns the drawing back (undo) or forward over one entry. A create and a delete are each
-    /// other's reverse; the deletes a replay makes record nothing.
-    /// </summary>
+    // A create and a delete are each other's reverse; the deletes a replay makes record nothing.
     private void Apply(HistoryEntry entry, bool undo)
     {
         suppressDeleteRecording = true;
@@ -335,7 +305,6 @@ public class ActionManager : MonoBehaviour
         }
     }
 
-    /// <summary>Brings back what a create made or a delete removed.</summary>
     private void Restore(HistoryEntry entry)
     {
         switch (entry.category)
@@ -362,7 +331,6 @@ public class ActionManager : MonoBehaviour
         }
     }
 
-    /// <summary>Takes away what a create made or a delete had removed.</summary>
     private void Remove(HistoryEntry entry)
     {
         switch (entry.category)
@@ -450,7 +418,7 @@ public class ActionManager : MonoBehaviour
         RebuildPipes(cp);
     }
 
-    /// <summary>A chamber's Ref or IL text, or one part (Size, Material, Length) of a pipe's reference.</summary>
+    // A chamber's Ref or IL text, or one part (Size, Material, Length) of a pipe's reference.
     private void ApplyText(HistoryEntry entry, bool undo)
     {
         var text = JsonUtility.FromJson<TextPayload>(entry.json);
@@ -509,7 +477,7 @@ public class ActionManager : MonoBehaviour
 
     // ====================== Chambers and pipes ======================
 
-    /// <summary>Builds a chamber and those of its pipes that are missing, in their runs (a new run at runPosition).</summary>
+    // Missing pipes are rebuilt in their runs (a new run at runPosition).
     private ChamberProperties RestoreChamber(string dotJson, List<string> lineJsons, Vector3 runPosition)
     {
         ChamberProperties cp = SaveBuildManager.Instance.BuildDot(dotJson);
@@ -536,7 +504,6 @@ public class ActionManager : MonoBehaviour
         return cp;
     }
 
-    /// <summary>Puts a dot back into a pipe's dots at index, as a blind connection inserts it.</summary>
     private static void Rejoin(lineController pipe, ChamberProperties dot, int index)
     {
         pipe.dots.Insert(Mathf.Clamp(index, 0, pipe.dots.Count), dot);
@@ -548,10 +515,7 @@ public class ActionManager : MonoBehaviour
         pipe.RebuildOverlays();
     }
 
-    /// <summary>
-    /// Deletes a chamber (an Aco with its channel) and the pipes it is on, at once so that it can be
-    /// rebuilt under the same code in the same replay; returns it as it was, with those pipes.
-    /// </summary>
+    // At once, so that it can be rebuilt under the same code in the same replay.
     private RunAwareDotPayload RemoveChamber(ChamberProperties cp)
     {
         RunAwareEditPayload state = cp.CaptureRunAwareEditState();
@@ -581,14 +545,12 @@ public class ActionManager : MonoBehaviour
             DestroyImmediate(run.gameObject);
     }
 
-    /// <summary>What is placed for a chamber: its Aco channel, or itself.</summary>
     private static Transform Placed(ChamberProperties cp)
     {
         var aco = cp.GetComponentInParent<AcoScript>();
         return aco != null ? aco.transform : cp.transform;
     }
 
-    /// <summary>Redraws the arrows and overlays of a chamber's pipes once they have followed it.</summary>
     private static void RebuildPipes(ChamberProperties cp)
     {
         foreach (lineController pipe in cp.LineControllers)
@@ -627,7 +589,7 @@ public class ActionManager : MonoBehaviour
         }
     }
 
-    /// <summary>The object a saved JSON stands for: by its code, a dimension (which has none) by its data.</summary>
+    // A dimension has no code: it is found by its data.
     private static Component FindSaved(string category, string json)
     {
         string code = JsonUtility.FromJson<Coded>(json).code;
@@ -655,10 +617,7 @@ public class ActionManager : MonoBehaviour
 
     // ====================== Lookups ======================
 
-    /// <summary>
-    /// The chamber with this code, inactive ones included. The workspace's dot parent is searched
-    /// first; without one, every loaded chamber. Null when no chamber has the code.
-    /// </summary>
+    // Inactive ones included. The workspace's dot parent is searched first; without one, every loaded chamber.
     public ChamberProperties FindChamberByCode(string code)
     {
         if (string.IsNullOrEmpty(code)) return null;

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The clickable overlays of one pipe. It sits on a child of the line prefab; its direct children
-/// are the OverlayLine objects laid along the pipe's segments, each bound to the pipe's reference
-/// label, which it keeps beside the middle of the pipe.
-/// </summary>
+// Sits on a child of the line prefab; its direct children are the pipe's OverlayLine objects.
 public class AddOverlayToLineRenderer : MonoBehaviour
 {
     [Header("Prefabs")]
@@ -18,11 +14,8 @@ public class AddOverlayToLineRenderer : MonoBehaviour
 
     lineController lc;
 
-    /// <summary>
-    /// Rebuilds or repositions the overlays to the pipe's current shape and width: one overlay per
-    /// segment of the pipe's centre line (kept, added or removed to match), centred on it, turned
-    /// along it (never upside down) and as wide as all parallel pipes plus padding.
-    /// </summary>
+    // One overlay per segment of the centre line, turned along it (never upside down), as wide as all
+    // parallel pipes plus padding.
     public void UpdateLineOverlays()
     {
         if (lc == null) lc = GetComponentInParent<lineController>();
@@ -69,7 +62,6 @@ public class AddOverlayToLineRenderer : MonoBehaviour
             PlaceReference(points, width);
     }
 
-    /// <summary>Shows or hides every overlay of the pipe.</summary>
     public void SetOverlaysActive(bool active)
     {
         foreach (Transform child in transform)
@@ -79,7 +71,6 @@ public class AddOverlayToLineRenderer : MonoBehaviour
         }
     }
 
-    /// <summary>Centres a rect on the segment a-b, turned along it and width wide.</summary>
     static void Lay(RectTransform rt, Vector3 a, Vector3 b, float width)
     {
         Vector3 d = b - a;
@@ -88,7 +79,6 @@ public class AddOverlayToLineRenderer : MonoBehaviour
         rt.sizeDelta = new Vector2(new Vector2(d.x, d.y).magnitude, width);
     }
 
-    /// <summary>The segment's angle in degrees, turned by 180 where text along it would read upside down.</summary>
     static float ReadableAngle(Vector3 d)
     {
         float angle = Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
@@ -97,7 +87,6 @@ public class AddOverlayToLineRenderer : MonoBehaviour
         return angle;
     }
 
-    /// <summary>Puts the reference label at the middle of the pipe's length, beside the pipe and turned along it.</summary>
     void PlaceReference(List<Vector3> points, float width)
     {
         float total = 0f;

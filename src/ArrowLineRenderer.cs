@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The flow arrows of one pipe. It sits on a child of the line prefab and draws arrowCount arrows
-/// of arrowSize and currentArrowType along the pipe, pointing by arrowDirection (one way, both
-/// ways, or none); isCreate says whether the arrows are shown at all.
-/// </summary>
+// Sits on a child of the line prefab. With isCreate off no arrow is drawn.
 public class ArrowLineRenderer : MonoBehaviour
 {
     [Header("Arrows")]
@@ -26,7 +22,6 @@ public class ArrowLineRenderer : MonoBehaviour
         RegenerateArrows();
     }
 
-    /// <summary>Sets the number of arrows, 0 to 10.</summary>
     public void SetArrowCount(int count)
     {
         arrowCount = Mathf.Clamp(count, 0, 10);
@@ -42,19 +37,13 @@ public class ArrowLineRenderer : MonoBehaviour
         RegenerateArrows();
     }
 
-    /// <summary>Rebuilds the arrow geometry after a type, count or size change.</summary>
     public void RegenerateArrows()
     {
         ClearArrows();
         UpdateArrows();
     }
 
-    /// <summary>
-    /// Moves the arrows onto the pipe's current shape: arrowCount arrows spread evenly along the
-    /// followed line (at 1/(n+1), 2/(n+1)... of its length), each pointing downstream (first dot
-    /// to last), upstream, or both ways; none without a direction, with isCreate off, or on a
-    /// line of fewer than two points.
-    /// </summary>
+    // The arrows sit at 1/(n+1), 2/(n+1)... of the followed line; downstream is from the first dot to the last.
     public void UpdateArrows()
     {
         if (followed == null) RefreshLineReference();
@@ -89,7 +78,6 @@ public class ArrowLineRenderer : MonoBehaviour
         }
     }
 
-    /// <summary>Removes the drawn arrows.</summary>
     public void ClearArrows()
     {
         foreach (var arrow in arrows)
@@ -97,7 +85,7 @@ public class ArrowLineRenderer : MonoBehaviour
         arrows.Clear();
     }
 
-    /// <summary>Re-reads which of the pipe's line renderers the arrows follow (after the parallel pipes change).</summary>
+    // Call after the parallel pipes change.
     public void RefreshLineReference()
     {
         if (lc == null) lc = GetComponentInParent<lineController>();
@@ -115,7 +103,6 @@ public class ArrowLineRenderer : MonoBehaviour
         return lr;
     }
 
-    /// <summary>The point at that distance along the polyline, and the direction of its segment there.</summary>
     static Vector3 PointAlong(List<Vector3> points, float distance, out Vector3 forward)
     {
         forward = Vector3.right;
@@ -130,10 +117,6 @@ public class ArrowLineRenderer : MonoBehaviour
         return points[points.Count - 1];
     }
 
-    /// <summary>
-    /// Draws one arrow head centred on at and pointing along forward: an open chevron (Default),
-    /// two chevrons one behind the other (Double) or a closed triangle (Solid), arrowSize long.
-    /// </summary>
     void ShapeArrow(LineRenderer lr, Vector3 at, Vector3 forward)
     {
         forward.z = 0f;

@@ -1,14 +1,9 @@
 using UnityEngine;
 
-/// <summary>
-/// Places environment assets (bushes, trees). Each placed asset is a child of foliageParent with an
-/// Image whose sprite names the asset type.
-/// </summary>
+// A placed asset's Image sprite names the asset type.
 public class AssetTool : MonoBehaviour
 {
-    /// <summary>Parent of the placed assets.</summary>
     public Transform foliageParent;
-    /// <summary>True while an asset follows the cursor waiting to be placed.</summary>
     public bool isInCreateMode;
 
     [Header("Prefabs")]
@@ -23,19 +18,16 @@ public class AssetTool : MonoBehaviour
         app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>Starts placing a bush at the cursor.</summary>
     public void AddBush()
     {
         StartPlacing(BushPrefab);
     }
 
-    /// <summary>Starts placing a tree at the cursor.</summary>
     public void AddTree()
     {
         StartPlacing(TreePrefab);
     }
 
-    /// <summary>The asset follows the grid cursor, taking no pointer, until a click places it.</summary>
     private void StartPlacing(GameObject prefab)
     {
         if (asset != null) Destroy(asset);
@@ -52,7 +44,6 @@ public class AssetTool : MonoBehaviour
         if (Input.GetMouseButtonDown(0) && app.penCanvas.ishovering) Place();
     }
 
-    /// <summary>Leaves the asset where it is, records its creation and ends the placing edit mode.</summary>
     private void Place()
     {
         isInCreateMode = false;

@@ -4,24 +4,18 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-/// <summary>
-/// A dimension group: the measured line between two ends with its text label (Text), and undo
-/// snapshots of its save data. The ends are shown while the dimension tool is on; a click on one
-/// starts a new dimension there.
-/// </summary>
 public class DimensionScript : MonoBehaviour, IPointerClickHandler
 {
-    /// <summary>The label object; its Image is the label's highlight background.</summary>
+    // Its Image is the label's highlight background.
     public GameObject Text;
-    /// <summary>"Before" snapshot (SaveDimension) for the next RecordEditAction.</summary>
+    // The "before" snapshot (SaveDimension) for the next RecordEditAction.
     public string prevData;
 
     [Header("Parts")]
     public RectTransform StartPoint;
     public RectTransform EndPoint;
-    /// <summary>The measured line, in the group's local space.</summary>
+    // In the group's local space.
     public LineRenderer Line;
-    /// <summary>Distance of the label from the line.</summary>
     public float labelOffset = 8f;
 
     private UIServiceHub app;
@@ -31,10 +25,6 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
         app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>
-    /// Puts the ends at two world positions: the ends turn across the line, the label sits beside
-    /// its middle reading along it, and shows the length in metres (one grid square a metre).
-    /// </summary>
     public void SetEnds(Vector3 start, Vector3 end)
     {
         StartPoint.position = start;
@@ -55,7 +45,6 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
         Text.GetComponent<TextInputScript>().UpdateSize();
     }
 
-    /// <summary>A world distance as metres with two decimals, e.g. "3.50m".</summary>
     public string FormatMetres(float distance)
     {
         return (distance / app.gridManager.SquareSize).ToString("F2", CultureInfo.InvariantCulture) + "m";
@@ -67,7 +56,6 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
         EndPoint.gameObject.SetActive(visible);
     }
 
-    /// <summary>A click on an end while the dimension tool is on starts or finishes a dimension there.</summary>
     public void OnPointerClick(PointerEventData eventData)
     {
         GameObject end = eventData.pointerPressRaycast.gameObject;
@@ -75,7 +63,6 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
         app.dimTool.AddDimension(end, end.tag);
     }
 
-    /// <summary>The dimension as JSON (used for undo snapshots and the drawing file).</summary>
     public string SaveDimension()
     {
         TMP_InputField input = Text.GetComponent<TMP_InputField>();
@@ -93,7 +80,7 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
         return JsonUtility.ToJson(data);
     }
 
-    /// <summary>The save data of a dimension; the ends are in the dimension parent's space.</summary>
+    // The ends are in the dimension parent's space.
     [Serializable]
     public class DimensionData
     {
@@ -107,10 +94,7 @@ public class DimensionScript : MonoBehaviour, IPointerClickHandler
         public Color highlightColour;
     }
 
-    /// <summary>
-    /// Records an Edit from prevData to the current data; nothing without a snapshot or when
-    /// nothing changed. The snapshot then moves forward to the current data.
-    /// </summary>
+    // Nothing without a snapshot or a change; the snapshot then moves on to the current data.
     public void RecordEditAction(string label)
     {
         prevData = ActionManager.RecordEdit(prevData, SaveDimension(),

@@ -1,18 +1,11 @@
 using UnityEngine;
 
-/// <summary>
-/// The measuring tool of a workspace: the first click on a chamber or point starts a dimension, the
-/// second end snaps to the hovered chamber, and the finished dimension group goes under
-/// DimensionParent.
-/// </summary>
 public class DimensionTool : MonoBehaviour
 {
-    /// <summary>The tool is active (switched by the Toolbar one frame after it is chosen).</summary>
+    // Set by the Toolbar one frame after the tool is chosen.
     public bool isDimensionTool;
-    /// <summary>Parent of the dimension groups.</summary>
     public Transform DimensionParent;
 
-    /// <summary>The dimension group copied for each new dimension.</summary>
     public GameObject DimensionPrefab;
 
     private GameObject firstTarget;
@@ -27,11 +20,6 @@ public class DimensionTool : MonoBehaviour
         app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>
-    /// While the tool is on: Enter or Escape turns it off, a click on the canvas starts or finishes
-    /// a dimension at the snapped mouse, and a started dimension's second end follows the mouse or
-    /// the hovered chamber.
-    /// </summary>
     private void Update()
     {
         if (!isDimensionTool) return;
@@ -51,7 +39,6 @@ public class DimensionTool : MonoBehaviour
             AddEnd(null, mouse);
     }
 
-    /// <summary>Forgets a started, unfinished dimension and any snap of its second end.</summary>
     public void ResetDimensionToolState()
     {
         if (current != null) Destroy(current.gameObject);
@@ -60,30 +47,23 @@ public class DimensionTool : MonoBehaviour
         ClearSecondBracketSnap();
     }
 
-    /// <summary>Holds the second end of the dimension at worldPos (the hovered chamber's centre).</summary>
     public void SnapSecondBracket(Vector3 worldPos)
     {
         secondBracketSnapped = true;
         secondBracketSnapPosition = worldPos;
     }
 
-    /// <summary>Lets the second end follow the cursor again.</summary>
     public void ClearSecondBracketSnap()
     {
         secondBracketSnapped = false;
         secondBracketSnapPosition = Vector3.zero;
     }
 
-    /// <summary>
-    /// A click on target (a chamber, or an end of a dimension; tagged tag): the first click starts a
-    /// dimension there, the second finishes it.
-    /// </summary>
     public void AddDimension(GameObject target, string tag)
     {
         AddEnd(target, target.transform.position);
     }
 
-    /// <summary>Starts a dimension at pos, or finishes the started one there (not on its own start).</summary>
     private void AddEnd(GameObject target, Vector3 pos)
     {
         if (current == null)
@@ -111,13 +91,11 @@ public class DimensionTool : MonoBehaviour
         ResetDimensionToolState();
     }
 
-    /// <summary>Shows the end points of every dimension while the tool is active.</summary>
     public void ShowAllPoints()
     {
         SetAllPoints(true);
     }
 
-    /// <summary>Hides the end points of every dimension.</summary>
     public void HideAllPoints()
     {
         SetAllPoints(false);

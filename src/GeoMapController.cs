@@ -1,14 +1,10 @@
 using UnityEngine;
 
-/// <summary>
-/// The geographic map backdrop: switched on and off in place of a custom reference image. No map
-/// service is reachable here, so the map is never shown: the toggle only switches it off.
-/// </summary>
+// No map service is reachable here, so the map is never shown: the toggle only switches it off.
 public class GeoMapController : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
 
-    /// <summary>Switches the map backdrop off when it is on; switching it on is not available.</summary>
     public void ToggleMap()
     {
         OverlayManager overlay = app.overlayManager;

@@ -1,10 +1,7 @@
 using System.Globalization;
 using UnityEngine;
 
-/// <summary>
-/// The text style new labels start with: font size (as shown in the text editor, e.g. "12px"),
-/// colour, bold/italic/underline and the highlight box behind the text.
-/// </summary>
+// The text style new labels start with; GlobalFontSize is written as in the text editor, e.g. "12px".
 public class GlobalTextSettings : MonoBehaviour
 {
     [Header("Global Text Style")]
@@ -18,9 +15,7 @@ public class GlobalTextSettings : MonoBehaviour
     public bool GlobalIsHighlight;
     public Color GlobalHighlightColor = Color.yellow;
 
-    /// <summary>
-    /// GlobalFontSize as a number, without its "px" unit. Throws if the setting is not a number.
-    /// </summary>
+    // Throws if the setting is not a number.
     public float GetGlobalFontSize()
     {
         string raw = (GlobalFontSize ?? "").Replace("px", "").Trim();

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Per-workspace map backdrop component (UIServiceHub.googleMapScript). Only held in fields so
-/// far.
-/// </summary>
+// Only held in fields so far.
 public class GoogleMapsScript : MonoBehaviour
 {
 }

@@ -1,13 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The drawing grid of a workspace: its squares (one metre each, 14.4 world units), snapping of
-/// the mouse and of positions, the grid visual and the background that holds a reference image.
-/// Snapping is relative to this object's position, so it follows the drawing when it is panned.
-/// The default scheme snaps to grid lines (every half square with sub-snapping); the square
-/// scheme, used for features, snaps to the middle of a cell.
-/// </summary>
+// A square is a metre (14.4 world units). Snapping is relative to this object's position, so it follows
+// the drawing when it is panned. The default scheme snaps to grid lines (every half square with
+// sub-snapping); the square scheme, used for features, to the middle of a cell.
 public class GridManager : MonoBehaviour
 {
     [Header("Grid")]
@@ -25,11 +21,7 @@ public class GridManager : MonoBehaviour
     public GameObject gridVisual;
     public Image overlayImage;
 
-    /// <summary>
-    /// The mouse position on the drawing plane (z = 0) in world units. With unsnapped true (or
-    /// grid snapping off) it is the raw position; otherwise it is snapped, to sub-squares when
-    /// useSubSnap is true.
-    /// </summary>
+    // The raw position when unsnapped is true or grid snapping is off.
     public Vector3 GetMouseWorldPos(bool unsnapped, bool useSubSnap = true)
     {
         Camera cam = Camera.main;
@@ -45,7 +37,7 @@ public class GridManager : MonoBehaviour
         return SnapToGrid(world, useSubSnap);
     }
 
-    /// <summary>Snaps a world position with the current scheme; z is set to 0.</summary>
+    // z is set to 0.
     public Vector3 SnapToGrid(Vector3 position, bool useSubSnap)
     {
         float step = SquareSize;
@@ -70,19 +62,16 @@ public class GridManager : MonoBehaviour
         return new Vector3(origin.x + x, origin.y + y, 0f);
     }
 
-    /// <summary>Snap to grid lines (the default scheme).</summary>
     public void DefaultSnapMode()
     {
         SnapToSquare = false;
     }
 
-    /// <summary>Snap to the middle of grid cells (the feature scheme).</summary>
     public void SnapToSquareMode()
     {
         SnapToSquare = true;
     }
 
-    /// <summary>Shows or hides the grid lines; snapping is unchanged.</summary>
     public void ToggleGrid()
     {
         if (gridVisual == null)
@@ -94,7 +83,6 @@ public class GridManager : MonoBehaviour
         gridVisual.SetActive(!gridVisual.activeSelf);
     }
 
-    /// <summary>Puts a reference image on the drawing background, at the sprite's own size.</summary>
     public void AddOverlayToBG(Sprite sprite)
     {
         if (overlayImage == null)

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The grid settings tab (UIServiceHub.gridController). Nothing in the program reads it yet.
-/// </summary>
+// Nothing in the program reads it yet.
 public class GridSettings : MonoBehaviour
 {
 }

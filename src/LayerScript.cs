@@ -1,10 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The view-layers panel. Its drainage toggle shows or hides the drainage layer (chambers, pipe
-/// runs and pipe labels of the active drawing).
-/// </summary>
 public class LayerScript : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -21,10 +17,6 @@ public class LayerScript : MonoBehaviour
             drainageToggle.onValueChanged.AddListener(SetDrainageLayerVisible);
     }
 
-    /// <summary>
-    /// Turns the drainage layer back on, so whatever the drainage tool is about to place is
-    /// visible.
-    /// </summary>
     public void ResetDrainageToggle()
     {
         if (drainageToggle != null && !drainageToggle.isOn)
@@ -37,7 +29,6 @@ public class LayerScript : MonoBehaviour
         SetDrainageLayerVisible(true);
     }
 
-    /// <summary>Shows or hides the drainage roots of the active drawing.</summary>
     public void SetDrainageLayerVisible(bool visible)
     {
         if (app == null)

@@ -5,17 +5,11 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-/// <summary>
-/// A free line drawn with the shape tool ("LineShape"): its point objects (each with a
-/// LinePointScript), the LineRenderer through them, colour, width, line type, loop, draw order and
-/// undo snapshots of its save data. The renderer works in the line's local space, so the line
-/// follows a pan. A segment button lies along each segment: a click selects the line (points and
-/// highlighted segments shown, style editor opened), a drag moves it. In add mode each click on the
-/// pen canvas appends a point until Enter, Escape or a right click.
-/// </summary>
+// The renderer works in the line's local space, so the line follows a pan. A button along each
+// segment selects the line on a click and moves it on a drag.
 public class LineDrawController : MonoBehaviour
 {
-    /// <summary>The line as saved in the drawing file and in undo snapshots; positions are local.</summary>
+    // Saved in the drawing file and in undo snapshots; positions are local.
     [Serializable]
     public class LineShapeData
     {
@@ -38,18 +32,15 @@ public class LineDrawController : MonoBehaviour
     public string code;
     public int sortingOrder;
 
-    /// <summary>The point objects in drawing order.</summary>
     [Header("Geometry")]
     public List<GameObject> Points = new List<GameObject>();
     public LineRenderer lr;
     public bool islooped;
-    /// <summary>Curve points bend as Catmull-Rom splines instead of Bezier curves.</summary>
+    // Curve points bend as Catmull-Rom splines instead of Bezier curves.
     public bool splineMode;
     public int curveSmoothness = 10;
-    /// <summary>The next click on the pen canvas adds a point to this line.</summary>
     public bool addMode;
     public GameObject PointPrefab;
-    /// <summary>The per-segment edit buttons, made by RebuildLineButtons.</summary>
     [SerializeField] private List<GameObject> lineButtons = new List<GameObject>();
 
     [Header("Segment buttons")]
@@ -63,7 +54,7 @@ public class LineDrawController : MonoBehaviour
     public Material DottedLine;
     [SerializeField] private string currentLineType = "Default";
 
-    /// <summary>"Before" snapshot (SaveLineShapeData) for the next RecordEditAction.</summary>
+    // The "before" snapshot (SaveLineShapeData) for the next RecordEditAction.
     [Header("Undo")]
     public string prevLineShapeData;
 
@@ -115,14 +106,13 @@ public class LineDrawController : MonoBehaviour
         app.cursor.Default();
     }
 
-    /// <summary>Whether a point object is a curve point (the test LineCurveManager takes).</summary>
     public static bool IsCurve(GameObject point)
     {
         LinePointScript script = point.GetComponent<LinePointScript>();
         return script != null && script.IsCurvePoint;
     }
 
-    /// <summary>Appends a point at a world position and returns it; the renderer is not redrawn.</summary>
+    // The renderer is not redrawn.
     public LinePointScript AddPoint(Vector3 worldPosition, bool curve)
     {
         GameObject go = Instantiate(PointPrefab, transform);
@@ -135,10 +125,8 @@ public class LineDrawController : MonoBehaviour
         return point;
     }
 
-    /// <summary>prefix, a dash and length random letters or digits, e.g. "LineShape-aB3...".</summary>
     public string GenerateRandomCode(string prefix, int length) => ShapeScript.RandomCode(prefix, length);
 
-    /// <summary>Stores the draw order and applies it to the renderer.</summary>
     public void ApplySorting(int order)
     {
         sortingOrder = order;
@@ -147,7 +135,6 @@ public class LineDrawController : MonoBehaviour
 
     // ====================== Style ======================
 
-    /// <summary>Sets the line colour from "#RRGGBB" or "#RRGGBBAA"; an unparsable string is ignored with a warning.</summary>
     public void SetColFromHex(string hex)
     {
         if (!ColorUtility.TryParseHtmlString(hex, out Color colour))
@@ -159,7 +146,6 @@ public class LineDrawController : MonoBehaviour
         ApplyColour();
     }
 
-    /// <summary>Sets the alpha of the line colour (0..1).</summary>
     public void SetOpacity(float opacity)
     {
         currentColor.a = Mathf.Clamp01(opacity);
@@ -186,13 +172,12 @@ public class LineDrawController : MonoBehaviour
         ActionManager.MarkUnsaved();
     }
 
-    /// <summary>"Default", "Dashed" or "Dotted".</summary>
+    // "Default", "Dashed" or "Dotted".
     public string GetLineType()
     {
         return currentLineType;
     }
 
-    /// <summary>Switches to the "Default", "Dashed" or "Dotted" material; any other name is ignored with a warning.</summary>
     public void SetLineType(string lineType)
     {
         Material material;
@@ -219,7 +204,6 @@ public class LineDrawController : MonoBehaviour
 
     // ====================== Points and buttons ======================
 
-    /// <summary>Shows or hides every point object.</summary>
     public void SetAllPoints(bool visible)
     {
         foreach (GameObject point in Points)
@@ -228,10 +212,7 @@ public class LineDrawController : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Shows or hides the highlight of the per-segment buttons. Hidden buttons stay clickable, so
-    /// a deselected line can be selected again.
-    /// </summary>
+    // Hidden buttons stay clickable, so a deselected line can be selected again.
     public void SetAllButtons(bool visible)
     {
         foreach (GameObject button in lineButtons)
@@ -240,10 +221,7 @@ public class LineDrawController : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Recreates the per-segment buttons (after cloning or loading, and when the points change):
-    /// one along each segment, the closing one included when looped, below the points.
-    /// </summary>
+    // Call after cloning or loading, and when the points change.
     public void RebuildLineButtons()
     {
         foreach (GameObject button in lineButtons)
@@ -283,13 +261,11 @@ public class LineDrawController : MonoBehaviour
         trigger.triggers.Add(entry);
     }
 
-    /// <summary>Selects the line as a click on its first segment button does (used for a fresh duplicate).</summary>
     public void setFirstButtonSelected()
     {
         Select(true);
     }
 
-    /// <summary>Redraws the renderer through the points (curves and loop included) and the buttons after delay seconds.</summary>
     public void UpdateLRButtons(float delay)
     {
         if (delay > 0f && isActiveAndEnabled)
@@ -308,7 +284,6 @@ public class LineDrawController : MonoBehaviour
         RebuildLineButtons();
     }
 
-    /// <summary>Puts the renderer through the points now (the buttons are left as they are).</summary>
     public void RedrawLine()
     {
         List<Vector3> positions = LineCurveManager.ProcessCurveLogic(Points, islooped, splineMode, curveSmoothness, IsCurve);
@@ -319,7 +294,6 @@ public class LineDrawController : MonoBehaviour
 
     // ====================== Selection and moving ======================
 
-    /// <summary>Makes this the selected line: its points and segment highlights show; openEditor opens the style editor on it.</summary>
     public void Select(bool openEditor)
     {
         app.shapeTool.SelectObject(gameObject);
@@ -329,10 +303,6 @@ public class LineDrawController : MonoBehaviour
         if (openEditor && app.ShapeEditor != null) app.ShapeEditor.SendShape(gameObject);
     }
 
-    /// <summary>
-    /// Hides the points and highlights, and the style editor when it shows this line or one of its
-    /// points; clears the selection if it is this.
-    /// </summary>
     public void Deselect()
     {
         if (this == null) return;
@@ -375,7 +345,6 @@ public class LineDrawController : MonoBehaviour
 
     // ====================== Save data and undo ======================
 
-    /// <summary>The line as JSON (used for undo snapshots and the drawing file).</summary>
     public string SaveLineShapeData()
     {
         var data = new LineShapeData
@@ -399,7 +368,6 @@ public class LineDrawController : MonoBehaviour
         return JsonUtility.ToJson(data);
     }
 
-    /// <summary>Records a Create action with the line's current data.</summary>
     public void setupLineCreateAction()
     {
         if (ActionManager.Instance == null) return;
@@ -408,17 +376,13 @@ public class LineDrawController : MonoBehaviour
         ActionManager.MarkUnsaved();
     }
 
-    /// <summary>
-    /// Records an Edit from prevLineShapeData to the current data; nothing without a snapshot or
-    /// when nothing changed. The snapshot then moves forward to the current data.
-    /// </summary>
+    // Nothing without a snapshot or a change; the snapshot then moves on to the current data.
     public void RecordEditAction(string label = null)
     {
         prevLineShapeData = ActionManager.RecordEdit(prevLineShapeData, SaveLineShapeData(),
             string.IsNullOrEmpty(label) ? "[Line] Edit" : label, gameObject.tag);
     }
 
-    /// <summary>Deletes the line after recording a Delete action with its data.</summary>
     public void handleDelete()
     {
         if (ActionManager.Instance != null)

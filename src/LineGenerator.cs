@@ -3,11 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A plot ("Plot" objects): a closed polygon through its point objects (each with a
-/// PlotPointScript), drawn as a filled mesh (child MeshRenderer) with an outline LineRenderer (LR)
-/// in a default, dashed or dotted style. Keeps its draw order and undo snapshots of its save data.
-/// </summary>
 public class LineGenerator : MonoBehaviour
 {
 
@@ -15,16 +10,13 @@ public class LineGenerator : MonoBehaviour
     public string code;
     [SerializeField] private int m_SortingOrder;
 
-    /// <summary>The point objects in drawing order.</summary>
     [Header("Geometry")]
     public List<GameObject> Points = new List<GameObject>();
-    /// <summary>The next click on the pen canvas adds a point to this plot.</summary>
     public bool addMode;
 
-    /// <summary>The fill mesh's material.</summary>
     [Header("Fill")]
     public Material CurrentMaterial;
-    /// <summary>Keeps a user-set fill colour when the mesh is regenerated.</summary>
+    // Keeps a user-set fill colour when the mesh is regenerated.
     public bool KeepMeshColour;
 
     [Header("Outline")]
@@ -36,17 +28,14 @@ public class LineGenerator : MonoBehaviour
     public bool isDashedOutline;
     public bool isDottedOutline;
 
-    /// <summary>"Before" snapshot (SavePlotData) for the next RecordEditAction.</summary>
+    // The "before" snapshot (SavePlotData) for the next RecordEditAction.
     [Header("Undo")]
     public string prevPlotData;
 
     private UIServiceHub app;
     private Coroutine delayedMeshRoutine;
 
-    /// <summary>
-    /// Draw order among shapes, lines and plots. Setting it applies it to the fill and the outline
-    /// at once (the sorting manager only sets this value).
-    /// </summary>
+    // Setting it applies it to the fill and the outline at once; the sorting manager only sets this value.
     public int sortingOrder
     {
         get => m_SortingOrder;
@@ -71,17 +60,12 @@ public class LineGenerator : MonoBehaviour
         if (LR != null) LR.sortingOrder = m_SortingOrder + 1;
     }
 
-    /// <summary>prefix, a dash and length random letters or digits, e.g. "Plot-aB3...".</summary>
     public string GenerateRandomCode(string prefix, int length) => ShapeScript.RandomCode(prefix, length);
 
     // ====================== Mesh ======================
 
-    /// <summary>
-    /// Rebuilds the fill mesh and the outline through the points now, in the plot's local space:
-    /// curve points are rounded off as Bezier curves, the outline closes from three points on, and
-    /// the fill is the outline's polygon cut into triangles. The fill takes CurrentMaterial unless
-    /// KeepMeshColour holds a colour set on it.
-    /// </summary>
+    // In the plot's local space; the outline closes from three points on. The fill takes CurrentMaterial
+    // unless KeepMeshColour holds a colour set on it.
     public void GenerateMesh()
     {
         Points.RemoveAll(p => p == null);
@@ -111,7 +95,6 @@ public class LineGenerator : MonoBehaviour
         ApplySortingOrder();
     }
 
-    /// <summary>The point positions in order, each curve point replaced by a Bezier through its corner.</summary>
     private List<Vector3> BuildOutline()
     {
         var outline = new List<Vector3>();
@@ -154,10 +137,8 @@ public class LineGenerator : MonoBehaviour
         if (list.Count == 0 || list[list.Count - 1] != p) list.Add(p);
     }
 
-    /// <summary>
-    /// Ear clipping of a simple polygon; the triangles wind clockwise as seen by the camera. A
-    /// self-crossing outline keeps the triangles found before the clipping got stuck.
-    /// </summary>
+    // The triangles wind clockwise as seen by the camera. A self-crossing outline keeps the triangles
+    // found before the clipping got stuck.
     private static int[] Triangulate(List<Vector3> pts)
     {
         var ring = new List<int>();
@@ -199,7 +180,6 @@ public class LineGenerator : MonoBehaviour
     private static bool InTriangle(Vector3 p, Vector3 a, Vector3 b, Vector3 c) =>
         Cross(a, b, p) >= 0f && Cross(b, c, p) >= 0f && Cross(c, a, p) >= 0f;
 
-    /// <summary>True when the world point lies inside the plot's filled outline.</summary>
     public bool Contains(Vector3 world)
     {
         MeshFilter filter = GetComponentInChildren<MeshFilter>(true);
@@ -216,10 +196,7 @@ public class LineGenerator : MonoBehaviour
         return inside;
     }
 
-    /// <summary>
-    /// Adds a point at the world position: after the last one, or with onNearestEdge between the two
-    /// points of the nearest outline edge (at the end while the plot has fewer than three points).
-    /// </summary>
+    // onNearestEdge puts it between the points of the nearest edge (at the end below three points).
     public GameObject AddPoint(GameObject pointPrefab, Vector3 world, bool onNearestEdge)
     {
         GameObject point = Instantiate(pointPrefab, transform);
@@ -248,14 +225,13 @@ public class LineGenerator : MonoBehaviour
         return Vector3.Distance(p, a + ab * t);
     }
 
-    /// <summary>Shows or hides the point handles (shown while the plot is drawn or selected).</summary>
     public void SetPointsVisible(bool visible)
     {
         foreach (GameObject point in Points)
             if (point != null) point.SetActive(visible);
     }
 
-    /// <summary>Rebuilds the mesh on the next frame, once moved or deleted points have settled; repeated calls in one frame rebuild once.</summary>
+    // Once moved or deleted points have settled; repeated calls in one frame rebuild once.
     public void GenerateMeshWithDelay()
     {
         if (!isActiveAndEnabled)
@@ -311,7 +287,6 @@ public class LineGenerator : MonoBehaviour
 
     // ====================== Save data and undo ======================
 
-    /// <summary>The plot as JSON (used for undo snapshots and the drawing file).</summary>
     public string SavePlotData()
     {
         var data = new PlotData
@@ -339,7 +314,7 @@ public class LineGenerator : MonoBehaviour
         return JsonUtility.ToJson(data);
     }
 
-    /// <summary>The save data of a plot; points are in the plot's local space, position in its parent's.</summary>
+    // Points are in the plot's local space, position in its parent's.
     [Serializable]
     public class PlotData
     {
@@ -357,10 +332,7 @@ public class LineGenerator : MonoBehaviour
         public bool locked;
     }
 
-    /// <summary>
-    /// Records an Edit from prevPlotData to the current data; nothing without a snapshot or when
-    /// nothing changed. The snapshot then moves forward to the current data.
-    /// </summary>
+    // Nothing without a snapshot or a change; the snapshot then moves on to the current data.
     public void RecordEditAction()
     {
         prevPlotData = ActionManager.RecordEdit(prevPlotData, SavePlotData(), "[Plot] Edit", gameObject.tag);

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The default pipe colours of the three fixed sewer systems, read by DrainageTool when it starts.
-/// </summary>
+// Read by DrainageTool when it starts.
 public class LineOptions : MonoBehaviour
 {
     [Header("Default Line Colours")]

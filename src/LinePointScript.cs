@@ -2,15 +2,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-/// <summary>
-/// A point of a free line (tag "LineShapePoint"): selection, curve flag, moving and deletion. Its
-/// owner line is linedrawscript. A click selects it (and its line) and opens the style editor on
-/// it; a drag moves it on the grid.
-/// </summary>
 public class LinePointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public LineDrawController linedrawscript;
-    /// <summary>The line bends through this point as a Bezier curve instead of a corner.</summary>
     public bool IsCurvePoint;
 
     [Header("Colours")]
@@ -26,10 +20,7 @@ public class LinePointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHa
         if (linedrawscript == null) linedrawscript = GetComponentInParent<LineDrawController>();
     }
 
-    /// <summary>
-    /// Selects this point. openEditor also opens the style editor on it; exclusive first clears
-    /// the other selected points. A box selection passes false for both.
-    /// </summary>
+    // openEditor also opens the style editor on it; exclusive first clears the other selected points.
     public void Select(bool openEditor, bool exclusive)
     {
         if (exclusive && linedrawscript != null)
@@ -45,7 +36,6 @@ public class LinePointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHa
         if (openEditor && app.ShapeEditor != null) app.ShapeEditor.SendShape(gameObject);
     }
 
-    /// <summary>Colours the point as selected or not.</summary>
     public void SetHighlight(bool on)
     {
         GetComponent<Image>().color = on ? selectedColour : normalColour;
@@ -83,25 +73,20 @@ public class LinePointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHa
         linedrawscript.RecordEditAction("[Line] Move Point");
     }
 
-    /// <summary>Makes the point a curve point and redraws the line.</summary>
     public void SetBezierCurve()
     {
         IsCurvePoint = true;
         if (linedrawscript != null) linedrawscript.UpdateLRButtons(0f);
     }
 
-    /// <summary>Makes the point a plain corner again and redraws the line.</summary>
     public void RemoveBezierCurve()
     {
         IsCurvePoint = false;
         if (linedrawscript != null) linedrawscript.UpdateLRButtons(0f);
     }
 
-    /// <summary>
-    /// A curve needs a point on each side: the line must have three points and, unless it is
-    /// looped, this must not be an end. Otherwise the point goes back to a corner, a prompt says
-    /// why and the result is false, so the editor closes.
-    /// </summary>
+    // A curve needs a point on each side: three points and, unless the line is looped, not an end.
+    // Otherwise the point goes back to a corner with a prompt, and false closes the editor.
     public bool setBezierCheck()
     {
         if (linedrawscript == null) return false;
@@ -114,10 +99,7 @@ public class LinePointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHa
         return false;
     }
 
-    /// <summary>
-    /// Removes the point from its line (with undo) and redraws the line. A line left with one
-    /// point is deleted as a whole; one left with two points is no longer looped.
-    /// </summary>
+    // A line left with one point is deleted as a whole; one left with two points is no longer looped.
     public void DeletePoint()
     {
         LineDrawController line = linedrawscript;

@@ -5,10 +5,6 @@ using SFB;
 using TMPro;
 using UnityEngine;
 
-/// <summary>
-/// The program's main menu: creating and opening drawings, leaving export mode, deselecting the
-/// drawing's objects and ending the program after an update.
-/// </summary>
 public class MenuManager : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -16,13 +12,11 @@ public class MenuManager : MonoBehaviour
     [Header("Drawing")]
     public TMP_InputField Drawingnametext;
 
-    /// <summary>The canvas holding the export overlay (legend, title block) during a PDF export.</summary>
     [Header("Export")]
     public GameObject DrawingOverlay;
-    /// <summary>File name of the last exported PDF.</summary>
     public string ExportName;
 
-    /// <summary>The per-drawing tools and managers, a WorkspaceContext on its root; copied for each drawing.</summary>
+    // A WorkspaceContext on its root; copied for each drawing.
     [Header("Workspace")]
     public GameObject workspaceTemplate;
     public Transform workspaceParent;
@@ -47,16 +41,12 @@ public class MenuManager : MonoBehaviour
         LoadRecentDrawing(new string[] { path });
     }
 
-    /// <summary>Creates a new "Untitled" drawing workspace and binds it to the hub.</summary>
     public void CreateDrawing()
     {
         OpenWorkspace("Untitled");
     }
 
-    /// <summary>
-    /// Opens the drawing saved at paths[0] into a new workspace. A file that cannot be read as a
-    /// drawing (damaged) is reported and the current drawing is kept.
-    /// </summary>
+    // A file that cannot be read as a drawing is reported and the current drawing is kept.
     public void LoadRecentDrawing(string[] paths)
     {
         if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
@@ -79,10 +69,7 @@ public class MenuManager : MonoBehaviour
         ctx.save.LoadDrawing(drawing, path);
     }
 
-    /// <summary>
-    /// The File menu's Open: asks for a drawing file and opens it, once the current drawing is
-    /// backed up like before opening a recent drawing. A cancelled dialog opens nothing.
-    /// </summary>
+    // The current drawing is backed up first, as before opening a recent drawing.
     public void OpenDrawing()
     {
         string[] paths = StandaloneFileBrowser.OpenFilePanel("Open Drawing", "", "drainage", false);
@@ -93,7 +80,6 @@ public class MenuManager : MonoBehaviour
         LoadRecentDrawing(paths);
     }
 
-    /// <summary>The File menu's Save (false) and Save As (true): saves the open drawing through its SaveManager.</summary>
     public void SaveDrawing(bool saveAs)
     {
         if (currentWorkspace == null)
@@ -101,7 +87,6 @@ public class MenuManager : MonoBehaviour
         currentWorkspace.save.SaveDrawing(saveAs, false);
     }
 
-    /// <summary>Replaces the current workspace with a copy of the template named drawingName and binds it.</summary>
     private WorkspaceContext OpenWorkspace(string drawingName)
     {
         if (currentWorkspace != null)
@@ -125,7 +110,6 @@ public class MenuManager : MonoBehaviour
         return currentWorkspace;
     }
 
-    /// <summary>The top bar's Export button: enters export mode, or leaves it (the button reads "Exit" then).</summary>
     public void ToggleExportMode()
     {
         if (app.exportManager.gameObject.activeSelf)
@@ -134,10 +118,7 @@ public class MenuManager : MonoBehaviour
             EnterExportMode();
     }
 
-    /// <summary>
-    /// Shows the export sheet over the drawing with the legend (built from the drawing unless the
-    /// user already edited it) and the title block, and the context view in the top bar.
-    /// </summary>
+    // The legend is built from the drawing unless the user already edited it.
     public void EnterExportMode()
     {
         if (currentWorkspace == null)
@@ -152,7 +133,6 @@ public class MenuManager : MonoBehaviour
         app.interfaceManager.setContextView(true, "Export | Frame the drawing in the sheet");
     }
 
-    /// <summary>Leaves export mode and restores the drawing's overlay and UI.</summary>
     public void ExitExportMode()
     {
         app.exportManager.RestoreOverlay();
@@ -161,17 +141,13 @@ public class MenuManager : MonoBehaviour
         app.interfaceManager.setContextView(false);
     }
 
-    /// <summary>Ends the program after the delay (used once an update relaunch has started).</summary>
     public IEnumerator KillAfterDelay(float seconds)
     {
         yield return new WaitForSeconds(seconds);
         Application.Quit();
     }
 
-    /// <summary>
-    /// Deselects every selected chamber, Aco channel and pipe except keep (and the Aco that holds
-    /// keep), so a right-click menu on one object does not leave others selected.
-    /// </summary>
+    // So a right-click menu on one object does not leave others selected (the Aco holding keep stays too).
     public void DeselectObjectsExcept(GameObject keep)
     {
         foreach (var chamber in FindObjectsByType<ChamberProperties>(FindObjectsSortMode.None))
@@ -196,7 +172,6 @@ public class MenuManager : MonoBehaviour
         }
     }
 
-    /// <summary>Deselects every object, including the single selection of the workspace.</summary>
     public void DeselectAllObjects()
     {
         DeselectObjectsExcept(null);

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Tracks which drop-down menu of the navigation bar is open.
-/// </summary>
 public class MenuScript : MonoBehaviour
 {
     public enum MenuType

@@ -1,12 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Pointer handling of a plot's fill mesh (on "Plot" objects, next to the LineGenerator): selecting
-/// and dragging the plot unless it is locked, entering point-adding, and deleting the plot.
-/// </summary>
 public class MeshClickHandler : MonoBehaviour
 {
-    /// <summary>The plot's position is locked: it cannot be dragged.</summary>
     public bool islocked;
 
     private UIServiceHub app;
@@ -32,10 +27,8 @@ public class MeshClickHandler : MonoBehaviour
         if (canvas != null) canvas.OnPenCanvasLeftClickEvent -= OnCanvasClick;
     }
 
-    /// <summary>
-    /// A press on the canvas inside the plot selects it and starts a drag; in add mode any press
-    /// on the canvas adds a point instead. Other tools, chambers and chamber labels keep the pointer.
-    /// </summary>
+    // In add mode any press on the canvas adds a point instead. Other tools, chambers and chamber
+    // labels keep the pointer.
     private void Update()
     {
         if (selected && app.objectSelectManager.Selected != gameObject) Deselect();
@@ -68,7 +61,6 @@ public class MeshClickHandler : MonoBehaviour
         app.panScript.InteractingObj = gameObject;
     }
 
-    /// <summary>The plot follows the mouse, snapped to the grid, until the button is released.</summary>
     private void DragUpdate()
     {
         if (Input.GetMouseButton(0))
@@ -82,7 +74,6 @@ public class MeshClickHandler : MonoBehaviour
         plot.RecordEditAction();
     }
 
-    /// <summary>A click on the plot: selects it and, with the plot in add mode, starts adding points.</summary>
     public void MeshClick()
     {
         if (plot.addMode)
@@ -102,7 +93,6 @@ public class MeshClickHandler : MonoBehaviour
         app.plotManager.SetLockPlotOptionVisibility();
     }
 
-    /// <summary>A click on empty canvas outside the plot deselects it.</summary>
     private void OnCanvasClick()
     {
         if (plot.addMode || plot.Contains(app.gridManager.GetMouseWorldPos(true))) return;
@@ -119,7 +109,6 @@ public class MeshClickHandler : MonoBehaviour
         app.plotManager.SetLockPlotOptionVisibility();
     }
 
-    /// <summary>Deletes the plot after recording a Delete action with its data.</summary>
     public void DeletePlotAction()
     {
         LineGenerator plot = GetComponent<LineGenerator>();

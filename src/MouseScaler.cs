@@ -1,10 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Keeps the world-space cursor at a constant size on screen: its scale follows the camera zoom
-/// (PanScript.CurrentZoom), baseScale at the reference zoom. CursorManager turns it off to pin the
-/// cursor at a fixed scale.
-/// </summary>
+// The cursor's scale follows the camera zoom, baseScale at the reference zoom. CursorManager turns
+// this off to pin the cursor at a fixed scale.
 public class MouseScaler : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;

@@ -1,56 +1,37 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The reference backdrop of the drawing: a custom image or PDF page, or a geographic map. Holds
-/// which kind is shown, the PDF it came from (for re-grabbing at another quality), the flip state,
-/// and the scale slider of the overlay viewer.
-/// </summary>
 public class OverlayManager : MonoBehaviour
 {
-    /// <summary>A custom reference image (or PDF page) is the backdrop.</summary>
+    // A custom reference image (or PDF page) is the backdrop.
     [Header("Backdrop state")]
     public bool isCustomMap;
-    /// <summary>The geographic map is the backdrop.</summary>
     public bool IsGeoMap;
-    /// <summary>A backdrop overlay is shown.</summary>
     public bool isOverlay;
     public bool isFlippedHorizontally;
     public bool isFlippedVertically;
 
-    /// <summary>Scale of the overlay image: below 1 scales it down, from 1 up crops into it.</summary>
     [Header("Viewer")]
     public CustomSlider ImageScaleSlider;
 
-    /// <summary>The panel with the scale slider and the flip, reset and remove buttons.</summary>
     [SerializeField] private GameObject overlayViewer;
     [SerializeField] private UIServiceHub app;
 
     [SerializeField] private string currentPdfPath = string.Empty;
     [SerializeField] private bool bakedEnhancedImage;
 
-    /// <summary>
-    /// Records the PDF the backdrop was rasterised from, so it can be grabbed again at another
-    /// quality; an empty path means the backdrop is an image file.
-    /// </summary>
+    // Kept for grabbing the PDF again at another quality; empty when the backdrop is an image file.
     public void SetCurrentPdfPath(string path)
     {
         currentPdfPath = path ?? string.Empty;
     }
 
-    /// <summary>
-    /// True when the backdrop is a baked, enhanced image: it always shows its whole texture, so
-    /// crops are ignored.
-    /// </summary>
+    // A baked, enhanced image always shows its whole texture, so crops are ignored.
     public bool IsBakedEnhancedImage()
     {
         return bakedEnhancedImage;
     }
 
-    /// <summary>
-    /// Fits the image inside its parent rect, centred, keeping the texture's aspect ratio. Nothing
-    /// happens without a texture or a parent RectTransform.
-    /// </summary>
     public void FitCenteredAspect(RawImage image)
     {
         if (image == null || image.texture == null) return;
@@ -79,16 +60,11 @@ public class OverlayManager : MonoBehaviour
         rt.sizeDelta = new Vector2(width, height);
     }
 
-    /// <summary>Forgets the quality and progress of a previous PDF re-grab before a new backdrop is installed.</summary>
     public void ResetPdfRegrabState()
     {
         bakedEnhancedImage = false;
     }
 
-    /// <summary>
-    /// Shows texture in the drawing's overlay image and opens the overlay viewer (the panel that
-    /// scales, crops and flips the backdrop).
-    /// </summary>
     public void SetOverlayViewer(Texture2D texture)
     {
         RawImage image = app.drawingManager.overlayImage;
@@ -97,7 +73,6 @@ public class OverlayManager : MonoBehaviour
         overlayViewer.SetActive(true);
     }
 
-    /// <summary>Sets up the backdrop overlay after a new image: fit, scale slider, flips cleared.</summary>
     public void InitialiseOverlay()
     {
         isFlippedHorizontally = false;
@@ -105,7 +80,6 @@ public class OverlayManager : MonoBehaviour
         ResetImage();
     }
 
-    /// <summary>Removes the custom reference image and its viewer.</summary>
     public void RemoveReferenceImage()
     {
         RawImage image = app.drawingManager.overlayImage;
@@ -124,10 +98,7 @@ public class OverlayManager : MonoBehaviour
         if (app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
     }
 
-    /// <summary>
-    /// Puts the overlay (also a broken one: degenerate rect or scale) back to its default fit, full
-    /// texture and scale 1; the flips are kept.
-    /// </summary>
+    // Also mends a broken overlay (degenerate rect or scale); the flips are kept.
     public void ResetImage()
     {
         if (app.drawingManager == null) return;
@@ -138,7 +109,6 @@ public class OverlayManager : MonoBehaviour
         ApplyImageScale();
     }
 
-    /// <summary>Mirrors the overlay left-right (horizontal true) or upside down (the viewer's flip buttons).</summary>
     public void Flip(bool horizontal)
     {
         if (horizontal) isFlippedHorizontally = !isFlippedHorizontally;
@@ -151,11 +121,8 @@ public class OverlayManager : MonoBehaviour
         ImageScaleSlider.onValueChanged.AddListener(_ => ApplyImageScale());
     }
 
-    /// <summary>
-    /// Applies the slider to the overlay: below 1 it scales the image down; from 1 up it crops into
-    /// it around the crop's centre, from the whole texture at 1 to a side of 0.2 at the maximum
-    /// (DrawingManager.ComputeSliderValueFromImage reads it back). The flips set the scale's signs.
-    /// </summary>
+    // From 1 up the slider crops around the crop's centre, from the whole texture at 1 to a side of 0.2
+    // at the maximum (DrawingManager.ComputeSliderValueFromImage reads it back). The flips set the signs.
     private void ApplyImageScale()
     {
         if (app.drawingManager == null || app.drawingManager.overlayImage.texture == null) return;

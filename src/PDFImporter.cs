@@ -6,16 +6,9 @@ using PDFtoImage;
 using SkiaSharp;
 using UnityEngine;
 
-/// <summary>
-/// Rasterises the first page of a PDF into a texture for the reference backdrop.
-/// </summary>
 public static class PDFImporter
 {
-    /// <summary>
-    /// Renders the first page of the PDF at path at dpi and hands the texture to onDone, or null on
-    /// failure. showProgress shows the progress prompt while it works; after a failure it stays up
-    /// with the failure for the caller to hide.
-    /// </summary>
+    // onDone gets null on failure; with showProgress the prompt then stays up for the caller to hide.
     public static IEnumerator ConvertPDFToTextureCoroutine(string path, int dpi, bool showProgress, Action<Texture2D> onDone)
     {
         if (showProgress) ProgressPrompt.SafeShow("Importing PDF", 0.1f, "Rendering the first page...");

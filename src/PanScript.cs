@@ -2,15 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-/// <summary>
-/// Pan and zoom of a workspace's drawing. It sits on the drawing's root, which it moves to pan;
-/// zoom sets the main camera's visible height (CurrentZoom, in world units: bigger is further out,
-/// 1000 is the default). The wheel zooms about the cursor while the pointer is over the pen
-/// canvas; a middle-button drag pans, and so does a left-button drag on empty canvas while the
-/// select tool is idle or a tool allows it (AllowPanOverride). No pan starts while an object owns
-/// the pointer (InteractingObj) or is being dragged. Only the pan script of the bound workspace
-/// drives the camera.
-/// </summary>
+// Sits on the drawing's root, which it moves to pan. CurrentZoom is the main camera's visible height
+// in world units (bigger is further out, 1000 the default). No pan starts while an object owns the
+// pointer (InteractingObj) or is dragged; only the bound workspace's pan script drives the camera.
 public class PanScript : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -33,10 +27,9 @@ public class PanScript : MonoBehaviour
     public GameObject InteractingObj;
     [Tooltip("Pixels the pointer must travel before a press becomes a pan.")]
     public float panThreshold = 4f;
-    /// <summary>World offset of the view centre, e.g. to keep a target clear of an open panel.</summary>
+    // E.g. to keep a target clear of an open panel.
     public Vector2 panelOffset;
 
-    /// <summary>World rectangle of the pen canvas, updated every frame.</summary>
     [Header("Areas")]
     public Rect panelBounds;
     public RectTransform canvasArea;
@@ -81,14 +74,12 @@ public class PanScript : MonoBehaviour
 
     // ------------------------------------------------------------------ public
 
-    /// <summary>Sets the zoom, clamped to minZoom..maxZoom.</summary>
     public void SetZoom(float zoom)
     {
         CurrentZoom = Mathf.Clamp(zoom, minZoom, maxZoom);
         ApplyZoom();
     }
 
-    /// <summary>Brings the middle of the pen canvas to the middle of the view, keeping the zoom.</summary>
     public void Center()
     {
         var area = canvasArea != null ? canvasArea : PenCanvasRect();
@@ -101,7 +92,6 @@ public class PanScript : MonoBehaviour
         MoveWorldPointToViewCentre(RectCentre(area));
     }
 
-    /// <summary>Fits the drawing sheet (or the whole canvas when there is none) into the view.</summary>
     public void FocusDrawing()
     {
         var area = drawingArea != null ? drawingArea : (canvasArea != null ? canvasArea : PenCanvasRect());
@@ -114,7 +104,6 @@ public class PanScript : MonoBehaviour
         FitRect(area);
     }
 
-    /// <summary>Fits the whole pen canvas into the view.</summary>
     public void TargetCanvas()
     {
         var area = canvasArea != null ? canvasArea : PenCanvasRect();
@@ -127,7 +116,6 @@ public class PanScript : MonoBehaviour
         FitRect(area);
     }
 
-    /// <summary>Brings the object to the middle of the view (plus panelOffset), keeping the zoom.</summary>
     public void FocusOn(GameObject target)
     {
         if (target == null)
@@ -272,7 +260,6 @@ public class PanScript : MonoBehaviour
         return pen != null && pen.ishovering;
     }
 
-    /// <summary>True when the pen canvas itself, not an object on it, is under the pointer.</summary>
     private bool PressOnEmptyCanvas()
     {
         var pen = app != null && app.penCanvas != null ? app.penCanvas : GetComponentInChildren<PenCanvas>();

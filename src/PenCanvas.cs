@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-/// <summary>
-/// The drawing surface of a workspace. It tracks whether the pointer is over it, raises
-/// OnPenCanvasLeftClickEvent when empty canvas is left-clicked (objects use it to deselect), and
-/// shows the idle hints of the help bar.
-/// </summary>
 public class PenCanvas : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
 {
     [SerializeField] private UIServiceHub app;
@@ -17,7 +12,7 @@ public class PenCanvas : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
     [Tooltip("Pixels between press and release above which a release is a drag (a pan), not a click.")]
     public float clickSlop = 10f;
 
-    /// <summary>Raised on a left click on the canvas itself (not on an object that took the click).</summary>
+    // A left click on the canvas itself, not on an object that took the click.
     public event Action OnPenCanvasLeftClickEvent;
 
     private void Awake()
@@ -53,7 +48,6 @@ public class PenCanvas : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
         OnPenCanvasLeftClickEvent?.Invoke();
     }
 
-    /// <summary>Shows the canvas' idle hints: pan with a held left button, zoom with the wheel.</summary>
     public void SetHelpTexts()
     {
         if (app == null)

@@ -1,12 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Plot commands of the editor: the "lock plot" option, shown while a plot is selected, and locking
-/// or unlocking the selected plot's position.
-/// </summary>
 public class PlotManager : MonoBehaviour
 {
-    /// <summary>The lock/unlock plot option of the menu.</summary>
     public GameObject LockPlotOption;
 
     [SerializeField] private UIServiceHub app;
@@ -17,17 +12,13 @@ public class PlotManager : MonoBehaviour
             app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>Shows the lock option only while a plot is selected.</summary>
     public void SetLockPlotOptionVisibility()
     {
         if (LockPlotOption == null) return;
         LockPlotOption.SetActive(GetSelectedPlot() != null);
     }
 
-    /// <summary>
-    /// Locks the selected plot, or unlocks it when it is locked, and updates the style editor's
-    /// lock button to show the next action.
-    /// </summary>
+    // The style editor's lock button then shows the next action.
     public void LockPlot()
     {
         GameObject plot = GetSelectedPlot();
@@ -58,7 +49,6 @@ public class PlotManager : MonoBehaviour
         if (app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
     }
 
-    /// <summary>The selected object when it is a plot; else the style editor's plot; else null.</summary>
     private GameObject GetSelectedPlot()
     {
         if (app == null)

@@ -1,15 +1,10 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-/// <summary>
-/// A point of a plot (tag "PlotPoint"); its parent holds the plot's LineGenerator. Carries the
-/// curve flag the mesh generation reads, opens the style editor on a click, moves with a drag
-/// (snapped, with undo) and deletes itself from the plot.
-/// </summary>
+// Its parent holds the plot's LineGenerator.
 public class PlotPointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public LineGenerator linegen;
-    /// <summary>The plot outline bends through this point as a Bezier curve instead of a corner.</summary>
     public bool IsCurvePoint;
 
     private UIServiceHub app;
@@ -22,22 +17,18 @@ public class PlotPointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHa
             linegen = transform.parent.GetComponent<LineGenerator>();
     }
 
-    /// <summary>Makes the point a curve point; the caller regenerates the mesh.</summary>
+    // This and RemoveBezierCurve leave regenerating the mesh to the caller.
     public void SetBezierCurve()
     {
         IsCurvePoint = true;
     }
 
-    /// <summary>Makes the point a plain corner again; the caller regenerates the mesh.</summary>
     public void RemoveBezierCurve()
     {
         IsCurvePoint = false;
     }
 
-    /// <summary>
-    /// False when the curve could not be kept on this point: a plot of fewer than three points has
-    /// no corner to round, so the flag is cleared again and the editor closes.
-    /// </summary>
+    // A plot of fewer than three points has no corner to round: the flag is cleared and false closes the editor.
     public bool setBezierCheck()
     {
         if (linegen != null && linegen.Points.Count >= 3) return true;
@@ -45,10 +36,7 @@ public class PlotPointScript : MonoBehaviour, IPointerClickHandler, IBeginDragHa
         return false;
     }
 
-    /// <summary>
-    /// Removes the point from its plot (with undo) and regenerates the mesh. A plot left with fewer
-    /// than three points is no longer a boundary, so the whole plot is deleted instead.
-    /// </summary>
+    // A plot left with fewer than three points is deleted as a whole.
     public void DeletePoint()
     {
         if (linegen.Points.Count <= 3)

@@ -1,20 +1,14 @@
 using UnityEngine;
 
-/// <summary>
-/// The plot (boundary polygon) tool of a workspace. While PlotCreate is on, left clicks on the pen
-/// canvas place points, right click removes the last one and Enter closes the plot.
-/// </summary>
 public class PlotTool : MonoBehaviour
 {
-    /// <summary>Plot creation is active (switched by the Toolbar).</summary>
     public bool PlotCreate;
-    /// <summary>Set while another element (e.g. a chamber reference label) owns the pointer, so plots ignore clicks.</summary>
+    // Set while another element (e.g. a chamber reference label) owns the pointer, so plots ignore clicks.
     public bool PlotInteractOverride;
 
     [Header("Prefabs")]
     public GameObject PlotPrefab;
     public GameObject PointPrefab;
-    /// <summary>Parent of the plots.</summary>
     public Transform PlotParent;
 
     private UIServiceHub app;
@@ -47,7 +41,6 @@ public class PlotTool : MonoBehaviour
         else if (Input.GetMouseButtonDown(1)) RemoveLastPoint();
     }
 
-    /// <summary>The first point starts a plot there; each point extends the outline.</summary>
     private void AddPoint(Vector3 world)
     {
         if (currentPlot == null)
@@ -79,10 +72,6 @@ public class PlotTool : MonoBehaviour
         currentPlot.GenerateMesh();
     }
 
-    /// <summary>
-    /// Closes the open plot and records its creation; with fewer than three points it is no
-    /// boundary and is dropped with a prompt.
-    /// </summary>
     private void EndPlot()
     {
         LineGenerator plot = currentPlot;

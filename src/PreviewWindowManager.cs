@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A small inset window showing a close-up of the drawing, used while the drainage tool joins a run
-/// into an existing chamber. The preview camera renders into the window and follows the given
-/// target, or the cursor when there is none.
-/// </summary>
+// Used while the drainage tool joins a run into an existing chamber.
 public class PreviewWindowManager : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -23,7 +19,7 @@ public class PreviewWindowManager : MonoBehaviour
             app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>Opens the window on target; with null it follows the cursor.</summary>
+    // With a null target it follows the cursor.
     public void StartPreviewWindow(GameObject target)
     {
         this.target = target;
@@ -37,7 +33,6 @@ public class PreviewWindowManager : MonoBehaviour
         FollowTarget();
     }
 
-    /// <summary>Closes the window; safe to call when it is not open.</summary>
     public void StopPreviewWindow()
     {
         isActive = false;

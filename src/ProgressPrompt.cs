@@ -2,11 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The modal progress bar (export, PDF import, updater download). One instance lives on an
-/// always-active object and shows or hides its panel; the static Safe* calls do nothing when no
-/// instance exists.
-/// </summary>
+// One instance lives on an always-active object; the static Safe* calls do nothing when there is none.
 public class ProgressPrompt : MonoBehaviour
 {
     public static ProgressPrompt Instance { get; private set; }
@@ -33,7 +29,6 @@ public class ProgressPrompt : MonoBehaviour
         if (Instance != null) Instance.Show(title, progress, status);
     }
 
-    /// <summary>progress01 is clamped to 0..1.</summary>
     public static void SafeUpdate(float progress01, string status)
     {
         if (Instance != null) Instance.SetProgress(progress01, status);

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Per-workspace input handler of the reference raw image (UIServiceHub.rawImageHandler). Only
-/// held in fields so far.
-/// </summary>
+// Only held in fields so far.
 public class RawImageInput : MonoBehaviour
 {
 }

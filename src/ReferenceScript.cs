@@ -3,11 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The reference label of a pipe: its text (PipeReference) is built from the pipe's size (stored
-/// without the Ø sign), material and length, edited from the line properties panel and styled like
-/// the other labels.
-/// </summary>
+// The pipe's size is stored without the Ø sign; the label text adds it.
 public class ReferenceScript : MonoBehaviour
 {
     [Header("Reference Text")]
@@ -41,7 +37,7 @@ public class ReferenceScript : MonoBehaviour
         KeepStyle();
     }
 
-    /// <summary>The highlight shows while its image is on and not cleared to alpha 0 (the text editor's "off").</summary>
+    // Its image on and not cleared to alpha 0 (the text editor's "off").
     bool Highlighted => highlightBox != null && highlightBox.enabled && highlightBox.color.a > 0.01f;
 
     public void KeepStyle()
@@ -54,7 +50,6 @@ public class ReferenceScript : MonoBehaviour
         prevHighlightEnabled = Highlighted;
     }
 
-    /// <summary>Gives the label the global text style: size, colour, bold/italic/underline and highlight.</summary>
     public void ApplyGlobalTextStyle(GlobalTextSettings settings)
     {
         if (settings == null)
@@ -83,10 +78,7 @@ public class ReferenceScript : MonoBehaviour
         KeepStyle();
     }
 
-    /// <summary>
-    /// Keeps the values from before an edit. Only the first call of an edit counts; each commit
-    /// moves the snapshot on to the committed values, and deselecting the pipe clears it.
-    /// </summary>
+    // Only the first call of an edit counts; each commit moves the snapshot on, and deselecting the pipe clears it.
     public void SnapshotPrevValuesOnce()
     {
         if (hasPrevSnapshot)
@@ -99,11 +91,8 @@ public class ReferenceScript : MonoBehaviour
         hasPrevSnapshot = true;
     }
 
-    /// <summary>
-    /// Rebuilds the label text from size (shown with Ø), material and length, leaving out the
-    /// empty parts, and shows the label only when it has text. forceHardEdge fits the label to its
-    /// text at once; otherwise the fit waits for the end of the frame, once the text is laid out.
-    /// </summary>
+    // The label shows only when it has text. forceHardEdge fits it at once; otherwise the fit waits for
+    // the end of the frame, once the text is laid out.
     public void UpdateReferences(bool forceHardEdge)
     {
         var parts = new System.Collections.Generic.List<string>();
@@ -126,12 +115,8 @@ public class ReferenceScript : MonoBehaviour
         UpdateOverlay();
     }
 
-    /// <summary>
-    /// Commits an edit of the label: the text is rebuilt and every part that changed since the
-    /// snapshot is recorded for undo as an "Edit Pipe Reference" action (the pipe's code, the part's
-    /// name as fieldType, its text before and after). The snapshot then moves on to the committed
-    /// values, so the next field edited in the panel is recorded apart.
-    /// </summary>
+    // Each part changed since the snapshot is recorded apart as "Edit Pipe Reference" (fieldType: the
+    // part's name); the snapshot then moves on, so the next field edited in the panel is recorded apart.
     public void OnInputFieldEndEdit(bool forceHardEdge)
     {
         UpdateReferences(forceHardEdge);
@@ -157,17 +142,13 @@ public class ReferenceScript : MonoBehaviour
         ActionManager.Instance.AddAction("Edit Pipe Reference", ActionManager.ActionType.Reference, JsonUtility.ToJson(payload), "LineReference");
     }
 
-    /// <summary>Commits a pending edit before the pipe is deleted, so it can be undone.</summary>
     public void CommitReferenceBeforeDelete()
     {
         if (hasPrevSnapshot)
             OnInputFieldEndEdit(true);
     }
 
-    /// <summary>
-    /// Ends the label's editing when its pipe is deselected: the text can no longer be typed in,
-    /// and the label stays on the plan only if it has text.
-    /// </summary>
+    // On deselect: the text can no longer be typed in, and the label stays on the plan only if it has text.
     public void ToggleReference()
     {
         if (PipeReference.isFocused)
@@ -177,18 +158,13 @@ public class ReferenceScript : MonoBehaviour
         PipeReference.gameObject.SetActive(!string.IsNullOrEmpty(PipeReference.text));
     }
 
-    /// <summary>Fits the label's box to its text, with the padding of the other labels around it.</summary>
     public void UpdateOverlay()
     {
         Vector2 preferred = PipeReference.textComponent.GetPreferredValues(PipeReference.text);
         ((RectTransform)PipeReference.transform).sizeDelta = preferred + new Vector2(padding, padding * 0.5f);
     }
 
-    /// <summary>
-    /// Records a text style change of the label for undo, as "[Pipe Reference] Text Style Change"
-    /// with the pipe's code and the style before and after (font style, size, colour, highlight);
-    /// nothing when the style is as last kept. The new style is kept for the next change.
-    /// </summary>
+    // Nothing when the style is as last kept; the new style is kept for the next change.
     public void recordReferenceStyleAction()
     {
         TMP_Text text = PipeReference.textComponent;

@@ -3,19 +3,13 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-/// <summary>
-/// A placed road piece ("Road"): a tile of one shape and surface style. A click selects it and
-/// shows its transform box (resize and rotate), a drag moves it on the grid, Delete removes it;
-/// each change records an undo snapshot of its save data.
-/// </summary>
 public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
-    /// <summary>"Before" snapshot (saveRoadData) for the next recordRoadEditAction.</summary>
+    // The "before" snapshot (saveRoadData) for the next recordRoadEditAction.
     public string prevRoadState;
     public string code;
     public RoadTool.RoadShape shape;
     public Toolbar.RoadStyle style;
-    /// <summary>The piece's transform handles, shown while it is selected.</summary>
     public TransformBoxHandler TransformBox;
 
     private UIServiceHub app;
@@ -39,7 +33,6 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         if (canvas != null) canvas.OnPenCanvasLeftClickEvent -= Deselect;
     }
 
-    /// <summary>Makes this tile the given shape and style, with that sprite.</summary>
     public void SetPiece(RoadTool.RoadShape roadShape, Toolbar.RoadStyle roadStyle, Sprite sprite)
     {
         shape = roadShape;
@@ -47,7 +40,7 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         GetComponent<Image>().sprite = sprite;
     }
 
-    /// <summary>Another selection deselects the piece; Delete removes it while it is the only one selected.</summary>
+    // Delete removes the piece only while it is the only one selected.
     private void Update()
     {
         if (!selected) return;
@@ -55,7 +48,6 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         else if (Input.GetKeyDown(KeyCode.Delete) && app.selectionManager.Selected.Count <= 1) DeleteRoad();
     }
 
-    /// <summary>A click selects the piece alone and shows its transform box.</summary>
     public void OnPointerClick(PointerEventData eventData)
     {
         if (eventData.button != PointerEventData.InputButton.Left || eventData.dragging || app.interfaceManager.IsEditing) return;
@@ -86,7 +78,6 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         app.panScript.InteractingObj = gameObject;
     }
 
-    /// <summary>The piece follows the mouse, snapped to the grid.</summary>
     public void OnDrag(PointerEventData eventData)
     {
         if (!dragging) return;
@@ -101,7 +92,6 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         recordRoadEditAction("[Road] Move");
     }
 
-    /// <summary>The road piece as JSON (used for undo snapshots and the drawing file).</summary>
     public string saveRoadData()
     {
         var rect = (RectTransform)transform;
@@ -116,7 +106,7 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         });
     }
 
-    /// <summary>The save data of a road piece; the position is in its parent's space.</summary>
+    // The position is in the parent's space.
     [Serializable]
     public class RoadData
     {
@@ -128,17 +118,13 @@ public class RoadScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler
         public Vector2 size;
     }
 
-    /// <summary>
-    /// Records an Edit from prevRoadState to the current data; nothing without a snapshot or when
-    /// nothing changed. The snapshot then moves forward to the current data.
-    /// </summary>
+    // Nothing without a snapshot or a change; the snapshot then moves on to the current data.
     public void recordRoadEditAction(string label)
     {
         prevRoadState = ActionManager.RecordEdit(prevRoadState, saveRoadData(),
             string.IsNullOrEmpty(label) ? "[Road] Edit" : label, gameObject.tag);
     }
 
-    /// <summary>Deletes the road piece after recording a Delete action with its data.</summary>
     public void DeleteRoad()
     {
         if (ActionManager.Instance != null)

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Places road pieces. Each entry point starts the placement of one piece shape in a surface style;
-/// the style is the int value of Toolbar.RoadStyle (0 Default, 1 Brick, 2 Tarmac).
-/// </summary>
+// A style argument is the int value of Toolbar.RoadStyle (0 Default, 1 Brick, 2 Tarmac).
 public class RoadTool : MonoBehaviour
 {
     public enum RoadShape
@@ -19,14 +16,11 @@ public class RoadTool : MonoBehaviour
     [SerializeField] private RoadShape currentShape;
     [SerializeField] private Toolbar.RoadStyle currentStyle;
 
-    /// <summary>The road tile copied for each piece; its sprite is set per shape and style.</summary>
     [Header("Prefabs")]
     public GameObject RoadPrefab;
-    /// <summary>One sprite per style and shape, at index style * 5 + shape.</summary>
+    // One sprite per style and shape, at index style * 5 + shape.
     public Sprite[] RoadSprites;
-    /// <summary>Parent of the placed road pieces.</summary>
     public Transform RoadParent;
-    /// <summary>Degrees a Q (left) or E (right) press turns the piece being placed.</summary>
     public float rotationStep = 45f;
 
     private RoadScript road;
@@ -62,7 +56,6 @@ public class RoadTool : MonoBehaviour
         StartRoad(RoadShape.Cross_Intersection, style);
     }
 
-    /// <summary>An unknown style value is refused with a warning and starts nothing.</summary>
     private void StartRoad(RoadShape shape, int style)
     {
         if (!Enum.IsDefined(typeof(Toolbar.RoadStyle), style))
@@ -76,7 +69,6 @@ public class RoadTool : MonoBehaviour
         BeginPlacement(0f);
     }
 
-    /// <summary>Puts a piece of currentShape in currentStyle on the cursor, to be rotated and placed by click.</summary>
     private void BeginPlacement(float angle)
     {
         if (road != null) Destroy(road.gameObject);
@@ -87,10 +79,6 @@ public class RoadTool : MonoBehaviour
         road.GetComponent<CanvasGroup>().blocksRaycasts = false;
     }
 
-    /// <summary>
-    /// While a piece is on the cursor: it follows the grid cursor, Q and E turn it, a click places
-    /// it (recorded) and puts the next piece of the same shape on the cursor, Enter or Escape ends.
-    /// </summary>
     private void Update()
     {
         if (road == null) return;

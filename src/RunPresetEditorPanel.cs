@@ -5,10 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The run preset editor: shows a preset's name, chamber style, sewer type and pipe style, edits a
-/// copy, and on save writes it back into the same preset object the drains toolbar holds.
-/// </summary>
+// Edits a copy; saving writes it back into the preset object the drains toolbar holds.
 public class RunPresetEditorPanel : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -41,10 +38,7 @@ public class RunPresetEditorPanel : MonoBehaviour
     private RunPreset editing;
     private bool lineColorMode;
 
-    /// <summary>
-    /// Opens the editor on a preset; option is the toolbar button it was opened from, refreshed on
-    /// save with any other button showing the same preset.
-    /// </summary>
+    // option, the button it was opened from, is refreshed on save with any other button showing the preset.
     public void OpenRunPreset(DrainPlan.RunPreset preset, RunPresetOption option)
     {
         this.preset = preset;

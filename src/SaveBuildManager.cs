@@ -7,17 +7,11 @@ using UnityEngine.UI;
 
 namespace SaveBuildManagerNamespace
 {
-    /// <summary>
-    /// Builds the drawing-file JSON of single objects (chambers, pipe segments, pipe labels), and
-    /// turns such JSON (and the save data of shapes, lines, text boxes, plots, dimensions and roads)
-    /// back into objects of the bound workspace. The same strings are stored in undo payloads and
-    /// written by SaveManager, so they must be deterministic.
-    /// </summary>
+    // The same strings are stored in undo payloads and written by SaveManager, so they must be deterministic.
     public class SaveBuildManager : MonoBehaviour
     {
         public static SaveBuildManager Instance { get; private set; }
 
-        /// <summary>The pipe segment prefab (the drainage tool's line prefab).</summary>
         [Header("Prefabs")]
         public GameObject LinePrefab;
 
@@ -38,11 +32,8 @@ namespace SaveBuildManagerNamespace
                 Instance = null;
         }
 
-        /// <summary>
-        /// A chamber (or Aco point) as a DataModels.DotInfo JSON string, including its objTag.
-        /// useCurrentData true takes the live state as it is on screen, including a selection
-        /// highlight; false takes the committed state.
-        /// </summary>
+        // useCurrentData true takes the live state as it is on screen, selection highlight included;
+        // false takes the committed state.
         public string SaveDotToJson(GameObject dot, bool useCurrentData)
         {
             var cp = dot.GetComponent<ChamberProperties>();
@@ -90,7 +81,6 @@ namespace SaveBuildManagerNamespace
             return JsonUtility.ToJson(info);
         }
 
-        /// <summary>A pipe segment as a DataModels.LineInfo JSON string, including its code.</summary>
         public string SaveLineToJson(lineController line)
         {
             var info = new DataModels.LineInfo
@@ -140,7 +130,6 @@ namespace SaveBuildManagerNamespace
             return JsonUtility.ToJson(info);
         }
 
-        /// <summary>A pipe label as a DataModels.LabelInfo JSON string.</summary>
         public string SaveDefectToJson(DefectScript defect)
         {
             if (defect == null)
@@ -162,11 +151,7 @@ namespace SaveBuildManagerNamespace
 
         // ====================== Builders (open and undo) ======================
 
-        /// <summary>
-        /// Rebuilds a chamber (or Aco) from SaveDotToJson's string through the drainage tool, with
-        /// no undo record: style, place, name, codes, attach points and the reference / invert level
-        /// labels. Its pipes join it when they are built (BuildLine).
-        /// </summary>
+        // No undo record. Its pipes join it when they are built (BuildLine).
         public ChamberProperties BuildDot(string json)
         {
             var info = JsonUtility.FromJson<DataModels.DotInfo>(json);
@@ -211,11 +196,8 @@ namespace SaveBuildManagerNamespace
             return cp;
         }
 
-        /// <summary>
-        /// Rebuilds a pipe segment from SaveLineToJson's string between its chambers (found by code),
-        /// in the run container of its run name (made when missing), with no undo record. A chamber
-        /// whose saved line code is this segment's takes it as its main line.
-        /// </summary>
+        // In the run container of its run name (made when missing), with no undo record. A chamber whose
+        // saved line code is this segment's takes it as its main line.
         public lineController BuildLine(string json)
         {
             var info = JsonUtility.FromJson<DataModels.LineInfo>(json);
@@ -283,7 +265,6 @@ namespace SaveBuildManagerNamespace
             return lc;
         }
 
-        /// <summary>Rebuilds a pipe label from SaveDefectToJson's string, on its pipe (found by code).</summary>
         public DefectScript BuildDefect(string json)
         {
             var info = JsonUtility.FromJson<DataModels.LabelInfo>(json);
@@ -308,7 +289,7 @@ namespace SaveBuildManagerNamespace
             return defect;
         }
 
-        /// <summary>Rebuilds a square, circle or placed asset (the prefab its saved name starts with) from SaveShapeData.</summary>
+        // The prefab is the one its saved name starts with.
         public ShapeScript BuildShape(string json)
         {
             var data = JsonUtility.FromJson<ShapeScript.ShapeData>(json);
@@ -335,7 +316,6 @@ namespace SaveBuildManagerNamespace
             return shape;
         }
 
-        /// <summary>Rebuilds a free line from SaveLineShapeData, its points hidden as after drawing.</summary>
         public LineDrawController BuildFreeLine(string json)
         {
             var data = JsonUtility.FromJson<LineDrawController.LineShapeData>(json);
@@ -360,7 +340,6 @@ namespace SaveBuildManagerNamespace
             return line;
         }
 
-        /// <summary>Rebuilds a text box from saveTextBoxData.</summary>
         public TextBoxScript BuildTextBox(string json)
         {
             var data = JsonUtility.FromJson<TextBoxScript.TextBoxData>(json);
@@ -379,7 +358,6 @@ namespace SaveBuildManagerNamespace
             return box;
         }
 
-        /// <summary>Rebuilds a plot from SavePlotData: its points (hidden), outline, fill, lock and order.</summary>
         public LineGenerator BuildPlot(string json)
         {
             var data = JsonUtility.FromJson<LineGenerator.PlotData>(json);
@@ -408,7 +386,6 @@ namespace SaveBuildManagerNamespace
             return plot;
         }
 
-        /// <summary>Rebuilds a dimension from SaveDimension: its ends, text and label style.</summary>
         public DimensionScript BuildDimension(string json)
         {
             var data = JsonUtility.FromJson<DimensionScript.DimensionData>(json);
@@ -429,7 +406,6 @@ namespace SaveBuildManagerNamespace
             return dimension;
         }
 
-        /// <summary>Rebuilds a road piece from saveRoadData with its shape's and style's sprite.</summary>
         public RoadScript BuildRoad(string json)
         {
             var data = JsonUtility.FromJson<RoadScript.RoadData>(json);
@@ -456,7 +432,7 @@ namespace SaveBuildManagerNamespace
             return colour;
         }
 
-        /// <summary>The saved colours are RGB only: the graphic keeps its own alpha.</summary>
+        // The saved colours are RGB only: the graphic keeps its own alpha.
         private static void SetRGB(Graphic graphic, string hex)
         {
             graphic.color = FromHex(hex, graphic.color.a);

@@ -8,27 +8,17 @@ using SFB;
 using TMPro;
 using UnityEngine;
 
-/// <summary>
-/// Saves and opens the drawing of one workspace, and keeps its dirty flags: hasUnsavedChanges for
-/// the real save, HasChangesSinceLastAutoSave for the autosave timer. It also holds the scene roots
-/// of chambers (DotParent) and pipe runs (LineParent).
-/// </summary>
 public class SaveManager : MonoBehaviour
 {
-    /// <summary>Parent of every chamber, node and feature.</summary>
     [Header("Scene roots")]
     public Transform DotParent;
-    /// <summary>Parent of the run containers ("Run_Foul_001", ...) that hold the pipe segments.</summary>
     public Transform LineParent;
 
     [SerializeField] private bool unsavedChanges;
     private UIServiceHub app;
     private DateTime? lastSaveTimeUtc;
 
-    /// <summary>
-    /// True while the drawing has changes that are not saved. Setting it true also raises
-    /// HasChangesSinceLastAutoSave, so every edit is seen by the autosave timer.
-    /// </summary>
+    // Setting it true also raises HasChangesSinceLastAutoSave, so every edit is seen by the autosave timer.
     public bool hasUnsavedChanges
     {
         get => unsavedChanges;
@@ -40,7 +30,7 @@ public class SaveManager : MonoBehaviour
         }
     }
 
-    /// <summary>True once an edit happened after the last autosave attempt.</summary>
+    // Since the last autosave attempt.
     public bool HasChangesSinceLastAutoSave { get; private set; }
 
     private void Awake()
@@ -53,10 +43,7 @@ public class SaveManager : MonoBehaviour
         HasChangesSinceLastAutoSave = false;
     }
 
-    /// <summary>
-    /// Time since this drawing was last saved in this session; false when it has not been saved
-    /// since it was opened.
-    /// </summary>
+    // In this session; false when the drawing has not been saved since it was opened.
     public bool TryGetTimeSinceLastSave(out TimeSpan span)
     {
         if (lastSaveTimeUtc.HasValue)
@@ -68,10 +55,6 @@ public class SaveManager : MonoBehaviour
         return false;
     }
 
-    /// <summary>
-    /// True when the workspace holds nothing drawn: no chamber, pipe, pipe label, shape, line,
-    /// text box, dimension, asset, plot or road.
-    /// </summary>
     public bool IsDrawingEmpty()
     {
         if (HasChildren(DotParent) || HasChildren(LineParent))
@@ -111,10 +94,6 @@ public class SaveManager : MonoBehaviour
         return root != null && root.childCount > 0;
     }
 
-    /// <summary>
-    /// Tidies the pipe hierarchy: drops destroyed dots from every line, removes lines left with
-    /// fewer than two dots, and removes run containers that hold no line any more.
-    /// </summary>
     public void CleanUpLines()
     {
         if (LineParent == null)
@@ -157,11 +136,7 @@ public class SaveManager : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Saves the drawing to its file (DrawingManager.FilePath), asking for a path when it has none
-    /// or when saveAs is set; a cancelled dialog saves nothing. The drawing then takes the file's
-    /// name and path. closeAfterSave ends the program once the file is written.
-    /// </summary>
+    // The drawing then takes the file's name and path; closeAfterSave ends the program once it is written.
     public void SaveDrawing(bool saveAs, bool closeAfterSave)
     {
         DrawingManager drawing = app.drawingManager;
@@ -189,11 +164,8 @@ public class SaveManager : MonoBehaviour
             Application.Quit();
     }
 
-    /// <summary>
-    /// Writes the whole drawing as drawingName to filePath. addToRecent puts the file on the recent
-    /// drawings list; isAutoSave leaves the unsaved flag and the last save time untouched. False
-    /// (with an error prompt) when the file cannot be written.
-    /// </summary>
+    // isAutoSave leaves the unsaved flag and the last save time untouched. False (with an error prompt)
+    // when the file cannot be written.
     public bool SaveDrawingAlgorithm(string drawingName, string filePath, bool addToRecent, bool isAutoSave)
     {
         CleanUpLines();
@@ -260,7 +232,6 @@ public class SaveManager : MonoBehaviour
         return true;
     }
 
-    /// <summary>The custom reference image with its scale, turn, crop and rect; null without one.</summary>
     private OverlayInfo SaveOverlay()
     {
         DrawingManager drawing = app.drawingManager;
@@ -277,10 +248,7 @@ public class SaveManager : MonoBehaviour
         };
     }
 
-    /// <summary>
-    /// Reads a .drainage file; false (the error logged) when it cannot be read or is no drawing,
-    /// e.g. a damaged file.
-    /// </summary>
+    // False, with the error logged, when the file cannot be read or is no drawing.
     public static bool TryReadDrawing(string path, out DrawingInfo drawing)
     {
         try
@@ -295,11 +263,8 @@ public class SaveManager : MonoBehaviour
         return drawing != null;
     }
 
-    /// <summary>
-    /// Rebuilds the drawing read from path into this (empty) workspace: its objects, legend, title
-    /// block and reference image. The drawing takes the file's path, goes on the recent list and
-    /// starts with no unsaved changes.
-    /// </summary>
+    // Into this empty workspace. The drawing takes the file's path, goes on the recent list and starts
+    // with no unsaved changes.
     public void LoadDrawing(DrawingInfo drawing, string path)
     {
         SaveBuildManager builder = SaveBuildManager.Instance;
@@ -339,7 +304,6 @@ public class SaveManager : MonoBehaviour
         ClearAutoSaveFlag();
     }
 
-    /// <summary>Puts the saved image back as the backdrop (as a reference image is added), then its state.</summary>
     private void LoadOverlay(OverlayInfo overlay)
     {
         var texture = new Texture2D(2, 2);

@@ -4,15 +4,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-/// <summary>
-/// A square, circle or placed asset ("Shape" / "Asset" objects): its fill (Infil) and outline
-/// colours, outline on or off, position lock, draw order, and undo snapshots of its save data.
-/// The outline is the optional outline object, or else the UI Outline effect on the fill.
-/// A click selects it (transform box and style editor); a drag moves it unless it is locked.
-/// </summary>
 public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
-    /// <summary>The shape as saved in the drawing file and in undo snapshots; position is local.</summary>
+    // Saved in the drawing file and in undo snapshots; position is local.
     [Serializable]
     public class ShapeData
     {
@@ -36,19 +30,15 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
     public string code;
     public int sortingOrder;
 
-    /// <summary>
-    /// The shape's transform handles, shown while it is selected.
-    /// </summary>
     [Header("Parts")]
     public TransformBoxHandler TransformBox;
-    /// <summary>Separate outline object; null for shapes whose stroke is the Outline effect on Infil.</summary>
+    // Null for shapes whose stroke is the Outline effect on Infil.
     public GameObject outline;
-    /// <summary>The fill graphic.</summary>
     public GameObject Infil;
 
     [Header("State")]
     public bool isLocked;
-    /// <summary>"Before" snapshot (SaveShapeData) for the next RecordShapeEditAction.</summary>
+    // The "before" snapshot (SaveShapeData) for the next RecordShapeEditAction.
     public string prevShapeData;
 
     private UIServiceHub app;
@@ -60,10 +50,8 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
         app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>prefix, a dash and length random letters or digits, e.g. "shape-aB3...".</summary>
     public string GenerateRandomCode(string prefix, int length) => RandomCode(prefix, length);
 
-    /// <summary>The code maker shared by shapes, free lines and plots.</summary>
     public static string RandomCode(string prefix, int length)
     {
         const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
@@ -76,10 +64,7 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
         return $"{prefix}-{builder}";
     }
 
-    /// <summary>
-    /// Draws the shape at this order among all shapes, lines and plots, through an overriding
-    /// Canvas on the shape (with its own raycaster so the shape stays clickable).
-    /// </summary>
+    // Through an overriding Canvas on the shape, with its own raycaster so the shape stays clickable.
     public void ApplySorting(int order)
     {
         sortingOrder = order;
@@ -136,7 +121,6 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
         ActionManager.MarkUnsaved();
     }
 
-    /// <summary>True when the outline is shown.</summary>
     public bool IsOutLine()
     {
         if (outline != null) return outline.activeSelf;
@@ -144,16 +128,12 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
         return effect != null && effect.enabled;
     }
 
-    /// <summary>Shows or hides the separate outline object.</summary>
     public void SetOutLine(bool visible)
     {
         if (outline != null) outline.SetActive(visible);
     }
 
-    /// <summary>
-    /// The stroke width: how far the outline object reaches past the fill on each side, or the
-    /// distance of the Outline effect.
-    /// </summary>
+    // How far the outline object reaches past the fill on each side, or the Outline effect's distance.
     public float GetOutlineThickness()
     {
         if (outline != null) return ((RectTransform)outline.transform).offsetMax.x;
@@ -196,7 +176,6 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
 
     // ====================== Selection and moving ======================
 
-    /// <summary>Makes this the selected object: its transform box shows and the style editor opens on it.</summary>
     public void Select()
     {
         app.shapeTool.SelectObject(gameObject);
@@ -204,7 +183,6 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
         if (app.ShapeEditor != null) app.ShapeEditor.SendShape(gameObject);
     }
 
-    /// <summary>Hides the transform box, and the style editor when it shows this shape; clears the selection if it is this.</summary>
     public void Deselect()
     {
         if (this == null) return;
@@ -244,13 +222,11 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
 
     // ====================== Transform box pads ======================
 
-    /// <summary>A click on a scale pad keeps the shape selected.</summary>
     public void SelectPoint(GameObject point)
     {
         Select();
     }
 
-    /// <summary>Shows the shape's size in metres while the pointer is on a scale pad.</summary>
     public void pointHover(GameObject point)
     {
         Vector2 size = ((RectTransform)transform).sizeDelta;
@@ -265,7 +241,6 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
 
     // ====================== Save data and undo ======================
 
-    /// <summary>The shape as JSON (used for undo snapshots and the drawing file).</summary>
     public string SaveShapeData()
     {
         var rect = (RectTransform)transform;
@@ -286,17 +261,13 @@ public class ShapeScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandle
         });
     }
 
-    /// <summary>
-    /// Records an Edit from prevShapeData to the current data; nothing without a snapshot or when
-    /// nothing changed. The snapshot then moves forward to the current data.
-    /// </summary>
+    // Nothing without a snapshot or a change; the snapshot then moves on to the current data.
     public void RecordShapeEditAction(string label = null)
     {
         prevShapeData = ActionManager.RecordEdit(prevShapeData, SaveShapeData(),
             string.IsNullOrEmpty(label) ? "[Shape] Edit" : label, gameObject.tag);
     }
 
-    /// <summary>Deletes the shape; recordAction pushes a Delete action with its data first.</summary>
     public void HandleDelete(bool recordAction)
     {
         if (recordAction && ActionManager.Instance != null)

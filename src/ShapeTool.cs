@@ -1,13 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// The shape drawing tool of a workspace: squares, circles, free lines (straight or spline) and
-/// text boxes. The Toolbar switches one tool flag on at a time and sets AllowDraw; while DrawMode
-/// holds, clicks on the pen canvas create that shape under its parent. Squares and circles are
-/// placed one per click; a line takes a point per click until a right click closes it as a loop
-/// (when it has three points) or Enter finishes it; a text box is placed once and opened for typing.
-/// Enter or Escape leaves the tool. It also keeps one selected shape, line or text box at a time.
-/// </summary>
+// The Toolbar switches one tool flag on at a time and sets AllowDraw. A right click closes a line of
+// three points as a loop; Enter finishes it. One shape, line or text box is selected at a time.
 public class ShapeTool : MonoBehaviour
 {
     [Header("Tool flags (one at a time)")]
@@ -16,10 +10,9 @@ public class ShapeTool : MonoBehaviour
     public bool LineTool;
     public bool TextBox;
 
-    /// <summary>Master switch: no shape is drawn while this is false, whatever the tool flags say.</summary>
+    // No shape is drawn while this is false, whatever the tool flags say.
     [Header("Drawing")]
     public bool AllowDraw;
-    /// <summary>New free lines are drawn as Catmull-Rom splines instead of straight segments.</summary>
     public bool splineMode;
     public int curveSmoothness = 10;
 
@@ -35,20 +28,18 @@ public class ShapeTool : MonoBehaviour
     public Transform LineParent;
     public Transform TextParent;
 
-    /// <summary>The rubber band from the last point of a line to the cursor (world space).</summary>
     [Header("Line drawing")]
     public LineRenderer previewLine;
-    /// <summary>The line being drawn; null between lines.</summary>
     public LineDrawController currentLine;
 
     private UIServiceHub app;
     private bool pressOnCanvas;
     private Vector3 pressPosition;
 
-    /// <summary>True while a shape tool is armed, so other tools and handles ignore the mouse.</summary>
+    // While true, other tools and handles ignore the mouse.
     public bool DrawMode => AllowDraw && (SquareTool || CircleTool || LineTool || TextBox);
 
-    /// <summary>True in the frame a left click (press and release without travel) ended on the pen canvas.</summary>
+    // Set in the frame a left click (press and release without travel) ended on the pen canvas.
     public bool CanvasClicked { get; private set; }
 
     private void Start()
@@ -119,14 +110,12 @@ public class ShapeTool : MonoBehaviour
         }
     }
 
-    /// <summary>Adds a text label to the drawing at the view centre and selects it for editing.</summary>
     public void AddLabel()
     {
         Vector3 centre = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
         CreateTextBox(app.gridManager.SnapToGrid(centre, true)).Select();
     }
 
-    /// <summary>Finishes a line being drawn and switches every shape tool off.</summary>
     public void ExitTool()
     {
         if (currentLine != null) FinishLine();
@@ -168,7 +157,6 @@ public class ShapeTool : MonoBehaviour
         return box;
     }
 
-    /// <summary>Adds a point to the line being drawn, starting a new line on the first click.</summary>
     private void PlacePoint(Vector3 worldPosition)
     {
         if (currentLine == null)
@@ -193,7 +181,6 @@ public class ShapeTool : MonoBehaviour
         app.tb.currentLinePoint = point.gameObject;
     }
 
-    /// <summary>Ends the line being drawn: kept (and recorded) with two points or more, else removed.</summary>
     private void FinishLine()
     {
         LineDrawController line = currentLine;
@@ -214,10 +201,7 @@ public class ShapeTool : MonoBehaviour
 
     // ====================== Selection ======================
 
-    /// <summary>
-    /// Makes target the workspace's one selected object: every other shape, line and text box is
-    /// deselected, and so are chambers and pipes and a box selection of several objects.
-    /// </summary>
+    // Chambers, pipes and a box selection of several objects are deselected too.
     public void SelectObject(GameObject target)
     {
         if (app.selectionManager != null && app.selectionManager.Selected.Count > 1)
@@ -227,7 +211,6 @@ public class ShapeTool : MonoBehaviour
         if (app.objectSelectManager != null) app.objectSelectManager.Selected = target;
     }
 
-    /// <summary>Deselects every shape, asset, line and text box of the workspace except keep.</summary>
     public void DeselectShapes(GameObject keep)
     {
         Transform assets = app.assetTool != null ? app.assetTool.foliageParent : null;
@@ -260,10 +243,8 @@ public class ShapeTool : MonoBehaviour
 
     // ====================== Moving objects ======================
 
-    /// <summary>
-    /// Starts a move drag of obj: it takes the pointer from the pan; returns the offset from the
-    /// point pressed (screen) to the object, so the travel before the drag began counts too.
-    /// </summary>
+    // It takes the pointer from the pan. The offset is from the press point, so the travel before the
+    // drag began counts too.
     public Vector3 BeginMove(GameObject obj, Vector2 pressScreen)
     {
         app.panScript.InteractingObj = obj;
@@ -274,7 +255,6 @@ public class ShapeTool : MonoBehaviour
         return obj.transform.position - pressed;
     }
 
-    /// <summary>The world position for a move drag: the mouse plus the grab offset, snapped when snapping is on.</summary>
     public Vector3 MovePosition(Vector3 offset)
     {
         Vector3 position = app.gridManager.GetMouseWorldPos(true, true) + offset;
@@ -282,7 +262,6 @@ public class ShapeTool : MonoBehaviour
         return app.gridManager.GridSnap ? app.gridManager.SnapToGrid(position, true) : position;
     }
 
-    /// <summary>Ends a move drag of obj and gives the pointer back.</summary>
     public void EndMove(GameObject obj)
     {
         if (app.panScript.InteractingObj == obj) app.panScript.InteractingObj = null;

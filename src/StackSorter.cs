@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// On an expandable style field (a CustomToggle): ContentParent holds the rows shown under the field
-/// while the toggle is on. The style editor adds the heights of the active rows when it stacks the
-/// fields.
-/// </summary>
+// ContentParent holds the rows shown under the field while the toggle is on. The style editor adds
+// the heights of the active rows when it stacks the fields.
 public class StackSorter : MonoBehaviour
 {
     public GameObject ContentParent;

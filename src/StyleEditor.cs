@@ -1,21 +1,15 @@
 using UnityEngine;
 
-/// <summary>
-/// The style panel shared by the shape, plot, line and road editors: it opens the properties panel
-/// with the preset section that fits the selection and closes it again.
-/// </summary>
 public class StyleEditor : MonoBehaviour
 {
-    /// <summary>The properties panel (the same object as ShapeEditorScript.PropertiesEditor).</summary>
+    // The same object as ShapeEditorScript.PropertiesEditor.
     public GameObject PropertiesEditor;
-    /// <summary>The style section (colours, line weight and type); hidden for single points.</summary>
+    // Hidden for single points.
     public GameObject Style_Content;
-    /// <summary>Preset section for shapes, plots and lines.</summary>
+    // For shapes, plots and lines.
     public GameObject ShapePreset;
-    /// <summary>Preset section for roads.</summary>
     public GameObject RoadPreset;
 
-    /// <summary>Opens the properties panel with the shape presets and the style section.</summary>
     public void InitiateShapeStyles()
     {
         if (PropertiesEditor != null) PropertiesEditor.SetActive(true);
@@ -24,7 +18,6 @@ public class StyleEditor : MonoBehaviour
         if (ShapePreset != null) ShapePreset.SetActive(true);
     }
 
-    /// <summary>Closes the properties panel.</summary>
     public void ExitStyleEditor()
     {
         if (PropertiesEditor != null) PropertiesEditor.SetActive(false);

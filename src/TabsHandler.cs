@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The side tabs (view layers, grid settings, text preset, reference map). Each tab has a button
-/// in the default and in the compact layout; only the tabs named by SetTabVisibility are shown,
-/// in the layout chosen by SetModeCompact.
-/// </summary>
+// Each tab has a button in the default and in the compact layout.
 public class TabsHandler : MonoBehaviour
 {
     public enum TabType
@@ -33,7 +29,6 @@ public class TabsHandler : MonoBehaviour
 
     private readonly HashSet<TabType> visibleTabs = new HashSet<TabType>((TabType[])Enum.GetValues(typeof(TabType)));
 
-    /// <summary>Shows only the listed tabs and hides the others.</summary>
     public void SetTabVisibility(params TabType[] types)
     {
         visibleTabs.Clear();
@@ -45,7 +40,6 @@ public class TabsHandler : MonoBehaviour
         ApplyVisibility();
     }
 
-    /// <summary>Switches every tab to its compact or default layout button.</summary>
     public void SetModeCompact(bool compact)
     {
         isCompact = compact;

@@ -4,15 +4,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-/// <summary>
-/// A text box placed with the shape tool ("TextBox"): its editable field, its transform handles,
-/// sizing to the text, and undo snapshots of its save data. The box itself takes the pointer: a
-/// click selects it and opens its field for typing and the text editor, a drag moves it. A text
-/// change is recorded when the field ends editing.
-/// </summary>
+// A text change is recorded when the field ends editing.
 public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
-    /// <summary>The text box as saved in the drawing file and in undo snapshots; position is local.</summary>
+    // Saved in the drawing file and in undo snapshots; position is local.
     [Serializable]
     public class TextBoxData
     {
@@ -30,11 +25,9 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
 
     public string code;
     public TMP_InputField TextBoxField;
-    /// <summary>The box's transform handles, shown while it is selected.</summary>
     public TransformBoxHandler transfromScript;
-    /// <summary>"Before" snapshot (saveTextBoxData) for the next RecordEditAction.</summary>
+    // The "before" snapshot (saveTextBoxData) for the next RecordEditAction.
     public string prevStateData;
-    /// <summary>Space between the text and the box's edge, on each side.</summary>
     public Vector2 padding = new Vector2(6f, 4f);
     public float minWidth = 40f;
 
@@ -50,7 +43,6 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         TextBoxField.onEndEdit.AddListener(text => RecordEditAction("[TextBox] Edit Text"));
     }
 
-    /// <summary>The text box as JSON (used for undo snapshots and the drawing file).</summary>
     public string saveTextBoxData()
     {
         var rect = (RectTransform)transform;
@@ -72,10 +64,6 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
 
     // ====================== Selection and moving ======================
 
-    /// <summary>
-    /// Makes this the selected object: its transform box shows, its field takes the typing and the
-    /// text editor opens on it.
-    /// </summary>
     public void Select()
     {
         app.shapeTool.SelectObject(gameObject);
@@ -84,7 +72,6 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         SendToEditor();
     }
 
-    /// <summary>Hides the transform box, and the text editor when it edits this box; clears the selection if it is this.</summary>
     public void Deselect()
     {
         if (this == null) return;
@@ -121,17 +108,13 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         RecordEditAction("[TextBox] Move");
     }
 
-    /// <summary>
-    /// Records an Edit from prevStateData to the current data; nothing without a snapshot or when
-    /// nothing changed. The snapshot then moves forward to the current data.
-    /// </summary>
+    // Nothing without a snapshot or a change; the snapshot then moves on to the current data.
     public void RecordEditAction(string label = null)
     {
         prevStateData = ActionManager.RecordEdit(prevStateData, saveTextBoxData(),
             string.IsNullOrEmpty(label) ? "[TextBox] Edit" : label, gameObject.tag);
     }
 
-    /// <summary>Deletes the text box after recording a Delete action with its data.</summary>
     public void DeleteTextBox()
     {
         if (ActionManager.Instance != null)
@@ -143,17 +126,14 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         Destroy(gameObject);
     }
 
-    /// <summary>
-    /// Keeps the font size the auto-sizing reached once auto-sizing is switched off after a resize,
-    /// rounded to a whole size.
-    /// </summary>
+    // After a resize, keeps the font size auto-sizing reached (rounded) once auto-sizing is off.
     public void SetTextFontsize()
     {
         TMP_Text text = TextBoxField.textComponent;
         text.fontSize = Mathf.Max(1f, Mathf.Round(text.fontSize));
     }
 
-    /// <summary>Fits the box to its text (the placeholder's while it is empty) plus the padding.</summary>
+    // The placeholder's text counts while the box is empty.
     public void UpdateSize()
     {
         TMP_Text text = TextBoxField.textComponent;
@@ -162,7 +142,6 @@ public class TextBoxScript : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         ((RectTransform)transform).sizeDelta = new Vector2(Mathf.Max(size.x, minWidth), size.y);
     }
 
-    /// <summary>Opens (or refreshes) the text editor on this box's field.</summary>
     public void SendToEditor()
     {
         if (app == null)

@@ -1,12 +1,9 @@
 using TMPro;
 using UnityEngine;
 
-/// <summary>
-/// On a dimension's text input ("Dimension" tag): fits the label to its text.
-/// </summary>
+// On a dimension's text input ("Dimension" tag).
 public class TextInputScript : MonoBehaviour
 {
-    /// <summary>Room around the text inside the label.</summary>
     public Vector2 padding = new Vector2(4f, 2f);
 
     private TMP_InputField input;
@@ -16,7 +13,6 @@ public class TextInputScript : MonoBehaviour
         input = GetComponent<TMP_InputField>();
     }
 
-    /// <summary>Resizes the label's rect (and its background) to the text's preferred size.</summary>
     public void UpdateSize()
     {
         TMP_Text text = input.textComponent;

@@ -2,10 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// Renders the drawing at full export resolution in tiles and stitches them into one CPU-readable
-/// texture.
-/// </summary>
 public class TileCaptureSystem : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -21,11 +17,7 @@ public class TileCaptureSystem : MonoBehaviour
             app = GlobalRefs.IsReady ? GlobalRefs.App : FindFirstObjectByType<UIServiceHub>();
     }
 
-    /// <summary>
-    /// Coroutine: reports progress 0..1 through onProgress, then hands the finished texture and its
-    /// width and height to onComplete (the caller destroys the texture). onComplete is not called
-    /// on failure.
-    /// </summary>
+    // The caller destroys the texture; onComplete is not called on failure.
     public IEnumerator CaptureUltra(Action<float> onProgress, Action<Texture2D, int, int> onComplete)
     {
         Camera main = Camera.main;

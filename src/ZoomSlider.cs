@@ -2,12 +2,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The zoom slider and percentage label of the action bar. The slider runs from the furthest zoom
-/// (maxZoom, value 0) to the closest (minZoom, value 1) on a logarithmic scale; 100% is the
-/// reference zoom. Moving the slider sets PanScript.CurrentZoom, and every frame the slider and
-/// label follow the current zoom.
-/// </summary>
+// The slider runs from maxZoom (value 0) to minZoom (value 1) on a logarithmic scale; 100% is the
+// reference zoom.
 public class ZoomSlider : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;

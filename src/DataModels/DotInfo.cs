@@ -3,14 +3,10 @@ using UnityEngine;
 
 namespace DataModels
 {
-    /// <summary>
-    /// A chamber (dot) as written to JSON by SaveBuildManager.SaveDotToJson for saving and undo:
-    /// its identity, place, style and labels, read through the chamber's own accessors.
-    /// </summary>
+    // Written by SaveBuildManager.SaveDotToJson for saving and undo.
     [Serializable]
     public class DotInfo
     {
-        /// <summary>The chamber object's tag, e.g. "Chamber" or "Aco".</summary>
         public string objTag;
         public string code;
         public string name;
@@ -39,7 +35,6 @@ namespace DataModels
         public bool highlight;
         public string highlightColourHex;
         public float highlightOpacity;
-        /// <summary>The label's local position: it is placed above the chamber on selection and can be dragged.</summary>
         public Vector3 referencePosition;
     }
 }

@@ -4,10 +4,8 @@ using UnityEngine;
 
 namespace DataModels
 {
-    /// <summary>
-    /// A .drainage file: one drawing as written by SaveManager.SaveDrawingAlgorithm. Each object is
-    /// the save data its own class (or SaveBuildManager) gives, in its parent's local space.
-    /// </summary>
+    // A .drainage file. Each object is the save data its own class (or SaveBuildManager) gives, in its
+    // parent's local space.
     [Serializable]
     public class DrawingInfo
     {
@@ -43,7 +41,6 @@ namespace DataModels
         public bool isPlaceholder;
     }
 
-    /// <summary>The reference image and its state, through DrawingManager's overlay accessors.</summary>
     [Serializable]
     public class OverlayInfo
     {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace DataModels
 {
-    /// <summary>A pipe label (DefectScript) as written to JSON by SaveBuildManager.SaveDefectToJson.</summary>
+    // A pipe label (DefectScript), written by SaveBuildManager.SaveDefectToJson.
     [Serializable]
     public class LabelInfo
     {

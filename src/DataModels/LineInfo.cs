@@ -3,14 +3,10 @@ using System.Collections.Generic;
 
 namespace DataModels
 {
-    /// <summary>
-    /// A pipe segment as written to JSON by SaveBuildManager.SaveLineToJson for saving and undo:
-    /// its identity, run, the codes of its dots in order, its style, arrows and reference parts.
-    /// </summary>
+    // Written by SaveBuildManager.SaveLineToJson for saving and undo.
     [Serializable]
     public class LineInfo
     {
-        /// <summary>The line's unique code (lineController.code).</summary>
         public string code;
         public string name;
         public string runName;
@@ -36,7 +32,6 @@ namespace DataModels
         public string referenceSize;
         public string referenceMaterial;
         public string referenceLength;
-        /// <summary>The reference label's text style and highlight.</summary>
         public float referenceFontSize;
         public TMPro.FontStyles referenceFontStyle;
         public UnityEngine.Color referenceTextColour;

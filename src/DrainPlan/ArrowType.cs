@@ -1,9 +1,6 @@
 namespace DrainPlan
 {
-    /// <summary>
-    /// The flow-arrow shape of a pipe. The line properties panel cycles through the values in this
-    /// order (Enum.GetValues), and shows one sprite per value.
-    /// </summary>
+    // The line properties panel cycles through these in this order and shows one sprite each.
     public enum ArrowType
     {
         Default,

@@ -3,11 +3,7 @@ using UnityEngine;
 
 namespace DrainPlan
 {
-    /// <summary>
-    /// The style record of a node or feature: its shape style, colour, size in millimetres, sewer
-    /// type and how it is placed. The StyleLibrary holds one per style and hands out that shared
-    /// instance, so callers that change a config copy it first.
-    /// </summary>
+    // The StyleLibrary hands out its own instance, so callers that change a config copy it first.
     [Serializable]
     public class DrainConfig
     {
@@ -17,10 +13,7 @@ namespace DrainPlan
         public Color styleColor = Color.black;
         /// <summary>Drawn size in millimetres (x = length, y = width).</summary>
         public Vector2 styleSizeMM;
-        /// <summary>
-        /// Size shown in the properties panel for styles that may not be resized (a symbol drawn
-        /// larger than the real fitting); zero means "show the drawn size".
-        /// </summary>
+        // Size shown in the properties panel for a symbol that may not be resized; zero: the drawn size.
         public Vector2 DisplaySizemm;
     }
 }

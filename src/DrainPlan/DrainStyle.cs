@@ -1,11 +1,7 @@
 namespace DrainPlan
 {
-    /// <summary>
-    /// Every node style a chamber, feature or point can take. The names are a contract: they are
-    /// parsed for the MH_/IC_ prefixes and the _Filled/_Outline variants, shown to the user, used as
-    /// preset and legend keys, and style buttons are named after them. None is first so that an
-    /// unset field means "no style".
-    /// </summary>
+    // The names are a contract: parsed for the MH_/IC_ prefixes and _Filled/_Outline variants, shown to
+    // the user, used as preset and legend keys and as style button names. None first: unset means no style.
     public enum DrainStyle
     {
         None,

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 namespace DrainPlan
 {
-    /// <summary>
-    /// Fixed rules about drain styles that do not depend on the style library's values.
-    /// </summary>
     public static class DrainStyleRules
     {
         // Symbols drawn at a fixed size whatever the real fitting measures (the library's
@@ -23,10 +20,6 @@ namespace DrainPlan
             DrainStyle.Sink,
         };
 
-        /// <summary>
-        /// True if the user may resize a node of this style (transform-box scale handles and the
-        /// size field of the chamber properties panel). Symbols and points keep their size.
-        /// </summary>
         public static bool AllowsScaling(DrainStyle style)
         {
             return !FixedSizeStyles.Contains(style);

@@ -3,10 +3,7 @@ using UnityEngine;
 
 namespace DrainPlan
 {
-    /// <summary>
-    /// How a run's pipes look: dash pattern, colour, thickness, number of parallel pipes and the
-    /// flow arrows. Saved with the run presets as JSON.
-    /// </summary>
+    // Saved with the run presets as JSON.
     [Serializable]
     public class LineConfig
     {

@@ -1,10 +1,7 @@
 namespace DrainPlan
 {
-    /// <summary>
-    /// The dash pattern of a pipe. None (a line controller's initial value) means no pattern
-    /// material has been applied; Hybrid is the dash-dot pattern. The names are shown in the
-    /// drainage bar and used in legend keys.
-    /// </summary>
+    // None (a line controller's initial value): no pattern material applied yet. Hybrid is dash-dot.
+    // The names are shown in the drainage bar and used in legend keys.
     public enum LineType
     {
         None,

@@ -1,13 +1,9 @@
 namespace DrainPlan
 {
-    /// <summary>
-    /// What a click on the drawing places. None (the default) means no drainage placement is
-    /// active; DrainageTool does nothing while its placementType is None.
-    /// </summary>
+    // DrainageTool places nothing while its placementType is None.
     public enum PlacementType
     {
         None,
-        /// <summary>Chambers joined by pipes, one per click.</summary>
         Chamber,
         /// <summary>A feature (gully, SVP, Aco...); after it, the run continues in line mode.</summary>
         Feature,
@@ -15,7 +11,6 @@ namespace DrainPlan
         Tank,
         /// <summary>Line mode: bends are placed as invisible 250 mm points.</summary>
         Line,
-        /// <summary>A blind connection onto an existing pipe.</summary>
         Blind,
         /// <summary>Combine mode: the run joins an existing chamber or tank.</summary>
         Combine,

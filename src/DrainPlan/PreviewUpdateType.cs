@@ -1,8 +1,5 @@
 namespace DrainPlan
 {
-    /// <summary>
-    /// The part of the placement preview DrainagePreviewHandler.UpdatePreview refreshes.
-    /// </summary>
     public enum PreviewUpdateType
     {
         /// <summary>Chamber ghost, line and arrow.</summary>

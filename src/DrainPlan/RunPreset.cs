@@ -3,11 +3,7 @@ using UnityEngine;
 
 namespace DrainPlan
 {
-    /// <summary>
-    /// A named template for a run or feature: what a click places (category), the node style, the
-    /// sewer type, the node size and colour (zero size and transparent colour mean "use the style's
-    /// own"), and the pipe style. The drains toolbar keeps these and saves them as JSON.
-    /// </summary>
+    // Saved by the drains toolbar as JSON.
     [Serializable]
     public class RunPreset
     {

@@ -5,12 +5,8 @@ using UnityEngine;
 
 namespace DrainPlan
 {
-    /// <summary>
-    /// The default config of every placeable style. In Unity this is an asset made in the editor;
-    /// here its values ship as the data file DrainPlan/StyleLibrary.json next to the program, read
-    /// on first use. GetStyle hands out the library's own instance, so callers that change a config
-    /// copy it first. None has no entry.
-    /// </summary>
+    // In Unity an asset made in the editor; here the data file DrainPlan/StyleLibrary.json next to the
+    // program, read on first use. GetStyle hands out the library's own instance: callers copy it to change it.
     public class StyleLibrary : ScriptableObject
     {
         private Dictionary<DrainStyle, DrainConfig> lookup;
