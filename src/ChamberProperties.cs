@@ -602,9 +602,9 @@ public class ChamberProperties : MonoBehaviour
             app.cursor.SetGridCursor(
                 CursorManager.Mode.None,
                 100,
-                true,
-                true,
-                CursorManager.FollowMode.Snapped
+                autoScale: true,
+                showMouseCursor: true,
+                modeFollow: CursorManager.FollowMode.Snapped
             );
             app.drainagePreviewHandler.ToggleChamberPreview(true);
             // If last dot was first pipe dot, show first dot help texts
@@ -687,9 +687,9 @@ public class ChamberProperties : MonoBehaviour
         app.cursor.SetGridCursor(
             CursorManager.Mode.None,
             100,
-            true,
-            true,
-            CursorManager.FollowMode.Snapped
+            autoScale: true,
+            showMouseCursor: true,
+            modeFollow: CursorManager.FollowMode.Snapped
         );
 
         isdragging = true; // Set dragging state
