@@ -5,10 +5,6 @@ using SFB;
 using TMPro;
 using UnityEngine;
 
-/// <summary>
-/// The program's main menu: creating and opening drawings, leaving export mode, deselecting the
-/// drawing's objects and ending the program after an update.
-/// </summary>
 public class MenuManager : MonoBehaviour
 {
     [SerializeField] private UIServiceHub app;
@@ -16,13 +12,11 @@ public class MenuManager : MonoBehaviour
     [Header("Drawing")]
     public TMP_InputField Drawingnametext;
 
-    /// <summary>The canvas holding the export overlay (legend, title block) during a PDF export.</summary>
     [Header("Export")]
     public GameObject DrawingOverlay;
-    /// <summary>File name of the last exported PDF.</summary>
     public string ExportName;
 
-    /// <summary>The per-drawing tools and managers, a WorkspaceContext on its root; copied for each drawing.</summary>
+    // A WorkspaceContext on its root; copied for each drawing.
     [Header("Workspace")]
     public GameObject workspaceTemplate;
     public Transform workspaceParent;
@@ -47,7 +41,6 @@ public class MenuManager : MonoBehaviour
         LoadRecentDrawing(new string[] { path });
     }
 
-    /// <summary>Creates a new "Untitled" drawing workspace, once the current drawing is backed up, and binds it to the hub.</summary>
     public void CreateDrawing()
     {
         if (currentWorkspace != null)
@@ -55,10 +48,7 @@ public class MenuManager : MonoBehaviour
         OpenWorkspace("Untitled");
     }
 
-    /// <summary>
-    /// Opens the drawing saved at paths[0] into a new workspace. A file that cannot be read as a
-    /// drawing (damaged) is reported and the current drawing is kept.
-    /// </summary>
+    // A file that cannot be read as a drawing is reported and the current drawing is kept.
     public void LoadRecentDrawing(string[] paths)
     {
         if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
@@ -81,10 +71,7 @@ public class MenuManager : MonoBehaviour
         ctx.save.LoadDrawing(drawing, path);
     }
 
-    /// <summary>
-    /// The File menu's Open: asks for a drawing file and opens it, once the current drawing is
-    /// backed up like before opening a recent drawing. A cancelled dialog opens nothing.
-    /// </summary>
+    // The current drawing is backed up first, as before opening a recent drawing.
     public void OpenDrawing()
     {
         string[] paths = StandaloneFileBrowser.OpenFilePanel("Open Drawing", "", "drainage", false);
@@ -95,7 +82,6 @@ public class MenuManager : MonoBehaviour
         LoadRecentDrawing(paths);
     }
 
-    /// <summary>The File menu's Save (false) and Save As (true): saves the open drawing through its SaveManager.</summary>
     public void SaveDrawing(bool saveAs)
     {
         if (currentWorkspace == null)
@@ -103,7 +89,6 @@ public class MenuManager : MonoBehaviour
         currentWorkspace.save.SaveDrawing(saveAs, false);
     }
 
-    /// <summary>Replaces the current workspace with a copy of the template named drawingName and binds it.</summary>
     private WorkspaceContext OpenWorkspace(string drawingName)
     {
         // The start screen listens for Return until a drawing is open.
@@ -134,7 +119,6 @@ public class MenuManager : MonoBehaviour
         return currentWorkspace;
     }
 
-    /// <summary>The top bar's Export button: enters export mode, or leaves it (the button reads "Exit" then).</summary>
     public void ToggleExportMode()
     {
         if (app.exportManager.gameObject.activeSelf)
@@ -143,10 +127,7 @@ public class MenuManager : MonoBehaviour
             EnterExportMode();
     }
 
-    /// <summary>
-    /// Shows the export sheet over the drawing with the legend (built from the drawing unless the
-    /// user already edited it) and the title block, and the context view in the top bar.
-    /// </summary>
+    // The legend is built from the drawing unless the user already edited it.
     public void EnterExportMode()
     {
         if (currentWorkspace == null)
@@ -161,7 +142,6 @@ public class MenuManager : MonoBehaviour
         app.interfaceManager.setContextView(true, "Export | Frame the drawing in the sheet");
     }
 
-    /// <summary>Leaves export mode and restores the drawing's overlay and UI.</summary>
     public void ExitExportMode()
     {
         app.exportManager.RestoreOverlay();
@@ -170,17 +150,13 @@ public class MenuManager : MonoBehaviour
         app.interfaceManager.setContextView(false);
     }
 
-    /// <summary>Ends the program after the delay (used once an update relaunch has started).</summary>
     public IEnumerator KillAfterDelay(float seconds)
     {
         yield return new WaitForSeconds(seconds);
         Application.Quit();
     }
 
-    /// <summary>
-    /// Deselects every selected chamber, Aco channel and pipe except keep (and the Aco that holds
-    /// keep), so a right-click menu on one object does not leave others selected.
-    /// </summary>
+    // So a right-click menu on one object does not leave others selected (the Aco holding keep stays too).
     public void DeselectObjectsExcept(GameObject keep)
     {
         foreach (var chamber in FindObjectsByType<ChamberProperties>(FindObjectsSortMode.None))
@@ -205,7 +181,6 @@ public class MenuManager : MonoBehaviour
         }
     }
 
-    /// <summary>Deselects every object, including the single selection of the workspace.</summary>
     public void DeselectAllObjects()
     {
         DeselectObjectsExcept(null);

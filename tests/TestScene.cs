@@ -18,6 +18,7 @@ public static class TestScene
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", TestWorld.TempDir());
         PlayerPrefs.Reload();
         Application.ResetQuit();
+        Engine.Reset();   // the previous test's scene ends first: what its teardown raises is not this test's
         Errors.Clear();
         // A fresh process: the previous test's hub must not be handed out by GlobalRefs.
         foreach (var f in typeof(GlobalRefs).GetFields()) f.SetValue(null, null);
