@@ -440,6 +440,8 @@ public class EditingTests
         Engine.RunFrames(2);
         Assert.Equal("150\u00d8 PVC 13m", reference.PipeReference.text);
         Assert.Equal(3, recorded);   // size, material and length, each on leaving its field
+        reference.OnInputFieldEndEdit(forceHardEdge: true);
+        Assert.Equal(3, recorded);   // nothing pending
         Assert.True(((RectTransform)reference.PipeReference.transform).rect.width > reference.PipeReference.textComponent.GetPreferredValues(reference.PipeReference.text).x);
 
         Click(1400, 900);

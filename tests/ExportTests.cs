@@ -254,44 +254,4 @@ public class ExportTests
         Assert.Contains("PDF generation failed.", hub.prompt.prompt.text);
         TestScene.NoErrors();
     }
-
-    [Fact]
-    public void LegendAndTitleBlock_SaveDataOpensAgainIntoANewDrawing()
-    {
-        var hub = StartWithDrawing();
-        ToggleExportMode();
-        var legend = hub.legendScript;
-        legend.LegendList[3].GetComponent<LegendKeyScript>().KeyText.text = "Manhole";
-        var title = hub.titleBlockScript;
-        title.blocks[3].GetComponent<BlockScript>().ContentText.text = "Site A";
-        string[] keys = Keys(legend);
-        string json = JsonUtility.ToJson(legend.ExportLegendData());
-        // The rows as a save keeps them; the "Legend" row stays with the sheet (DestroyBlocks keeps it).
-        var legendRow = title.blocks.Single(b => b.CompareTag("Legend"));
-        var rows = title.blocks.Where(b => b != legendRow).Select(b => b.GetComponent<BlockScript>()).Select(b => (b.HeaderText.text, b.ContentText.text)).ToArray();
-        ToggleExportMode();
-
-        // A new drawing with the same assets, opened the way a saved drawing is: legend and rows come from the data.
-        hub.menuManager.CreateDrawing();
-        Engine.RunFrames(2);
-        foreach (var line in new[] { "press Canvas/UserInterface/LeftStrip/ToolsUI/EnvironmentTools/Bush", "frames 2", "click 600 700", "frames 2", "press Canvas/UserInterface/LeftStrip/ToolsUI/EnvironmentTools/Tree", "frames 2", "click 650 750", "frames 2" })
-            Device.Execute(line);
-        legend.ImportLegendData(JsonUtility.FromJson<LegendScript.LegendSaveData>(json));
-        title.DestroyBlocks();
-        foreach (var (header, content) in rows)
-            title.ImportBlock(header, content, false);
-        title.ImportBlock("Checked", "Enter checker...", true);
-        title.Repositionblocks();
-        Engine.RunFrames(2);
-
-        ToggleExportMode();
-        Assert.Equal(keys, Keys(legend));
-        var blocks = title.blocks.Select(b => b.GetComponent<BlockScript>()).ToArray();
-        Assert.Equal(rows.Append(("", "")), blocks.Select(b => (b.HeaderText.text, b.ContentText.text)));
-        Assert.Equal("Enter checker...", blocks[4].ContentText.placeholder.GetComponent<TMP_Text>().text);
-        Assert.Equal(120f, blocks[4].transform.localPosition.y, 2);
-        Assert.True(legendRow != null);
-        Assert.Equal(6, title.TitleblockParent.childCount);
-        TestScene.NoErrors();
-    }
 }

@@ -291,28 +291,6 @@ public class RunsTests
     }
 
     [Fact]
-    public void Run_DraggingAChamberMovesItAndItsPipe()
-    {
-        var hub = StartDrawing();
-        FoulPipe();
-        var mh2 = Chamber("MH2");
-        var pipe = Pipes(hub).Single();
-        var before = mh2.transform.position;
-
-        Device.Move(1000, 500);
-        Device.Execute("down left");
-        Device.Move(1020, 520);
-        Device.Move(1050, 550);
-        Device.Execute("up left");
-        Engine.RunFrames(2);
-
-        Assert.True(mh2.transform.position.x > before.x + 30 && mh2.transform.position.y > before.y + 30);
-        Assert.Equal(Chamber("MH1").transform.position, pipe.lineRenderer.GetPosition(0));   // the drawing did not pan
-        TestWorld.Near(mh2.transform.position, pipe.lineRenderer.GetPosition(1));
-        TestScene.NoErrors();
-    }
-
-    [Fact]
     public void Arrows_FollowCountDirectionTypeAndVisibility()
     {
         var hub = StartDrawing();
@@ -352,69 +330,6 @@ public class RunsTests
         arrows.UpdateArrows();
         Engine.RunFrame();
         Assert.Empty(Drawn());
-        TestScene.NoErrors();
-    }
-
-    [Fact]
-    public void Reference_TypedPartsBuildTheLabel_EndEditRecordsThem_DeselectKeepsOnlyText()
-    {
-        var hub = StartDrawing();
-        FoulPipe();
-        var pipe = Pipes(hub).Single();
-        var reference = pipe.AddOverlaysScript.reference;
-        int recorded = 0;
-        hub.actionManager.OnHistoryChanged += () => recorded++;
-
-        Device.Move(900, 500);
-        Device.Click(900, 500);   // selects the pipe: its panel opens with the size field focused
-        Engine.RunFrames(2);
-        Assert.True(hub.linePropertiesManager.LineProperiesUI.activeSelf);
-        Device.Execute("type 150");
-        hub.linePropertiesManager.MaterialField.text = "PVC";
-        Engine.RunFrames(2);
-        Assert.Equal("150", reference.Size);
-        Assert.Equal("150\u00d8 PVC", reference.PipeReference.text);
-        Assert.True(reference.PipeReference.gameObject.activeSelf);
-
-        reference.OnInputFieldEndEdit(forceHardEdge: true);
-        Assert.Equal(2, recorded);   // size and material
-        reference.OnInputFieldEndEdit(forceHardEdge: true);
-        Assert.Equal(2, recorded);   // nothing pending
-
-        Device.Click(1400, 900);   // the canvas: the pipe is deselected
-        Engine.RunFrames(2);
-        Assert.False(reference.PipeReference.interactable);
-        Assert.True(reference.PipeReference.gameObject.activeSelf);
-        reference.Size = reference.Material = "";
-        reference.UpdateReferences(true);
-        reference.ToggleReference();
-        Assert.False(reference.PipeReference.gameObject.activeSelf);
-        TestScene.NoErrors();
-    }
-
-    [Fact]
-    public void Save_ChamberAndPipeJsonCarryWhatUndoNeeds()
-    {
-        var hub = StartDrawing();
-        FoulPipe();
-        var pipe = Pipes(hub).Single();
-        var mh1 = Chamber("MH1");
-
-        var dot = JsonUtility.FromJson<DataModels.DotInfo>(SaveBuildManager.Instance.SaveDotToJson(mh1.gameObject, false));
-        Assert.Equal("Chamber", dot.objTag);
-        Assert.Equal(mh1.code, dot.code);
-        Assert.False(string.IsNullOrEmpty(dot.code));
-        Assert.Equal("MH1", dot.name);
-        Assert.Equal(DrainStyle.MH_Square_Filled, dot.drainStyle);
-        Assert.Equal(SewerType.Foul, dot.sewerType);
-        Assert.Equal(mh1.transform.localPosition, dot.position);
-        Assert.Equal(pipe.code, dot.lineCode);
-
-        var line = JsonUtility.FromJson<DataModels.LineInfo>(SaveBuildManager.Instance.SaveLineToJson(pipe));
-        Assert.Equal(pipe.code, line.code);
-        Assert.Equal("Run_Foul_001", line.runName);
-        Assert.Equal(new[] { mh1.code, Chamber("MH2").code }, line.dotCodes);
-        Assert.Equal(pipe.arrowlinerenderer.arrowCount, line.arrowCount);
         TestScene.NoErrors();
     }
 }

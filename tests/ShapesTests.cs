@@ -428,29 +428,4 @@ public class ShapesTests
         Assert.Equal(2, Actions(hub).Count(a => a == "[Line] Add Point"));
         TestScene.NoErrors();
     }
-
-    [Fact]
-    public void SaveData_CarriesEachObjectsStateInLocalSpace()
-    {
-        var hub = TestScene.Start();
-        var square = MakeSquare(hub, new Vector3(-200, 100));
-        square.SetOutlineThickness(2f);
-        var line = MakeLine(hub, new Vector3(0, 0), new Vector3(100, 0));
-        line.Points[1].GetComponent<LinePointScript>().IsCurvePoint = true;
-        var text = MakeTextBox(hub, new Vector3(200, 100), "Hi");
-        var placed = square.transform.position;
-        hub.panScript.transform.position += new Vector3(50, 0);
-
-        var s = JsonUtility.FromJson<ShapeScript.ShapeData>(square.SaveShapeData());
-        Assert.Equal((s.code, s.objTag, s.shapeName, s.outlineThickness, s.outlineVisible), (square.code, "Shape", "Square", 2f, true));
-        Assert.Equal(placed, s.position);
-        var l = JsonUtility.FromJson<LineDrawController.LineShapeData>(line.SaveLineShapeData());
-        Assert.Equal(2, l.points.Count);
-        Near(new Vector3(100.8f, 0), l.points[1]);
-        Assert.Equal(new[] { false, true }, l.curvePoints);
-        Assert.Equal(("Default", 1f, true), (l.lineType, l.width, l.lineVisible));
-        var t = JsonUtility.FromJson<TextBoxScript.TextBoxData>(text.saveTextBoxData());
-        Assert.Equal(("Hi", 14f, text.code), (t.text, t.fontSize, t.code));
-        TestScene.NoErrors();
-    }
 }

@@ -16,6 +16,9 @@ public static class TestScene
     public static UIServiceHub Start(bool newDrawing = true)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", TestWorld.TempDir());
+        // The update check finds a closed port unless a test serves it: no test looks a host up.
+        if (Environment.GetEnvironmentVariable("UNITY_HOSTS") == null)
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", "updates.example=http://127.0.0.1:9");
         PlayerPrefs.Reload();
         Application.ResetQuit();
         Engine.Reset();   // the previous test's scene ends first: what its teardown raises is not this test's
