@@ -547,8 +547,8 @@ public class DefectScript : MonoBehaviour
 
 
     /// <summary>
-    /// When DrainLC is null this looks up and assigns the nearest line's controller but still
-    /// returns an empty string; the code is returned only when DrainLC was set beforehand.
+    /// When DrainLC is null this looks up and assigns the controller of the nearest line (the owner
+    /// of a parallel line too) and returns its code; with no line near it returns an empty string.
     /// </summary>
     public string saveLinecode()
     {
@@ -560,7 +560,8 @@ public class DefectScript : MonoBehaviour
             LineRenderer nearestLine = FindNearestLine();
             if (nearestLine != null)
             {
-                DrainLC = nearestLine.GetComponent<lineController>();
+                DrainLC = nearestLine.GetComponentInParent<lineController>();
+                if (DrainLC != null) result = DrainLC.code;
             }
         }
         else

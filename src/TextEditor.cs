@@ -628,7 +628,7 @@ public class TextEditor : MonoBehaviour
                 var TextBox = currentInputField.GetComponentInParent<TextBoxScript>();
                 if (TextBox != null) TextBox.prevStateData = TextBox.saveTextBoxData();
                 break;
-            case "LineLabel":
+            case "DefectLabel":
                 var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                 if (defectLabel != null) defectLabel.prevLabelData = defectLabel.SaveLabelData();
                 break;
@@ -832,7 +832,7 @@ public class TextEditor : MonoBehaviour
                     var TextBox = currentInputField.GetComponentInParent<TextBoxScript>();
                     if (TextBox != null) TextBox.prevStateData = TextBox.saveTextBoxData();
                     break;
-                case "LineLabel":
+                case "DefectLabel":
                     var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                     if (defectLabel != null) defectLabel.prevLabelData = defectLabel.SaveLabelData();
                     break;
@@ -917,7 +917,7 @@ public class TextEditor : MonoBehaviour
                         TextBox.prevStateData = TextBox.saveTextBoxData();
                     break;
 
-                case "LineLabel":
+                case "DefectLabel":
                     var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                     if (defectLabel != null)
                         defectLabel.prevLabelData = defectLabel.SaveLabelData();
@@ -1061,7 +1061,7 @@ public class TextEditor : MonoBehaviour
                     var TextBox = currentInputField.GetComponentInParent<TextBoxScript>();
                     if (TextBox != null) TextBox.prevStateData = TextBox.saveTextBoxData();
                     break;
-                case "LineLabel":
+                case "DefectLabel":
                     var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                     if (defectLabel != null) defectLabel.prevLabelData = defectLabel.SaveLabelData();
                     break;
@@ -1081,7 +1081,7 @@ public class TextEditor : MonoBehaviour
                     var TextBox = currentInputField.GetComponentInParent<TextBoxScript>();
                     if (TextBox != null) TextBox.prevStateData = TextBox.saveTextBoxData();
                     break;
-                case "LineLabel":
+                case "DefectLabel":
                     var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                     if (defectLabel != null) defectLabel.prevLabelData = defectLabel.SaveLabelData();
                     break;
@@ -1101,7 +1101,7 @@ public class TextEditor : MonoBehaviour
                     var TextBox = currentInputField.GetComponentInParent<TextBoxScript>();
                     if (TextBox != null) TextBox.prevStateData = TextBox.saveTextBoxData();
                     break;
-                case "LineLabel":
+                case "DefectLabel":
                     var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                     if (defectLabel != null) defectLabel.prevLabelData = defectLabel.SaveLabelData();
                     break;
@@ -1122,7 +1122,7 @@ public class TextEditor : MonoBehaviour
                     if (TextBox != null)
                         TextBox.prevStateData = TextBox.saveTextBoxData();
                     break;
-                case "LineLabel":
+                case "DefectLabel":
                     var defectLabel = currentInputField.GetComponentInParent<DefectScript>();
                     if (defectLabel != null)
                         defectLabel.prevLabelData = defectLabel.SaveLabelData();

@@ -643,6 +643,38 @@ public class EditingTests
     }
 
     [Fact]
+    public void Label_StyledAfterItsTextIsClearedUndoesToTheClearedText_OneOpenedWithoutItsPipeSavesThePipeItSitsOn()
+    {
+        var hub = StartRun();
+        var pipe = Pipe(hub);
+        Click(1000, 620);
+        Device.Press(Pipes + "AddLabelButton");
+        var label = hub.linePropertiesManager.CurrentDefect.GetComponent<DefectScript>();
+        Device.Move(1010, 650);
+        Engine.RunFrames(2);
+        Device.Click(1010, 650);
+        Engine.RunFrames(2);
+        Vector2 at = Device.ScreenPoint(label.Textbox);
+        Click(at.x, at.y);
+        Device.Execute("type Crack");
+        Click(1400, 900);
+        Click(at.x, at.y);
+        foreach (var line in new[] { "key End", "key Backspace", "key Backspace", "key Backspace", "key Backspace", "key Backspace" })
+            Device.Execute(line);
+        Device.Press("Canvas/TextEditor/editorPanel/IncreaseSizeButton");
+        hub.actionManager.Undo();
+        Engine.RunFrames(2);
+        Assert.Equal("", Object.FindFirstObjectByType<DefectScript>().InputField.text);   // the cleared text is not brought back
+
+        Vector3 mid = (pipe.lineRenderer.GetPosition(0) + pipe.lineRenderer.GetPosition(1)) / 2;
+        var info = new DataModels.LabelInfo { objTag = "LineLabel", code = "L1", text = "Root", position = hub.drainageTool.DefectParent.InverseTransformPoint(mid), boxColourHex = "#FFFF00", textColourHex = "#000000", lineCode = "" };
+        var opened = SaveBuildManagerNamespace.SaveBuildManager.Instance.BuildDefect(JsonUtility.ToJson(info));
+        Engine.RunFrames(2);
+        Assert.Equal(pipe.code, JsonUtility.FromJson<DataModels.LabelInfo>(SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveDefectToJson(opened)).lineCode);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
     public void Label_OfAChamberDragsOnlyNearItAndRecordsTheMove()
     {
         var hub = StartRun();
