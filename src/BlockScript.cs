@@ -183,8 +183,8 @@ public class BlockScript : MonoBehaviour
         ContentText.DeactivateInputField();
         ContentText.placeholder.enabled = string.IsNullOrEmpty(ContentText.text);
         List<GameObject> titleblocks = titleblockscript.blocks;
-        // Shift-free Tab from a content field lands here, yet it steps to index - 1, wrapping from
-        // the first block to the last.
+        // Shift-free Tab from a content field lands here. The blocks stack upward from index 0, so
+        // index - 1 is the row below, and the bottom row wraps to the top one.
         int currentIndex = titleblocks.IndexOf(gameObject);
         // A block missing from the list has no neighbour to move to.
         if (currentIndex < 0 || titleblocks.Count == 0) return;
@@ -210,8 +210,8 @@ public class BlockScript : MonoBehaviour
             return;
         }
 
-        // Shift+Tab from a header lands here, stepping to index + 1 and wrapping from the last
-        // block to the first.
+        // Shift+Tab from a header lands here, stepping to index + 1 (the row above) and wrapping
+        // from the top row to the bottom one.
         int nextIndex = (currentIndex + 1) % titleblocks.Count;
         BlockScript nextRowScript = titleblocks[nextIndex].GetComponent<BlockScript>();
 

@@ -584,7 +584,8 @@ public class DefectScript : MonoBehaviour
         const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
         var stringBuilder = new System.Text.StringBuilder(length);
 
-        System.Random random = new();
+        // Seeded per call, not from the clock, so labels started in the same frame get different codes.
+        System.Random random = new(Guid.NewGuid().GetHashCode());
 
         for (int i = 0; i < length; i++)
         {
