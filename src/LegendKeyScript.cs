@@ -314,9 +314,9 @@ public class LegendKeyScript : MonoBehaviour
         thisBounds = GetWorldBounds(thisrect);
         areaBounds = GetWorldBounds(areaRectTransform);
 
-        // The offset is measured from the current mouse position, so it is refreshed whenever the
-        // bounds are.
-        offset = gameObject.transform.position - mousePos;
+        // The offset is measured from the current mouse position, so it is refreshed with the
+        // bounds, except while dragging: the entry keeps the grab offset it started with.
+        if (!isDragging) offset = gameObject.transform.position - mousePos;
     }
 
     /// <summary>

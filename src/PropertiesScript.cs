@@ -258,14 +258,14 @@ public class PropertiesScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Ignored during a Tab switch, so moving between fields does not drop the borders or
-    /// interaction state. The borders stay on while the chamber is selected or the other field has
-    /// focus.
+    /// Beyond lowering the selected flag, ignored during a Tab switch, so moving between fields
+    /// does not drop the borders or interaction state. The borders stay on while the chamber is
+    /// selected or the other field has focus.
     /// </summary>
     public void RefInputDeselect()
     {
-        if (switchingInputField) return;
         isRefSelected = false;
+        if (switchingInputField) return;
         RefInputField.DeactivateInputField(disablePlaceholder: false);
         helperTextScript.active = true;
 
@@ -326,9 +326,9 @@ public class PropertiesScript : MonoBehaviour
     /// </summary>
     public void ILInputDeselect()
     {
+        isILSelected = false;
         if (switchingInputField) return;
 
-        isILSelected = false;
         ILInputField.DeactivateInputField(disablePlaceholder: false);
         helperTextScript.active = true;
 

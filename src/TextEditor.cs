@@ -757,7 +757,7 @@ public class TextEditor : MonoBehaviour
             return;
         }
 
-        float currentSize = float.Parse(textSizeInput.text.Replace("px", "").Trim());
+        if (!float.TryParse(textSizeInput.text.Replace("px", "").Trim(), out float currentSize)) return;
         // The current size is rounded, moved by 2, then snapped to even, so steps always land on
         // even sizes. For example 13px becomes 15, then 16px, and 12px becomes 14px. The clamp
         // keeps the result between 4 and 600.
@@ -779,7 +779,7 @@ public class TextEditor : MonoBehaviour
             return;
         }
 
-        float currentSize = float.Parse(textSizeInput.text.Replace("px", "").Trim());
+        if (!float.TryParse(textSizeInput.text.Replace("px", "").Trim(), out float currentSize)) return;
         // Same as the increase path but down. For example 13px becomes 11, then 12px, and 5px
         // becomes 3, then 4 after the clamp.
         int newSize = RoundToEven(Mathf.Round(currentSize) - 2);
@@ -930,8 +930,8 @@ public class TextEditor : MonoBehaviour
         }
         else
         {
-            // No input field → use highlight option's local position
-            targetScreenPos = highlightOption.transform.localPosition;
+            // No input field → use highlight option's screen position
+            targetScreenPos = RectTransformUtility.WorldToScreenPoint(null, highlightOption.transform.position);
         }
 
         colorPicker.currentInputField = currentInputField;
