@@ -290,7 +290,7 @@ public class ColorSelector : MonoBehaviour
     private void AfterColorChanged()
     {
         // The hex field shows RGB only, and alpha is carried by the opacity slider.
-        // AfterColorChanged rebuilds the 256x256 texture on every call, including every frame of a
+        // AfterColorChanged redraws the 256x256 texture on every call, including every frame of a
         // drag.
         hexInputField.text = "#" + ColorUtility.ToHtmlStringRGB(selectedCol);
         colorPreview.color = selectedCol;
@@ -596,7 +596,8 @@ public class ColorSelector : MonoBehaviour
     {
         int width = 360;
         int height = 30;
-        sliderTexture = new Texture2D(width, height);
+        // The texture is made once and redrawn after, so repeated calls allocate no new one.
+        if (sliderTexture == null) sliderTexture = new Texture2D(width, height);
         
         for (int x = 0; x < width; x++)
         {
@@ -615,13 +616,13 @@ public class ColorSelector : MonoBehaviour
     {
         int width = 256;
         int height = 256;
-        colorTexture = new Texture2D(width, height);
+        if (colorTexture == null) colorTexture = new Texture2D(width, height);
 
         for (int y = 0; y < height; y++)
         {
-            // Row 0 gives value 1 and the last row gives value 0. Dividing by (n - 1) makes both
-            // ends exactly reachable.
-            float value = 1f - (float)y / (height - 1);
+            // Texture rows start at the bottom, so row 0 gives value 0 and the last row gives
+            // value 1, as the cursor maps it. Dividing by (n - 1) makes both ends exactly reachable.
+            float value = (float)y / (height - 1);
             for (int x = 0; x < width; x++)
             {
                 float sat = (float)x / (width - 1);

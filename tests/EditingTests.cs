@@ -696,11 +696,15 @@ public class EditingTests
         Assert.True(picker.selectedCol.r > 0.95f && picker.selectedCol.g < 0.05f && picker.selectedCol.b < 0.05f, picker.selectedCol.ToString());
         Assert.Equal(picker.selectedCol, mh2.chamberColor);
         Assert.Equal("Light Red", picker.mainText.text);
+        var square = (Texture2D)picker.MainSelector.texture;   // rows from the bottom: red under the cursor, black below
+        Assert.True(square.GetPixel(253, 253).r > 0.95f && square.GetPixel(253, 2).r < 0.05f, square.GetPixel(253, 253).ToString());
+        var strip = picker.sliderBackground.texture;
 
         picker.HueSlider.value = 1f / 3f;
         picker.OpacitySlider.value = 0.5f;
         Engine.RunFrames(2);
         Assert.True(picker.selectedCol.g > 0.95f && picker.selectedCol.r < 0.05f, picker.selectedCol.ToString());
+        Assert.True(square == null || square == picker.MainSelector.texture);   // the old texture is not left behind
         Assert.Equal(0.5f, mh2.chamberColor.a, 2);
 
         Device.Press(Picker + "hexInputField");
@@ -712,6 +716,7 @@ public class EditingTests
         Device.Click(title.x, title.y);   // leaving the field applies the code
         Device.Wait(0.2f);
         Assert.Equal(new Color(0, 0, 1, 0.5f), mh2.chamberColor);
+        Assert.True(strip == null || strip == picker.sliderBackground.texture);
         Device.Press(Picker + "CopyHexButton");
         Assert.Equal("#0000FF", picker.storedHexCode);
 
