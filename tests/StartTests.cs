@@ -88,6 +88,11 @@ public class StartTests
         Assert.Equal("<b>third</b>", Shown());
         Engine.RunFrames(30);
         Assert.Null(Shown());
+        prompt.SendPrompt("fourth");       // queued while idle, replaced before it hides
+        Engine.RunFrames(60);
+        prompt.SendPrompt("fifth", true);
+        Engine.RunFrames(120);
+        Assert.Equal("<b>fifth</b>", Shown());
         TestScene.NoErrors();
     }
 }
