@@ -40,8 +40,9 @@ public class BusyButton : MonoBehaviour
 
     void StartSpin()
     {
-        // Coroutines cannot start on an inactive object, so spinning is skipped then.
-        if (!gameObject.activeSelf) return;
+        // Coroutines cannot start on an object inactive in the hierarchy (itself or a parent
+        // panel), so spinning then waits for OnEnable.
+        if (!gameObject.activeInHierarchy) return;
         if (!spinner) return;
         // Stops any earlier spin so two coroutines never rotate the spinner together.
         StopSpin();
@@ -65,6 +66,12 @@ public class BusyButton : MonoBehaviour
             rt.Rotate(0, 0, -dps * Time.unscaledDeltaTime, Space.World);
             yield return null;
         }
+    }
+
+    void OnEnable()
+    {
+        // A spinner shown by SetBusy while the panel was hidden starts turning once it is shown.
+        if (spinner && spinner.activeSelf) StartSpin();
     }
 
     void OnDisable()

@@ -374,14 +374,9 @@ public class ColorSelector : MonoBehaviour
         
         GenerateColorTexture(currentHue);
         
-        // Saturation and value are taken from the current cursor, so moving the hue keeps the
-        // point's position in the square.
-        Vector2 localCursor = cursorImage.localPosition;
-        float width = MainSelector.rectTransform.rect.width;
-        float height = MainSelector.rectTransform.rect.height;
-        
-        float saturation = Mathf.Clamp01((localCursor.x + width * 0.5f) / width);
-        float value = Mathf.Clamp01((localCursor.y + height * 0.5f) / height);
+        // Saturation and value are taken from the current colour, not from the cursor, which is
+        // held inset from the square's edges, so moving the hue keeps the point picked.
+        Color.RGBToHSV(selectedCol, out _, out float saturation, out float value);
 
         selectedCol = Color.HSVToRGB(currentHue, saturation, value);
         selectedCol.a = OpacitySlider.value;

@@ -182,8 +182,8 @@ public class CursorManager : MonoBehaviour
     }
 
     /// <summary>
-    /// If a grid cursor is active, its saved mode and follow mode come back. Otherwise the world
-    /// cursor is deactivated. Rotation and pivot set by Zoom, Rotate or Scale are reset either way.
+    /// If a grid cursor is active, its saved mode, follow mode, size and pivot come back. Otherwise
+    /// the world cursor is deactivated. Rotation set by Rotate or Scale is reset either way.
     /// </summary>
     public void HideVisual()
     {
@@ -195,8 +195,9 @@ public class CursorManager : MonoBehaviour
 
         worldCursor.gameObject.SetActive(gridCursorActive);
 
-        worldCursor.pivot = defaultPivot;
+        worldCursor.pivot = gridCursorActive && currentMode == Mode.Dimension ? new Vector2(0.5f, 0f) : defaultPivot;
         worldCursor.rotation = Quaternion.identity;
+        if (gridCursorActive) worldCursor.sizeDelta = gridCursorSize;
 
         if (gridCursorActive && currentMode != Mode.None)
         {

@@ -104,8 +104,11 @@ public class CustomSlider : Slider
         // Snap to nearest valid increment
         float snappedValue = SnapValue(internalValue);
 
-        // Set slider value (this will trigger onValueChanged, which updates text to display format)
+        // Set slider value (a change triggers onValueChanged, which updates text to display
+        // format); a value that clamps or snaps to the current one fires nothing, so the text is
+        // put in display format here too.
         value = snappedValue;
+        UpdateText((direction == Direction.RightToLeft) ? maxValue - value : value);
     }
 
     /// <summary>

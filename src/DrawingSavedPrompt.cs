@@ -8,6 +8,7 @@ public class DrawingSavedPrompt : MonoBehaviour
 {
     public TextMeshProUGUI prompt_text;
     public GameObject Prompt;
+    private Coroutine hideCoroutine;
 
     void Start(){
         Prompt.SetActive(false);
@@ -16,9 +17,9 @@ public class DrawingSavedPrompt : MonoBehaviour
     public void InitPrompt(string filename){
         Prompt.SetActive(true);
         prompt_text.text = "'" + filename + "' Saved Successfully";
-        // A save during a notice starts a second timer; the first timer still hides the newer
-        // notice early.
-        StartCoroutine(DisablePrompt());
+        // A save during a notice restarts the timer, so the newer notice shows its full two seconds.
+        if (hideCoroutine != null) StopCoroutine(hideCoroutine);
+        hideCoroutine = StartCoroutine(DisablePrompt());
     }
     
     public System.Collections.IEnumerator DisablePrompt(){

@@ -314,7 +314,9 @@ public class HelperTextScript : MonoBehaviour
         // Clears earlier highlights first so that only one hint is highlighted at a time.
         UnHighlightAll();
 
-        foreach (Transform child in HelpTextParent.transform)
+        // Searches the live hints, not the parent's children, which still hold a replaced bar's
+        // hints until their destroy at the end of the frame.
+        foreach (Transform child in HelpTexts.Where(h => h != null).Select(h => h.transform))
         {
             Button button = child.GetComponent<Button>();
             Image icon = button.targetGraphic as Image;

@@ -143,9 +143,8 @@ public class InterfaceManager : MonoBehaviour
         if (!PlayerPrefs.HasKey(FirstEditHintKey))
             StartCoroutine(ShowFirstEditHintNextFrame());
 
-        // This tests the raw argument: a null reason is not equal to the empty string, so it takes
-        // the second branch and shows a trailing separator with an empty reason.
-        if (reason == string.Empty)
+        // Tests the stored reason, so a null reason shows the plain label as an empty one does.
+        if (CurrentReason == string.Empty)
         {
             EditModeText.text = $"<b>Edit Mode</b>";
         }
@@ -637,11 +636,9 @@ public class InterfaceManager : MonoBehaviour
         float t = 0, duration = IMAGE_ACTIVE_ALPHA;
         while (t < 1f)
         {
-            // Sin(t*PI) rises from 0 to 1 and back, so the lerp goes 0.25 → 0.30 → 0.25. The Min
-            // below clamps every value to 0.25, so the alpha stays at the active level for the
-            // whole pulse.
+            // Sin(t*PI) rises from 0 to 1 and back, so the alpha goes 0.25 → 0.30 → 0.25.
             float a = Mathf.Lerp(IMAGE_ACTIVE_ALPHA, 0.30f, Mathf.Sin(t * Mathf.PI));
-            SetImageAlpha(img, Mathf.Min(a, IMAGE_ACTIVE_ALPHA));
+            SetImageAlpha(img, a);
             yield return null;
             t += Time.deltaTime / duration;
         }
