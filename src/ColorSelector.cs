@@ -862,6 +862,8 @@ public class ColorSelector : MonoBehaviour
         yield return null;
         SaveAllCustomPresets();
         LoadAllCustomPresets();
+        // Matching waits for the replaced slots to be destroyed, so only the new ones are compared.
+        yield return null;
         SelectMatchingPreset();
     }
 
