@@ -168,7 +168,7 @@ public class DrawingManager : MonoBehaviour
             rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
             rt.pivot = new Vector2(0.5f, 0.5f);
             rt.sizeDelta = new Vector2(widthX, heightY);
-            rt.anchoredPosition = new Vector2((right - left) / 2f, 0f);
+            rt.anchoredPosition = new Vector2((left - right) / 2f, 0f);
             return;
         }
 
@@ -187,7 +187,7 @@ public class DrawingManager : MonoBehaviour
             rt.sizeDelta = new Vector2(width, height);
 
             // Calculate position offset based on the sign of left/right and top/bottom
-            float posX = (right - left) / 2f;
+            float posX = (left - right) / 2f;
             float posY = (top - bottom) / 2f;
 
             rt.anchoredPosition = new Vector2(posX, posY);

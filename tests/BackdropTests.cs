@@ -178,6 +178,19 @@ public class BackdropTests
         Assert.Equal(new Rect(0.2f, 0.2f, 0.6f, 0.6f).ToString(), drawing.overlayImage.uvRect.ToString());
         Assert.Equal(2f, overlay.ImageScaleSlider.value, 2);
 
+        // Stretched across with a wider left inset: it opens where it was, and again after a resave.
+        RectTransform rt = drawing.overlayImage.rectTransform;
+        rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one;
+        rt.offsetMin = new Vector2(100f, 0f); rt.offsetMax = new Vector2(-20f, 0f);
+        Vector3 placed = rt.localPosition;
+        for (int i = 0; i < 2; i++)
+        {
+            insets = drawing.GetBgRectSize();
+            overlay.InitialiseOverlay();
+            drawing.SetBgRectSize(insets);
+            TestWorld.Near(placed, rt.localPosition);
+        }
+
         // A degenerate scale is put back to the default fit.
         drawing.SetImageProperties(new Vector3(0.001f, 0.001f, 1f));
         TestWorld.Near(Vector3.one, drawing.GetImageScale());
