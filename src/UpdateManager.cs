@@ -457,10 +457,14 @@ public class UpdateManager : MonoBehaviour
                 Process process = new Process { StartInfo = processStartInfo };
                 process.Start();
 
-                UnityEngine.Debug.Log("Standard Output: " + process.StandardOutput.ReadToEnd());
-                UnityEngine.Debug.LogError("Standard Error: " + process.StandardError.ReadToEnd());
-
-                process.WaitForExit();
+                // Both pipes are read at once and the exit is awaited a frame at a time, so neither a
+                // full pipe nor a long update blocks the main thread
+                var standardOutput = process.StandardOutput.ReadToEndAsync();
+                var standardError = process.StandardError.ReadToEndAsync();
+                while (!process.HasExited)
+                    yield return null;
+                UnityEngine.Debug.Log("Standard Output: " + standardOutput.Result);
+                UnityEngine.Debug.LogError("Standard Error: " + standardError.Result);
                 UnityEngine.Debug.Log("Updater process exited with code: " + process.ExitCode);
 
 
@@ -822,14 +826,20 @@ public class UpdateManager : MonoBehaviour
                 return false;
             }
 
-            string updaterDir = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Updater");
+            // On Mac the updater is the Updater.app bundle beside the app's data (see updaterExePath).
+            string updaterDir = SystemInfo.operatingSystemFamily == OperatingSystemFamily.MacOSX
+                ? Path.Combine(Application.dataPath, "Updater.app")
+                : Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Updater");
+
+            // ✅ Extract the update beside the old updater first, so a failed extraction leaves the old one in place
+            string extractDir = updaterDir + ".new";
+            if (Directory.Exists(extractDir))
+                Directory.Delete(extractDir, true);
+            ZipFile.ExtractToDirectory(zipPath, extractDir);
 
             if (Directory.Exists(updaterDir))
                 Directory.Delete(updaterDir, true);
-
-            // ✅ Extract the update
-            
-            ZipFile.ExtractToDirectory(zipPath, updaterDir);
+            Directory.Move(extractDir, updaterDir);
             File.Delete(zipPath);
 
             Debug.Log("[Updater] Updater successfully replaced (Windows).");
