@@ -38,13 +38,15 @@ public class PDFExporter : MonoBehaviour
         ProgressPrompt.SafeShow("Preparing High Quality Export", 0f, "Detecting hardware...");
         yield return null;
 
-        // Every early exit hides the prompt and reports null to onComplete, so callers always get
-        // exactly one callback.
+        // Every early exit hides the prompt, leaves export mode and reports null to onComplete, so
+        // callers always get exactly one callback.
         var tileCapture = FindFirstObjectByType<TileCaptureSystem>();
         if (tileCapture == null)
         {
             Debug.LogError("[HQ Export] TileCaptureSystem not found.");
             ProgressPrompt.SafeHide();
+            if (app.exportManager.legendGLG != null) app.exportManager.legendGLG.enabled = true;
+            if (app.menuManager != null) app.menuManager.ExitExportMode();
             onComplete?.Invoke(null);
             yield break;
         }
@@ -76,6 +78,8 @@ public class PDFExporter : MonoBehaviour
         {
             Debug.LogError("[HQ Export] Texture capture failed.");
             ProgressPrompt.SafeHide();
+            if (app.exportManager.legendGLG != null) app.exportManager.legendGLG.enabled = true;
+            if (app.menuManager != null) app.menuManager.ExitExportMode();
             onComplete?.Invoke(null);
             yield break;
         }

@@ -576,6 +576,7 @@ public class Toolbar : MonoBehaviour
             if (!success)
             {
                 Debug.LogWarning("Failed to load the image. Make sure the file format is supported.");
+                Destroy(texture);
                 // A failed image load returns here, so hasUnsavedChanges is not set.
                 return;
             }
