@@ -1448,10 +1448,11 @@ public class ChamberProperties : MonoBehaviour
                     willRemain++;
                 }
 
-                // A line with fewer than two non-blind dots left will be destroyed below, so its
-                // JSON and run are stored in the undo payload for restoring. Lines keeping two or
-                // more survive the delete and need no snapshot.
-                if (willRemain < 2)
+                // A normal chamber's lines are all destroyed below, so their JSON and run are
+                // stored in the undo payload for restoring; so is a blind dot's line with fewer
+                // than two non-blind dots left. A blind dot's lines keeping two or more survive
+                // the delete and need no snapshot.
+                if (willRemain < 2 || !ChamberBlind)
                 {
                     payload.lineJsons.Add(SaveBuildManager.Instance.SaveLineToJson(lc));
                     payload.lineRunNames.Add(lc.transform.parent.name);

@@ -79,6 +79,15 @@ public class EditingTests
         Assert.False(hub.chamberPropertiesManager.ChamberPropertiesUI.activeSelf);
         hub.actionManager.Undo();   // the panel's delete is undone like the key's
         Assert.NotNull(GameObject.Find("MH2"));
+
+        var through = Chamber("MH1").line;   // a pipe through three chambers, as an opened drawing builds it
+        through.AddDotToLine(Chamber("MH3"));
+        string code = through.code;
+        Click(800, 500);
+        Device.Key(KeyCode.Delete);
+        Engine.RunFrames(2);
+        hub.actionManager.Undo();
+        Assert.Contains(hub.drainageTool.lineparent.GetComponentsInChildren<lineController>(), l => l.code == code && l.dots.Count == 3);
         TestScene.NoErrors();
     }
 
