@@ -789,11 +789,23 @@ public class ChamberPropertiesManager : MonoBehaviour
             }
             else
             {
+                // Cancelling out of an ACO first swaps the ACO node back for a plain one.
+                if (chamber.drainStyle == DrainStyle.Aco)
+                    SetChamberStyle(prevConfig.drainStyle);
+                chamber = CurrentChamber;
                 chamber.SetChamberStyle(prevConfig);
                 setupChamberStyleFields(chamber);
             }
 
             UpdateStylePreview(prevConfig.drainStyle);
+        }
+
+        // Unless a node swap is still to be recorded next frame, the cancelled session ends here:
+        // recording is back on and its baseline is dropped.
+        if (!suppressStyleApplyOnClose && CurrentChamber != null)
+        {
+            CurrentChamber.suppressRunAwareEdit = false;
+            CurrentChamber.prevRunAwareEdit = null;
         }
     }
 

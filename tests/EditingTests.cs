@@ -206,6 +206,9 @@ public class EditingTests
         Assert.Equal("IC Square Outline", cpm.styleTextPreview.text);
         Assert.Equal(Color.red, mh2.chamberColor);
         Assert.Equal(1, recorded);
+        Vector2 r = Device.ScreenPoint(mh2.selectedBox.GetComponent<TransformBoxHandler>().R.gameObject);
+        Drag(r.x, r.y, r.x + 40, r.y);   // an edit after the cancel is recorded
+        Assert.Equal(2, recorded);
         TestScene.NoErrors();
     }
 
@@ -253,6 +256,19 @@ public class EditingTests
         Assert.Equal(code, back.code);
         Assert.All(pipes, p => Assert.Contains(back, p.dots));
         Assert.Equal(2, recorded);
+
+        Click(1000, 500);   // into an ACO once more, then the session is cancelled: a plain chamber again
+        Device.Press(Chambers + "StyleRow/editStyleBttn");
+        cpm.OnCategorySelected(2);
+        Device.Press(Chambers + "stylePanel/FeaturesStyleOptions/Aco");
+        Engine.RunFrames(2);
+        cpm.ExitEditStyle();
+        Engine.RunFrames(2);
+        var plain = cpm.CurrentChamber;
+        Assert.Equal(DrainStyle.MH_Circle_Filled, plain.drainStyle);
+        Assert.Equal("Chamber", plain.tag);
+        Assert.Empty(Object.FindObjectsByType<AcoScript>(FindObjectsSortMode.None));
+        Assert.All(pipes, p => Assert.Contains(plain, p.dots));
         TestScene.NoErrors();
     }
 
