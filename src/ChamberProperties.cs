@@ -2114,8 +2114,7 @@ public class ChamberProperties : MonoBehaviour
             return null;
         }
         // The highlight is removed during the save so the selection colour is not stored as the
-        // chamber colour. Note that wasSelected is a field that is never reset, so once set, every
-        // later save re-applies the highlight.
+        // chamber colour, and is put back after it only for a chamber that was selected.
         if (isSelected) 
         {
             wasSelected = true;
@@ -2126,6 +2125,7 @@ public class ChamberProperties : MonoBehaviour
         if (wasSelected) 
         {
             SetDrainHighlight(true);
+            wasSelected = false;
         }
         return chamberData;
     }

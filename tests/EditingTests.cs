@@ -39,9 +39,11 @@ public class EditingTests
         Assert.True(mh2.selectedBox.gameObject.activeSelf);
         Assert.Equal(mh2.ChamberSelectedColor, mh2.chamberButton.colors.normalColor);
 
+        mh2.SaveChamberData();   // saved while selected, then again unselected: no highlight comes back
         Click(1400, 900);
         Assert.False(mh2.isSelected);
         Assert.False(panel.ChamberPropertiesUI.activeSelf);
+        mh2.SaveChamberData();
         Assert.Equal(mh2.chamberColor, mh2.chamberButton.colors.normalColor);
 
         Click(1000, 500);
