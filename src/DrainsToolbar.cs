@@ -200,12 +200,14 @@ public class DrainsToolbar : MonoBehaviour
             compactCustomPresetsParent.GetComponentsInChildren<RunPresetOption>(true);
 
         // The compact layout has a fixed set of buttons. With 3 presets and 5 buttons, buttons 3
-        // and 4 are hidden; with 5 presets and 3 buttons, presets 3 and 4 get no compact button.
+        // and 4 are hidden until presets come for them; with 5 presets and 3 buttons, presets 3
+        // and 4 get no compact button.
         int count = Mathf.Min(options.Length, customPresets.Count);
 
         for (int i = 0; i < count; i++)
         {
             options[i].Init(this, customPresets[i]);
+            options[i].gameObject.SetActive(true);
         }
 
         // Disable extra unused UI buttons

@@ -72,6 +72,8 @@ public class PresetsTests
     {
         var hub = TestScene.Start();
         var tb = hub.drainToolbar;
+        var compact = tb.compactCustomPresetsParent;   // a compact layout of five buttons
+        for (int i = 0; i < 2; i++) Object.Instantiate(compact.GetChild(0).gameObject, compact);
 
         Press(Tab + "CreateNewPreset/StartButton");
         Engine.RunFrames(3);
@@ -100,6 +102,14 @@ public class PresetsTests
         Assert.Equal(DrainStyle.MH_Square_Filled, tool.currentDrainStyle);
         Assert.Equal(new Vector2(1200, 1200), tool.currentNodeSize);
         Assert.Equal(Color.gray, tool.currentLineColor);
+
+        Device.Key(KeyCode.Return);
+        Assert.False(compact.GetChild(4).gameObject.activeSelf);
+        Press(Tab + "CreateNewPreset/StartButton");   // the fifth preset takes the hidden fifth button
+        Engine.RunFrames(3);
+        Press(Editor + "SaveButton");
+        Assert.True(compact.GetChild(4).gameObject.activeSelf);
+        Assert.Same(tb.customPresets[4], compact.GetChild(4).GetComponent<RunPresetOption>().presetData);
         TestScene.NoErrors();
     }
 
