@@ -46,6 +46,9 @@ public class DrainageFeature : MonoBehaviour
     IEnumerator EditMode()
     {
         yield return new WaitForSeconds(0.2f);
+        // Placing stopped during the wait (Return pressed at once): there is nothing to set up.
+        if (!isAcoSelected)
+            yield break;
         grid.SnapToSquareMode();
         interfaceManager.EnterEditMode("Placing Aco");
         helpPrompt.AddHelpText(new KeyValuePair<Sprite, string>(helpPrompt.LeftMouseButton, "[Place Aco]"),
@@ -143,7 +146,9 @@ public class DrainageFeature : MonoBehaviour
         if (obj != null)
         {
             obj.Point.gameObject.SetActive(true);
-            grid.DefaultSnapMode();
+            // While placing carries on, the next ghost keeps square snapping; StopPlacing restores it.
+            if (!isAcoSelected)
+                grid.DefaultSnapMode();
         }
     }
 

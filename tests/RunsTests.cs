@@ -285,6 +285,7 @@ public class RunsTests
         Device.Click(900, 700);
         var placed = GameObject.Find("Aco");
         Assert.True(placed.GetComponent<AcoScript>().Point.gameObject.activeSelf);
+        Assert.True(hub.gridManager.SnapToSquare);   // the next ghost still snaps to squares
         Device.Key(KeyCode.Return);
         Assert.False(hub.drainageFeature.isPlacingObject);
         TestScene.NoErrors();
