@@ -536,7 +536,7 @@ public class ChamberProperties : MonoBehaviour
         if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if (isdragging) return;
 
-        if (gameObject == t.currentNode && isSelected)
+        if (this == t.currentNode && isSelected)
             app.helpText.AddHelpText(new[]
             {
                 new KeyValuePair<Sprite, string>(app.helpText.DeleteKey, "Delete")

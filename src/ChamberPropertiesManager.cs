@@ -213,9 +213,9 @@ public class ChamberPropertiesManager : MonoBehaviour
                 }
             }
 
-            // Tab always moves focus between length and width, even when the Tab press was for the
-            // reference/IL pair above; when neither is focused, length is focused.
-            if (lengthInput.isFocused)
+            // Otherwise Tab moves focus between length and width; when none of the four is
+            // focused, length is focused.
+            else if (lengthInput.isFocused)
             {
                 widthInput.ActivateInputField();
                 lengthInput.DeactivateInputField();

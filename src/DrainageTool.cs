@@ -141,6 +141,8 @@ public class DrainageTool : MonoBehaviour
 
     // Runtime placement state
     private DrainConfig prevDrainConfig;
+    // Combine mode keeps its own, so entering it in line mode leaves what line mode restores.
+    private DrainConfig prevCombineConfig;
 
     private const float rotationStep = 15f;
 
@@ -728,7 +730,8 @@ public class DrainageTool : MonoBehaviour
                         var foundKey = GetHotkeyForStyle(currentDrainStyle);
                         if (!foundKey.Equals(default(KeyValuePair<KeyCode, int>)) && foundKey.Key == kvp.Key)
                         {
-                            currentVariant = foundKey.Value;   // sync to UI-selected variant
+                            // sync to UI-selected variant, at its place in the ordered list
+                            currentVariant = System.Array.IndexOf(styles, currentDrainStyle);
                         }
                         else
                         {
@@ -845,7 +848,8 @@ public class DrainageTool : MonoBehaviour
             var foundKey = GetHotkeyForStyle(currentDrainStyle);
             if (!foundKey.Equals(default(KeyValuePair<KeyCode, int>)) && foundKey.Key == key)
             {
-                currentVariant = foundKey.Value; // just picked from UI, don't cycle yet
+                // just picked from UI, don't cycle yet; its place in the ordered list
+                currentVariant = System.Array.IndexOf(styles, currentDrainStyle);
             }
             else
             {
@@ -1424,6 +1428,9 @@ public class DrainageTool : MonoBehaviour
             currentNodeCol = new Color(0, 0, 0, 0);
 
             PlaceNode();
+            // The placement ended the run: there is no placing state to restore.
+            if (placementType == PlacementType.None)
+                return;
 
             currentSewerType = prevConfig.sewerType;
             placementType = prevConfig.placementType;
@@ -1512,7 +1519,7 @@ public class DrainageTool : MonoBehaviour
 
     void StartCombineNodeMode()
     {
-        prevDrainConfig = new DrainConfig
+        prevCombineConfig = new DrainConfig
         {
             sewerType = currentSewerType,
             placementType = placementType,
@@ -1553,10 +1560,10 @@ public class DrainageTool : MonoBehaviour
     {
         if (placementType != PlacementType.Combine) return;
 
-        placementType = prevDrainConfig.placementType;
-        currentDrainStyle = prevDrainConfig.drainStyle;
-        currentNodeSize = prevDrainConfig.styleSizeMM;
-        currentNodeCol = prevDrainConfig.styleColor;
+        placementType = prevCombineConfig.placementType;
+        currentDrainStyle = prevCombineConfig.drainStyle;
+        currentNodeSize = prevCombineConfig.styleSizeMM;
+        currentNodeCol = prevCombineConfig.styleColor;
 
         app.interfaceManager.styleHotkeyPanel.SetActive(true);
 
