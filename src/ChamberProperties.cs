@@ -536,7 +536,7 @@ public class ChamberProperties : MonoBehaviour
         if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if (isdragging) return;
 
-        if (gameObject == t.currentNode && isSelected)
+        if (this == t.currentNode && isSelected)
             app.helpText.AddHelpText(new[]
             {
                 new KeyValuePair<Sprite, string>(app.helpText.DeleteKey, "Delete")
@@ -1448,10 +1448,11 @@ public class ChamberProperties : MonoBehaviour
                     willRemain++;
                 }
 
-                // A line with fewer than two non-blind dots left will be destroyed below, so its
-                // JSON and run are stored in the undo payload for restoring. Lines keeping two or
-                // more survive the delete and need no snapshot.
-                if (willRemain < 2)
+                // A normal chamber's lines are all destroyed below, so their JSON and run are
+                // stored in the undo payload for restoring; so is a blind dot's line with fewer
+                // than two non-blind dots left. A blind dot's lines keeping two or more survive
+                // the delete and need no snapshot.
+                if (willRemain < 2 || !ChamberBlind)
                 {
                     payload.lineJsons.Add(SaveBuildManager.Instance.SaveLineToJson(lc));
                     payload.lineRunNames.Add(lc.transform.parent.name);
@@ -2113,8 +2114,7 @@ public class ChamberProperties : MonoBehaviour
             return null;
         }
         // The highlight is removed during the save so the selection colour is not stored as the
-        // chamber colour. Note that wasSelected is a field that is never reset, so once set, every
-        // later save re-applies the highlight.
+        // chamber colour, and is put back after it only for a chamber that was selected.
         if (isSelected) 
         {
             wasSelected = true;
@@ -2125,6 +2125,7 @@ public class ChamberProperties : MonoBehaviour
         if (wasSelected) 
         {
             SetDrainHighlight(true);
+            wasSelected = false;
         }
         return chamberData;
     }

@@ -213,9 +213,9 @@ public class ChamberPropertiesManager : MonoBehaviour
                 }
             }
 
-            // Tab always moves focus between length and width, even when the Tab press was for the
-            // reference/IL pair above; when neither is focused, length is focused.
-            if (lengthInput.isFocused)
+            // Otherwise Tab moves focus between length and width; when none of the four is
+            // focused, length is focused.
+            else if (lengthInput.isFocused)
             {
                 widthInput.ActivateInputField();
                 lengthInput.DeactivateInputField();
@@ -789,11 +789,23 @@ public class ChamberPropertiesManager : MonoBehaviour
             }
             else
             {
+                // Cancelling out of an ACO first swaps the ACO node back for a plain one.
+                if (chamber.drainStyle == DrainStyle.Aco)
+                    SetChamberStyle(prevConfig.drainStyle);
+                chamber = CurrentChamber;
                 chamber.SetChamberStyle(prevConfig);
                 setupChamberStyleFields(chamber);
             }
 
             UpdateStylePreview(prevConfig.drainStyle);
+        }
+
+        // Unless a node swap is still to be recorded next frame, the cancelled session ends here:
+        // recording is back on and its baseline is dropped.
+        if (!suppressStyleApplyOnClose && CurrentChamber != null)
+        {
+            CurrentChamber.suppressRunAwareEdit = false;
+            CurrentChamber.prevRunAwareEdit = null;
         }
     }
 

@@ -39,9 +39,11 @@ public class EditingTests
         Assert.True(mh2.selectedBox.gameObject.activeSelf);
         Assert.Equal(mh2.ChamberSelectedColor, mh2.chamberButton.colors.normalColor);
 
+        mh2.SaveChamberData();   // saved while selected, then again unselected: no highlight comes back
         Click(1400, 900);
         Assert.False(mh2.isSelected);
         Assert.False(panel.ChamberPropertiesUI.activeSelf);
+        mh2.SaveChamberData();
         Assert.Equal(mh2.chamberColor, mh2.chamberButton.colors.normalColor);
 
         Click(1000, 500);
@@ -79,6 +81,15 @@ public class EditingTests
         Assert.False(hub.chamberPropertiesManager.ChamberPropertiesUI.activeSelf);
         hub.actionManager.Undo();   // the panel's delete is undone like the key's
         Assert.NotNull(GameObject.Find("MH2"));
+
+        var through = Chamber("MH1").line;   // a pipe through three chambers, as an opened drawing builds it
+        through.AddDotToLine(Chamber("MH3"));
+        string code = through.code;
+        Click(800, 500);
+        Device.Key(KeyCode.Delete);
+        Engine.RunFrames(2);
+        hub.actionManager.Undo();
+        Assert.Contains(hub.drainageTool.lineparent.GetComponentsInChildren<lineController>(), l => l.code == code && l.dots.Count == 3);
         TestScene.NoErrors();
     }
 
@@ -197,6 +208,9 @@ public class EditingTests
         Assert.Equal("IC Square Outline", cpm.styleTextPreview.text);
         Assert.Equal(Color.red, mh2.chamberColor);
         Assert.Equal(1, recorded);
+        Vector2 r = Device.ScreenPoint(mh2.selectedBox.GetComponent<TransformBoxHandler>().R.gameObject);
+        Drag(r.x, r.y, r.x + 40, r.y);   // an edit after the cancel is recorded
+        Assert.Equal(2, recorded);
         TestScene.NoErrors();
     }
 
@@ -244,6 +258,19 @@ public class EditingTests
         Assert.Equal(code, back.code);
         Assert.All(pipes, p => Assert.Contains(back, p.dots));
         Assert.Equal(2, recorded);
+
+        Click(1000, 500);   // into an ACO once more, then the session is cancelled: a plain chamber again
+        Device.Press(Chambers + "StyleRow/editStyleBttn");
+        cpm.OnCategorySelected(2);
+        Device.Press(Chambers + "stylePanel/FeaturesStyleOptions/Aco");
+        Engine.RunFrames(2);
+        cpm.ExitEditStyle();
+        Engine.RunFrames(2);
+        var plain = cpm.CurrentChamber;
+        Assert.Equal(DrainStyle.MH_Circle_Filled, plain.drainStyle);
+        Assert.Equal("Chamber", plain.tag);
+        Assert.Empty(Object.FindObjectsByType<AcoScript>(FindObjectsSortMode.None));
+        Assert.All(pipes, p => Assert.Contains(plain, p.dots));
         TestScene.NoErrors();
     }
 
