@@ -90,9 +90,9 @@ public class ObjectSelectManager : MonoBehaviour
                 Selected = Selected.transform.parent.transform.parent.gameObject;
             }
 
-            // The clone gets the source's parent so both share the same local space. Instantiate
-            // is given identity, so rotation is copied afterwards.
-            GameObject duplicate = Instantiate(Selected, Selected.transform.localPosition, Quaternion.identity, Selected.transform.parent);
+            // The clone gets the source's parent and world position. Instantiate is given identity,
+            // so rotation is copied afterwards.
+            GameObject duplicate = Instantiate(Selected, Selected.transform.position, Quaternion.identity, Selected.transform.parent);
             duplicate.name = Selected.name;
             duplicate.transform.rotation = Selected.transform.rotation; // for drainage icon rotation
             // A clone of an inactive source would otherwise stay hidden.
@@ -102,11 +102,12 @@ public class ObjectSelectManager : MonoBehaviour
             TransformDuplicate(duplicate);
 
             app.cursor.Default();
+            GameObject source = Selected;
             Selected = duplicate;
 
             if (duplicate.CompareTag("Plot"))
             {
-                LineGenerator sourceGenerator = Selected.GetComponent<LineGenerator>();
+                LineGenerator sourceGenerator = source.GetComponent<LineGenerator>();
                 LineGenerator duplicateGenerator = duplicate.GetComponent<LineGenerator>();
 
                 if (sourceGenerator != null && duplicateGenerator != null && sourceGenerator.CurrentMaterial != null)
@@ -171,7 +172,7 @@ public class ObjectSelectManager : MonoBehaviour
             // A text box moves by one width or height along the axis where the mouse is furthest
             // from it. A 200x50 box with the mouse mostly to its right moves 200 to the right.
             Vector2 cloneTransform = duplicate.GetComponent<RectTransform>().sizeDelta;
-            Vector3 mousePosition = app.cursor.worldCursor.transform.localPosition;
+            Vector3 mousePosition = app.cursor.worldCursor.transform.position;
             Vector3 translatePosition = duplicate.transform.position;
             translatePosition.z = 0f;
 
@@ -198,7 +199,7 @@ public class ObjectSelectManager : MonoBehaviour
                     translatePosition.y = translatePosition.y - cloneTransform.y;
                 }
             }
-            duplicate.transform.localPosition = translatePosition;
+            duplicate.transform.position = translatePosition;
         }
         else if (duplicate.CompareTag("LineShape"))
         {

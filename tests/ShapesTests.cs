@@ -251,6 +251,18 @@ public class ShapesTests
         Assert.All(lineCopy.Points, p => Assert.True(p.transform.IsChildOf(lineCopy.transform) && p.activeSelf));
         Assert.Same(lineCopy.gameObject, hub.objectSelectManager.Selected);
         Assert.Equal("[Line] Created", Actions(hub).Last());
+
+        // An Aco's point is copied where it is (it is not moved afterwards).
+        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultFeatures/Aco");
+        Device.Click(700, 300);
+        Device.Key(KeyCode.Escape);
+        var aco = Object.FindFirstObjectByType<AcoScript>();
+        var at = Device.ScreenPoint(aco.gameObject) + new Vector2(6, 0);
+        Device.Click(at.x, at.y);
+        Device.Execute("hold LeftControl");
+        Device.Key(KeyCode.D);
+        Device.Execute("release LeftControl");
+        Near(aco.Point.transform.position, aco.transform.GetChild(aco.transform.childCount - 1).position);
         TestScene.NoErrors();
     }
 
