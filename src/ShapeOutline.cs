@@ -574,8 +574,9 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
     }
 
     /// <summary>
-    /// Accepts only points on the stroke unless clickInsideFill is set. Circle_Open tests ellipses;
-    /// every other shape, including Circle_Closed, tests the outer and inner rects.
+    /// Accepts only points on the stroke unless clickInsideFill is set. The circles test ellipses,
+    /// and Circle_Closed, being filled, accepts its whole disc; every other shape tests the outer
+    /// and inner rects.
     /// </summary>
     public bool IsRaycastLocationValid(Vector2 sp, Camera cam)
     {
@@ -588,7 +589,7 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
 
         GetInnerOuterHalves(r, out float innerHalfW, out float innerHalfH, out float outerHalfW, out float outerHalfH);
 
-        if (shape == Shape.Circle_Open)
+        if (shape == Shape.Circle_Open || shape == Shape.Circle_Closed)
         {
             // Region between outer and inner
             float nx = delta.x / outerHalfW;
@@ -596,7 +597,7 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
             // Normalised ellipse test: a point is inside when (x / a)^2 + (y / b)^2 <= 1.
             if (nx * nx + ny * ny > 1f) return false;
 
-            if (clickInsideFill) return true;
+            if (clickInsideFill || shape == Shape.Circle_Closed) return true;
             // A fully filled ring has no hole, and dividing by a zero half-size would make the
             // next test meaningless.
             if (innerHalfW <= 0 || innerHalfH <= 0) return true;
@@ -660,9 +661,9 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
             // Ellipse edge along dir
             float tx = outerHalfW / Mathf.Abs(dir.x);
             float ty = outerHalfH / Mathf.Abs(dir.y);
-            // The Min of the box distances is not the exact ellipse intersection off the axes, so
-            // the point can fall outside the drawn ellipse on diagonals.
-            float t = Mathf.Min(tx, ty);
+            // The ray meets the ellipse where (x / a)^2 + (y / b)^2 = 1, that is where
+            // 1 / t^2 = 1 / tx^2 + 1 / ty^2 (an axis direction gives an infinite box distance).
+            float t = 1f / Mathf.Sqrt(1f / (tx * tx) + 1f / (ty * ty));
             surfaceLocal = dir * t;
 
             // Ellipse gradient = normal (use OUTER half-size, since this is the rendered line)

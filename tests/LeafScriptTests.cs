@@ -87,6 +87,23 @@ public class LeafScriptTests
         Assert.Equal(3, clicks.Count);
     }
 
+    [Fact]
+    public void ShapeOutline_AFilledCircleTakesClicksOnItsDiscAndEdgesLieOnTheEllipse()
+    {
+        var canvas = TestWorld.Minimal();
+        var clicks = new List<string>();
+        var disc = Outline(canvas, ShapeOutline.Shape.Circle_Closed, false, clicks);
+        Device.Click(960, 540);           // the middle of the drawn disc
+        Assert.Single(clicks);
+        Device.Click(960 + 46, 540 + 46); // inside the square but outside the circle
+        Assert.Single(clicks);
+
+        // Outer radius 55 (100 wide, stroke 10 centred): the diagonal edge is 55 from the centre.
+        Assert.True(disc.TryGetEdgePoint(new Vector3(1, 1, 0), out Vector3 edge, out Vector3 normal));
+        Assert.Equal(55f, ((Vector2)disc.transform.InverseTransformPoint(edge)).magnitude, 2);
+        TestWorld.Near(new Vector3(1, 1, 0).normalized, normal);
+    }
+
     static CustomSlider Slider(Canvas canvas, float interval, int decimals, bool percent, Slider.Direction direction)
     {
         var holder = Kit.Obj("Holder", canvas.transform);
