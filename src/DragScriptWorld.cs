@@ -93,9 +93,9 @@ public class DragScriptWorld : MonoBehaviour
             areaBounds = GetWorldBounds(areaRectTransform);
         }
 
-        // Offset is recomputed on every bounds update, including the updates caused by moving
-        // during a drag.
-        offset = gameObject.transform.position - mousePos;
+        // Offset is kept through a drag, so a move clamped at the area edge does not shift where
+        // the element sits under the cursor.
+        if (!isDragging) offset = gameObject.transform.position - mousePos;
     }
 
     private Rect GetWorldBounds(RectTransform rectTransform)

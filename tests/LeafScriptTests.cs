@@ -104,6 +104,26 @@ public class LeafScriptTests
         TestWorld.Near(new Vector3(1, 1, 0).normalized, normal);
     }
 
+    [Fact]
+    public void DragScriptWorld_AnElementHeldAtTheAreaEdgeFollowsTheCursorBack()
+    {
+        var hub = TestScene.Start();
+        var area = Kit.Obj("Area", hub.penCanvas.transform);
+        Kit.Place(area, 0.5f, 0.5f, 0, 0, 200, 200);
+        var item = Kit.Obj("Item", hub.penCanvas.transform);
+        Kit.Place(item, 0.5f, 0.5f, 0, 0, 20, 20);
+        var drag = item.AddComponent<DragScriptWorld>();
+        drag.Area = area;
+        Device.Move(960, 540);   // the item's middle
+        drag.Drag();
+        Device.Move(1500, 540);  // past the area's right edge
+        Assert.Equal(100f, item.transform.position.x, 2);
+        Device.Move(1000, 540);
+        Assert.Equal(Camera.main.ScreenToWorldPoint(Input.mousePosition).x, item.transform.position.x, 2);
+        drag.Drop();
+        TestScene.NoErrors();
+    }
+
     static CustomSlider Slider(Canvas canvas, float interval, int decimals, bool percent, Slider.Direction direction)
     {
         var holder = Kit.Obj("Holder", canvas.transform);
