@@ -850,7 +850,7 @@ public class ShapeEditorScript : MonoBehaviour
         line_thickness_Prev.text = thickness.ToString("F1");
         foreach (Transform child in lineThicknessOptions.transform)
         {
-            var testvalue = float.Parse(child.gameObject.name.ToString());
+            var testvalue = float.Parse(child.gameObject.name.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             var isSelected = false;
             if (testvalue == thickness) isSelected = true;
             SetLineTypeOptionCol(child.GetComponent<Button>(), isSelected);
@@ -1112,8 +1112,12 @@ public class ShapeEditorScript : MonoBehaviour
             if (CurrentShape.gameObject.tag == "LineShape")
             {
                 linedrawcontrol = CurrentShape.GetComponent<LineDrawController>();
-                // Unlike the other branches, no snapshot is saved and no edit is recorded here.
-                linedrawcontrol.lr.enabled = false;
+                if (linedrawcontrol != null)
+                {
+                    linedrawcontrol.prevLineShapeData = linedrawcontrol.SaveLineShapeData();
+                    linedrawcontrol.lr.enabled = false;
+                    linedrawcontrol.RecordEditAction();
+                }
             }
         }
     }

@@ -170,6 +170,16 @@ public class ShapesTests
         Assert.False(se.PropertiesEditor.activeSelf);
         Assert.Equal("[Shape] Delete Shape", Actions(hub).Last());
         Assert.Equal(data, (string)Kit.Get(((IList)Kit.Get(hub.actionManager, "history"))[Actions(hub).Count - 1], "json"));
+
+        // No line on a line hides it as an undoable edit.
+        var line = MakeLine(hub, new Vector3(0, -100), new Vector3(100, -100));
+        Click(new Vector3(50, -100));
+        se.SetNoLine();
+        Assert.False(line.lr.enabled);
+        Assert.Equal("[Line] Edit", Actions(hub).Last());
+        hub.actionManager.Undo();
+        Engine.RunFrames(2);
+        Assert.True(Last<LineDrawController>(hub.shapeTool.LineParent).lr.enabled);
         TestScene.NoErrors();
     }
 
