@@ -338,7 +338,8 @@ public class SelectionManager : MonoBehaviour
     {
         if (app.penCanvas != null)
         {
-            // After a box selection, a left click on the pen canvas runs Deselect.
+            // After a box selection, a left click on the pen canvas runs Deselect (subscribed once).
+            app.penCanvas.OnPenCanvasLeftClickEvent -= Deselect;
             app.penCanvas.OnPenCanvasLeftClickEvent += Deselect;
         }
 
@@ -567,7 +568,8 @@ public class SelectionManager : MonoBehaviour
         }
 
         // This is shown even when nothing was selected.
-        app.helpText.AddHelpText(new KeyValuePair<Sprite, string>(app.helpText.LeftMouseButton, "[Deselect All]"), new KeyValuePair<Sprite, string>(app.helpText.DeleteKey, "[Delete All]"));
+        if (app.helpText != null)
+            app.helpText.AddHelpText(new KeyValuePair<Sprite, string>(app.helpText.LeftMouseButton, "[Deselect All]"), new KeyValuePair<Sprite, string>(app.helpText.DeleteKey, "[Delete All]"));
     }
 
     /// <summary>
@@ -580,8 +582,7 @@ public class SelectionManager : MonoBehaviour
             int number = Selected.Count;
             int i = 0;
 
-            // i only advances on null entries. Live entries are removed in place, so the next one
-            // shifts into slot i, and null entries stay in the list.
+            // Each entry, live or destroyed, is removed in place, so the next one shifts into slot i.
             while (i < Selected.Count)
             {
                 GameObject obj = Selected[i];
@@ -614,14 +615,15 @@ public class SelectionManager : MonoBehaviour
                 }
                 else
                 {
-                    i++;
+                    Selected.RemoveAt(i);
                 }
 
 
             }
 
             // The reported count is the list size before clearing, including any null entries.
-            app.prompt.SendPrompt("[" + number + "] Deselected", true);
+            if (app.prompt != null)
+                app.prompt.SendPrompt("[" + number + "] Deselected", true);
 
             // The tool is only reset when no box size is recorded. A zero-size squareSize means
             // the last box had no extent.

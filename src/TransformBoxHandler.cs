@@ -453,7 +453,7 @@ public class TransformBoxHandler : MonoBehaviour
         // --- hide scale handles while rotating ---
         scalePointsParent?.gameObject.SetActive(false);
 
-        if (rotationPivot.GetComponent<Image>() is Image circ)
+        if (rotationPivot && rotationPivot.GetComponent<Image>() is Image circ)
             circ.enabled = true;
     }
 
@@ -583,7 +583,7 @@ public class TransformBoxHandler : MonoBehaviour
         // --- show handles again ---
         CheckScalingAbility();
 
-        if (rotationPivot.GetComponent<Image>() is Image circ)
+        if (rotationPivot && rotationPivot.GetComponent<Image>() is Image circ)
             circ.enabled = false;
         if (pan != null && pan.InteractingObj == targetRect.gameObject)
             pan.InteractingObj = null;
@@ -612,7 +612,7 @@ public class TransformBoxHandler : MonoBehaviour
             {
                 app.interfaceManager.ExitMenu(false);
             }
-            pt.prevRunAwareEdit = pt.CaptureRunAwareEditState();
+            if (pt != null) pt.prevRunAwareEdit = pt.CaptureRunAwareEditState();
         }
 
         if (textBox)
