@@ -170,6 +170,16 @@ public class ShapesTests
         Assert.False(se.PropertiesEditor.activeSelf);
         Assert.Equal("[Shape] Delete Shape", Actions(hub).Last());
         Assert.Equal(data, (string)Kit.Get(((IList)Kit.Get(hub.actionManager, "history"))[Actions(hub).Count - 1], "json"));
+
+        // No line on a line hides it as an undoable edit.
+        var line = MakeLine(hub, new Vector3(0, -100), new Vector3(100, -100));
+        Click(new Vector3(50, -100));
+        se.SetNoLine();
+        Assert.False(line.lr.enabled);
+        Assert.Equal("[Line] Edit", Actions(hub).Last());
+        hub.actionManager.Undo();
+        Engine.RunFrames(2);
+        Assert.True(Last<LineDrawController>(hub.shapeTool.LineParent).lr.enabled);
         TestScene.NoErrors();
     }
 
@@ -251,6 +261,18 @@ public class ShapesTests
         Assert.All(lineCopy.Points, p => Assert.True(p.transform.IsChildOf(lineCopy.transform) && p.activeSelf));
         Assert.Same(lineCopy.gameObject, hub.objectSelectManager.Selected);
         Assert.Equal("[Line] Created", Actions(hub).Last());
+
+        // An Aco's point is copied where it is (it is not moved afterwards).
+        Device.Press("Canvas/DrainsToolbar/DefaultDrainTab/DefaultFeatures/Aco");
+        Device.Click(700, 300);
+        Device.Key(KeyCode.Escape);
+        var aco = Object.FindFirstObjectByType<AcoScript>();
+        var at = Device.ScreenPoint(aco.gameObject) + new Vector2(6, 0);
+        Device.Click(at.x, at.y);
+        Device.Execute("hold LeftControl");
+        Device.Key(KeyCode.D);
+        Device.Execute("release LeftControl");
+        Near(aco.Point.transform.position, aco.transform.GetChild(aco.transform.childCount - 1).position);
         TestScene.NoErrors();
     }
 
