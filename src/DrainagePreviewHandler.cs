@@ -77,6 +77,10 @@ public class DrainagePreviewHandler : MonoBehaviour
             return;
         }
 
+        // The parallel lanes show only where the normal path below redraws them this frame.
+        foreach (var pl in previewLines)
+            if (pl != null) pl.enabled = false;
+
         // ----------------- BLIND PREVIEW (NO GHOST) -----------------
         if (tool.placementType == PlacementType.Blind)
         {
@@ -321,7 +325,8 @@ public class DrainagePreviewHandler : MonoBehaviour
     bool TryBuildAttachPointPreviewPath(Vector3 startPos, DrainageTool tool, out List<Vector3> pts)
     {
         pts = null;
-        if (ghostInstance == null || currentDrain == null)
+        // A hidden ghost is not moved with the cursor, so the line does not route through it.
+        if (ghostInstance == null || !ghostInstance.activeSelf || currentDrain == null)
             return false;
 
         // ---- TERMINAL nodes: straight 2-point line from hovered node to ghost center. ----
@@ -778,14 +783,22 @@ public class DrainagePreviewHandler : MonoBehaviour
         return ch.transform.position;
     }
 
+    Coroutine flashRoutine;
+    DrainConfig drainBeforeFlash;
+
     public void FlashPointPreview()
     {
         if (currentDrain == null)
             return;
 
-        // Start flashing with the current selection.
-        StopAllCoroutines();
-        StartCoroutine(FlashPointRoutine());
+        // Start flashing with the current selection. A flash still running is stopped with its
+        // drain config handed back first; the line's pulse keeps running.
+        if (flashRoutine != null)
+        {
+            StopCoroutine(flashRoutine);
+            currentDrain = drainBeforeFlash;
+        }
+        flashRoutine = StartCoroutine(FlashPointRoutine());
     }
 
     /// <summary>
@@ -795,6 +808,7 @@ public class DrainagePreviewHandler : MonoBehaviour
     System.Collections.IEnumerator FlashPointRoutine()
     {
         var prevDrain = currentDrain;
+        drainBeforeFlash = prevDrain;
 
         // A tiny “point” preview: smaller + gray
         // Keep everything else the same (line type/thickness/etc.)
@@ -813,6 +827,7 @@ public class DrainagePreviewHandler : MonoBehaviour
 
         currentDrain = prevDrain;
         ApplyChamberVisuals();
+        flashRoutine = null;
     }
 
     // -------------------- CLICK PULSATE --------------------

@@ -291,6 +291,53 @@ public class RunsTests
     }
 
     [Fact]
+    public void Preview_AQuickSecondFlashRestoresTheChamberAndAHiddenGhostLeavesNoRouteOrLanes()
+    {
+        var hub = StartDrawing();
+        var preview = hub.drainagePreviewHandler;
+        var ghost = (RectTransform)preview.ghostInstance.transform;
+        Device.Press(Tab + "CreateNewPreset/StartButton");
+        Engine.RunFrames(3);
+        Device.Press("Canvas/RunPresetEditorPanel/SaveButton");   // a preset with no chamber style
+        Vector2 start = Device.ScreenPoint(hub.drainToolbar.defaultCustomPresetsParent.GetChild(3).GetComponent<RunPresetOption>().startButton.gameObject);
+        Device.Click(start.x, start.y);
+        Place(800, 500);
+        Device.Move(900, 500);
+        Engine.RunFrames(2);
+        var size = ghost.sizeDelta;
+        Device.Click(900, 500, 1);
+        Engine.RunFrames(2);
+        Device.Click(900, 500, 1);
+        Device.Wait(0.3f);
+        Assert.Equal(size, ghost.sizeDelta);
+        EndRun();
+
+        StartRun("StormRun");
+        Place(800, 700);
+        Place(1000, 700);
+        EndRun();
+        Device.Press(Tab + "DefaultRuns/FoulRun/EditButton");
+        Engine.RunFrames(2);
+        Device.Press("Canvas/RunPresetEditorPanel/Pipes/Next");
+        Device.Press("Canvas/RunPresetEditorPanel/SaveButton");
+        StartRun("FoulRun");
+        Place(900, 300);
+        Device.Key(KeyCode.C);   // a HydroBrake: the line enters the ghost through its port
+        Device.Move(900, 450);
+        Engine.RunFrames(2);
+        var lanes = preview.GetComponentsInChildren<LineRenderer>().Where(l => l.name.StartsWith("GhostParallel")).ToArray();
+        Assert.Equal(2, lanes.Count(l => l.enabled));
+        Device.Move(900, 700);   // over the Storm pipe the ghost hides: the line ends at the cursor
+        Engine.RunFrames(2);
+        Assert.Equal(2, preview.ghostLine.positionCount);
+        TestWorld.Near(hub.cursor.worldCursor.transform.position, preview.ghostLine.GetPosition(1));
+        Device.Click(900, 700);   // a blind connection previews one line
+        Engine.RunFrames(2);
+        Assert.DoesNotContain(lanes, l => l.enabled);
+        TestScene.NoErrors();
+    }
+
+    [Fact]
     public void Arrows_FollowCountDirectionTypeAndVisibility()
     {
         var hub = StartDrawing();
