@@ -28,14 +28,14 @@ public static class LineCurveManager
             // Normal and Bezier looped curves
             for (int i = 0; i < points.Count;)
             {
-                // === Skip first or last point if it's a curve point and looped ===
-                if (isLooped && i == 0 && isCurvePointFunc(points[0]))
+                // === Skip the leading or trailing curve run if looped: the loop closure draws it ===
+                if (isLooped && points.FindLastIndex(i, p => !isCurvePointFunc(p)) < 0)
                 {
                     i++;
                     continue;
                 }
 
-                if (isLooped && i == points.Count - 1 && isCurvePointFunc(points[points.Count - 1]))
+                if (isLooped && points.FindIndex(i, p => !isCurvePointFunc(p)) < 0)
                 {
                     i++;
                     continue;
@@ -115,9 +115,11 @@ public static class LineCurveManager
         }
         else if (firstIsCurve && !lastIsCurve)
         {
-            // The last point, the first point and the second point give a three-point curve
-            // through the start. This needs at least two points.
-            var controlPoints = new List<Vector3> { GetPos(points, points.Count - 1), GetPos(points, 0), GetPos(points, 1) };
+            // The last point, the leading curve run and the point after it give a curve through
+            // the start.
+            var controlPoints = new List<Vector3> { GetPos(points, points.Count - 1) };
+            for (int i = 0; i <= points.FindIndex(p => !isCurvePointFunc(p)); i++)
+                controlPoints.Add(GetPos(points, i));
 
             if (splineMode)
                 positions.AddRange(GenerateCatmullRomSpline(controlPoints, curveSmoothness));
@@ -126,7 +128,11 @@ public static class LineCurveManager
         }
         else if (!firstIsCurve && lastIsCurve)
         {
-            var controlPoints = new List<Vector3> { GetPos(points, points.Count - 2), GetPos(points, points.Count - 1), GetPos(points, 0) };
+            // The point before the trailing curve run, the run and the first point.
+            var controlPoints = new List<Vector3>();
+            for (int i = points.FindLastIndex(p => !isCurvePointFunc(p)); i < points.Count; i++)
+                controlPoints.Add(GetPos(points, i));
+            controlPoints.Add(GetPos(points, 0));
 
             if (splineMode)
                 positions.AddRange(GenerateCatmullRomSpline(controlPoints, curveSmoothness));
@@ -152,9 +158,10 @@ public static class LineCurveManager
             if (!isCurvePointFunc(points[i])) break;
             controlPoints.Insert(0, GetPos(points, i));
         }
+        int trailing = controlPoints.Count;
 
-        // Forward collection (from start toward end)
-        for (int i = 0; i < count; i++)
+        // Forward collection (from start toward end), stopping where the trailing run began
+        for (int i = 0; i < count - trailing; i++)
         {
             if (!isCurvePointFunc(points[i])) break;
             controlPoints.Add(GetPos(points, i));
@@ -163,10 +170,10 @@ public static class LineCurveManager
         // Append next and previous points
         if (controlPoints.Count >= 2)
         {
-            // The previous anchor is index Count-2 and the next is index 1. Both are picked by
-            // position, not by whether they are normal points.
-            var prev = GetPos(points, (points.Count - 2 + points.Count) % points.Count);
-            var next = GetPos(points, 1);
+            // The previous anchor is the point before the trailing run and the next is the point
+            // after the leading run (with every point curved, the last and the first).
+            var prev = GetPos(points, (count - trailing - 1 + count) % count);
+            var next = GetPos(points, (controlPoints.Count - trailing) % count);
             controlPoints.Insert(0, prev); // Add prev to beginning
             controlPoints.Add(next);       // Add next to end
         }

@@ -403,6 +403,27 @@ public class ShapesTests
     }
 
     [Fact]
+    public void Line_ALoopedBezierJoinsItsEndCurveRunsInOneCurveBetweenTheirCornerNeighbours()
+    {
+        var hub = TestScene.Start();
+        hub.tb.Line(false);
+        foreach (var p in new[] { new Vector3(-100, 50), new Vector3(0, 50), new Vector3(100, -50), new Vector3(0, -150), new Vector3(-100, -100) }) Click(p);
+        Click(new Vector3(-50, -50), 1);
+        var line = Last<LineDrawController>(hub.shapeTool.LineParent);
+        foreach (int i in new[] { 0, 3, 4 }) line.Points[i].GetComponent<LinePointScript>().SetBezierCurve();
+
+        // Corner 1, two points on to corner 2, then one curve from corner 2 round through 3, 4 and 0 to corner 1.
+        var at = line.Points.Select(p => new Vector3(p.transform.position.x, p.transform.position.y)).ToList();
+        var closing = LineCurveManager.GenerateSmoothBezierCurve(new List<Vector3> { at[2], at[3], at[4], at[0], at[1] }, 20);
+        Assert.Equal(4 + closing.Count, line.lr.positionCount);
+        for (int i = 0; i < closing.Count; i++) Near(closing[i], line.transform.TransformPoint(line.lr.GetPosition(4 + i)));
+
+        // A loop of one curve point is that point.
+        Assert.Single(LineCurveManager.ProcessCurveLogic(new List<GameObject> { new GameObject("P") }, true, false, 10, p => true));
+        TestScene.NoErrors();
+    }
+
+    [Fact]
     public void Line_SegmentClickSelectsDragsMoveTheLineOrAPointAndAddModeAppendsUntilEnter()
     {
         var hub = TestScene.Start();
