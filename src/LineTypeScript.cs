@@ -141,6 +141,7 @@ public class LineTypeScript : MonoBehaviour
             line.material = perLineMat;
             line.textureMode = LineTextureMode.Tile;
         }
+        Destroy(mat);   // only the per-line copies are kept
 
         // Overlays are rebuilt only while the controller is active in the hierarchy.
         if (lc.gameObject.activeInHierarchy)

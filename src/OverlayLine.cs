@@ -94,9 +94,13 @@ public class OverlayLine : MonoBehaviour
 
         ResetVisualState();
 
-        // Left clicks on the pen canvas deselect this line. The listener stays registered after
-        // destruction, which is why Deselect guards against a destroyed object.
+        // Left clicks on the pen canvas deselect this line. The listener is removed at destroy.
         pencanvas.OnPenCanvasLeftClickEvent += Deselect;
+    }
+
+    private void OnDestroy()
+    {
+        if (pencanvas != null) pencanvas.OnPenCanvasLeftClickEvent -= Deselect;
     }
 
     private void Update()
@@ -221,8 +225,7 @@ public class OverlayLine : MonoBehaviour
 
     public void Deselect()
     {
-        // This object may already be destroyed while its PenCanvas listener is
-        // still registered; bail out without touching it.
+        // An inactive or destroyed line, or one without its controller, is left untouched.
         if (this == null || !gameObject || !gameObject.activeInHierarchy || lineController == null)
             return;
 
@@ -462,8 +465,8 @@ public class OverlayLine : MonoBehaviour
 
         Color baseColor = GetBaseColor();
 
-        // Selected line stays brightened
-        if (isSelected)
+        // Selected line stays brightened once its click flash has played
+        if (isSelected && !lineFlashActive)
         {
             // Color multiplication scales alpha too. For example, (0.4, 0.4, 0.4, 1) becomes (0.5,
             // 0.5, 0.5, 1.25).
@@ -893,6 +896,10 @@ public class OverlayLine : MonoBehaviour
     {
         StopAllLineEffects();
         ResetOverlayGlow();
+
+        // A line never deselected has not looked its reference up yet.
+        if (refScript == null && BindedRef != null)
+            refScript = BindedRef.GetComponent<ReferenceScript>();
 
         if (refScript != null)
         {

@@ -65,6 +65,7 @@ public float lineThickness = 1;
     public int totaldots;    // Total number of dots in the line
 
     public int codelength = 25;
+    private static readonly System.Random codeRandom = new System.Random();
 
     public void Awake()
     {
@@ -959,6 +960,7 @@ public float lineThickness = 1;
     public GameObject FindNearByDotsByPoint(GameObject point, int dotNum)
     {
         if (point == null) return null;
+        dot1 = dot2 = null;   // a point on no segment finds nothing, not the last lookup's pair
         for (int i = 0; i < dots.Count - 1; i++)
         {
             Vector2 position = point.transform.position;
@@ -1008,7 +1010,9 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
         {
             if (line != null)
             {
-                line.material = new Material(line.material);
+                Material old = line.material;
+                line.material = new Material(old);
+                Destroy(old);   // the replaced copy is this renderer's own
             }
         }
     }
@@ -1028,12 +1032,12 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
         const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
 
         char[] stringChars = new char[codelength];
-        System.Random random = new System.Random();
+        // One generator for every line: a new time-seeded Random per call would give identical
+        // codes to two lines created in quick succession.
+        System.Random random = codeRandom;
 
         for (int i = 0; i < codelength; i++)
         {
-            // A new time-seeded Random per call can give identical codes when two lines are
-            // created in quick succession.
             stringChars[i] = chars[random.Next(chars.Length)];
         }
 
@@ -1251,12 +1255,12 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
         if (!orderChanged)
             return;
 
-        // Apply sorted blind order back into dots, keeping first & last anchored
-        dots.Clear();
-        dots.Add(first);
-        for (int i = 0; i < _blindBuffer.Count; i++)
-            dots.Add(_blindBuffer[i]);
-        dots.Add(last);
+        // Apply sorted blind order back into the blind chambers' places in dots, keeping first,
+        // last and any regular chamber between them where they are
+        sortedIndex = 0;
+        for (int i = 0; i < dots.Count; i++)
+            if (dots[i] != null && dots[i].ChamberBlind)
+                dots[i] = _blindBuffer[sortedIndex++];
 
         // Resync indices so existing code remains valid
         for (int i = 0; i < dots.Count; i++)

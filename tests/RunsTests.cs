@@ -189,6 +189,13 @@ public class RunsTests
         Assert.Equal(new[] { from, blind }, blindLine.dots);
         Assert.Contains(pipe, blind.LineControllers);
         Assert.Contains(blindLine, blind.LineControllers);
+
+        // Blind points out of corridor order are sorted in their own places: a regular chamber between them stays.
+        var far = tool.CreateNode(pipe.dots[2].transform.position - Vector3.right * 20, new DrainConfig { styleSizeMM = new Vector2(400, 400) }, isBlind: true);
+        var sorted = new[] { pipe.dots[0], blind, from, far, pipe.dots[2] };
+        pipe.dots.InsertRange(1, new[] { far, from });
+        Engine.RunFrame();
+        Assert.Equal(sorted, pipe.dots);
         TestScene.NoErrors();
     }
 
