@@ -50,6 +50,7 @@ public class SaveTests
         Click(880, 533);                       // its text box, 30 units above
         Device.Execute("type Drain A");
         Click(1400, 900);
+        Engine.RunFrames(60);                  // the pipe left eases back from its selected tint
     }
 
     /// <summary>Everything the dump shows of the drawing's chambers, pipes and labels, without the drawing's own name or whether a label's fields take clicks.</summary>
