@@ -87,6 +87,7 @@ public class ChamberProperties : MonoBehaviour
 
     [Header("")]
     public int codelength = 25; // length of code generated
+    private static readonly System.Random codeRandom = new System.Random();
 
     [Header("")]
     public GameObject ReferenceText;
@@ -1877,9 +1878,9 @@ public class ChamberProperties : MonoBehaviour
     {
         const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
         char[] stringChars = new char[codelength];
-        // A new Random per call is time-seeded. Calls within the same tick can produce identical
-        // codes.
-        System.Random random = new System.Random();
+        // One generator for every chamber: a new time-seeded Random per call would give identical
+        // codes to chambers made in the same tick.
+        System.Random random = codeRandom;
 
         for (int i = 0; i < codelength; i++)
         {

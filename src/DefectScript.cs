@@ -576,6 +576,7 @@ public class DefectScript : MonoBehaviour
 
         return result;
     }
+    private static readonly System.Random codeRandom = new System.Random();
     /// <summary>
     /// Returns prefix, a dash and 15 random letters or digits by default, e.g. "Tag-aB3...".
     /// </summary>
@@ -584,8 +585,9 @@ public class DefectScript : MonoBehaviour
         const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
         var stringBuilder = new System.Text.StringBuilder(length);
 
-        // Seeded per call, not from the clock, so labels started in the same frame get different codes.
-        System.Random random = new(Guid.NewGuid().GetHashCode());
+        // One generator for every label: a new time-seeded Random per call would give identical
+        // codes to labels started in the same frame.
+        System.Random random = codeRandom;
 
         for (int i = 0; i < length; i++)
         {

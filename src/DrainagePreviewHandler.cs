@@ -487,6 +487,15 @@ public class DrainagePreviewHandler : MonoBehaviour
             StopCoroutine(emissionPulseRoutine);
             emissionPulseRoutine = null;
         }
+
+        // A flash still running is ended with its drain config handed back, so it does not
+        // restore the ghost after the run has ended.
+        if (flashRoutine != null)
+        {
+            StopCoroutine(flashRoutine);
+            currentDrain = drainBeforeFlash;
+            flashRoutine = null;
+        }
     }
 
     /// <summary>

@@ -342,6 +342,15 @@ public class RunsTests
         Device.Click(900, 700);   // a blind connection previews one line
         Engine.RunFrames(2);
         Assert.DoesNotContain(lanes, l => l.enabled);
+        EndRun();
+
+        Device.Press(Tab + "Options/CreateLine/CreateLineToggle_D");   // no line: a right click ends the run
+        StartRun("FoulRun");
+        Device.Move(1300, 300);
+        Engine.RunFrames(2);
+        Device.Click(1300, 300, 1);
+        Device.Wait(0.3f);   // the flash started by the right click does not outlive the run
+        Assert.Equal(PlacementType.None, hub.drainageTool.placementType);
         TestScene.NoErrors();
     }
 
