@@ -488,14 +488,8 @@ public class DrainagePreviewHandler : MonoBehaviour
             emissionPulseRoutine = null;
         }
 
-        // A flash still running is ended with its drain config handed back, so it does not
-        // restore the ghost after the run has ended.
-        if (flashRoutine != null)
-        {
-            StopCoroutine(flashRoutine);
-            currentDrain = drainBeforeFlash;
-            flashRoutine = null;
-        }
+        // A flash still running is ended, so it does not restore the ghost after the run has ended.
+        StopFlash();
     }
 
     /// <summary>
@@ -800,14 +794,20 @@ public class DrainagePreviewHandler : MonoBehaviour
         if (currentDrain == null)
             return;
 
-        // Start flashing with the current selection. A flash still running is stopped with its
-        // drain config handed back first; the line's pulse keeps running.
-        if (flashRoutine != null)
-        {
-            StopCoroutine(flashRoutine);
-            currentDrain = drainBeforeFlash;
-        }
+        // Start flashing with the current selection. A flash still running is stopped first; the
+        // line's pulse keeps running.
+        StopFlash();
         flashRoutine = StartCoroutine(FlashPointRoutine());
+    }
+
+    /// <summary>Stops a running flash and hands its drain config back.</summary>
+    void StopFlash()
+    {
+        if (flashRoutine == null)
+            return;
+        StopCoroutine(flashRoutine);
+        currentDrain = drainBeforeFlash;
+        flashRoutine = null;
     }
 
     /// <summary>
