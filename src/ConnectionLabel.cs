@@ -64,9 +64,9 @@ public class ConnectionLabel : MonoBehaviour
         if (deleteButton != null && deleteButton.gameObject.activeSelf) {
             xOffset = -20f;
         }
-        Vector2 temp = newLineButton.anchoredPosition;
-        temp.x = xOffset;
-        newLineButton.anchoredPosition = temp;
+        Vector2 buttonPos = newLineButton.anchoredPosition;
+        buttonPos.x = xOffset;
+        newLineButton.anchoredPosition = buttonPos;
     }
 
     public void deleteConnection()
