@@ -346,7 +346,7 @@ public class LegendKeyScript : MonoBehaviour
         string keyIconSpriteName = keyIcon.sprite != null ? keyIcon.sprite.name : "";
         Color keyIconColour = keyIcon.color;
 
-        #region New Removal Logic
+        #region Removal Logic
         // A sprite named "Icon" is stored under the name "AddBranchCircle" in the legend's
         // dictionaries.
         if (keyIconSpriteName == "Icon")
@@ -360,7 +360,7 @@ public class LegendKeyScript : MonoBehaviour
             || keyIconSpriteName == "DashDottedLine")
         {
 
-            DrainPlan.LineType key2 = keyIconSpriteName switch
+            DrainPlan.LineType lineType = keyIconSpriteName switch
             {
                 "DefaultLine" => DrainPlan.LineType.Default,
                 "DashedLine" => DrainPlan.LineType.Dashed,
@@ -371,7 +371,7 @@ public class LegendKeyScript : MonoBehaviour
 
             // Line styles are keyed by both type and colour, so the icon's colour has to match
             // what was used when the style was added.
-            string styleKey = legendscript.GetKeyForLineStyle(key2, keyIconColour);
+            string styleKey = legendscript.GetKeyForLineStyle(lineType, keyIconColour);
             legendscript.LineTypes.Remove(styleKey);
         }
         else
