@@ -342,13 +342,13 @@ public class LegendScript : MonoBehaviour
         float spacingY =
             grid.spacing.y;
 
-        float bottomPad =
+        float verticalPad =
             grid.padding.top +
             grid.padding.bottom;
 
         // Example: 3 items, cell height 10, spacing 2, padding 1+1 gives 2 + 30 + 4 = 36.
         return
-            bottomPad +
+            verticalPad +
             (count * itemH) +
             ((count - 1) * spacingY);
     }
@@ -519,7 +519,7 @@ public class LegendScript : MonoBehaviour
         float contentH =
             GetLegendContentHeight();
 
-        float bottomPad =
+        float headerAndBuffer =
             legendHeaderHeight +
             legendBottomBuffer;
 
@@ -527,7 +527,7 @@ public class LegendScript : MonoBehaviour
         if (contentH <= 0)
         {
             // No items: just the header and the buffer.
-            return bottomPad;
+            return headerAndBuffer;
         }
 
         return
@@ -810,7 +810,7 @@ public class LegendScript : MonoBehaviour
                 }
 
                 Color32 col =
-                    (Color32)lineCtrl.LineColor;
+                    lineCtrl.LineColor;
 
                 string legendKey =
                     GetKeyForLineStyle(
