@@ -384,7 +384,7 @@ public class DefectScript : MonoBehaviour
         }
 
         // Use this label's position in world space
-        Vector3 mousePos = transform.position;
+        Vector3 labelPos = transform.position;
 
         LineRenderer closestLine = null;
         float closestDistance = float.MaxValue;
@@ -394,7 +394,7 @@ public class DefectScript : MonoBehaviour
         {
             containersScanned++;
 
-            if (lineContainer == null || lineContainer == null || lineContainer.Equals(null))
+            if (lineContainer == null || lineContainer.Equals(null))
                 continue;
 
             lineController[] lineControllers = lineContainer.GetComponentsInChildren<lineController>(true);
@@ -416,7 +416,7 @@ public class DefectScript : MonoBehaviour
 
                     linesScanned++;
 
-                    float dist = DistanceToLineSqr(lr, mousePos);
+                    float dist = DistanceToLineSqr(lr, labelPos);
                     if (dist < closestDistance)
                     {
                         closestDistance = dist;
@@ -656,9 +656,7 @@ public class DefectScript : MonoBehaviour
         if (app.saveManager != null)
         {
 
-            string defectJson = SaveBuildManager.Instance.SaveDefectToJson(this);
-
-            return defectJson;
+            return SaveBuildManager.Instance.SaveDefectToJson(this);
 
         }
 
