@@ -229,8 +229,8 @@ public class PropertiesScript : MonoBehaviour
 
         isRefSelected = true;
 
-        RectTransform RefInputRatransform = RefInputField.GetComponent<RectTransform>();
-        textscript.SendInputField(RefInputField, RefInputRatransform);
+        RectTransform refInputRect = RefInputField.GetComponent<RectTransform>();
+        textscript.SendInputField(RefInputField, refInputRect);
         SetInteracting(true);
         
         if (cmproperties != null)
@@ -291,8 +291,8 @@ public class PropertiesScript : MonoBehaviour
         editStartIL = ILInputField.text;
 
         isILSelected = true;
-        RectTransform ILInputRatransform = ILInputField.GetComponent<RectTransform>();
-        textscript.SendInputField(ILInputField, ILInputRatransform);
+        RectTransform ilInputRect = ILInputField.GetComponent<RectTransform>();
+        textscript.SendInputField(ILInputField, ilInputRect);
         SetInteracting(true);
 
         if (cmproperties != null)
@@ -961,8 +961,8 @@ public class PropertiesScript : MonoBehaviour
         
         if(inputfield.text != string.Empty)
         {
-            RectTransform RefInputField = inputfield.gameObject.GetComponent<RectTransform>();
-            textscript.SendInputField(inputfield, RefInputField);
+            RectTransform inputRect = inputfield.gameObject.GetComponent<RectTransform>();
+            textscript.SendInputField(inputfield, inputRect);
         }
     }
 
