@@ -445,7 +445,7 @@ public class TextEditor : MonoBehaviour
 
     private void AlignArrowToTargetNow(RectTransform textBoxRect, bool fitsAbove)
     {
-        Vector2 targetWorldPos = Camera.main.WorldToScreenPoint(textBoxRect.position);
+        Vector2 targetScreenPos = Camera.main.WorldToScreenPoint(textBoxRect.position);
 
         RectTransform containerToUse = fitsAbove ? bottomArrowContainer : topArrowContainer;
         RectTransform arrowRect = fitsAbove ? bottomArrowRect : topArrowRect;
@@ -464,7 +464,7 @@ public class TextEditor : MonoBehaviour
         // The camera is null because the arrow container is treated as screen-space overlay UI.
         if (RectTransformUtility.ScreenPointToLocalPointInRectangle(
                 containerToUse,
-                targetWorldPos,
+                targetScreenPos,
                 null,
                 out Vector2 localPoint))
         {
@@ -1067,7 +1067,7 @@ public class TextEditor : MonoBehaviour
                     break;
             }
 
-            ToggleStyle(ref isBold, boldOption.gameObject, SetBold, SetNormal);
+            ToggleStyle(ref isBold, boldOption.gameObject, SetBold, UnsetBold);
         }
     }
 
@@ -1159,7 +1159,7 @@ public class TextEditor : MonoBehaviour
         SetFontStyle(ref isBold, FontStyles.Bold);
     }
 
-    private void SetNormal()
+    private void UnsetBold()
     {
         UnsetFontStyle(ref isBold, FontStyles.Bold);
     }
