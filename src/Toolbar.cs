@@ -108,7 +108,7 @@ public class Toolbar : MonoBehaviour
             app.shapeTool.SquareTool = true;
             app.shapeTool.CircleTool = false;
             app.shapeTool.LineTool = false;
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
 
             // Snapped add-cursor with size 100, matching the circle, line, text box and plot
             // tools; roads use a 25 point cursor instead.
@@ -127,7 +127,7 @@ public class Toolbar : MonoBehaviour
             app.shapeTool.SquareTool = false;
             app.shapeTool.CircleTool = false;
             app.shapeTool.LineTool = false;
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
         }
     }
 
@@ -140,7 +140,7 @@ public class Toolbar : MonoBehaviour
             app.cursor.SetGridCursor(CursorManager.Mode.Add, 100, true, true, CursorManager.FollowMode.Snapped);
             app.shapeTool.AllowDraw = true;
             app.shapeTool.CircleTool = true;
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
 
             app.shapeTool.SquareTool = false;
             app.shapeTool.LineTool = false;
@@ -158,7 +158,7 @@ public class Toolbar : MonoBehaviour
             app.shapeTool.CircleTool = false;
             app.shapeTool.SquareTool = false;
             app.shapeTool.LineTool = false;
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
         }
     }
 
@@ -175,7 +175,7 @@ public class Toolbar : MonoBehaviour
             app.shapeTool.LineTool = true;
             app.shapeTool.splineMode = isSplineMode;
 
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
 
             app.shapeTool.SquareTool = false;
             app.shapeTool.CircleTool = false;
@@ -203,7 +203,7 @@ public class Toolbar : MonoBehaviour
             app.shapeTool.LineTool = false;
             app.shapeTool.SquareTool = false;
             app.shapeTool.CircleTool = false;
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
         }
     }
 
@@ -232,7 +232,7 @@ public class Toolbar : MonoBehaviour
 
             app.shapeTool.AllowDraw = true;
 
-            app.shapeTool.TextBox = true; // #47 - Text Box change
+            app.shapeTool.TextBox = true;
 
             app.shapeTool.LineTool = false;
             app.shapeTool.SquareTool = false;
@@ -252,7 +252,7 @@ public class Toolbar : MonoBehaviour
 
             app.shapeTool.SquareTool = false;
             app.shapeTool.CircleTool = false;
-            app.shapeTool.TextBox = false; // #47 - Text Box change
+            app.shapeTool.TextBox = false;
         }
     }
 
