@@ -42,7 +42,7 @@ public class DrawingManager : MonoBehaviour
         GridSize = grid.SquaresY;
         // Only a drawing named exactly "Untitled" counts as the default; any other name clears the
         // flag.
-        if(FileName == "Untitled".ToString())
+        if(FileName == "Untitled")
         {
             isDefault = true;
         } else { isDefault = false; }
@@ -229,10 +229,10 @@ public class DrawingManager : MonoBehaviour
         {
             // For example, a scale of 0.63 rounds to 0.65.
             scale = Mathf.Clamp(scale, min, 1f);
-            // Step 1: Round scale to nearest 0.05
+            // Round scale to nearest 0.05
             float rounded = Mathf.Round(scale / 0.05f) * 0.05f;
 
-            // Step 2: Round to 2 decimal places
+            // Round to 2 decimal places
             float truncatedScale = Mathf.Round(rounded * 100f) / 100f;
 
             return truncatedScale;
@@ -242,21 +242,21 @@ public class DrawingManager : MonoBehaviour
         float width = rawImage.uvRect.width;
         float height = rawImage.uvRect.height;
         // The larger UV side is used, so cropping only one axis counts as less zoom.
-        float minUV = Mathf.Max(width, height);
+        float maxUV = Mathf.Max(width, height);
 
         // Normalize the crop amount to 0–1
-        float norm = (1f - minUV) / (0.8f);
+        float norm = (1f - maxUV) / (0.8f);
         norm = Mathf.Clamp01(norm);
-        // Step 1: Lerp between 1 and max
+        // Lerp between 1 and max
         float lerped = Mathf.Lerp(1f, max, norm);
 
-        // Step 2: Round to nearest 0.05
+        // Round to nearest 0.05
         float stepped = Mathf.Round(lerped / 0.05f) * 0.05f;
 
-        // Step 3: Clamp within valid slider range
+        // Clamp within valid slider range
         float clamped = Mathf.Clamp(stepped, 1f, max);
 
-        // Step 4: Round to 2 decimal places
+        // Round to 2 decimal places
         float truncated = Mathf.Round(clamped * 100f) / 100f;
 
         return truncated;
