@@ -278,17 +278,17 @@ public class PDFExporter : MonoBehaviour
                 int ox = Mathf.Clamp(Mathf.RoundToInt(s * ow), 0, ow - 1);
 
                 int oy = Mathf.Clamp(Mathf.RoundToInt(t * oh), 0, oh - 1);
-                int ei = oy * ow + ox;
-                byte oa = overlayPixels[ei].a;
+                int oi = oy * ow + ox;
+                byte oa = overlayPixels[oi].a;
                 if (oa == 0) continue;
 
                 int bi = y * w + x;
                 // Straight alpha "over" blend on the colour only. The base alpha is kept, since
                 // the result is encoded as JPEG.
                 float oaF = oa / 255f;
-                basePixels[bi].r = (byte)(overlayPixels[ei].r * oaF + basePixels[bi].r * (1f - oaF));
-                basePixels[bi].g = (byte)(overlayPixels[ei].g * oaF + basePixels[bi].g * (1f - oaF));
-                basePixels[bi].b = (byte)(overlayPixels[ei].b * oaF + basePixels[bi].b * (1f - oaF));
+                basePixels[bi].r = (byte)(overlayPixels[oi].r * oaF + basePixels[bi].r * (1f - oaF));
+                basePixels[bi].g = (byte)(overlayPixels[oi].g * oaF + basePixels[bi].g * (1f - oaF));
+                basePixels[bi].b = (byte)(overlayPixels[oi].b * oaF + basePixels[bi].b * (1f - oaF));
             }
         }
 
