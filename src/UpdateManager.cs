@@ -651,16 +651,16 @@ public class UpdateManager : MonoBehaviour
         }
 
         string latestUpdaterVersion = response.version;
-        string downloadLink = "";
+        string updaterDownloadLink = "";
 
         // Determine the correct per-OS link
         if (SystemInfo.operatingSystemFamily == OperatingSystemFamily.Windows)
         {
-            downloadLink = response.windows_link;
+            updaterDownloadLink = response.windows_link;
         }
         else if (SystemInfo.operatingSystemFamily == OperatingSystemFamily.MacOSX)
         {
-            downloadLink = response.mac_link;
+            updaterDownloadLink = response.mac_link;
         }
         else
         {
@@ -701,7 +701,7 @@ public class UpdateManager : MonoBehaviour
             }
 
             bool launchSucceeded = false;
-            yield return StartCoroutine(DownloadAndReplaceUpdater(downloadLink, latestUpdaterVersion,
+            yield return StartCoroutine(DownloadAndReplaceUpdater(updaterDownloadLink, latestUpdaterVersion,
                 onComplete: success => launchSucceeded = success));
 
             if (launchSucceeded)
