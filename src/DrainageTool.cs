@@ -208,7 +208,7 @@ public class DrainageTool : MonoBehaviour
         continuePlaceMode = false;
         createLine = true;
         snapToSquare = true;
-        setlines();
+        SetLineColours();
     }
 
     public void Update()
@@ -812,7 +812,7 @@ public class DrainageTool : MonoBehaviour
         app.interfaceManager.HighlightLineType(type);
 
 
-        StartCoroutine(clearKeyHighlightNextFrame());
+        StartCoroutine(clearKeyHighlightAfterDelay());
     }
 
     // Called by UI when player selects a style
@@ -939,7 +939,7 @@ public class DrainageTool : MonoBehaviour
 
         UpdatePreview();
     }
-    System.Collections.IEnumerator clearKeyHighlightNextFrame()
+    System.Collections.IEnumerator clearKeyHighlightAfterDelay()
     {
         yield return new WaitForSeconds(0.2f);
         app.interfaceManager.ClearAllHotkeyHighlights();
@@ -974,8 +974,8 @@ public class DrainageTool : MonoBehaviour
         GameObject go = Instantiate(Prefab, pos, Quaternion.identity, dotparent);
 
         // Drop the local z offset
-        var v2Hhalf = (Vector2)go.transform.localPosition;
-        go.transform.localPosition = v2Hhalf;
+        var flatLocalPos = (Vector2)go.transform.localPosition;
+        go.transform.localPosition = flatLocalPos;
 
         ChamberProperties cp = go.GetComponentInChildren<ChamberProperties>();
 
@@ -1299,7 +1299,7 @@ public class DrainageTool : MonoBehaviour
     }
     #endregion
 
-    void setlines()
+    void SetLineColours()
     {
         if (LineOptions != null)
         {
@@ -1639,13 +1639,13 @@ public class DrainageTool : MonoBehaviour
         if (CurrentLine?.dots != null &&
             CurrentLine.dots.Count <= 1)
         {
-            var tempdot = CurrentLine.dots[0];
-            if (tempdot != null && tempdot.line == CurrentLine)
+            var loneDot = CurrentLine.dots[0];
+            if (loneDot != null && loneDot.line == CurrentLine)
             {
 
-                tempdot.line = null;                // prevent target from referencing dead line
+                loneDot.line = null;                // prevent target from referencing dead line
 
-                var list = tempdot.LineControllers;
+                var list = loneDot.LineControllers;
                 if (list != null)
                 {
                     // clean from end to start so RemoveAt doesn't shift
