@@ -240,7 +240,7 @@ public class DrainageTool : MonoBehaviour
         if (Input.GetMouseButtonDown(1)) OnRightMouseDown();
 
         if (Input.GetKeyDown(KeyCode.Q)) RotatePreview(rotationStep);
-        if (Input.GetKeyDown(KeyCode.E)) RotatePreview(-15f);
+        if (Input.GetKeyDown(KeyCode.E)) RotatePreview(-rotationStep);
     }
 
     #region RunLifecycle
@@ -292,7 +292,7 @@ public class DrainageTool : MonoBehaviour
             app.interfaceManager?.UpdateHotkeyVariant(kvp.Key, current, count, false);
         }
 
-        if (!isFeatureRun || !continuePlaceMode || !continuePlaceMode)
+        if (!isFeatureRun || !continuePlaceMode)
             app.interfaceManager.ExitEditMode();
 
         app.helpText.active = true;
@@ -998,8 +998,7 @@ public class DrainageTool : MonoBehaviour
                 cp.SetChamberStyle(pointConfig);
                 cp.ApplyChamberSize(config.styleSizeMM);
 
-                Color color = aco.graphic.color;
-                cp.chamberColor = color;
+                cp.chamberColor = aco.graphic.color;
             }
         }
         else
