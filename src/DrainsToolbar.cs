@@ -183,12 +183,12 @@ public class DrainsToolbar : MonoBehaviour
         }
 
         // Init FeatureSelectionGroup
-        InitGroupGroup(defaultFeaturesParent);
-        InitGroupGroup(compactFeaturesParent);
+        InitFeatureOptions(defaultFeaturesParent);
+        InitFeatureOptions(compactFeaturesParent);
 
         // Init TankSelectionGroup
-        InitGroupGroup(defaultTanksParent);
-        InitGroupGroup(compactTanksParent);
+        InitFeatureOptions(defaultTanksParent);
+        InitFeatureOptions(compactTanksParent);
     }
 
     void InitCompactCustomPresets()
@@ -217,7 +217,7 @@ public class DrainsToolbar : MonoBehaviour
         }
     }
 
-    void InitGroupGroup(Transform parent)
+    void InitFeatureOptions(Transform parent)
     {
         if (!parent)
             return;
