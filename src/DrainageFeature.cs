@@ -142,10 +142,10 @@ public class DrainageFeature : MonoBehaviour
         iscreated = false;
 
         go.GetComponent<Image>().raycastTarget = true;
-        AcoScript obj = go.GetComponent<AcoScript>();
-        if (obj != null)
+        AcoScript aco = go.GetComponent<AcoScript>();
+        if (aco != null)
         {
-            obj.Point.gameObject.SetActive(true);
+            aco.Point.gameObject.SetActive(true);
             // While placing carries on, the next ghost keeps square snapping; StopPlacing restores it.
             if (!isAcoSelected)
                 grid.DefaultSnapMode();
@@ -168,9 +168,9 @@ public class DrainageFeature : MonoBehaviour
         if (Obj != null)
         {
             Graphic graphic = Obj.GetComponent<Button>().targetGraphic as Image;
-            Color tempColor = graphic.color;
-            tempColor.a = alpha;
-            graphic.color = tempColor;
+            Color color = graphic.color;
+            color.a = alpha;
+            graphic.color = color;
         }
     }
 }
