@@ -208,7 +208,7 @@ public class DrainageTool : MonoBehaviour
         continuePlaceMode = false;
         createLine = true;
         snapToSquare = true;
-        setlines();
+        SetLineColours();
     }
 
     public void Update()
@@ -240,7 +240,7 @@ public class DrainageTool : MonoBehaviour
         if (Input.GetMouseButtonDown(1)) OnRightMouseDown();
 
         if (Input.GetKeyDown(KeyCode.Q)) RotatePreview(rotationStep);
-        if (Input.GetKeyDown(KeyCode.E)) RotatePreview(-15f);
+        if (Input.GetKeyDown(KeyCode.E)) RotatePreview(-rotationStep);
     }
 
     #region RunLifecycle
@@ -292,7 +292,7 @@ public class DrainageTool : MonoBehaviour
             app.interfaceManager?.UpdateHotkeyVariant(kvp.Key, current, count, false);
         }
 
-        if (!isFeatureRun || !continuePlaceMode || !continuePlaceMode)
+        if (!isFeatureRun || !continuePlaceMode)
             app.interfaceManager.ExitEditMode();
 
         app.helpText.active = true;
@@ -812,7 +812,7 @@ public class DrainageTool : MonoBehaviour
         app.interfaceManager.HighlightLineType(type);
 
 
-        StartCoroutine(clearKeyHighlightNextFrame());
+        StartCoroutine(clearKeyHighlightAfterDelay());
     }
 
     // Called by UI when player selects a style
@@ -939,7 +939,7 @@ public class DrainageTool : MonoBehaviour
 
         UpdatePreview();
     }
-    System.Collections.IEnumerator clearKeyHighlightNextFrame()
+    System.Collections.IEnumerator clearKeyHighlightAfterDelay()
     {
         yield return new WaitForSeconds(0.2f);
         app.interfaceManager.ClearAllHotkeyHighlights();
@@ -974,8 +974,8 @@ public class DrainageTool : MonoBehaviour
         GameObject go = Instantiate(Prefab, pos, Quaternion.identity, dotparent);
 
         // Drop the local z offset
-        var v2Hhalf = (Vector2)go.transform.localPosition;
-        go.transform.localPosition = v2Hhalf;
+        var flatLocalPos = (Vector2)go.transform.localPosition;
+        go.transform.localPosition = flatLocalPos;
 
         ChamberProperties cp = go.GetComponentInChildren<ChamberProperties>();
 
@@ -998,8 +998,7 @@ public class DrainageTool : MonoBehaviour
                 cp.SetChamberStyle(pointConfig);
                 cp.ApplyChamberSize(config.styleSizeMM);
 
-                Color color = aco.graphic.color;
-                cp.chamberColor = color;
+                cp.chamberColor = aco.graphic.color;
             }
         }
         else
@@ -1299,7 +1298,7 @@ public class DrainageTool : MonoBehaviour
     }
     #endregion
 
-    void setlines()
+    void SetLineColours()
     {
         if (LineOptions != null)
         {
@@ -1639,13 +1638,13 @@ public class DrainageTool : MonoBehaviour
         if (CurrentLine?.dots != null &&
             CurrentLine.dots.Count <= 1)
         {
-            var tempdot = CurrentLine.dots[0];
-            if (tempdot != null && tempdot.line == CurrentLine)
+            var loneDot = CurrentLine.dots[0];
+            if (loneDot != null && loneDot.line == CurrentLine)
             {
 
-                tempdot.line = null;                // prevent target from referencing dead line
+                loneDot.line = null;                // prevent target from referencing dead line
 
-                var list = tempdot.LineControllers;
+                var list = loneDot.LineControllers;
                 if (list != null)
                 {
                     // clean from end to start so RemoveAt doesn't shift
