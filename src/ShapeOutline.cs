@@ -368,17 +368,17 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
 
         float iL = c.x - innerHalfW;
         float iR = c.x + innerHalfW;
-        // Despite its name, this is the bottom edge of the inner rect; the sides run down to it
-        // and the bottom band runs from it to the outer bottom.
-        float iT = c.y - innerHalfH;
+        // This is the bottom edge of the inner rect; the sides run down to it and the bottom band
+        // runs from it to the outer bottom.
+        float iB = c.y - innerHalfH;
 
         Color fill = outlineColor;
 
         // Side bands
-        AddQuad(vh, new Vector2(oL, oT - thickness * 0.35f), new Vector2(iL, iT), fill);
-        AddQuad(vh, new Vector2(iR, oT - thickness * 0.35f), new Vector2(oR, iT), fill);
+        AddQuad(vh, new Vector2(oL, oT - thickness * 0.35f), new Vector2(iL, iB), fill);
+        AddQuad(vh, new Vector2(iR, oT - thickness * 0.35f), new Vector2(oR, iB), fill);
         // Bottom band
-        AddQuad(vh, new Vector2(oL, iT), new Vector2(oR, oB), fill);
+        AddQuad(vh, new Vector2(oL, iB), new Vector2(oR, oB), fill);
 
         // --- Inner circle cutout (flush against inner rect)
         float innerDim = Mathf.Min(innerHalfW, innerHalfH);
@@ -413,8 +413,8 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
         float offsetX = innerHalfW - circleR - extra;
 
         // Big circle pressed against right inner wall
-        Vector2 leftCenter = new Vector2(c.x + offsetX, c.y);
-        DrawInternalCircle(vh, leftCenter, circleR);
+        Vector2 circleCenter = new Vector2(c.x + offsetX, c.y);
+        DrawInternalCircle(vh, circleCenter, circleR);
     }
 
     private void DrawHydroBrake(VertexHelper vh)
