@@ -17,7 +17,7 @@ public class ShapeEditorScript : MonoBehaviour
     /// GetWorldCorners overwrites all four entries, so no state carries over between calls.
     /// </summary>
     private static readonly Vector3[] fourCornersTemp = new Vector3[4];
-    private static readonly Vector3[] _fourCornersTemp = new Vector3[4];
+    private static readonly Vector3[] panelCornersTemp = new Vector3[4];
     /// <summary>
     /// The label and icon colour for a line-type or weight option that is not selected. A selected
     /// option uses white instead.
@@ -579,9 +579,9 @@ public class ShapeEditorScript : MonoBehaviour
             canvasRect,
             screenTargetPosition,
             uiCamera,
-            out var rightTargetPosition);
+            out var localTargetPosition);
 
-        panelTransform.anchoredPosition = rightTargetPosition;
+        panelTransform.anchoredPosition = localTargetPosition;
     }
 
     /// <summary>
@@ -670,10 +670,10 @@ public class ShapeEditorScript : MonoBehaviour
         float maxY = screenBounds.max.y;
         float minY = screenBounds.min.y;
 
-        panelTransform.GetWorldCorners(_fourCornersTemp);
+        panelTransform.GetWorldCorners(panelCornersTemp);
 
-        Vector2 panelBL = RectTransformUtility.WorldToScreenPoint(uiCamera, _fourCornersTemp[0]);
-        Vector2 panelTR = RectTransformUtility.WorldToScreenPoint(uiCamera, _fourCornersTemp[2]);
+        Vector2 panelBL = RectTransformUtility.WorldToScreenPoint(uiCamera, panelCornersTemp[0]);
+        Vector2 panelTR = RectTransformUtility.WorldToScreenPoint(uiCamera, panelCornersTemp[2]);
 
         float panelWidthPx = Mathf.Abs(panelTR.x - panelBL.x);
         float panelHeightPx = Mathf.Abs(panelTR.y - panelBL.y);
@@ -833,9 +833,7 @@ public class ShapeEditorScript : MonoBehaviour
 
             shapeStylesTab.sizeDelta = new Vector2(width, totalHeight);
 
-            var newY = -totalHeight;
-            Vector3 newPos = new(0f, newY, 0f);
-            TransformTab.transform.localPosition = newPos;
+            TransformTab.transform.localPosition = new Vector3(0f, -totalHeight, 0f);
         }
     }
 
@@ -850,9 +848,9 @@ public class ShapeEditorScript : MonoBehaviour
         line_thickness_Prev.text = thickness.ToString("F1");
         foreach (Transform child in lineThicknessOptions.transform)
         {
-            var testvalue = float.Parse(child.gameObject.name.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            var optionThickness = float.Parse(child.gameObject.name, System.Globalization.CultureInfo.InvariantCulture);
             var isSelected = false;
-            if (testvalue == thickness) isSelected = true;
+            if (optionThickness == thickness) isSelected = true;
             SetLineTypeOptionCol(child.GetComponent<Button>(), isSelected);
         }
     }
