@@ -152,9 +152,6 @@ public class ObjectSelectManager : MonoBehaviour
     /// </summary>
     private void TransformDuplicate(GameObject duplicate)
     {
-        Vector3 clonePos = Selected.transform.localPosition;
-        clonePos.z = 0f;
-
         if (duplicate.CompareTag("Shape") || duplicate.CompareTag("Asset") || duplicate.CompareTag("Road") || duplicate.CompareTag("Plot") || duplicate.CompareTag("Chamber"))
         {
             RectTransform cloneRect = duplicate.GetComponent<RectTransform>();
