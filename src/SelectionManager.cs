@@ -579,7 +579,7 @@ public class SelectionManager : MonoBehaviour
     {
         if (Selected.Count > 0)
         {
-            int number = Selected.Count;
+            int deselectedCount = Selected.Count;
             int i = 0;
 
             // Each entry, live or destroyed, is removed in place, so the next one shifts into slot i.
@@ -623,7 +623,7 @@ public class SelectionManager : MonoBehaviour
 
             // The reported count is the list size before clearing, including any null entries.
             if (app.prompt != null)
-                app.prompt.SendPrompt("[" + number + "] Deselected", true);
+                app.prompt.SendPrompt("[" + deselectedCount + "] Deselected", true);
 
             // The tool is only reset when no box size is recorded. A zero-size squareSize means
             // the last box had no extent.
