@@ -297,9 +297,9 @@ public class ColorSelector : MonoBehaviour
         
         // The opacity gradient is tinted with the opaque colour so the gradient itself supplies
         // the transparency.
-        Color alpha = selectedCol; 
-        alpha.a = 1;
-        OpacityGradient.color = alpha;
+        Color opaqueCol = selectedCol; 
+        opaqueCol.a = 1;
+        OpacityGradient.color = opaqueCol;
         
         HueSlider.SetValueWithoutNotify(currentHue);
         GenerateColorTexture(currentHue);
@@ -453,21 +453,21 @@ public class ColorSelector : MonoBehaviour
 
         if (currentTarget != null)
         {
-            GameObject target = currentTarget.gameObject;
+            GameObject target = currentTarget;
             
-            if(target.gameObject.tag == "Plot")
+            if(target.tag == "Plot")
             {
                 LineGenerator line = target.GetComponent<LineGenerator>();
                 if (line != null) line.RecordEditAction();
             }
-            if(target.gameObject.tag == "Shape") {
+            if(target.tag == "Shape") {
                 ShapeScript shape = target.GetComponent<ShapeScript>();
                 if (shape != null)
                 {
                     shape.RecordShapeEditAction(null);
                 }
             }
-            if(target.gameObject.tag == "LineShape")
+            if(target.tag == "LineShape")
             {
                 LineDrawController lineDrawController = target.GetComponent<LineDrawController>();
                 if (lineDrawController != null)
@@ -646,22 +646,22 @@ public class ColorSelector : MonoBehaviour
         int count = PlayerPrefs.GetInt("CustomColorCount", 0);
         if (count >= MaxCustomPresets) return;
 
-        GameObject plot = Instantiate(blankColPreset, Vector2.zero, Quaternion.identity, customColorsParent);
-        plot.name = BlankPresetName;
+        GameObject slot = Instantiate(blankColPreset, Vector2.zero, Quaternion.identity, customColorsParent);
+        slot.name = BlankPresetName;
 
-        Image img = plot.GetComponent<Image>();
-        Button bttn = plot.GetComponent<Button>();
+        Image img = slot.GetComponent<Image>();
+        Button bttn = slot.GetComponent<Button>();
         bttn.onClick = new Button.ButtonClickedEvent();
         bttn.onClick.AddListener(() => NewPreset(img));
     }
 
     void InstantiateDrainageSlot(string name, Color col)
     {
-        GameObject plot = Instantiate(blankColPreset, Vector2.zero, Quaternion.identity, customColorsParent);
+        GameObject slot = Instantiate(blankColPreset, Vector2.zero, Quaternion.identity, customColorsParent);
 
-        plot.name = name;
-        Image img = plot.GetComponent<Image>();
-        Button bttn = plot.GetComponent<Button>();
+        slot.name = name;
+        Image img = slot.GetComponent<Image>();
+        Button bttn = slot.GetComponent<Button>();
 
         img.color = col;
         img.sprite = defaultIcn;
@@ -808,11 +808,11 @@ public class ColorSelector : MonoBehaviour
 
             Color col = new Color(r, g, b, a);
 
-            GameObject plot = Instantiate(blankColPreset, Vector2.zero, Quaternion.identity, customColorsParent);
+            GameObject slot = Instantiate(blankColPreset, Vector2.zero, Quaternion.identity, customColorsParent);
 
-            plot.name = $"Custom{i}";
-            Image img = plot.GetComponent<Image>();
-            Button bttn = plot.GetComponent<Button>();
+            slot.name = $"Custom{i}";
+            Image img = slot.GetComponent<Image>();
+            Button bttn = slot.GetComponent<Button>();
 
             img.color = col;
             img.sprite = defaultIcn;
