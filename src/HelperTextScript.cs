@@ -180,8 +180,7 @@ public class HelperTextScript : MonoBehaviour
 
             // Must run after the icon size and IconSpacing are set, because the width is computed
             // from both.
-            Vector2 newSize = CalculatePromptSize(icon.gameObject, helpText);
-            rectTransform.sizeDelta = newSize;
+            rectTransform.sizeDelta = CalculatePromptSize(icon.gameObject, helpText);
 
             // Anchor and pivot on the left middle so that localPosition.x marks the hint's left
             // edge.
@@ -286,18 +285,18 @@ public class HelperTextScript : MonoBehaviour
         // components is reset.
         foreach (Transform child in HelpTextParent.transform)
         {
-            var helpText = child.GetComponent<CustomOutline>();
-            Image outline = child.GetComponent<Image>();
-
-            if (helpText != null)
-            {
-                helpText.enabled = false;
-                helpText.effectColor = new Color(0, 0, 0, 0f);
-            }
+            var outline = child.GetComponent<CustomOutline>();
+            Image image = child.GetComponent<Image>();
 
             if (outline != null)
             {
-                outline.color = DefaultCol;
+                outline.enabled = false;
+                outline.effectColor = new Color(0, 0, 0, 0f);
+            }
+
+            if (image != null)
+            {
+                image.color = DefaultCol;
             }
         }
     }
