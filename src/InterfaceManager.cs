@@ -412,7 +412,7 @@ public class InterfaceManager : MonoBehaviour
         if (ActionBarPanel == null)
             return;
 
-        Color red900 = new Color32(15, 23, 42, 255);
+        Color slate900 = new Color32(15, 23, 42, 255);
         Image bg = ActionBarPanel.GetComponent<Image>();
 
         if (bg == null)
@@ -420,7 +420,7 @@ public class InterfaceManager : MonoBehaviour
 
         if (IsEditing)
         {
-            bg.color = red900;
+            bg.color = slate900;
             app.selectionManager.selectionPanel.SetActive(false);
             app.helpText.SetTheme(HelperTextScript.HelpTextTheme.Edit);
             app.zoomSlider.PercentageText.color = Color.white;
