@@ -478,13 +478,13 @@ public class InterfaceManager : MonoBehaviour
                 if (variant != null)
                     hotkeyVariantMap[key] = variant;
 
-                // 1️⃣ make sure EVERY button is clickable from the start
+                // make sure EVERY button is clickable from the start
                 bgButton.interactable = true;
 
-                // 2️⃣ bigger background hit-area
+                // bigger background hit-area
                 SetButtonNormalAlpha(bgButton, 0f);
 
-                // 3️⃣ dim the tiny inner picture
+                // dim the tiny inner picture
                 SetImageAlpha(image, IMAGE_BASE_ALPHA);
 
                 // hide variant text until a hotkey is pressed
