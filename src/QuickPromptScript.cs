@@ -109,25 +109,25 @@ public class QuickPromptScript : MonoBehaviour
         // maxZoom 2, halfway 8.5.
         float zoom = app.panScript.CurrentZoom;
         float tarNormFactor = Mathf.InverseLerp(app.panScript.minZoom, app.panScript.maxZoom, zoom);
-        float distFromMouse = Mathf.Lerp(15f, 2f, tarNormFactor);
+        float gapFromChamber = Mathf.Lerp(15f, 2f, tarNormFactor);
 
         //puts the tip of the tooltip near the ground, otherwise, put the bottom of the tooltip as close as possible to the ground.
 
         Vector2 chosenScreenPos = topPos;
         // Screen y grows upward, so subtracting half the panel height plus the gap centres the
         // prompt just below the lowest corner.
-        chosenScreenPos.y -= (scaledPanelHeight * 0.5f + distFromMouse);
-        float botPadding = 100f;
+        chosenScreenPos.y -= (scaledPanelHeight * 0.5f + gapFromChamber);
+        float edgePadding = 100f;
         // Falls back to the other side when the prompt would sit within 100 pixels of the screen
         // bottom.
-        if (chosenScreenPos.y < botPadding) //If chosen is too close to the ground, put in above
+        if (chosenScreenPos.y < edgePadding) //If chosen is too close to the ground, put in above
         {
             chosenScreenPos = botPos;
-            chosenScreenPos.y += (scaledPanelHeight * 0.5f + distFromMouse);
+            chosenScreenPos.y += (scaledPanelHeight * 0.5f + gapFromChamber);
         }
         // Keeps the whole panel plus 100 pixels of margin inside the screen horizontally, e.g. a
         // 200 pixel panel on a 1920 screen is centred between 200 and 1720.
-        chosenScreenPos.x = Mathf.Clamp(chosenScreenPos.x, scaledPanelWidth * 0.5f + botPadding, Screen.width - scaledPanelWidth * 0.5f - botPadding);
+        chosenScreenPos.x = Mathf.Clamp(chosenScreenPos.x, scaledPanelWidth * 0.5f + edgePadding, Screen.width - scaledPanelWidth * 0.5f - edgePadding);
 
         // Converts the chosen screen point into the parent's local space so the prompt lands there
         // regardless of canvas scale.
@@ -174,7 +174,7 @@ public class QuickPromptScript : MonoBehaviour
         float scaledPanelWidth = Mathf.Abs(max.x - min.x);
         float scaledPanelHeight = Mathf.Abs(max.y - min.y);
 
-        float referenceWidth = 25f;
+        float gapFromChamber = 25f;
 
         // Signed distances from the mouse to each edge; the absolute values below also handle a
         // mouse outside the chamber.
@@ -208,28 +208,28 @@ public class QuickPromptScript : MonoBehaviour
 
         Vector2 targetScreenPos = Vector2.zero;
 
-        float botPadding = 80f;
+        float edgePadding = 80f;
         switch (lastPlacementSide)
         {
             case PlacementSide.Top:
 
-                targetScreenPos.x = Mathf.Clamp(mousePos.x, scaledPanelWidth * 0.5f + botPadding, Screen.width - scaledPanelWidth * 0.5f - botPadding);
-                targetScreenPos.y = maxY + scaledPanelHeight * 0.5f + referenceWidth;
+                targetScreenPos.x = Mathf.Clamp(mousePos.x, scaledPanelWidth * 0.5f + edgePadding, Screen.width - scaledPanelWidth * 0.5f - edgePadding);
+                targetScreenPos.y = maxY + scaledPanelHeight * 0.5f + gapFromChamber;
                 break;
 
             case PlacementSide.Bottom:
-                targetScreenPos.x = Mathf.Clamp(mousePos.x, scaledPanelWidth * 0.5f + botPadding, Screen.width - scaledPanelWidth * 0.5f - botPadding);
-                targetScreenPos.y = minY - scaledPanelHeight * 0.5f - referenceWidth;
+                targetScreenPos.x = Mathf.Clamp(mousePos.x, scaledPanelWidth * 0.5f + edgePadding, Screen.width - scaledPanelWidth * 0.5f - edgePadding);
+                targetScreenPos.y = minY - scaledPanelHeight * 0.5f - gapFromChamber;
                 break;
 
             case PlacementSide.Left:
-                targetScreenPos.y = Mathf.Clamp(mousePos.y, scaledPanelHeight * 0.5f + botPadding, Screen.height - scaledPanelHeight * 0.5f - botPadding);
-                targetScreenPos.x = leftX - scaledPanelWidth * 0.5f - referenceWidth;
+                targetScreenPos.y = Mathf.Clamp(mousePos.y, scaledPanelHeight * 0.5f + edgePadding, Screen.height - scaledPanelHeight * 0.5f - edgePadding);
+                targetScreenPos.x = leftX - scaledPanelWidth * 0.5f - gapFromChamber;
                 break;
 
             case PlacementSide.Right:
-                targetScreenPos.y = Mathf.Clamp(mousePos.y, scaledPanelHeight * 0.5f + botPadding, Screen.height - scaledPanelHeight * 0.5f - botPadding);
-                targetScreenPos.x = rightX + scaledPanelWidth * 0.5f + referenceWidth;
+                targetScreenPos.y = Mathf.Clamp(mousePos.y, scaledPanelHeight * 0.5f + edgePadding, Screen.height - scaledPanelHeight * 0.5f - edgePadding);
+                targetScreenPos.x = rightX + scaledPanelWidth * 0.5f + gapFromChamber;
                 break;
 
             default:
@@ -238,11 +238,11 @@ public class QuickPromptScript : MonoBehaviour
 
         // Final clamp keeps the prompt on screen even when the chosen side pushes it past an edge,
         // so it can overlap the chamber near screen borders.
-        targetScreenPos.x = Mathf.Clamp(targetScreenPos.x, scaledPanelWidth * 0.5f + botPadding, Screen.width - scaledPanelWidth * 0.5f - botPadding);
-        targetScreenPos.y = Mathf.Clamp(targetScreenPos.y, scaledPanelHeight * 0.5f + botPadding, Screen.height - scaledPanelHeight * 0.5f - botPadding);
+        targetScreenPos.x = Mathf.Clamp(targetScreenPos.x, scaledPanelWidth * 0.5f + edgePadding, Screen.width - scaledPanelWidth * 0.5f - edgePadding);
+        targetScreenPos.y = Mathf.Clamp(targetScreenPos.y, scaledPanelHeight * 0.5f + edgePadding, Screen.height - scaledPanelHeight * 0.5f - edgePadding);
 
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRT, targetScreenPos, uiCam, out var uiLocal2);
-        promptRect.localPosition = new Vector3(uiLocal2.x, uiLocal2.y, promptRect.localPosition.z);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRT, targetScreenPos, uiCam, out var uiLocal);
+        promptRect.localPosition = new Vector3(uiLocal.x, uiLocal.y, promptRect.localPosition.z);
     }
 
     public void AddBranchHover()
