@@ -33,9 +33,9 @@ namespace UnityEngine.EventSystems
 
             // Up to eight shadow copies can be added, so 7 times the count is a capacity hint that
             // may still grow during the copies.
-            var neededCpacity = verts.Count * 7;
-            if (verts.Capacity < neededCpacity)
-                verts.Capacity = neededCpacity;
+            var neededCapacity = verts.Count * 7;
+            if (verts.Capacity < neededCapacity)
+                verts.Capacity = neededCapacity;
 
             // Each pass copies the range start..end and appends the shadowed copy, so copies stack
             // behind the original.
