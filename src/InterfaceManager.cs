@@ -412,7 +412,7 @@ public class InterfaceManager : MonoBehaviour
         if (ActionBarPanel == null)
             return;
 
-        Color red900 = new Color32(15, 23, 42, 255);
+        Color slate900 = new Color32(15, 23, 42, 255);
         Image bg = ActionBarPanel.GetComponent<Image>();
 
         if (bg == null)
@@ -420,7 +420,7 @@ public class InterfaceManager : MonoBehaviour
 
         if (IsEditing)
         {
-            bg.color = red900;
+            bg.color = slate900;
             app.selectionManager.selectionPanel.SetActive(false);
             app.helpText.SetTheme(HelperTextScript.HelpTextTheme.Edit);
             app.zoomSlider.PercentageText.color = Color.white;
@@ -478,13 +478,13 @@ public class InterfaceManager : MonoBehaviour
                 if (variant != null)
                     hotkeyVariantMap[key] = variant;
 
-                // 1️⃣ make sure EVERY button is clickable from the start
+                // make sure EVERY button is clickable from the start
                 bgButton.interactable = true;
 
-                // 2️⃣ bigger background hit-area
+                // bigger background hit-area
                 SetButtonNormalAlpha(bgButton, 0f);
 
-                // 3️⃣ dim the tiny inner picture
+                // dim the tiny inner picture
                 SetImageAlpha(image, IMAGE_BASE_ALPHA);
 
                 // hide variant text until a hotkey is pressed
