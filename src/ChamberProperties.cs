@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using SaveBuildManagerNamespace;
-using UiRoundedCornersForUnity;
+using Nobi.UiRoundedCorners;
 using DataModels;
 
 public class ChamberProperties : MonoBehaviour

@@ -15,9 +15,3 @@ namespace Nobi.UiRoundedCorners
             string.Format(CultureInfo.InvariantCulture, "RoundedCorners r=({0:0.##},{1:0.##},{2:0.##},{3:0.##})", r.x, r.y, r.z, r.w);
     }
 }
-
-// The other rounded-corners package: src only imports the namespace.
-namespace UiRoundedCornersForUnity
-{
-    internal static class NamespaceMarker { }
-}
