@@ -352,8 +352,7 @@ public class ChamberProperties : MonoBehaviour
             // gives 0.5 m, which is saved as 50 cm.
             Vector2 relative = (Vector2)transform.position - (Vector2)app.chamberPropertiesManager.CurrentChamber.transform.position;
 
-            float pixelsPerMeter = UnitsPerMeter;
-            Vector2 relativeMeters = relative / pixelsPerMeter;
+            Vector2 relativeMeters = relative / UnitsPerMeter;
 
             Vector2 saveOffset = relativeMeters * 100f; // save in cm
             app.chamberPropertiesManager.UpdateConnectionLabelPosition(code, saveOffset);
@@ -758,8 +757,7 @@ public class ChamberProperties : MonoBehaviour
             {
                 Vector2 relative = (Vector2)transform.position - (Vector2)app.chamberPropertiesManager.CurrentChamber.transform.position;
 
-                float pixelsPerMeter = UnitsPerMeter;
-                Vector2 relativeMeters = relative / pixelsPerMeter;
+                Vector2 relativeMeters = relative / UnitsPerMeter;
 
                 Vector2 saveOffset = relativeMeters * 100f; // save in cm
                 app.chamberPropertiesManager.UpdateConnectionLabelPosition(code, saveOffset);
@@ -944,8 +942,7 @@ public class ChamberProperties : MonoBehaviour
         // If there's a placeholder, turn it on if that field is empty
         if (ReferenceInputField.placeholder != null)
         {
-            bool activatePlaceholder = refEmpty;
-            ReferenceInputField.placeholder.gameObject.SetActive(activatePlaceholder);
+            ReferenceInputField.placeholder.gameObject.SetActive(refEmpty);
         }
 
         if (refEmpty)
@@ -1252,8 +1249,7 @@ public class ChamberProperties : MonoBehaviour
             SwitchRenderer(RendererMode.Image);
             if (ChamberImage != null)
             {
-                var newSprite = app.chamberStyleManager.GetSpriteForStyle(config.drainStyle);
-                ChamberImage.sprite = newSprite;
+                ChamberImage.sprite = app.chamberStyleManager.GetSpriteForStyle(config.drainStyle);
             }
         }
 
@@ -1733,8 +1729,7 @@ public class ChamberProperties : MonoBehaviour
                 GameObject dotObj = data.chamberObject;
                 if (dotObj != null && dotObj.activeSelf)
                 {
-                    Vector3 newPos = data.relativePosition; // Recalculate if needed or use the stored one
-                    dotObj.transform.position = gameObject.transform.position + newPos;
+                    dotObj.transform.position = gameObject.transform.position + data.relativePosition;
                     if (Rebuildoverlays == true)
                     {
                         ChamberProperties dotProp = dotObj.GetComponent<ChamberProperties>();
@@ -1799,7 +1794,7 @@ public class ChamberProperties : MonoBehaviour
         Vector3 Posa = new Vector3();
         if (AttachPointA != null)
         {
-            Posa = AttachPointA.transform.localPosition;;
+            Posa = AttachPointA.transform.localPosition;
         }
         return Posa;
     }
@@ -1880,11 +1875,9 @@ public class ChamberProperties : MonoBehaviour
         char[] stringChars = new char[codelength];
         // One generator for every chamber: a new time-seeded Random per call would give identical
         // codes to chambers made in the same tick.
-        System.Random random = codeRandom;
-
         for (int i = 0; i < codelength; i++)
         {
-            stringChars[i] = chars[random.Next(chars.Length)];
+            stringChars[i] = chars[codeRandom.Next(chars.Length)];
         }
 
         return new string(stringChars);
