@@ -479,12 +479,12 @@ public class ChamberProperties : MonoBehaviour
     /// </summary>
     public void ChamberHover()
     {
-        var t = app.drainageTool;
+        var tool = app.drainageTool;
         ChamberHovering = true;
-        t.NodeHovering = true;
-        t.currentNode = this;
+        tool.NodeHovering = true;
+        tool.currentNode = this;
 
-        if (t.placementType == DrainPlan.PlacementType.Combine)
+        if (tool.placementType == DrainPlan.PlacementType.Combine)
         {
             app.cursor.ShowVisual(CursorManager.Mode.Add);
             return;
@@ -500,20 +500,20 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // Handle chamber hover when placing a pipe
-        if (t.placementType != DrainPlan.PlacementType.None)
+        if (tool.placementType != DrainPlan.PlacementType.None)
         {
             // The pipe being drawn, or its last node, cannot be attached to itself, so no attach
             // hint is shown.
-            if (t.CurrentLine != null && line == t.CurrentLine) return;
-            if (t.previousNode != null && t.previousNode == this) return;
+            if (tool.CurrentLine != null && line == tool.CurrentLine) return;
+            if (tool.previousNode != null && tool.previousNode == this) return;
 
-            if (t.previousNode != null)
+            if (tool.previousNode != null)
                 app.cursor.ShowVisual(CursorManager.Mode.Add);
 
             app.drainagePreviewHandler.ToggleChamberPreview(false);
             app.helpText.active = true;
 
-            if (t.CurrentLine != null)
+            if (tool.CurrentLine != null)
                 app.helpText.AddHelpText(new[]
                 {
                     new KeyValuePair<Sprite, string>(app.helpText.LeftMouseButton, "Attach To Chamber"),
@@ -536,7 +536,7 @@ public class ChamberProperties : MonoBehaviour
         if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if (isdragging) return;
 
-        if (this == t.currentNode && isSelected)
+        if (this == tool.currentNode && isSelected)
             app.helpText.AddHelpText(new[]
             {
                 new KeyValuePair<Sprite, string>(app.helpText.DeleteKey, "Delete")
@@ -565,7 +565,7 @@ public class ChamberProperties : MonoBehaviour
             }
         }
         ChamberHovering = true;
-        t.NodeHovering = true;
+        tool.NodeHovering = true;
 
         if (!isSelected && !isdragging)
             StartCoroutine(InitChamberPrompts(false)); // Init prompt for chamber properties
@@ -577,11 +577,11 @@ public class ChamberProperties : MonoBehaviour
     /// </summary>
     public void ChamberHoverExit()
     {
-        var t = app.drainageTool;
+        var tool = app.drainageTool;
         ChamberHovering = false;
-        t.NodeHovering = false;
+        tool.NodeHovering = false;
 
-        if (t.placementType == DrainPlan.PlacementType.Combine)
+        if (tool.placementType == DrainPlan.PlacementType.Combine)
         {
             app.cursor.HideVisual(); // abort combine preview
             return;
@@ -596,7 +596,7 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // When leaving hover while still placing:
-        if (t.placementType != DrainPlan.PlacementType.None)
+        if (tool.placementType != DrainPlan.PlacementType.None)
         {
             app.cursor.HideVisual();
             app.cursor.SetGridCursor(
@@ -608,9 +608,9 @@ public class ChamberProperties : MonoBehaviour
             );
             app.drainagePreviewHandler.ToggleChamberPreview(true);
             // If last dot was first pipe dot, show first dot help texts
-            if (line != t.CurrentLine)
+            if (line != tool.CurrentLine)
             {
-                var hasPrev    = t.previousNode != null;
+                var hasPrev    = tool.previousNode != null;
                 app.drainToolbar.DrainageHelpPrompts(hasPrev);
             }
             return;
@@ -642,11 +642,11 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // If placing a tank, check style
-        if (t.placementType == DrainPlan.PlacementType.Tank)
+        if (tool.placementType == DrainPlan.PlacementType.Tank)
         {
             // Hovering off a non-tank chamber cancels a pending Tank placement.
             if (drainStyle != DrainPlan.DrainStyle.SepticTank && drainStyle != DrainPlan.DrainStyle.Soakaway)
-                t.placementType = DrainPlan.PlacementType.None;
+                tool.placementType = DrainPlan.PlacementType.None;
         }
     }
 
@@ -1791,22 +1791,22 @@ public class ChamberProperties : MonoBehaviour
 
     public Vector3 GetAttachmentPointAPos()
     {
-        Vector3 Posa = new Vector3();
+        Vector3 localPosition = new Vector3();
         if (AttachPointA != null)
         {
-            Posa = AttachPointA.transform.localPosition;
+            localPosition = AttachPointA.transform.localPosition;
         }
-        return Posa;
+        return localPosition;
     }
 
     public Vector3 GetAttachmentPointBPos()
     {
-        Vector3 Posa = new Vector3();
+        Vector3 localPosition = new Vector3();
         if (AttachPointB != null)
         {
-            Posa = AttachPointB.transform.localPosition;
+            localPosition = AttachPointB.transform.localPosition;
         }
-        return Posa;
+        return localPosition;
     }
 
     public void SetChamberColor(Color color, float alpha)
@@ -2145,8 +2145,8 @@ public class ChamberProperties : MonoBehaviour
             // LineControllers.
             for (int i = 0; i < payload.lineJsons.Count; i++)
             {
-                var dummy = JsonUtility.FromJson<DataModels.LineInfo>(payload.lineJsons[i]);
-                if (dummy != null && dummy.code == line.code)
+                var loggedLine = JsonUtility.FromJson<DataModels.LineInfo>(payload.lineJsons[i]);
+                if (loggedLine != null && loggedLine.code == line.code)
                 {
                     alreadyLogged = true;
                     break;
