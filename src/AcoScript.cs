@@ -135,7 +135,7 @@ public class AcoScript : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         recttransform.pivot = new Vector2(0.5f, 0.5f);
         app.helpText.ClearHelpTexts(true);
         Point.ClearOverlays();
-        // ── KEY: transform handler is hidden so it does not overlap with the interaction
+        // Transform handler is hidden so it does not overlap with the interaction
         // and any visuals that may misinterprete the chamber / linestate
         transfromHandler?.gameObject.SetActive(false);
     }

@@ -24,7 +24,7 @@ public class ChamberProperties : MonoBehaviour
     public Button chamberButton;
     public EventTrigger eventTrigger;
 
-    // Visual renderers (new!)
+    // Visual renderers
     [Header("Renderers")]
     public Image ChamberImage;        // Sprite/button renderer
     public ShapeOutline shapeRenderer;       // Outline/shape renderer
@@ -1062,7 +1062,7 @@ public class ChamberProperties : MonoBehaviour
         }
 
         /* -----------------------------------------------------------
-         * 0.  Pin the label
+         * Pin the label
          * ----------------------------------------------------------- */
         Transform  refT   = ReferenceText.transform;
         // Label world position and rotation are saved before rotating, so the host rotation does
@@ -1071,12 +1071,12 @@ public class ChamberProperties : MonoBehaviour
         Quaternion relRot = refT.rotation;      // current world rotation
 
         /* -----------------------------------------------------------
-         * 1.  Apply new world‑rotation
+         * Apply new world‑rotation
          * ----------------------------------------------------------- */
         host.rotation = Quaternion.Euler(0f, 0f, newAngle);
 
         /* -----------------------------------------------------------
-         * 2.  Put the label back exactly where it was
+         * Put the label back exactly where it was
          * ----------------------------------------------------------- */
         refT.position = relWS;
         refT.rotation = relRot;
