@@ -110,7 +110,7 @@ public class ChamberPropertiesManager : MonoBehaviour
     [Header("Delete Connection Panel")] public GameObject deleteConnectionCheckUI;
     public TextMeshProUGUI connectionNameLabel;
 
-    private string tempCode;
+    private string deleteCode;
 
     private float prevZoom = 0;
     private float prevMinZoom = 0;
@@ -1771,11 +1771,11 @@ public class ChamberPropertiesManager : MonoBehaviour
 
         if (connectionLabelPrefab && mainConnectionParent & enableNodeComponent)
         {
-            var parentObj = Instantiate(connectionLabelPrefab, mainConnectionParent);
-            var mainLabelScript = parentObj.GetComponent<ConnectionLabel>();
+            var mainLabelObj = Instantiate(connectionLabelPrefab, mainConnectionParent);
+            var mainLabelScript = mainLabelObj.GetComponent<ConnectionLabel>();
             mainLabelScript.deleteButton.gameObject.SetActive(false);
             mainLabelScript?.Initialize(target.ChamberSelectedColor, "Main", Vector2.zero, target.code);
-            activeConnectionLabels.Add(parentObj);
+            activeConnectionLabels.Add(mainLabelObj);
         }
 
         int colorIndex = 0;
@@ -1923,9 +1923,9 @@ public class ChamberPropertiesManager : MonoBehaviour
         deleteConnectionCheckUI.SetActive(true);
         connectionNameLabel.text = name;
 
-        tempCode = connectionLabelScript.chamberCode;
+        deleteCode = connectionLabelScript.chamberCode;
 
-        var chamberToFlash = app.actionManager.FindChamberByCode(tempCode);
+        var chamberToFlash = app.actionManager.FindChamberByCode(deleteCode);
         if (chamberToFlash != null && chamberToFlash.chamberButton != null)
         {
             StartFlash(chamberToFlash.chamberButton);
@@ -1942,8 +1942,8 @@ public class ChamberPropertiesManager : MonoBehaviour
     {
         deleteConnectionCheckUI.SetActive(false);
 
-        // tempCode is read again in the label loop below, so it must only be cleared at the end.
-        string codeToDelete = tempCode; // save before clearing
+        // deleteCode is read again in the label loop below, so it must only be cleared at the end.
+        string codeToDelete = deleteCode; // save before clearing
 
         var chamberToDelete = app.actionManager.FindChamberByCode(codeToDelete);
         if (chamberToDelete != null)
@@ -1957,20 +1957,20 @@ public class ChamberPropertiesManager : MonoBehaviour
         {
             Transform child = mainConnectionParent.GetChild(i);
             var label = child.GetComponent<ConnectionLabel>();
-            if (label != null && label.chamberCode == tempCode)
+            if (label != null && label.chamberCode == deleteCode)
             {
                 Destroy(child.gameObject);
             }
         }
 
-        tempCode = null;
+        deleteCode = null;
     }
 
     public void startNewLineFromConnection(ConnectionLabel connectionLabelScript)
     {
-        var chamberToDelete = app.actionManager.FindChamberByCode(connectionLabelScript.chamberCode);
-        if (chamberToDelete != null)
-            app.drainToolbar.InitiateBranchFromNode(chamberToDelete);
+        var chamber = app.actionManager.FindChamberByCode(connectionLabelScript.chamberCode);
+        if (chamber != null)
+            app.drainToolbar.InitiateBranchFromNode(chamber);
     }
 
     /// <summary>
@@ -2113,13 +2113,13 @@ public class ChamberPropertiesManager : MonoBehaviour
         var colors = ChamberColorButton.colors;
         colors.normalColor = Color.white;
 
-        Color temp = Color.white;
-        temp.a = 0.4f;
-        colors.highlightedColor = temp;
-        temp.a = 1f;
+        Color stateColor = Color.white;
+        stateColor.a = 0.4f;
+        colors.highlightedColor = stateColor;
+        stateColor.a = 1f;
 
-        colors.pressedColor = colors.disabledColor = temp;
-        colors.selectedColor = temp;
+        colors.pressedColor = colors.disabledColor = stateColor;
+        colors.selectedColor = stateColor;
         ChamberColorButton.colors = colors;
 
         if (CurrentChamber != null)
@@ -2134,10 +2134,10 @@ public class ChamberPropertiesManager : MonoBehaviour
         app.saveManager.hasUnsavedChanges = true;
     }
 
-    void showTextEditor(ChamberProperties cm, bool isRef)
+    void showTextEditor(ChamberProperties chamber, bool isRef)
     {
         // pick the correct field to drive the editor preview
-        TMP_InputField sourceField = isRef ? cm.ReferenceInputField : cm.ILInputField;
+        TMP_InputField sourceField = isRef ? chamber.ReferenceInputField : chamber.ILInputField;
 
         // open the editor directly above the chamber panel
         RectTransform rect = sourceField.GetComponent<RectTransform>();
@@ -2240,25 +2240,25 @@ public class ChamberPropertiesManager : MonoBehaviour
         o.enabled = selected;
     }
 
-    void setupChamberStyleFields(ChamberProperties cm)
+    void setupChamberStyleFields(ChamberProperties chamber)
     {
-        UpdateStylePreview(cm.drainStyle);
-        HighlightCurrentStyle(cm.drainStyle);
+        UpdateStylePreview(chamber.drainStyle);
+        HighlightCurrentStyle(chamber.drainStyle);
 
-        isOutlineMode = cm.drainStyle.ToString().Contains("Outline");
+        isOutlineMode = chamber.drainStyle.ToString().Contains("Outline");
         UpdateVariantVisuals();
 
-        SetCategoryFromCurrentStyle(cm.drainStyle);
+        SetCategoryFromCurrentStyle(chamber.drainStyle);
 
-        if (cm != null)
+        if (chamber != null)
         {
-            Vector2 actualSize = cm.chamberSize;
+            Vector2 actualSize = chamber.chamberSize;
             Vector2 sizeOverride = Vector2.zero;
             
             // Legacy rule: only show override for non-scalable styles
-            if (!DrainPlan.DrainStyleRules.AllowsScaling(cm.drainStyle))
+            if (!DrainPlan.DrainStyleRules.AllowsScaling(chamber.drainStyle))
             {
-                var cfg = app.drainToolbar.styleLibrary.GetStyle(cm.drainStyle);
+                var cfg = app.drainToolbar.styleLibrary.GetStyle(chamber.drainStyle);
                 if (cfg != null && cfg.DisplaySizemm != Vector2.zero)
                 {
                     sizeOverride = cfg.DisplaySizemm;
