@@ -407,8 +407,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         }
 
         // --- Vertical: match chamber center, clamped
-        float verticalCenter = center.y;
-        targetScreenPos.y = Mathf.Clamp(verticalCenter, 250f + panelHalfH, screenH - 250f - panelHalfH);
+        targetScreenPos.y = Mathf.Clamp(center.y, 250f + panelHalfH, screenH - 250f - panelHalfH);
 
         // --- Convert to canvas world
         RectTransformUtility.ScreenPointToWorldPointInRectangle(
@@ -635,8 +634,6 @@ public class ChamberPropertiesManager : MonoBehaviour
     {
         if (CurrentChamber == null || colorSelector == null) return;
         var script = CurrentChamber.GetComponent<ChamberProperties>();
-
-        script.GetComponent<Button>();
 
         Vector3 pickerPos = CalculateColorPickerPosition();
         pickerPos.z = 0;
@@ -1703,17 +1700,16 @@ public class ChamberPropertiesManager : MonoBehaviour
                 // session.
                 if (chamber.drainStyle == DrainStyle.None)
                 {
-                    var chamberScript = chamber;
-                    chamberScript.SetDrainHighlight(false);
-                    var trigger = chamberScript.eventTrigger;
+                    chamber.SetDrainHighlight(false);
+                    var trigger = chamber.eventTrigger;
                     if (trigger != null)
                         trigger.enabled = false;
-                    if (chamberScript.VisualGraphic != null)
+                    if (chamber.VisualGraphic != null)
                     {
-                        if (chamberScript.ChamberImage != null)
+                        if (chamber.ChamberImage != null)
                         {
-                            chamberScript.ChamberImage.raycastTarget = false;
-                            chamberScript.ChamberImage.enabled = false;
+                            chamber.ChamberImage.raycastTarget = false;
+                            chamber.ChamberImage.enabled = false;
                         }
                     }
                 }
@@ -2398,8 +2394,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             chamberStylePreview.GetComponent<Shadow>().enabled = isWhite;
         }
 
-        string preview = style.ToString().Replace("_", " ");
-        styleTextPreview.text = preview;
+        styleTextPreview.text = style.ToString().Replace("_", " ");
 
         // -----------------------------
         // 4) Force immediate text reposition
