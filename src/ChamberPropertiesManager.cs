@@ -2350,7 +2350,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         RectTransform textRT = styleTextPreview.rectTransform;
 
         // -----------------------------
-        // 1) Determine preview sprite
+        // Determine preview sprite
         // -----------------------------
         Sprite s = app.chamberStyleManager.GetSpriteForStyle(style);
 
@@ -2382,7 +2382,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             chamberStylePreview.sprite = s;
 
         // -----------------------------
-        // 3) Update preview text
+        // Update preview text
         // -----------------------------
         if (CurrentChamber != null)
         {
@@ -2397,7 +2397,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         styleTextPreview.text = style.ToString().Replace("_", " ");
 
         // -----------------------------
-        // 4) Force immediate text reposition
+        // Force immediate text reposition
         // -----------------------------
         // FORCE text to start immediately after imgRT
         float newOffsetMinX = imgRT.offsetMin.x + imgRT.sizeDelta.x;
