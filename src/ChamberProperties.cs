@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using SaveBuildManagerNamespace;
-using UiRoundedCornersForUnity;
+using Nobi.UiRoundedCorners;
 using DataModels;
 
 public class ChamberProperties : MonoBehaviour
@@ -24,7 +24,7 @@ public class ChamberProperties : MonoBehaviour
     public Button chamberButton;
     public EventTrigger eventTrigger;
 
-    // Visual renderers (new!)
+    // Visual renderers
     [Header("Renderers")]
     public Image ChamberImage;        // Sprite/button renderer
     public ShapeOutline shapeRenderer;       // Outline/shape renderer
@@ -352,8 +352,7 @@ public class ChamberProperties : MonoBehaviour
             // gives 0.5 m, which is saved as 50 cm.
             Vector2 relative = (Vector2)transform.position - (Vector2)app.chamberPropertiesManager.CurrentChamber.transform.position;
 
-            float pixelsPerMeter = UnitsPerMeter;
-            Vector2 relativeMeters = relative / pixelsPerMeter;
+            Vector2 relativeMeters = relative / UnitsPerMeter;
 
             Vector2 saveOffset = relativeMeters * 100f; // save in cm
             app.chamberPropertiesManager.UpdateConnectionLabelPosition(code, saveOffset);
@@ -480,12 +479,12 @@ public class ChamberProperties : MonoBehaviour
     /// </summary>
     public void ChamberHover()
     {
-        var t = app.drainageTool;
+        var tool = app.drainageTool;
         ChamberHovering = true;
-        t.NodeHovering = true;
-        t.currentNode = this;
+        tool.NodeHovering = true;
+        tool.currentNode = this;
 
-        if (t.placementType == DrainPlan.PlacementType.Combine)
+        if (tool.placementType == DrainPlan.PlacementType.Combine)
         {
             app.cursor.ShowVisual(CursorManager.Mode.Add);
             return;
@@ -501,20 +500,20 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // Handle chamber hover when placing a pipe
-        if (t.placementType != DrainPlan.PlacementType.None)
+        if (tool.placementType != DrainPlan.PlacementType.None)
         {
             // The pipe being drawn, or its last node, cannot be attached to itself, so no attach
             // hint is shown.
-            if (t.CurrentLine != null && line == t.CurrentLine) return;
-            if (t.previousNode != null && t.previousNode == this) return;
+            if (tool.CurrentLine != null && line == tool.CurrentLine) return;
+            if (tool.previousNode != null && tool.previousNode == this) return;
 
-            if (t.previousNode != null)
+            if (tool.previousNode != null)
                 app.cursor.ShowVisual(CursorManager.Mode.Add);
 
             app.drainagePreviewHandler.ToggleChamberPreview(false);
             app.helpText.active = true;
 
-            if (t.CurrentLine != null)
+            if (tool.CurrentLine != null)
                 app.helpText.AddHelpText(new[]
                 {
                     new KeyValuePair<Sprite, string>(app.helpText.LeftMouseButton, "Attach To Chamber"),
@@ -537,7 +536,7 @@ public class ChamberProperties : MonoBehaviour
         if (app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if (isdragging) return;
 
-        if (this == t.currentNode && isSelected)
+        if (this == tool.currentNode && isSelected)
             app.helpText.AddHelpText(new[]
             {
                 new KeyValuePair<Sprite, string>(app.helpText.DeleteKey, "Delete")
@@ -566,7 +565,7 @@ public class ChamberProperties : MonoBehaviour
             }
         }
         ChamberHovering = true;
-        t.NodeHovering = true;
+        tool.NodeHovering = true;
 
         if (!isSelected && !isdragging)
             StartCoroutine(InitChamberPrompts(false)); // Init prompt for chamber properties
@@ -578,11 +577,11 @@ public class ChamberProperties : MonoBehaviour
     /// </summary>
     public void ChamberHoverExit()
     {
-        var t = app.drainageTool;
+        var tool = app.drainageTool;
         ChamberHovering = false;
-        t.NodeHovering = false;
+        tool.NodeHovering = false;
 
-        if (t.placementType == DrainPlan.PlacementType.Combine)
+        if (tool.placementType == DrainPlan.PlacementType.Combine)
         {
             app.cursor.HideVisual(); // abort combine preview
             return;
@@ -597,7 +596,7 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // When leaving hover while still placing:
-        if (t.placementType != DrainPlan.PlacementType.None)
+        if (tool.placementType != DrainPlan.PlacementType.None)
         {
             app.cursor.HideVisual();
             app.cursor.SetGridCursor(
@@ -609,9 +608,9 @@ public class ChamberProperties : MonoBehaviour
             );
             app.drainagePreviewHandler.ToggleChamberPreview(true);
             // If last dot was first pipe dot, show first dot help texts
-            if (line != t.CurrentLine)
+            if (line != tool.CurrentLine)
             {
-                var hasPrev    = t.previousNode != null;
+                var hasPrev    = tool.previousNode != null;
                 app.drainToolbar.DrainageHelpPrompts(hasPrev);
             }
             return;
@@ -643,11 +642,11 @@ public class ChamberProperties : MonoBehaviour
         }
 
         // If placing a tank, check style
-        if (t.placementType == DrainPlan.PlacementType.Tank)
+        if (tool.placementType == DrainPlan.PlacementType.Tank)
         {
             // Hovering off a non-tank chamber cancels a pending Tank placement.
             if (drainStyle != DrainPlan.DrainStyle.SepticTank && drainStyle != DrainPlan.DrainStyle.Soakaway)
-                t.placementType = DrainPlan.PlacementType.None;
+                tool.placementType = DrainPlan.PlacementType.None;
         }
     }
 
@@ -758,8 +757,7 @@ public class ChamberProperties : MonoBehaviour
             {
                 Vector2 relative = (Vector2)transform.position - (Vector2)app.chamberPropertiesManager.CurrentChamber.transform.position;
 
-                float pixelsPerMeter = UnitsPerMeter;
-                Vector2 relativeMeters = relative / pixelsPerMeter;
+                Vector2 relativeMeters = relative / UnitsPerMeter;
 
                 Vector2 saveOffset = relativeMeters * 100f; // save in cm
                 app.chamberPropertiesManager.UpdateConnectionLabelPosition(code, saveOffset);
@@ -944,8 +942,7 @@ public class ChamberProperties : MonoBehaviour
         // If there's a placeholder, turn it on if that field is empty
         if (ReferenceInputField.placeholder != null)
         {
-            bool activatePlaceholder = refEmpty;
-            ReferenceInputField.placeholder.gameObject.SetActive(activatePlaceholder);
+            ReferenceInputField.placeholder.gameObject.SetActive(refEmpty);
         }
 
         if (refEmpty)
@@ -1065,7 +1062,7 @@ public class ChamberProperties : MonoBehaviour
         }
 
         /* -----------------------------------------------------------
-         * 0.  Pin the label
+         * Pin the label
          * ----------------------------------------------------------- */
         Transform  refT   = ReferenceText.transform;
         // Label world position and rotation are saved before rotating, so the host rotation does
@@ -1074,12 +1071,12 @@ public class ChamberProperties : MonoBehaviour
         Quaternion relRot = refT.rotation;      // current world rotation
 
         /* -----------------------------------------------------------
-         * 1.  Apply new world‑rotation
+         * Apply new world‑rotation
          * ----------------------------------------------------------- */
         host.rotation = Quaternion.Euler(0f, 0f, newAngle);
 
         /* -----------------------------------------------------------
-         * 2.  Put the label back exactly where it was
+         * Put the label back exactly where it was
          * ----------------------------------------------------------- */
         refT.position = relWS;
         refT.rotation = relRot;
@@ -1252,8 +1249,7 @@ public class ChamberProperties : MonoBehaviour
             SwitchRenderer(RendererMode.Image);
             if (ChamberImage != null)
             {
-                var newSprite = app.chamberStyleManager.GetSpriteForStyle(config.drainStyle);
-                ChamberImage.sprite = newSprite;
+                ChamberImage.sprite = app.chamberStyleManager.GetSpriteForStyle(config.drainStyle);
             }
         }
 
@@ -1733,8 +1729,7 @@ public class ChamberProperties : MonoBehaviour
                 GameObject dotObj = data.chamberObject;
                 if (dotObj != null && dotObj.activeSelf)
                 {
-                    Vector3 newPos = data.relativePosition; // Recalculate if needed or use the stored one
-                    dotObj.transform.position = gameObject.transform.position + newPos;
+                    dotObj.transform.position = gameObject.transform.position + data.relativePosition;
                     if (Rebuildoverlays == true)
                     {
                         ChamberProperties dotProp = dotObj.GetComponent<ChamberProperties>();
@@ -1796,22 +1791,22 @@ public class ChamberProperties : MonoBehaviour
 
     public Vector3 GetAttachmentPointAPos()
     {
-        Vector3 Posa = new Vector3();
+        Vector3 localPosition = new Vector3();
         if (AttachPointA != null)
         {
-            Posa = AttachPointA.transform.localPosition;;
+            localPosition = AttachPointA.transform.localPosition;
         }
-        return Posa;
+        return localPosition;
     }
 
     public Vector3 GetAttachmentPointBPos()
     {
-        Vector3 Posa = new Vector3();
+        Vector3 localPosition = new Vector3();
         if (AttachPointB != null)
         {
-            Posa = AttachPointB.transform.localPosition;
+            localPosition = AttachPointB.transform.localPosition;
         }
-        return Posa;
+        return localPosition;
     }
 
     public void SetChamberColor(Color color, float alpha)
@@ -1880,11 +1875,9 @@ public class ChamberProperties : MonoBehaviour
         char[] stringChars = new char[codelength];
         // One generator for every chamber: a new time-seeded Random per call would give identical
         // codes to chambers made in the same tick.
-        System.Random random = codeRandom;
-
         for (int i = 0; i < codelength; i++)
         {
-            stringChars[i] = chars[random.Next(chars.Length)];
+            stringChars[i] = chars[codeRandom.Next(chars.Length)];
         }
 
         return new string(stringChars);
@@ -2152,8 +2145,8 @@ public class ChamberProperties : MonoBehaviour
             // LineControllers.
             for (int i = 0; i < payload.lineJsons.Count; i++)
             {
-                var dummy = JsonUtility.FromJson<DataModels.LineInfo>(payload.lineJsons[i]);
-                if (dummy != null && dummy.code == line.code)
+                var loggedLine = JsonUtility.FromJson<DataModels.LineInfo>(payload.lineJsons[i]);
+                if (loggedLine != null && loggedLine.code == line.code)
                 {
                     alreadyLogged = true;
                     break;

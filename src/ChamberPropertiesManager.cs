@@ -110,7 +110,7 @@ public class ChamberPropertiesManager : MonoBehaviour
     [Header("Delete Connection Panel")] public GameObject deleteConnectionCheckUI;
     public TextMeshProUGUI connectionNameLabel;
 
-    private string tempCode;
+    private string deleteCode;
 
     private float prevZoom = 0;
     private float prevMinZoom = 0;
@@ -407,8 +407,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         }
 
         // --- Vertical: match chamber center, clamped
-        float verticalCenter = center.y;
-        targetScreenPos.y = Mathf.Clamp(verticalCenter, 250f + panelHalfH, screenH - 250f - panelHalfH);
+        targetScreenPos.y = Mathf.Clamp(center.y, 250f + panelHalfH, screenH - 250f - panelHalfH);
 
         // --- Convert to canvas world
         RectTransformUtility.ScreenPointToWorldPointInRectangle(
@@ -635,8 +634,6 @@ public class ChamberPropertiesManager : MonoBehaviour
     {
         if (CurrentChamber == null || colorSelector == null) return;
         var script = CurrentChamber.GetComponent<ChamberProperties>();
-
-        script.GetComponent<Button>();
 
         Vector3 pickerPos = CalculateColorPickerPosition();
         pickerPos.z = 0;
@@ -1703,17 +1700,16 @@ public class ChamberPropertiesManager : MonoBehaviour
                 // session.
                 if (chamber.drainStyle == DrainStyle.None)
                 {
-                    var chamberScript = chamber;
-                    chamberScript.SetDrainHighlight(false);
-                    var trigger = chamberScript.eventTrigger;
+                    chamber.SetDrainHighlight(false);
+                    var trigger = chamber.eventTrigger;
                     if (trigger != null)
                         trigger.enabled = false;
-                    if (chamberScript.VisualGraphic != null)
+                    if (chamber.VisualGraphic != null)
                     {
-                        if (chamberScript.ChamberImage != null)
+                        if (chamber.ChamberImage != null)
                         {
-                            chamberScript.ChamberImage.raycastTarget = false;
-                            chamberScript.ChamberImage.enabled = false;
+                            chamber.ChamberImage.raycastTarget = false;
+                            chamber.ChamberImage.enabled = false;
                         }
                     }
                 }
@@ -1771,11 +1767,11 @@ public class ChamberPropertiesManager : MonoBehaviour
 
         if (connectionLabelPrefab && mainConnectionParent & enableNodeComponent)
         {
-            var parentObj = Instantiate(connectionLabelPrefab, mainConnectionParent);
-            var mainLabelScript = parentObj.GetComponent<ConnectionLabel>();
+            var mainLabelObj = Instantiate(connectionLabelPrefab, mainConnectionParent);
+            var mainLabelScript = mainLabelObj.GetComponent<ConnectionLabel>();
             mainLabelScript.deleteButton.gameObject.SetActive(false);
             mainLabelScript?.Initialize(target.ChamberSelectedColor, "Main", Vector2.zero, target.code);
-            activeConnectionLabels.Add(parentObj);
+            activeConnectionLabels.Add(mainLabelObj);
         }
 
         int colorIndex = 0;
@@ -1923,9 +1919,9 @@ public class ChamberPropertiesManager : MonoBehaviour
         deleteConnectionCheckUI.SetActive(true);
         connectionNameLabel.text = name;
 
-        tempCode = connectionLabelScript.chamberCode;
+        deleteCode = connectionLabelScript.chamberCode;
 
-        var chamberToFlash = app.actionManager.FindChamberByCode(tempCode);
+        var chamberToFlash = app.actionManager.FindChamberByCode(deleteCode);
         if (chamberToFlash != null && chamberToFlash.chamberButton != null)
         {
             StartFlash(chamberToFlash.chamberButton);
@@ -1942,8 +1938,8 @@ public class ChamberPropertiesManager : MonoBehaviour
     {
         deleteConnectionCheckUI.SetActive(false);
 
-        // tempCode is read again in the label loop below, so it must only be cleared at the end.
-        string codeToDelete = tempCode; // save before clearing
+        // deleteCode is read again in the label loop below, so it must only be cleared at the end.
+        string codeToDelete = deleteCode; // save before clearing
 
         var chamberToDelete = app.actionManager.FindChamberByCode(codeToDelete);
         if (chamberToDelete != null)
@@ -1957,20 +1953,20 @@ public class ChamberPropertiesManager : MonoBehaviour
         {
             Transform child = mainConnectionParent.GetChild(i);
             var label = child.GetComponent<ConnectionLabel>();
-            if (label != null && label.chamberCode == tempCode)
+            if (label != null && label.chamberCode == deleteCode)
             {
                 Destroy(child.gameObject);
             }
         }
 
-        tempCode = null;
+        deleteCode = null;
     }
 
     public void startNewLineFromConnection(ConnectionLabel connectionLabelScript)
     {
-        var chamberToDelete = app.actionManager.FindChamberByCode(connectionLabelScript.chamberCode);
-        if (chamberToDelete != null)
-            app.drainToolbar.InitiateBranchFromNode(chamberToDelete);
+        var chamber = app.actionManager.FindChamberByCode(connectionLabelScript.chamberCode);
+        if (chamber != null)
+            app.drainToolbar.InitiateBranchFromNode(chamber);
     }
 
     /// <summary>
@@ -2113,13 +2109,13 @@ public class ChamberPropertiesManager : MonoBehaviour
         var colors = ChamberColorButton.colors;
         colors.normalColor = Color.white;
 
-        Color temp = Color.white;
-        temp.a = 0.4f;
-        colors.highlightedColor = temp;
-        temp.a = 1f;
+        Color stateColor = Color.white;
+        stateColor.a = 0.4f;
+        colors.highlightedColor = stateColor;
+        stateColor.a = 1f;
 
-        colors.pressedColor = colors.disabledColor = temp;
-        colors.selectedColor = temp;
+        colors.pressedColor = colors.disabledColor = stateColor;
+        colors.selectedColor = stateColor;
         ChamberColorButton.colors = colors;
 
         if (CurrentChamber != null)
@@ -2134,10 +2130,10 @@ public class ChamberPropertiesManager : MonoBehaviour
         app.saveManager.hasUnsavedChanges = true;
     }
 
-    void showTextEditor(ChamberProperties cm, bool isRef)
+    void showTextEditor(ChamberProperties chamber, bool isRef)
     {
         // pick the correct field to drive the editor preview
-        TMP_InputField sourceField = isRef ? cm.ReferenceInputField : cm.ILInputField;
+        TMP_InputField sourceField = isRef ? chamber.ReferenceInputField : chamber.ILInputField;
 
         // open the editor directly above the chamber panel
         RectTransform rect = sourceField.GetComponent<RectTransform>();
@@ -2240,25 +2236,25 @@ public class ChamberPropertiesManager : MonoBehaviour
         o.enabled = selected;
     }
 
-    void setupChamberStyleFields(ChamberProperties cm)
+    void setupChamberStyleFields(ChamberProperties chamber)
     {
-        UpdateStylePreview(cm.drainStyle);
-        HighlightCurrentStyle(cm.drainStyle);
+        UpdateStylePreview(chamber.drainStyle);
+        HighlightCurrentStyle(chamber.drainStyle);
 
-        isOutlineMode = cm.drainStyle.ToString().Contains("Outline");
+        isOutlineMode = chamber.drainStyle.ToString().Contains("Outline");
         UpdateVariantVisuals();
 
-        SetCategoryFromCurrentStyle(cm.drainStyle);
+        SetCategoryFromCurrentStyle(chamber.drainStyle);
 
-        if (cm != null)
+        if (chamber != null)
         {
-            Vector2 actualSize = cm.chamberSize;
+            Vector2 actualSize = chamber.chamberSize;
             Vector2 sizeOverride = Vector2.zero;
             
             // Legacy rule: only show override for non-scalable styles
-            if (!DrainPlan.DrainStyleRules.AllowsScaling(cm.drainStyle))
+            if (!DrainPlan.DrainStyleRules.AllowsScaling(chamber.drainStyle))
             {
-                var cfg = app.drainToolbar.styleLibrary.GetStyle(cm.drainStyle);
+                var cfg = app.drainToolbar.styleLibrary.GetStyle(chamber.drainStyle);
                 if (cfg != null && cfg.DisplaySizemm != Vector2.zero)
                 {
                     sizeOverride = cfg.DisplaySizemm;
@@ -2354,7 +2350,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         RectTransform textRT = styleTextPreview.rectTransform;
 
         // -----------------------------
-        // 1) Determine preview sprite
+        // Determine preview sprite
         // -----------------------------
         Sprite s = app.chamberStyleManager.GetSpriteForStyle(style);
 
@@ -2386,7 +2382,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             chamberStylePreview.sprite = s;
 
         // -----------------------------
-        // 3) Update preview text
+        // Update preview text
         // -----------------------------
         if (CurrentChamber != null)
         {
@@ -2398,11 +2394,10 @@ public class ChamberPropertiesManager : MonoBehaviour
             chamberStylePreview.GetComponent<Shadow>().enabled = isWhite;
         }
 
-        string preview = style.ToString().Replace("_", " ");
-        styleTextPreview.text = preview;
+        styleTextPreview.text = style.ToString().Replace("_", " ");
 
         // -----------------------------
-        // 4) Force immediate text reposition
+        // Force immediate text reposition
         // -----------------------------
         // FORCE text to start immediately after imgRT
         float newOffsetMinX = imgRT.offsetMin.x + imgRT.sizeDelta.x;
