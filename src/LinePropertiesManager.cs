@@ -659,9 +659,7 @@ public class LinePropertiesManager : MonoBehaviour
                 if (!currentLC.defects.Contains(defectScript))
                     currentLC.defects.Add(defectScript);
 
-                float options = app.globalTextEditor.GetGlobalFontSize();
-
-                defectScript.setPlaceHolderSizeToGlobal(options);
+                defectScript.setPlaceHolderSizeToGlobal(app.globalTextEditor.GetGlobalFontSize());
             }
         }
 
@@ -711,9 +709,7 @@ public class LinePropertiesManager : MonoBehaviour
         Vector3 panelPos = CalculateColorPickerPosition();
         panelPos.z = 0;
         colorSelector.OpenColorPicker(panelPos, currentLC.lineRenderer.startColor, overridePos: false);
-        Color btnCol = currentLC.lineRenderer.startColor;
-        ApplyButtonColors(LineColorButton, btnCol);
-        var selectedCol = colorSelector.selectedCol;
+        ApplyButtonColors(LineColorButton, currentLC.lineRenderer.startColor);
 
         linecolorMode = true;
         app.saveManager.hasUnsavedChanges = true;
@@ -1031,10 +1027,7 @@ public class LinePropertiesManager : MonoBehaviour
         }
 
         // Clamps to 1–5 parallel lines.
-        int zeroIndex = 0;
-        int maxIndex = 4;
-
-        input = Mathf.Clamp(input, zeroIndex + 1, maxIndex + 1);
+        input = Mathf.Clamp(input, 1, 5);
         lineCount = input;
 
 
@@ -1191,10 +1184,7 @@ public class LinePropertiesManager : MonoBehaviour
         }
 
         // Clamps to 1–9 arrows.
-        int zeroIndex = 0;
-        int maxIndex = 8;
-
-        input = Mathf.Clamp(input, zeroIndex + 1, maxIndex + 1);
+        input = Mathf.Clamp(input, 1, 9);
         arrowCount = input;
 
         if (arrowCountInput != null)
@@ -1275,7 +1265,7 @@ public class LinePropertiesManager : MonoBehaviour
         arrowSizeValue += delta;
         arrowSizeValue = Mathf.Clamp(arrowSizeValue, minArrowSize, maxArrowSize);
         arrowSizeValue = Mathf.Round(arrowSizeValue / arrowSizeInterval) * arrowSizeInterval;
-        arrowSizeInput.SetTextWithoutNotify(arrowSizeValue.ToString("0.##")); ;
+        arrowSizeInput.SetTextWithoutNotify(arrowSizeValue.ToString("0.##"));
 
         ApplyArrowSize(arrowSizeValue);
     }
@@ -1322,9 +1312,7 @@ public class LinePropertiesManager : MonoBehaviour
         if (thicknessInput != null)
         {
             // A stored thickness of 0 or less falls back to the renderer's start width.
-            float val = (LC.lineThickness > 0) ? LC.lineThickness : lr.startWidth;
-
-            lineThickness = val;
+            lineThickness = (LC.lineThickness > 0) ? LC.lineThickness : lr.startWidth;
 
             thicknessInput.SetTextWithoutNotify(lineThickness.ToString("0.##"));
         }
@@ -1332,9 +1320,7 @@ public class LinePropertiesManager : MonoBehaviour
         // line count
         if (lineCountInput != null)
         {
-            int cnt = (LC.lineCount > 0) ? LC.lineCount : 1;
-
-            lineCount = cnt;
+            lineCount = (LC.lineCount > 0) ? LC.lineCount : 1;
 
             lineCountInput.SetTextWithoutNotify(lineCount.ToString());
         }
@@ -1373,9 +1359,7 @@ public class LinePropertiesManager : MonoBehaviour
         // arrow count
         if (arrowCountInput != null && LC.arrowlinerenderer != null)
         {
-            int cnt = (LC.arrowlinerenderer.arrowCount > 0) ? LC.arrowlinerenderer.arrowCount : 1;
-
-            arrowCount = cnt;
+            arrowCount = (LC.arrowlinerenderer.arrowCount > 0) ? LC.arrowlinerenderer.arrowCount : 1;
 
             arrowCountInput.SetTextWithoutNotify(arrowCount.ToString());
         }
@@ -1385,9 +1369,7 @@ public class LinePropertiesManager : MonoBehaviour
         {
             // The arrow size is copied without clamping, so a stored value outside 2–25 is shown
             // as it is until the next change.
-            float szVal = LC.arrowlinerenderer.arrowSize;
-
-            arrowSizeValue = szVal;
+            arrowSizeValue = LC.arrowlinerenderer.arrowSize;
 
             arrowSizeInput.SetTextWithoutNotify(arrowSizeValue.ToString("0.##"));
         }
