@@ -447,11 +447,11 @@ public class LinePropertiesManager : MonoBehaviour
         // rect.
         Vector2 p1 = a.worldCam.WorldToScreenPoint(a.overlay.Line.GetPosition(0));
         Vector2 p2 = a.worldCam.WorldToScreenPoint(a.overlay.Line.GetPosition(a.overlay.Line.positionCount - 1));
-        float mx = Mathf.Min(p1.x, p2.x), xx = Mathf.Max(p1.x, p2.x);
-        float my = Mathf.Min(p1.y, p2.y), xy = Mathf.Max(p1.y, p2.y);
-        Rect lr = new Rect(mx, my, xx - mx, xy - my);
+        float minX = Mathf.Min(p1.x, p2.x), maxX = Mathf.Max(p1.x, p2.x);
+        float minY = Mathf.Min(p1.y, p2.y), maxY = Mathf.Max(p1.y, p2.y);
+        Rect lineRect = new Rect(minX, minY, maxX - minX, maxY - minY);
 
-        return new Rect(centerScreen.x - a.halfW, centerScreen.y - a.halfH, a.panelW, a.panelH).Overlaps(lr);
+        return new Rect(centerScreen.x - a.halfW, centerScreen.y - a.halfH, a.panelW, a.panelH).Overlaps(lineRect);
     }
 
 
