@@ -479,8 +479,7 @@ public float lineThickness = 1;
 
         if (isEllipse)
         {
-            float edge = GetEllipseClearance(shape, pipeDir);
-            return edge;
+            return GetEllipseClearance(shape, pipeDir);
         }
 
         // Rect (and anything non-ellipse): use local half-size on the crossing axis
@@ -1034,11 +1033,9 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
         char[] stringChars = new char[codelength];
         // One generator for every line: a new time-seeded Random per call would give identical
         // codes to two lines created in quick succession.
-        System.Random random = codeRandom;
-
         for (int i = 0; i < codelength; i++)
         {
-            stringChars[i] = chars[random.Next(chars.Length)];
+            stringChars[i] = chars[codeRandom.Next(chars.Length)];
         }
 
         return new string(stringChars);
