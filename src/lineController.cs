@@ -625,10 +625,10 @@ public float lineThickness = 1;
         // Now add extra lines up to desired count
         for (int i = 1; i < lineCount; i++)
         {
-            GameObject linePrefab = new GameObject("ParallelLine_" + i);
-            linePrefab.transform.SetParent(transform, false);
+            GameObject lineObject = new GameObject("ParallelLine_" + i);
+            lineObject.transform.SetParent(transform, false);
 
-            LineRenderer newLine = linePrefab.AddComponent<LineRenderer>();
+            LineRenderer newLine = lineObject.AddComponent<LineRenderer>();
             newLine.material = lineRenderer.material;
             newLine.startWidth = lineRenderer.startWidth;
             newLine.endWidth = lineRenderer.endWidth;
@@ -934,14 +934,14 @@ public float lineThickness = 1;
         }
 
         // Remove this line's reference from all dots
-        foreach (var f in dots)
+        foreach (var dot in dots)
         {
-            if (f == null) continue;
-            f.LineControllers.Remove(this);
-            if (f.line == this)
+            if (dot == null) continue;
+            dot.LineControllers.Remove(this);
+            if (dot.line == this)
             {
-                f.line = null;
-                f.SetPrimaryLine();
+                dot.line = null;
+                dot.SetPrimaryLine();
             }
         }
 
