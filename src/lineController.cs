@@ -106,7 +106,12 @@ public float lineThickness = 1;
         // shows between the calculated misalignment pair regardless of drawing order.
         ReorderBlindChambersIfNeeded();
 
+        // index counts the positions written this frame; each AddPosition call grows
+        // positionCount to index + 1, so the renderer always ends with exactly as many points
+        // as were emitted, even when chamber paths add two or three points per dot.
         int index = 0;
+        // Null dots are collected and removed after the loop because removing them inside the
+        // index-based loop would skip the element that shifts into the freed slot.
         List<ChamberProperties> toRemove = new List<ChamberProperties>();
 
         for (int i = 0; i < dots.Count; i++)
@@ -197,12 +202,16 @@ public float lineThickness = 1;
         Vector3 mainPos = main.position;
         mainPos.z = 0f;
 
+        // GetPrevDot only considers two-dot lines whose end is this chamber, so a chamber reached
+        // only through longer lines has no inlet neighbour and gets no inlet side point.
         var prevDot = GetPrevDot(dot);
         var nextDot = GetNextDot(dot);
 
         Transform prevAttach = null;
         Transform nextAttach = null;
 
+        // The inlet uses AttachPointA and the outlet AttachPointB; GetSideNodes already falls
+        // back to the main node, so these are never null once a neighbour exists.
         if (prevDot)
             prevAttach = sideA != null ? sideA : main;
 
@@ -212,6 +221,8 @@ public float lineThickness = 1;
         // ðŸ”¥ START CHAMBER: main first, THEN outlet side
         if (isStartOfLine)
         {
+            // A branched line starts on another drain, so it starts at the main node only and
+            // skips the outlet side point.
             if (isbranched)
             {
                 path.Add(mainPos);
@@ -1112,12 +1123,7 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
         }
         else
         {
-            // index counts the positions written this frame; each AddPosition call grows
-            // positionCount to index + 1, so the renderer always ends with exactly as many points
-            // as were emitted, even when chamber paths add two or three points per dot.
             float t = Mathf.InverseLerp(2f, 10f, thickness);
-            // Null dots are collected and removed after the loop because removing them inside the
-            // index-based loop would skip the element that shifts into the freed slot.
             return Mathf.Lerp(midTiling, minTiling, t);
         }
     }
@@ -1183,8 +1189,6 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
 
         // Collect blind chambers and their projection along the corridor
         _blindBuffer.Clear();
-        // GetPrevDot only considers two-dot lines whose end is this chamber, so a chamber reached
-        // only through longer lines has no inlet neighbour and gets no inlet side point.
         _blindProj.Clear();
 
         for (int k = 0; k < dots.Count; k++)
@@ -1220,8 +1224,6 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
             }
 
             _blindBuffer[j + 1] = tempChamber;
-            // The inlet uses AttachPointA and the outlet AttachPointB; GetSideNodes already falls
-            // back to the main node, so these are never null once a neighbour exists.
             _blindProj[j + 1] = tempProj;
         }
 
@@ -1231,8 +1233,6 @@ public void SetLineType(DrainPlan.LineType _lineType, lineController lc)
 
         for (int i = 0; i < dots.Count; i++)
         {
-            // A branched line starts on another drain, so it starts at the main node only and
-            // skips the outlet side point.
             var d = dots[i];
             if (d == null)
                 continue;
