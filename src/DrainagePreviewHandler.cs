@@ -472,10 +472,10 @@ public class DrainagePreviewHandler : MonoBehaviour
         foreach (var pl in previewLines)
             if (pl != null) pl.enabled = false;
 
-        // The line material copy is destroyed here. The next ApplyLineVisuals call creates a fresh
-        // one.
         HideArrow();
 
+        // The line material copy is destroyed here. The next ApplyLineVisuals call creates a fresh
+        // one.
         if (ghostLineInstance != null)
         {
             Destroy(ghostLineInstance);
