@@ -694,8 +694,7 @@ public class DrainagePreviewHandler : MonoBehaviour
         if (app == null || app.drainageTool == null)
             return;
 
-        DrainageTool tool = app.drainageTool;
-        UpdateArrowFromGhostLine(tool.currentDirection);
+        UpdateArrowFromGhostLine(app.drainageTool.currentDirection);
     }
 
     void UpdateArrowPreview(
