@@ -91,8 +91,7 @@ public static class LineCurveManager
 
         // Important → For Catmull-Rom loop, we DON'T add extra control points.
         // Because Catmull-Rom automatically wraps around the last segment.
-        var fullSpline = GenerateCatmullRomLoop(controlPoints, curveSmoothness);
-        positions.AddRange(fullSpline);
+        positions.AddRange(GenerateCatmullRomLoop(controlPoints, curveSmoothness));
     }
 
     // ---- NORMAL BEZIER / LOOP EXTRA ----
@@ -399,8 +398,7 @@ public static class LineCurveManager
             ? GenerateCatmullRomSpline(controlPoints, curveSmoothness)
             : GenerateSmoothBezierCurve(controlPoints, curveSmoothness);
 
-        int totalPositions = curvePositions.Count;
-        previewLine.positionCount = totalPositions;
+        previewLine.positionCount = curvePositions.Count;
         previewLine.SetPositions(curvePositions.ToArray());
     }
 
