@@ -137,8 +137,7 @@ public class LineTypeScript : MonoBehaviour
             if (line == null) continue;
             // Each line gets its own instance, so later per-line changes do not leak between
             // lines.
-            Material perLineMat = new Material(mat);
-            line.material = perLineMat;
+            line.material = new Material(mat);
             line.textureMode = LineTextureMode.Tile;
         }
         Destroy(mat);   // only the per-line copies are kept
